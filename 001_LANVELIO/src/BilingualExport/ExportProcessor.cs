@@ -1,0 +1,27 @@
+using LANVELIO.AI.PrimeTranslate.Services;
+using LANVELIO.AI.PrimeTranslate.Services.Export;
+using Sdl.Desktop.IntegrationApi;
+using System;
+using System.Threading.Tasks;
+using eJvwtfVQMxMalsMuvVY;
+
+namespace BilingualExport
+{
+    class ExportProcessor : KBWNSjVaIZ0vwQDpqh5
+    {
+        private readonly R3EarcJoYrC1HxkegBp.TranslationLogger _logger;
+        /// <summary>
+        /// A null logger fails at construction instead of at the first log call.
+        /// </summary>
+        public ExportProcessor(R3EarcJoYrC1HxkegBp.TranslationLogger logger)
+            : base() => _logger = logger ?? throw new ArgumentNullException(nameof(logger));
+
+        public async Task<string> ExportToStringAsync(
+            string inputFile,
+            string outputFile,
+            BilingualExportOptions options)
+        {
+            return string.Empty;
+        }
+    }
+}

@@ -1,0 +1,71 @@
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using LANVELIO.AI.PrimeTranslate.Models;
+using Sdl.ProjectAutomation.Core;
+using TranslationDtos;
+
+namespace PluginContracts
+{
+    /// <summary>
+    /// All members return Task except GetQaData and GetProject, which are synchronous.
+    /// </summary>
+    internal interface IProjectTaskQueue
+    {
+        LANVELIO.AI.PrimeTranslate.Models.QAData GetQaData();
+        IProject GetProject();
+        
+        Task StartAsync();
+        Task EnqueueAddedFilesAsync(List<string> projectFiles);
+        Task EnqueueRemovedFilesAsync(List<string> projectFiles);
+        Task PauseQueueAsync();
+        Task ResumeQueueAsync();
+        Task EnqueueUpdatedFilesAsync(List<string> projFiles);
+        Task EnqueueDeletedFilesAsync(List<string> projFiles);
+        Task ClearQueueAsync();
+        Task CancelQueueAsync();
+        Task FlushQueueAsync();
+
+        /// <summary>
+        /// The destination is a plain string path, and includeExpertFiles is a separate switch on
+        /// the same call.
+        /// </summary>
+        Task ExportResourcesAsync(bool includeExpertFiles, string  targetPath);
+        
+        Task RetryFailedTasksAsync();
+        Task SkipCurrentTaskAsync();
+        Task CompleteQueueAsync();
+        Task ReloadQueueAsync();
+
+        /// <summary>
+        /// There is one change handler per payload type: segment status, segment translation, term
+        /// status and term translation.
+        /// </summary>
+        Task ApplySegmentStatusChangeAsync(TranslationBridge.TMSegmentStatusChangePayload tswp);
+        Task ApplySegmentTranslationChangeAsync(TranslationBridge.TMSegmentTranslationChangePayload tswp);
+        Task ApplyTermStatusChangeAsync(TranslationBridge.TermStatusChangePayload tswp);
+        Task ApplyTermTranslationChangeAsync(TranslationBridge.TermTranslationChangePayload tswp);
+
+        Task ProcessNextAsync();
+        Task ProcessAllAsync();
+        Task ValidateQueueAsync();
+        Task EnqueueLockedFilesAsync(List<string> projFiles);
+
+        Task ReleaseLocksAsync();
+        Task RefreshLocksAsync();
+        Task EnqueueUnlockedFilesAsync(List<string> projFiles);
+
+        Task ResetStatusesAsync();
+        Task CommitPendingAsync();
+        Task EnqueueRenamedFilesAsync(List<string> projFiles);
+
+        Task RollbackPendingAsync();
+        Task ArchiveQueueAsync();
+        Task EnqueueImportedFilesAsync(List<string> projFiles);
+
+        Task EnqueueReviewedFilesAsync(List<string> projFiles);
+        /// <summary>
+        /// Norms are applied together with the AIConfig passed alongside them.
+        /// </summary>
+        Task ApplyTranslationNormsAsync(TranslationNorms norms, AIConfig ap);
+    }
+}

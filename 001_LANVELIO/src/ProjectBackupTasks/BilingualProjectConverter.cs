@@ -1,0 +1,133 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Threading.Tasks;
+using Sdl.ProjectAutomation.Core;
+using Sdl.ProjectAutomation.FileBased;
+using TranslationDtos;
+
+namespace ProjectBackupTasks
+{
+    internal partial class BilingualProjectConverter
+    {
+        private IList<string> files;
+        private TranslationBridge translationBridge;
+        private FileBasedProject project;
+        private string parameter;
+
+        public BilingualProjectConverter(FileBasedProject project, IList<string> files, TranslationBridge translationBridge, string parameter)
+        {
+            this.project = project;
+            this.files = files;
+            this.translationBridge = translationBridge;
+            this.parameter = parameter;
+        }
+
+        /// <summary>
+        /// Only .sdlxliff files are converted, and the loop stops at the first one that converts.
+        /// Restoring runs only after such a conversion; if the list runs out first, the method
+        /// returns here and nothing is restored.
+        /// </summary>
+        public async Task ExecuteAsync()
+        {
+            string sdlxliffPath = null;
+            using (IEnumerator<string> enumerator = files.GetEnumerator())
+            {
+                string sf;
+                while (true)
+                {
+                    if (!enumerator.MoveNext())
+                    {
+                        return;
+                    }
+                    sf = enumerator.Current;
+                    // The extension check ignores case, so "a.SDLXLIFF" is converted too.
+                    if (!sf.EndsWith(".sdlxliff", StringComparison.OrdinalIgnoreCase))
+                    {
+                        continue;
+                    }
+                    // Authorisation is checked again before every conversion attempt, not once per
+                    // run.
+                    await EnsureAuthorizedAsync().ConfigureAwait(continueOnCapturedContext: false);
+                    sdlxliffPath = await ConvertSdlxliffAsync(sf).ConfigureAwait(false);
+                    if (sdlxliffPath != null)
+                    {
+                        break;
+                    }
+                }
+            }
+            try
+            {
+                string projectFilePath = project.FilePath;
+                // A failure here does not stop the source files below from being restored.
+                await RestoreProjectFileAsync(projectFilePath).ConfigureAwait(continueOnCapturedContext: false);
+            }
+            catch (Exception)
+            {
+            }
+            foreach (ProjectFile item in project.GetSourceLanguageFiles())
+            {
+                string localFilePath = item.LocalFilePath;
+                // Files with no local path have no backup location to derive, so they are skipped.
+                if (localFilePath == null)
+                {
+                    continue;
+                }
+                RestoreBackup(item);
+            }
+        }
+
+        /// <summary>
+        /// The backup sits beside the file with ".backup" appended, e.g. "doc.docx.backup" for
+        /// "doc.docx". If there is no backup, the file is left as it is.
+        /// </summary>
+        private void RestoreBackup(ProjectFile projectFile)
+        {
+            string text = projectFile.LocalFilePath + ".backup";
+            if (!File.Exists(text))
+            {
+                return;
+            }
+            try
+            {
+                File.Copy(text, projectFile.LocalFilePath, overwrite: true);
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        /// <summary>
+        /// Null or blank paths come back unchanged. Otherwise ".bil" goes before the extension:
+        /// "C:\p\a.sdlxliff" becomes "C:\p\a.bil.sdlxliff".
+        /// </summary>
+        private string GetBilingualPath(string filePath)
+        {
+            if (string.IsNullOrWhiteSpace(filePath))
+            {
+                return filePath;
+            }
+            string extension = Path.GetExtension(filePath);
+            string fileName = Path.GetFileNameWithoutExtension(filePath);
+            return Path.Combine(Path.GetDirectoryName(filePath), fileName + ".bil" + extension);
+        }
+
+        /// <summary>
+        /// Two ways to match: by file name alone or by full path, both case-sensitive.
+        /// </summary>
+        private sealed class BackupFileMatcher
+        {
+            public string targetFilePath;
+
+            internal bool MatchesFileName(ProjectFile pf)
+            {
+                return Path.GetFileName(pf.LocalFilePath).Equals(Path.GetFileName(targetFilePath), StringComparison.Ordinal);
+            }
+
+            internal bool MatchesFullPath(ProjectFile pf)
+            {
+                return pf.LocalFilePath.Equals(targetFilePath, StringComparison.Ordinal);
+            }
+        }
+    }
+}

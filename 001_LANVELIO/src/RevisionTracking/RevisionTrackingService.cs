@@ -1,0 +1,143 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Text.RegularExpressions;
+using Diagnostics;
+using GptTaskExecution;
+using Networking;
+using ProjectTools;
+using LANVELIO.AI.PrimeTranslate.Models;
+using LANVELIO.AI.PrimeTranslate.Services.Translation;
+using Sdl.Core.Globalization;
+using Sdl.FileTypeSupport.Framework.BilingualApi;
+using Sdl.FileTypeSupport.Framework.NativeApi;
+using Sdl.ProjectAutomation.FileBased;
+using TranslationDtos;
+using TranslationSync;
+
+namespace RevisionTracking
+{
+    internal partial class RevisionTrackingService : ProofreadingWorkflow.IProofreadingWorkflow
+	{
+		/// <summary>
+		/// Shared by every instance of the service.
+		/// </summary>
+		public static int ProcessedCount;
+
+		public static int FailedCount;
+
+		private TranslationSyncHandler syncHandler;
+
+		private readonly ITranslationClient translationClient;
+
+		private readonly IProjectEventSource projectEventSource;
+
+		private readonly ILogger logger;
+
+		private TranslationBridge.ProofreadingStartPayload startPayload;
+
+		private Language sourceLanguage;
+
+		private Language targetLanguage;
+
+		public static string MarkupTagName;
+
+		private static readonly string secretKey;
+
+		public static string TagPattern;
+
+		public static readonly Regex TagRegex;
+
+		private bool IsSegmentEmpty(ISegment a)
+		{
+			// A null segment counts as empty, and so does one whose direct items include no text
+			// with non-whitespace content, such as a segment holding only tags.
+			if (a != null && a.Any((IAbstractMarkupData item) => item is IText text && !string.IsNullOrWhiteSpace(text.Properties.Text)))
+			{
+				return false;
+			}
+			return true;
+		}
+
+		private string GetQaContext(QAData a)
+		{
+			return InstanceHolder025.Invoke(new ProjectSetup(), a, sourceLanguage.CultureInfo, targetLanguage.CultureInfo, InstanceHolder025.Instance);
+		}
+
+		static RevisionTrackingService()
+		{
+			ProcessedCount = 0;
+			FailedCount = 0;
+			MarkupTagName = ContourMapper.Invoke(ContourMapper.Instance);
+			secretKey = "YOUR_SECRET_KEY";
+			// Built once here, after MarkupTagName is set, so later changes to either static field
+			// leave TagRegex unchanged. The three groups match opening, closing and self-closing
+			// tags, each ending at the first '>'. For a name "x" it matches "<x id=1>", "</ x>"
+			// and "<x/>".
+			TagPattern = "(<\\s*" + MarkupTagName + ".*?\\>)|(<\\s*\\/\\s*" + MarkupTagName + ".*?\\>)|(\\<\\s*" + MarkupTagName + ".*?/\\s*\\>)";
+			// Tag names match in any letter case.
+			TagRegex = new Regex(TagPattern, RegexOptions.IgnoreCase | RegexOptions.Compiled);
+		}
+
+		private readonly Dictionary<string, FileChangeStatistics> fileStatistics;
+
+		private List<RevisionTrackingInfo> currentRevisions;
+
+		private List<RevisionTrackingInfo> fileRevisions;
+
+		private List<RevisionTrackingInfo> batchRevisions;
+
+		internal sealed class FileChangeStatistics
+        {
+            public int ModifiedSegmentCount { get; set; } = 0;
+            /// <summary>
+            /// IDs that differ only in letter case count as one segment.
+            /// </summary>
+            public HashSet<string> SegmentIds { get; } = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+        }
+
+		internal sealed class RevisionTrackingInfo
+		{
+			public string SourceSegment { get; set; }
+
+			public string RevisedSegment { get; set; }
+
+			public string RevisionTrackings { get; set; }
+
+			public string SdlXliffFilePath { get; set; }
+
+			public string SdlXliffFileName { get; set; }
+
+			public ItemStatus CurrentStatus { get; set; }
+
+			public int IndexInArray { get; set; }
+
+			public int IndexInArrayPerFile { get; set; }
+
+			public string SegmentID { get; set; }
+		}
+
+		internal sealed class RevisionTrackingInfo4EditorView
+		{
+			public ItemStatus CurrentStatus { get; set; }
+
+			public string SourceSegment { get; set; }
+
+			public string RevisedSegment { get; set; }
+
+			public string RevisionTrackings { get; set; }
+
+			public string SegID { get; set; }
+
+			public string FileID { get; set; }
+
+			/// <summary>
+			/// Kept out of JSON so the live SDK segment is not serialized with the editor-view
+			/// data.
+			/// </summary>
+			[Newtonsoft.Json.JsonIgnore]
+			public ISegment NewTargetSegment { get; set; }
+		}
+	}
+}

@@ -1,0 +1,15 @@
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using TranslationDtos;
+using LANVELIO.AI.PrimeTranslate.Services.Terms;
+
+namespace TermChangeSync
+{
+    internal interface ITermChangeSync
+    {
+        /// <summary>
+        /// Takes the term changes as a sequence, plus the file list and the project they apply to.
+        /// </summary>
+        Task SyncTermChangesAsync(IEnumerable<TermChangeItem> cache, IList<TranslationBridge.TranslatableFileDto> filesInfoList, TranslationBridge currentProject);
+    }
+}

@@ -1,0 +1,13 @@
+using System.Threading.Tasks;
+using System.Collections.Generic;
+
+namespace TermTranslation
+{
+    internal interface ITermChangeSync
+    {
+         /// <summary>
+         /// Files use the store's own nested DTO type and are reached through fileStore.
+         /// </summary>
+         Task ApplyTermChanges(IEnumerable<LANVELIO.AI.PrimeTranslate.Services.Terms.TermChangeItem> termChanges, IList<ITranslationFileStore.TranslatableFileDto> files, ITranslationFileStore fileStore);
+    }
+}

@@ -1,0 +1,49 @@
+namespace TranslationSync
+{
+    using System.Collections.Generic;
+    using System.Threading.Tasks;
+    using LANVELIO.AI.PrimeTranslate.Models;
+    using Diagnostics;
+    using Logging2;
+    using Networking;
+    using PluginContracts;
+    using ProjectInitialization;
+    using ProofreadingWorkflow;
+    using RevisionTracking;
+    using TranslationDtos;
+
+    internal class TranslationSyncHandler : IProofreadingSync, IProjectInitializer
+    {
+        private readonly IProjectEventSource projectEvents;
+        private readonly IProjectTaskQueue taskQueue;
+        private readonly ILogger logger;
+        private readonly IProofreadingWorkflow workflow;
+        private List<RevisionTrackingService.RevisionTrackingInfo> revisionTrackings;
+        private Dictionary<string, List<RevisionTrackingService.RevisionTrackingInfo>> revisionsByFile;
+        private TranslationBridge messageRouter;
+
+        public QAData ResolveQAData()
+        {
+            // Returns null when no task queue is set, so callers must handle a missing QA result.
+            return (taskQueue != null) ? SharedInstanceHolder11.Invoke(taskQueue, SharedInstanceHolder11.Instance) : null;
+        }
+
+        public TranslationSyncHandler(IProjectEventSource projectEvents, IProjectTaskQueue taskQueue, ILogger logger, IProofreadingWorkflow workflow)
+        {
+        }
+
+        public void SetMessageRouter(TranslationBridge router)
+        {
+            // A later call replaces the earlier router, and passing null clears it.
+            messageRouter = router;
+        }
+
+        public async Task ApplyRevisionsAsync(List<RevisionTrackingService.RevisionTrackingInfo> revtrackings, string sdlxliffpath)
+        {
+            // The indexer replaces any list already held for this path instead of appending. Keys
+            // compare case-sensitively, and the caller's list is stored by reference, so later
+            // changes to it show here.
+            revisionsByFile[sdlxliffpath] = revtrackings;
+        }
+    }
+}

@@ -1,0 +1,161 @@
+using System;
+using System.Collections.Generic;
+using System.Text;
+
+namespace IxlaRen.Core_Structures
+{
+	/// <summary>
+	/// This class allows enums serialized as strings to
+	/// remain backward compatible when values gets deleted/renamed/etc.
+	/// Serializing as string is preferred because diffable.
+	/// </summary>
+	public static class EnumFutureCompatibleSerialization
+	{
+		/// <summary>
+		/// Enum member names are C# identifiers and cannot contain ';', so names never need
+		/// escaping.
+		/// </summary>
+		static readonly char SeparatorChar = ';';
+
+		/// <summary>
+		/// Serializes the enum into a string.
+		/// </summary>
+		public static string Serialize<TEnum>(TEnum value)
+			where TEnum : struct
+		{
+			// Writes the member name, e.g. "Red". An undefined value comes out as its number.
+			return value.ToString();
+		}
+
+		/// <summary>
+		/// Deserialize the previously serialized string,
+		/// returns true if value was set, otherwise false.
+		/// </summary>
+		public static bool TryDeseralize<TEnum>(string value, out TEnum v)
+			where TEnum : struct
+		{
+			// Enum.TryParse also accepts numeric text and comma-separated names. An unknown name
+			// returns false and leaves v at its default.
+			if (Enum.TryParse(value, out v))
+				return true;
+
+			return false;
+		}
+
+		/// <summary>
+		/// Deserializes the previously serialized string.
+		/// If the enum for the value does no longer exist, the fallback value is returned.
+		/// </summary>
+		/// <param name="fallbackValue">Used if the value could not be determined.</param>
+		public static TEnum TryDeseralizeWithFallback<TEnum>(string value, TEnum fallbackValue)
+			where TEnum : struct
+		{
+			TEnum result;
+			if (TryDeseralize(value, out result))
+				return result;
+			else
+				return fallbackValue;
+		}
+
+		private static void CheckIfEnumWithFlagsAttribute(Type type)
+		{
+			if (type.IsEnum == false)
+				throw new ArgumentException("This method only works on enums that has the [Flags] attribute.");
+			if (Attribute.IsDefined(type, typeof(FlagsAttribute)) == false)
+				throw new ArgumentException("This method only works on enums that has the [Flags] attribute.");
+		}
+
+		/// <summary>
+		/// Serializes the Flags enum into an future/present compatible string that can be deserialized by the present/future program version.
+		/// </summary>
+		public static string SerializeFlags<TEnum>(TEnum value)
+			where TEnum : struct, IConvertible
+		{
+			CheckIfEnumWithFlagsAttribute(typeof(TEnum));
+
+			var enumValue = (Enum)(object)value;
+			var flagsList = new StringBuilder();
+
+			// Also visits composite and zero-valued members. HasFlag with a zero member is always
+			// true, so a zero member's name is always written. Example: A=1, B=2, C=4 and value
+			// A|C gives "A;C".
+			foreach (Enum flagValue in Enum.GetValues(typeof(TEnum)))
+			{
+				if (enumValue.HasFlag(flagValue))
+				{
+					flagsList.Append(Enum.GetName(typeof(TEnum), flagValue));
+					flagsList.Append(SeparatorChar);
+				}
+			}
+			
+			// Remove last serparator
+			if (flagsList.Length > 0)
+				flagsList.Remove(flagsList.Length - 1, 1);
+
+			return flagsList.ToString();
+		}
+
+		/// <summary>
+		/// Deserializes the Flags enum previously serialized with SerializeFlags.
+		/// Invalid/non-existing value are ignored.
+		/// </summary>
+		public static TEnum DeserializeFlags<TEnum>(string value)
+			where TEnum : struct, IConvertible
+		{
+			CheckIfEnumWithFlagsAttribute(typeof(TEnum));
+
+			ulong v = 0;
+			// Names that no longer exist fail TryParse and are dropped, so text from another
+			// version still yields the flags this version knows. An empty string gives 0.
+			foreach (var flag in value.Split(new char[] { SeparatorChar }))
+			{
+				TEnum enumFlag;
+				if(Enum.TryParse(flag, out enumFlag))
+					v |= Convert.ToUInt64(enumFlag);
+			}
+
+			// The combined bits are narrowed to the enum's underlying type and passed through
+			// their decimal text so Enum.Parse can build the value.
+			var type = Enum.GetUnderlyingType(typeof(TEnum));
+
+			if (type == typeof(byte))
+			{
+				byte num8 = (byte)v;
+				return (TEnum)Enum.Parse(typeof(TEnum), num8.ToString());
+			}
+			if (type == typeof(sbyte))
+			{
+				sbyte num9 = (sbyte)v;
+				return (TEnum)Enum.Parse(typeof(TEnum), num9.ToString());
+			}
+			if (type == typeof(short))
+			{
+				short num10 = (short)v;
+				return (TEnum)Enum.Parse(typeof(TEnum), num10.ToString());
+			}
+			if (type == typeof(ushort))
+			{
+				ushort num11 = (ushort)v;
+				return (TEnum)Enum.Parse(typeof(TEnum), num11.ToString());
+			}
+			if (type == typeof(int))
+			{
+				int num12 = (int)v;
+				return (TEnum)Enum.Parse(typeof(TEnum), num12.ToString());
+			}
+			if (type == typeof(uint))
+			{
+				uint num13 = (uint)v;
+				return (TEnum)Enum.Parse(typeof(TEnum), num13.ToString());
+			}
+			if (type == typeof(long))
+			{
+				long num14 = (long)v;
+				return (TEnum)Enum.Parse(typeof(TEnum), num14.ToString());
+			}
+			else
+				return (TEnum)Enum.Parse(typeof(TEnum), v.ToString());
+		}
+
+	}
+}
