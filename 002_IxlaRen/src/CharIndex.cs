@@ -139,7 +139,7 @@ namespace IxlaRen
         /// <summary>
         /// The conversion from int is explicit only, so plain ints must be cast first.
         /// </summary>
-        public static explicit operator CharIndex(int i) => new CharIndex(i);
+        public static implicit operator CharIndex(int i) => new CharIndex(i);
 
         #endregion Operators
 

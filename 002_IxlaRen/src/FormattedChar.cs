@@ -19,6 +19,8 @@ namespace IxlaRen
         /// Marker characters are left out of plain text.
         /// </summary>
         public const byte FMT_BIT_MARKER = 32;
+        public const char CHR_InlineTag = Marker.ITAG;
+        public const char CHR_StructTag = Marker.STAG;
 
         /// <summary>
         /// The character value.

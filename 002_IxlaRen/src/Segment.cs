@@ -525,7 +525,7 @@ namespace IxlaRen
 			FinalText.CompactSave(buf);
 
 			if (csh.IsFlagSet(1))
-				buf.CompactSaveArray(FinalITags);
+				buf.CompactSaveArray(FinalITags, false);
 
 			csh.StartSkipBytesRegion();
 			if (csh.IsFlagSet(2))
@@ -574,6 +574,8 @@ namespace IxlaRen
 		}
 
 		#endregion
+
+		internal Segment(SegmentText text, InlineTag[] itags, ChangeTrackData tci = null) : this((FormattedString)text, itags, tci) { }
 
 		/// <summary>
 		/// A null or empty tag list becomes the shared EmptyITagArray, so iTags is never null. The

@@ -11,7 +11,11 @@ namespace IxlaRen.AutoTranslators
 	{
 		DatePatterns,
 		TimePatterns,
-		Unknown
+		Unknown,
+		Numbers,
+		ScientificNumbers,
+		DateTypes = DatePatterns,
+		TimeTypes = TimePatterns
 	}
 	#endregion
 }

@@ -12,13 +12,6 @@ using IxlaRen.UI.MiscLists;
 
 using IxlaRen;
 using IxlaRen.Core_Structures;
-using IxlaRen.Core_Structures.Segment_Processing;
-using IxlaRen.Core_Structures.Settings;
-using IxlaRen.Exceptions;
-using IxlaRen.Language_specific_Functions;
-using IxlaRen.Language_specific_Functions.Metrics_Converters.Dimensions;
-using IxlaRen.Language_specific_Functions.Numbers;
-using IxlaRen.Language_specific_Functions.Numbers.Exceptions;
 using IxlaRen.Properties;
 
 
@@ -434,7 +427,7 @@ namespace IxlaRen.AutoTranslators
 					{
 						updateIntersectingHits(hits, intersectingAutoTransHitIndices, i, sbInner, j);
 					}
-					else if (hits[i].StartPosInSegment + hits[i].LengthInSegment > hits[j].StartPosInSegment)
+					else if (hits[j].StartPosInSegment + hits[j].LengthInSegment > hits[i].StartPosInSegment)
 					{
 						updateIntersectingHits(hits, intersectingAutoTransHitIndices, i, sbInner, j);
 					}

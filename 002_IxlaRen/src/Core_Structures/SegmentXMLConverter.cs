@@ -1,4 +1,3 @@
-using IxlaRen.General_Functions;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
