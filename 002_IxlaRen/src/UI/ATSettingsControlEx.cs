@@ -162,7 +162,7 @@ private System.Windows.Forms.DataGridTextBoxColumn dataGridTextBoxColumn2;
 		// The DataGrid keeps its horizontal scrollbar at Controls[0] and its vertical one at
 		// Controls[1], and the cast throws if that order differs. Column widths are recomputed
 		// whenever the vertical bar shows or hides.
-		vs = (VScrollBar)dataGrid.Controls[1];
+		vs = (VScrollBar)typeof(DataGrid).GetProperty("VertScrollBar", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(dataGrid, null);
 		vs.VisibleChanged += new EventHandler(dataGrid_SizeChanged);
 	}
 
@@ -258,7 +258,7 @@ private System.Windows.Forms.DataGridTextBoxColumn dataGridTextBoxColumn2;
 			dataGridTextBoxColumn1.Width = (dataGrid.Size.Width - 4 - border - dataGrid.RowHeaderWidth) / 2;
 			dataGridTextBoxColumn2.Width = (dataGrid.Size.Width - 4 - border - dataGrid.RowHeaderWidth) / 2;
 
-			if(dataGrid.Controls[0].Visible == true)
+			if(((ScrollBar)typeof(DataGrid).GetProperty("HorizScrollBar", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(dataGrid, null)).Visible == true)
 			{	
 				// this is a little sill, but it fixes a problem where the DataGrid doesn't
 				// update itself when its size changes, only when its scrollbars update.

@@ -172,7 +172,7 @@ namespace IxlaRen.UI
                     }
                 }
             }
-            catch (ArgumentException)
+            catch (System.Reflection.TargetInvocationException ex) when (ex.InnerException is ArgumentException)
             {
                 // convControl has no branch here, so a failure reported from it marks nothing red.
                 if (controlNumber == this.autoTranslateRulesControl.ControlNumber)
@@ -222,7 +222,7 @@ namespace IxlaRen.UI
                 {
                     myAutoTranslationHandler.UpdateRegexList();
                 }
-                catch (ArgumentException)
+                catch (System.Reflection.TargetInvocationException ex) when (ex.InnerException is ArgumentException)
                 {
                     MessageBox.Show(Resources.Msg_InvalidRegex, Resources.Assembly_DispName, MessageBoxButtons.OK, MessageBoxIcon.Error);
                 }

@@ -115,7 +115,7 @@ namespace IxlaRen.UI
             metricConverterList = new ArrayList();
 
             //I want to get notified when the vscrollbar of the datagrid shows or hides
-            vs = (VScrollBar)dataGrid.Controls[1];
+            vs = (VScrollBar)typeof(DataGrid).GetProperty("VertScrollBar", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(dataGrid, null);
             // The grid's vertical bar is taken from its child controls. Its showing or hiding
             // changes the usable width, so the column widths are recomputed then as well.
             vs.VisibleChanged += dataGrid_SizeChanged;
@@ -920,7 +920,7 @@ namespace IxlaRen.UI
                                                              dataGrid.RowHeaderWidth) / 6;
             // Raising the first column by one and lowering it back leaves the widths unchanged but
             // makes the grid lay out its columns again before the update.
-            if (dataGrid.Controls[0].Visible)
+            if (((ScrollBar)typeof(DataGrid).GetProperty("HorizScrollBar", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(dataGrid, null)).Visible)
             {
                 dataGrid.TableStyles[0].GridColumnStyles[0].Width += 1;
                 dataGrid.TableStyles[0].GridColumnStyles[0].Width -= 1;

@@ -1,0 +1,158 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Resources;
+using System.Windows.Forms;
+using IxlaRen.AutoTranslators;
+using IxlaRen.UI;
+using Xunit;
+
+namespace IxlaRen.Tests
+{
+    /// <summary>
+    /// Drives the auto-translation settings page as a user would (text typed, buttons clicked) under
+    /// Mono and Xvfb. Under Mono a MessageBox is a modal MessageBoxForm: a timer records its text and
+    /// closes it, so the messages the page reports are checked without a box blocking the test.
+    /// </summary>
+    public class SettingsScreenTests
+    {
+        private static readonly ResourceManager Strings = new ResourceManager("IxlaRen.Properties.Resources", typeof(AutoTranslationControl).Assembly);
+
+        private static T Get<T>(object owner, string field)
+        {
+            return (T)owner.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).GetValue(owner);
+        }
+
+        private static void Type(object owner, string textBox, string text, string button)
+        {
+            Get<TextBox>(owner, textBox).Text = text;
+            Get<Button>(owner, button).PerformClick();
+            Application.DoEvents();
+        }
+
+        private static AutoTranslationHandler CreateDefaultHandler()
+        {
+            AutoTranslationData data = new AutoTranslationData();
+            data.CreateDefaultData(new LanguagePair("eng", "ger"));
+            data.LoadDefaultDateTimeData(new CultureInfo("en-US"), new CultureInfo("de-DE"), new DefaultDateTimePatterns(new CultureInfo("de-DE")), true, false);
+            return new AutoTranslationHandler(data, true, "ger");
+        }
+
+        /// <summary>
+        /// Records the text of every message box (and runs the action on every other dialog) that
+        /// opens while the timer runs, then closes it.
+        /// </summary>
+        private static Timer WatchDialogs(List<string> messages, Action<Form> onDialog = null)
+        {
+            Timer timer = new Timer { Interval = 50 };
+            timer.Tick += (s, e) =>
+            {
+                foreach (Form open in Application.OpenForms.Cast<Form>().ToArray())
+                {
+                    if (open.GetType().Name == "MessageBoxForm")
+                    {
+                        messages.Add((string)open.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(open));
+                        open.Close();
+                    }
+                    else if (open.Modal && onDialog != null)
+                        onDialog(open);
+                }
+            };
+            timer.Start();
+            return timer;
+        }
+
+        [Fact]
+        public void PageEditsReachTheHandlerAndInvalidEntriesAreReported()
+        {
+            // Saved expressions go to a folder of the test's own.
+            string configFolder = Path.Combine(Path.GetTempPath(), "ixlaren-ui-" + Guid.NewGuid().ToString("N"));
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", configFolder);
+            AutoTranslationHandler handler = CreateDefaultHandler();
+            AutoTranslationControl page = new AutoTranslationControl { Dock = DockStyle.Fill };
+            page.AutoTranslationHandler = handler;
+            page.Init();
+            int changes = 0;
+            List<bool> validity = new List<bool>();
+            page.ControlChanged += sender => changes++;
+            page.ContentValidityChanged += valid => validity.Add(valid);
+            List<string> messages = new List<string>();
+
+            using (Form form = new Form { ClientSize = new Size(720, 560) })
+            using (Timer timer = WatchDialogs(messages, dialog =>
+            {
+                // The saved-expressions editor: select the new expression, name it, save with OK.
+                Get<ListView>(dialog, "lstExprs").Items[0].Selected = true;
+                Get<TextBox>(dialog, "txtName").Text = "Weight";
+                Get<Button>(dialog, "btnChange").PerformClick();
+                Get<Button>(dialog, "btnOK").PerformClick();
+            }))
+            {
+                form.Controls.Add(page);
+                form.Show();
+                Application.DoEvents();
+                TabControl tabs = Get<TabControl>(page, "tabControl");
+                ATSettingsControl rules = Get<ATSettingsControl>(page, "autoTranslateRulesControl");
+                Assert.Equal(4, tabs.TabPages.Count);
+                Assert.NotEmpty(Get<ListBox>(rules, "lstMain").Items);
+
+                Type(rules, "txtMain", @"(\d+) kg", "btnMainAdd");
+                Type(rules, "txtChild", "$1 Kilogramm", "btnChildAdd");
+                ListContainer added = (ListContainer)handler.AutoTranslateList.List[handler.AutoTranslateList.FindName(@"(\d+) kg")];
+                Assert.Equal("$1 Kilogramm", added.List[0]);
+                Assert.True(changes > 0 && validity.Last());
+                Assert.Empty(messages);
+
+                Type(rules, "txtMain", @"(\d+ lb", "btnMainAdd");
+                Type(rules, "txtChild", "$1 Pfund", "btnChildAdd");
+                Assert.Equal(Color.Red, Get<ListBox>(rules, "lstChild").BackColor);
+                Assert.False(validity.Last());
+                Assert.Equal(new[] { Strings.GetString("Msg_InvalidRegex") }, messages);
+                Get<Button>(rules, "btnMainDel").PerformClick();
+                Assert.True(validity.Last());
+
+                tabs.SelectedIndex = 1;
+                Application.DoEvents();
+                ATSettingsControl customLists = Get<ATSettingsControl>(page, "regexExtensionControl");
+                Type(customLists, "txtMain", (string)handler.TranslationSource.Names[0], "btnMainAdd");
+                Assert.Equal(Color.Red, Get<ListBox>(customLists, "lstMain").BackColor);
+                Assert.Equal(Strings.GetString("Msg_NameConflict"), messages.Last());
+
+                // A selected expression is saved through the editor and then listed in the menu.
+                tabs.SelectedIndex = 0;
+                Application.DoEvents();
+                TextBox match = Get<TextBox>(rules, "txtMain");
+                match.Text = @"\d+ kg";
+                match.SelectAll();
+                ContextMenuStrip menu = Get<ContextMenuStrip>(rules, "ctxmenuRegExps");
+                // Mono's ToolStripItem.PerformClick does not raise ItemClicked, so the menu raises it.
+                ToolStripItem addEntry = menu.Items.Cast<ToolStripItem>().First(item => item.Text == Strings.GetString("str_name_addregexpr"));
+                typeof(ToolStrip).GetMethod("OnItemClicked", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(menu, new object[] { new ToolStripItemClickedEventArgs(addEntry) });
+                Assert.Equal("Weight", menu.Items[0].Text);
+                Assert.Contains("Weight", File.ReadAllText(Path.Combine(configFolder, ATSettingsControl.gGCTFolderName, ATSettingsControl.gMyRegularExpressionsFileName)));
+            }
+        }
+
+        [Fact]
+        public void PreviewFormShowsTheRulesResultForTypedText()
+        {
+            AutoTranslationData data = new AutoTranslationData();
+            data.CreateDefaultData(new LanguagePair("eng", "ger"));
+            ListContainer rule = new ListContainer { Name = @"(\d+) kg" };
+            rule.Add("$1 Kilogramm");
+            data.AutoTranslateList.Add(rule, rule.Name);
+            AutoTranslationHandler handler = new AutoTranslationHandler(data, true, "ger");
+            using (AutoTranslationPreviewForm preview = new AutoTranslationPreviewForm(handler))
+            {
+                preview.Show();
+                Get<RichTextBox>(preview, "richTextBox").Text = "5 inch wide, 3 kg heavy";
+                Get<Button>(preview, "btnPreview").PerformClick();
+                Assert.Equal("12,7 cm wide, 3 Kilogramm heavy", Get<RichTextBox>(preview, "richTextBox1").Text);
+            }
+        }
+    }
+}
