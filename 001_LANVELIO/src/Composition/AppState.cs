@@ -4,6 +4,13 @@ using LANVELIO.AI.PrimeTranslate.Utilities;
 using System.IO.Compression;
 using System.Runtime.CompilerServices;
 using System.Windows.Forms;
+using Logging = Diagnostics;
+using Messaging = Networking;
+using QaDataStorage = ProjectModel;
+using ExpertDictionaryStorage = Localization;
+using SegmentReview = Configuration;
+using QaDataNotifications = Storage;
+using TranslationDispatch = Infrastructure;
 
 namespace Composition
 {
@@ -11,7 +18,7 @@ namespace Composition
     /// Static holder for shared services. Every field starts as null, and each getter returns null
     /// until the matching setter has run.
     /// </summary>
-    internal static class AppState
+    internal static partial class AppState
     {
         private static readonly object SyncRoot;
         private static bool isInitialized;

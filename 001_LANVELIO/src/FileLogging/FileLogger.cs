@@ -39,6 +39,12 @@ namespace FileLogging
 
 		private void WriteEntry(string level, string message, System.Exception exception)
 		{
+			// One file a day; the lock keeps lines from different threads whole.
+			string line = System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + " [" + level + "] " + message + (exception != null ? System.Environment.NewLine + exception : string.Empty);
+			lock (this.syncRoot)
+			{
+				System.IO.File.AppendAllText(System.IO.Path.Combine(this.logDirectory, System.DateTime.Now.ToString("yyyyMMdd") + ".log"), line + System.Environment.NewLine);
+			}
 		}
 	}
 }

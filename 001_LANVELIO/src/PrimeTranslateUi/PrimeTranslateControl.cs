@@ -66,14 +66,14 @@ namespace PrimeTranslateUi
 			Task.Run(async () => { await StartupAsync(); }).GetAwaiter().GetResult();
 		}
 
-		private static string GetViewUri(string a)
+		internal static string GetViewUri(string a)
 		{
 			// Builds a file URI, e.g. "a b.html" in the assembly folder becomes
 			// ".../Web/Views/a%20b.html".
 			return new Uri(Path.Combine(Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location), "Web", "Views", a)).AbsoluteUri;
 		}
 
-		private void LoadCurrentProject()
+		internal void LoadCurrentProject()
 		{
 			ProjectsController a = null;
 			try
@@ -115,7 +115,7 @@ namespace PrimeTranslateUi
 		{
 		}
 
-		private void SubscribeDocumentEvents(IStudioDocument a)
+		internal void SubscribeDocumentEvents(IStudioDocument a)
 		{
 			try
 			{

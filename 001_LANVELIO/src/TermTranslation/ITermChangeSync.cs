@@ -1,5 +1,6 @@
 using System.Threading.Tasks;
 using System.Collections.Generic;
+using ITranslationFileStore = TranslationDtos.TranslationBridge;
 
 namespace TermTranslation
 {

@@ -32,10 +32,12 @@ namespace TranslationPlugin
         private LANVELIO.AI.PrimeTranslate.Models.QAData QaData => _taskQueue is not null
 
 
-            ? _taskQueue.QAData
+            ? _taskQueue.GetQaData()
             : null;
         public ProjectTranslationHandler(IProjectTaskQueue taskQueue)
         {
+            _taskQueue = taskQueue;
+            _sync = new object();
         }
         public async Task StartAsync()
         {
@@ -70,7 +72,7 @@ namespace TranslationPlugin
         }
         public async Task ReportProgress(string msg, TranslationBridge.ProgressInfoDto proginfo)
         {
-            await Task.Delay(1).ConfigureAwait(true);
+            _messageRouter?.ReportProgress(msg, proginfo);
         }
         public async Task<IList<TranslationBridge.TranslatableFileDto>> GetTranslatableFiles()
         {
@@ -79,13 +81,13 @@ namespace TranslationPlugin
             var manager = proj?.GetSourceLanguageFiles();
             if (manager != null)
             {
-                var ids = manager.GetIds()?.ToList();
+                var ids = manager.Select(p => p.Id).ToList();
                 if (ids is { Count: > 0 })
                 {
                     var files = new List<TranslationBridge.TranslatableFileDto>();
                     foreach (var id in ids)
                     {
-                        var f = manager.GetFile(id);
+                        var f = Array.Find(manager, p => p.Id == id);
                         // Null entries and blank local paths are skipped, so an id can yield no
                         // row and the result may be shorter than the id list.
                         if (f == null) continue;
@@ -139,7 +141,7 @@ namespace TranslationPlugin
                 return null;
 
             // Proje dizini
-            var projectDir = _taskQueue.GetProjectInfo()?.LocalProjectFolder;
+            var projectDir = _taskQueue.GetProject()?.GetProjectInfo()?.LocalProjectFolder;
             if (string.IsNullOrWhiteSpace(projectDir) || !Directory.Exists(projectDir))
                 return null;
 

@@ -12,7 +12,7 @@ namespace TranslationSync
     using RevisionTracking;
     using TranslationDtos;
 
-    internal class TranslationSyncHandler : IProofreadingSync, IProjectInitializer
+    internal partial class TranslationSyncHandler : IProofreadingSync, IProjectInitializer
     {
         private readonly IProjectEventSource projectEvents;
         private readonly IProjectTaskQueue taskQueue;
@@ -30,6 +30,12 @@ namespace TranslationSync
 
         public TranslationSyncHandler(IProjectEventSource projectEvents, IProjectTaskQueue taskQueue, ILogger logger, IProofreadingWorkflow workflow)
         {
+            this.projectEvents = projectEvents;
+            this.taskQueue = taskQueue;
+            this.logger = logger;
+            this.workflow = workflow;
+            this.revisionTrackings = new List<RevisionTrackingService.RevisionTrackingInfo>();
+            this.revisionsByFile = new Dictionary<string, List<RevisionTrackingService.RevisionTrackingInfo>>();
         }
 
         public void SetMessageRouter(TranslationBridge router)

@@ -19,6 +19,7 @@ namespace WebViewPages
 
         public async Task InitializeAsync()
         {
+            await _webView.EnsureCoreWebView2Async(null);
         }
     }
 }

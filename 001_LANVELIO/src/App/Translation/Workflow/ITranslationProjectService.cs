@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using App.Translation.Sync;
+using SyncMessages = TranslationDtos.TranslationBridge;
 using LANVELIO.AI.PrimeTranslate.Models;
 using Sdl.ProjectAutomation.Core;
 using Task = System.Threading.Tasks.Task;

@@ -31,6 +31,7 @@ namespace LANVELIO.AI.PrimeTranslate.Integration
 		/// </summary>
 		protected override void Initialize()
 		{
+			Composition.AppState.EnsureInitialized();
 		}
 		/// <summary>
 		/// The Lazy instance is created once per process. It builds the control on the first

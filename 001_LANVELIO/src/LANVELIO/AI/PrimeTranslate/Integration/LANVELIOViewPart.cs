@@ -43,9 +43,10 @@ namespace LANVELIO.AI.PrimeTranslate.Integration
 		{
 			// The logger and project source are taken from their Current instances when the
 			// workspace creates this controller.
-			this._logger = ILogger.Current;
-			this._projectContext = IProjectEventSource.Current;
-			this._logger.Info("LANVELIO AI PrimeTranslate plugin initialized.");
+			Composition.AppState.EnsureInitialized();
+			this._logger = Composition.AppState.ActiveTranslator();
+			this._projectContext = Composition.AppState.ClientOptions();
+			this._logger.LogInfo("LANVELIO AI PrimeTranslate plugin initialized.");
 		}
 		/// <summary>
 		/// Static constructor to configure the <see cref="LANVELIOViewPart"/> object.

@@ -1,0 +1,49 @@
+using FileLogging;
+using PrimeTranslatePlugin;
+using ProjectTracking;
+using TranslationDtos;
+using TranslationPlugin;
+
+namespace Composition
+{
+    /// <summary>
+    /// The composition root: the one place that creates the plug-in's services, once, when Studio
+    /// creates the first view part. A service whose class is not in the build stays null, and the
+    /// bridge answers its messages with an error.
+    /// </summary>
+    internal static partial class AppState
+    {
+        public static PluginContracts.IProjectTaskQueue ProjectTasks { get; private set; }
+
+        public static TranslationBridge.ITranslationHost TranslationHost { get; private set; }
+
+        public static Logging2.IProofreadingSync Proofreading { get; private set; }
+
+        public static ExportWorkflow.IExportWorkflow BilingualDocExport { get; private set; }
+
+        public static TranslationBridge Bridge { get; private set; }
+
+        public static void EnsureInitialized()
+        {
+            lock (AppState.SyncRoot)
+            {
+                if (AppState.isInitialized)
+                {
+                    return;
+                }
+                FileLogger logger = new FileLogger();
+                AppState.SetActiveTranslator(logger);
+                ProjectContext projectContext = new ProjectContext();
+                AppState.SetClientOptions(projectContext);
+                PrimeAiTranslator taskQueue = new PrimeAiTranslator(AppState.CacheStore(), AppState.Logger(), projectContext, AppState.ProxySettings(), AppState.ThemeProvider(), AppState.LanguageDetector(), logger);
+                AppState.ProjectTasks = taskQueue;
+                ProjectTranslationHandler translationHandler = new ProjectTranslationHandler(taskQueue);
+                AppState.TranslationHost = translationHandler;
+                AppState.Bridge = new TranslationBridge(AppState.TranslationHost, AppState.Proofreading, AppState.ProjectTasks, AppState.BilingualDocExport, AppState.TextFormatter(), AppState.ServiceConfig(), logger);
+                translationHandler.SetMessageRouter(AppState.Bridge);
+                taskQueue.SetProgressReporter(AppState.Bridge);
+                AppState.isInitialized = true;
+            }
+        }
+    }
+}

@@ -1,0 +1,51 @@
+using System;
+using System.Collections.Generic;
+using LANVELIO.AI.PrimeTranslate.Integration;
+using Sdl.FileTypeSupport.Framework.BilingualApi;
+
+namespace LANVELIO.AI.PrimeTranslate
+{
+    /// <summary>
+    /// The plain text of a segment or paragraph, taken with SegmentPlainTextVisitor.
+    /// </summary>
+    internal class PlainTextExtractor
+    {
+        private readonly IEnumerable<IAbstractMarkupData> _items;
+
+        public PlainTextExtractor(ISegment segment)
+        {
+            _items = segment;
+        }
+
+        public PlainTextExtractor(IParagraph paragraph)
+        {
+            _items = paragraph;
+        }
+
+        public string Text()
+        {
+            SegmentPlainTextVisitor visitor = new SegmentPlainTextVisitor();
+            foreach (IAbstractMarkupData item in _items)
+            {
+                item.AcceptVisitor(visitor);
+            }
+            return visitor.Text;
+        }
+    }
+
+    /// <summary>
+    /// Stands for PlainTextExtractor.Text(), called directly or handed over as the member to call.
+    /// </summary>
+    internal static class SingletonHolder152
+    {
+        public static string Instance(PlainTextExtractor extractor)
+        {
+            return extractor.Text();
+        }
+
+        public static string Invoke(PlainTextExtractor extractor, Func<PlainTextExtractor, string> member)
+        {
+            return member(extractor);
+        }
+    }
+}

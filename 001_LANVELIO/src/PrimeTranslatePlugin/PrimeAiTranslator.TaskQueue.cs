@@ -1,0 +1,301 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using LANVELIO.AI.PrimeTranslate.Models;
+using TranslationDtos;
+
+namespace PrimeTranslatePlugin
+{
+    /// <summary>
+    /// The project task queue: file events wait as (kind, path) tasks until processed into the QA
+    /// data's file lists; the QA pass, the page's changes and the resource export work on the QA
+    /// data, which the QA data store loads and saves.
+    /// </summary>
+    internal partial class PrimeAiTranslator
+    {
+        private readonly List<KeyValuePair<string, string>> pendingTasks = new List<KeyValuePair<string, string>>();
+        private readonly List<KeyValuePair<string, string>> failedTasks = new List<KeyValuePair<string, string>>();
+        private readonly List<KeyValuePair<string, string>> doneTasks = new List<KeyValuePair<string, string>>();
+        private readonly HashSet<string> lockedFiles = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+        private bool isPaused;
+
+        /// <summary>
+        /// The QA pass: loads the project's QA data, extracts and checks the terminology, finds
+        /// the TM matches, and saves the result.
+        /// </summary>
+        public async Task StartAsync()
+        {
+            this.SetQaData(await this.qaDataStore.LoadQaDataAsync() ?? new QAData());
+            await this.translationDispatcher.DispatchTranslationAsync(this.qaData, false, null, this);
+            await this.segmentReviewer.ReviewSegmentsAsync(this.qaData, this);
+            await this.qaDataNotifier.NotifyQaDataChanged(this.qaData);
+            await this.qaDataStore.SaveQaDataAsync(this.qaData);
+        }
+
+        public Task EnqueueAddedFilesAsync(List<string> projectFiles) => this.EnqueueAsync("added", projectFiles);
+        public Task EnqueueRemovedFilesAsync(List<string> projectFiles) => this.EnqueueAsync("removed", projectFiles);
+        public Task EnqueueUpdatedFilesAsync(List<string> projFiles) => this.EnqueueAsync("updated", projFiles);
+        public Task EnqueueDeletedFilesAsync(List<string> projFiles) => this.EnqueueAsync("deleted", projFiles);
+        public Task EnqueueLockedFilesAsync(List<string> projFiles) => this.EnqueueAsync("locked", projFiles);
+        public Task EnqueueUnlockedFilesAsync(List<string> projFiles) => this.EnqueueAsync("unlocked", projFiles);
+        public Task EnqueueRenamedFilesAsync(List<string> projFiles) => this.EnqueueAsync("renamed", projFiles);
+        public Task EnqueueImportedFilesAsync(List<string> projFiles) => this.EnqueueAsync("imported", projFiles);
+        public Task EnqueueReviewedFilesAsync(List<string> projFiles) => this.EnqueueAsync("reviewed", projFiles);
+
+        private Task EnqueueAsync(string kind, List<string> files)
+        {
+            lock (this.pendingTasks)
+            {
+                this.pendingTasks.AddRange(files.Select(f => new KeyValuePair<string, string>(kind, f)));
+            }
+            return Task.CompletedTask;
+        }
+
+        public Task PauseQueueAsync()
+        {
+            this.isPaused = true;
+            return Task.CompletedTask;
+        }
+
+        public Task ResumeQueueAsync()
+        {
+            this.isPaused = false;
+            return this.ProcessAllAsync();
+        }
+
+        public Task ClearQueueAsync()
+        {
+            lock (this.pendingTasks)
+            {
+                this.pendingTasks.Clear();
+            }
+            return Task.CompletedTask;
+        }
+
+        public async Task CancelQueueAsync()
+        {
+            await this.ClearQueueAsync();
+            this.failedTasks.Clear();
+        }
+
+        public Task FlushQueueAsync() => this.ProcessAllAsync();
+
+        public Task RetryFailedTasksAsync()
+        {
+            lock (this.pendingTasks)
+            {
+                this.pendingTasks.InsertRange(0, this.failedTasks);
+                this.failedTasks.Clear();
+            }
+            return Task.CompletedTask;
+        }
+
+        public Task SkipCurrentTaskAsync()
+        {
+            lock (this.pendingTasks)
+            {
+                if (this.pendingTasks.Count > 0)
+                {
+                    this.pendingTasks.RemoveAt(0);
+                }
+            }
+            return Task.CompletedTask;
+        }
+
+        public async Task CompleteQueueAsync()
+        {
+            await this.ProcessAllAsync();
+            await this.qaDataStore.SaveQaDataAsync(this.qaData);
+        }
+
+        public async Task ReloadQueueAsync()
+        {
+            this.SetQaData(await this.qaDataStore.LoadQaDataAsync() ?? new QAData());
+        }
+
+        /// <summary>
+        /// Applies the first waiting task to the QA data's file lists; a task that throws is kept
+        /// among the failed ones.
+        /// </summary>
+        public Task ProcessNextAsync()
+        {
+            KeyValuePair<string, string> task;
+            lock (this.pendingTasks)
+            {
+                if (this.isPaused || this.pendingTasks.Count == 0)
+                {
+                    return Task.CompletedTask;
+                }
+                task = this.pendingTasks[0];
+                this.pendingTasks.RemoveAt(0);
+            }
+            try
+            {
+                QAData data = this.qaData ?? (this.qaData = new QAData());
+                List<string> files = data.AllTranslatableFiles ?? (data.AllTranslatableFiles = new List<string>());
+                switch (task.Key)
+                {
+                    case "removed":
+                    case "deleted":
+                        files.Remove(task.Value);
+                        break;
+                    case "locked":
+                        this.lockedFiles.Add(task.Value);
+                        break;
+                    case "unlocked":
+                        this.lockedFiles.Remove(task.Value);
+                        break;
+                    case "reviewed":
+                        (data.ProcessedFilePaths ?? (data.ProcessedFilePaths = new List<string>())).Add(task.Value);
+                        break;
+                    default:
+                        if (!files.Contains(task.Value))
+                        {
+                            files.Add(task.Value);
+                        }
+                        break;
+                }
+                this.doneTasks.Add(task);
+            }
+            catch (Exception ex)
+            {
+                this.logger?.Error("Task " + task.Key + " " + task.Value + " failed.", ex);
+                this.failedTasks.Add(task);
+            }
+            return Task.CompletedTask;
+        }
+
+        public async Task ProcessAllAsync()
+        {
+            while (!this.isPaused && this.pendingTasks.Count > 0)
+            {
+                await this.ProcessNextAsync();
+            }
+        }
+
+        /// <summary>
+        /// Drops waiting tasks whose file no longer exists, except the removals.
+        /// </summary>
+        public Task ValidateQueueAsync()
+        {
+            lock (this.pendingTasks)
+            {
+                this.pendingTasks.RemoveAll(t => t.Key != "removed" && t.Key != "deleted" && !File.Exists(t.Value));
+            }
+            return Task.CompletedTask;
+        }
+
+        public Task ReleaseLocksAsync()
+        {
+            this.lockedFiles.Clear();
+            return Task.CompletedTask;
+        }
+
+        public Task RefreshLocksAsync()
+        {
+            this.lockedFiles.RemoveWhere(f => !File.Exists(f));
+            return Task.CompletedTask;
+        }
+
+        public Task ResetStatusesAsync()
+        {
+            this.failedTasks.Clear();
+            this.doneTasks.Clear();
+            return Task.CompletedTask;
+        }
+
+        public async Task CommitPendingAsync()
+        {
+            await this.ProcessAllAsync();
+            await this.qaDataStore.SaveQaDataAsync(this.qaData);
+        }
+
+        public Task RollbackPendingAsync() => this.ClearQueueAsync();
+
+        public Task ArchiveQueueAsync()
+        {
+            this.doneTasks.Clear();
+            return Task.CompletedTask;
+        }
+
+        /// <summary>
+        /// Copies the user's few-shot and modification files, and the expert files when asked,
+        /// into the target folder.
+        /// </summary>
+        public Task ExportResourcesAsync(bool includeExpertFiles, string targetPath)
+        {
+            Directory.CreateDirectory(targetPath);
+            IEnumerable<string> files = (this.qaData?.UserFewshotExamplesFilePaths ?? new List<string>())
+                .Concat(this.qaData?.UserModificationsFilePaths ?? new List<string>());
+            if (includeExpertFiles)
+            {
+                files = files.Concat((this.qaData?.ExpertFiles ?? new List<ExpertFileItem>()).Select(e => e.FilePath));
+            }
+            foreach (string file in files.Where(File.Exists))
+            {
+                File.Copy(file, Path.Combine(targetPath, Path.GetFileName(file)), true);
+            }
+            return Task.CompletedTask;
+        }
+
+        public Task ApplySegmentStatusChangeAsync(TranslationBridge.TMSegmentStatusChangePayload tswp)
+        {
+            foreach (TMMatchItem item in this.MatchesOf(tswp.SdlXliffFilePath, tswp.SegID))
+            {
+                item.CurrentStatus = tswp.CurrentStatus;
+            }
+            return this.qaDataStore.SaveQaDataAsync(this.qaData);
+        }
+
+        public Task ApplySegmentTranslationChangeAsync(TranslationBridge.TMSegmentTranslationChangePayload tswp)
+        {
+            foreach (TMMatchItem item in this.MatchesOf(tswp.SdlXliffFilePath, tswp.SegID))
+            {
+                item.Translation = tswp.Translation;
+            }
+            return this.qaDataStore.SaveQaDataAsync(this.qaData);
+        }
+
+        public Task ApplyTermStatusChangeAsync(TranslationBridge.TermStatusChangePayload tswp)
+        {
+            foreach (ExtractedTerm term in this.TermsOf(tswp.Term))
+            {
+                term.CurrentStatus = tswp.CurrentStatus;
+            }
+            return this.qaDataStore.SaveQaDataAsync(this.qaData);
+        }
+
+        public Task ApplyTermTranslationChangeAsync(TranslationBridge.TermTranslationChangePayload tswp)
+        {
+            foreach (ExtractedTerm term in this.TermsOf(tswp.Term))
+            {
+                term.Translation = tswp.Translation;
+            }
+            return this.qaDataStore.SaveQaDataAsync(this.qaData);
+        }
+
+        public Task ApplyTranslationNormsAsync(TranslationNorms norms, AIConfig ap)
+        {
+            this.qaData.Norms = norms;
+            this.qaData.AIConfiguration = ap;
+            return this.qaDataStore.SaveQaDataAsync(this.qaData);
+        }
+
+        private IEnumerable<TMMatchItem> MatchesOf(string file, int segmentId)
+        {
+            return (this.qaData.MatchesFromExistingTms ?? new List<TMMatchItem>())
+                .Concat(this.qaData.MatchesFromPseudotm ?? new List<TMMatchItem>())
+                .Where(m => m.SegID == segmentId && string.Equals(m.SdlXliffFilePath, file, StringComparison.OrdinalIgnoreCase));
+        }
+
+        private IEnumerable<ExtractedTerm> TermsOf(string source)
+        {
+            return (this.qaData.UserTermsFromMultiTerm ?? new List<ExtractedTerm>())
+                .Concat(this.qaData.UserTermsFromTextFile ?? new List<ExtractedTerm>())
+                .Concat(this.qaData.AIExtractedTerms ?? new List<ExtractedTerm>())
+                .Where(t => t.Term == source);
+        }
+    }
+}
