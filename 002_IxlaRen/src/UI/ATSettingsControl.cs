@@ -591,7 +591,7 @@ namespace IxlaRen.UI
             this.btnChildAdd.Text = this.btnMainAdd.Text =
                 Properties.Resources.UI_Ele_Add;
             this.btnMainChange.Text = this.btnChildChange.Text =
-                Properties.Resources.UI_Ele_Clear;
+                Properties.Resources.UI_Ele_Change;
             this.btnMainDel.Text = this.btnChildDel.Text =
                 Properties.Resources.UI_Ele_Delete;
             this.btnPreview.Text = Properties.Resources.UI_Ele_Preview;

@@ -55,9 +55,9 @@ namespace IxlaRen.UI
             this.autoTranslateRulesControl.MainLabel.Text = Resources.UI_Tip_Search;
             this.autoTranslateRulesControl.ChildLabel.Text = Resources.UI_Tip_Replace;
             this.lang2Control.ChildLabel.Text = Resources.UI_Tip_CustomListItems;
-            this.lang2Control.MainLabel.Text = Resources.UI_Tip_CustomLists;
+            this.lang2Control.MainLabel.Text = Resources.UI_Tip_TransPairs;
             this.regexExtensionControl.ChildLabel.Text = Resources.UI_Tip_CustomListItems;
-            this.regexExtensionControl.MainLabel.Text = Resources.UI_Tip_TransPairs;
+            this.regexExtensionControl.MainLabel.Text = Resources.UI_Tip_CustomLists;
             this.convControl.MainLabel.Text = Resources.UI_Tip_ConvRules;
 
             // Every editor reports through the same handler, which rewrites and rechecks all four

@@ -773,7 +773,8 @@ namespace IxlaRen.UI
             txtScale.BackColor = Color.White;
             txtOffset.BackColor = Color.White;
 
-            if (dataGrid.CurrentRowIndex >= 0)
+            // Mono gives CurrentRowIndex 0 on an empty grid, hence the Count test.
+            if (dataGrid.CurrentRowIndex >= 0 && dataGrid.CurrentRowIndex < metricConverterList.Count)
             {
                 // Relies on the list having an item at every grid row index.
                 MetricConverter temp = (MetricConverter)metricConverterList[dataGrid.CurrentRowIndex];

@@ -244,7 +244,7 @@ namespace IxlaRen.UI
             string expr = this.txtRegex.Text;
             if (expr.Length == 0)
             {
-                MessageBox.Show(Resources.str_fm_prepost_emptyregexp, Resources.str_name_error, MessageBoxButtons.OK);
+                MessageBox.Show(Resources.Msg_EmptyItem, Resources.str_name_error, MessageBoxButtons.OK);
                 return false;
             }
             try
