@@ -3,6 +3,7 @@ using PrimeTranslatePlugin;
 using ProjectTracking;
 using TranslationDtos;
 using TranslationPlugin;
+using TranslationSync;
 
 namespace Composition
 {
@@ -39,8 +40,11 @@ namespace Composition
                 AppState.ProjectTasks = taskQueue;
                 ProjectTranslationHandler translationHandler = new ProjectTranslationHandler(taskQueue);
                 AppState.TranslationHost = translationHandler;
+                TranslationSyncHandler proofreading = new TranslationSyncHandler(projectContext, taskQueue, logger, AppState.HotkeyManager());
+                AppState.Proofreading = proofreading;
                 AppState.Bridge = new TranslationBridge(AppState.TranslationHost, AppState.Proofreading, AppState.ProjectTasks, AppState.BilingualDocExport, AppState.TextFormatter(), AppState.ServiceConfig(), logger);
                 translationHandler.SetMessageRouter(AppState.Bridge);
+                proofreading.SetMessageRouter(AppState.Bridge);
                 taskQueue.SetProgressReporter(AppState.Bridge);
                 AppState.isInitialized = true;
             }

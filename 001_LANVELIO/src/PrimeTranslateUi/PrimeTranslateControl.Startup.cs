@@ -32,7 +32,7 @@ namespace PrimeTranslateUi
 		private void InitializeComponent()
 		{
 			components = new Container();
-			_webView = new WebView2 { Dock = DockStyle.Fill };
+			_webView = new WebView2 { Dock = DockStyle.Fill, Visible = false };
 			_segmentLabel = new Label { Dock = DockStyle.Top, Height = 24, Text = ProductName };
 			Controls.Add(_webView);
 			Controls.Add(_segmentLabel);
@@ -46,6 +46,7 @@ namespace PrimeTranslateUi
 			try
 			{
 				await new WebViewLoader(_webView).InitializeAsync();
+				_webView.Visible = true;
 				_webView.CoreWebView2.Navigate(GetViewUri(EditorPage));
 			}
 			catch (Exception ex) when (ex is DllNotFoundException || ex is WebView2RuntimeNotFoundException)

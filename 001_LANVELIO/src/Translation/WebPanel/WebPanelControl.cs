@@ -40,7 +40,7 @@ namespace Translation.WebPanel
         {
             AppState.EnsureInitialized();
             this._bridge = AppState.Bridge;
-            this._webView = new WebView2 { Dock = DockStyle.Fill };
+            this._webView = new WebView2 { Dock = DockStyle.Fill, Visible = false };
             this._statusLabel = new Label { Dock = DockStyle.Top, Height = 24, Text = PluginResources.LANVELIO_AI_PrimeTranslate_FilesView };
             this.Controls.Add(this._webView);
             this.Controls.Add(this._statusLabel);
@@ -61,6 +61,7 @@ namespace Translation.WebPanel
                 await new WebViewLoader(this._webView).InitializeAsync();
                 this._webView.CoreWebView2.WebMessageReceived += (sender, args) => _ = this.ReceivePageMessageAsync(args.WebMessageAsJson);
                 this._browserReady = true;
+                this._webView.Visible = true;
                 this._webView.CoreWebView2.Navigate(PrimeTranslateUi.PrimeTranslateControl.GetViewUri(StartPage));
             }
             catch (Exception ex) when (ex is DllNotFoundException || ex is WebView2RuntimeNotFoundException)
