@@ -70,9 +70,9 @@ namespace ApiKeyStorage
     {
       return new AIConfig()
       {
-        Model = "gpt-4.1-mini",
+        ModelName = "gpt-4.1-mini",
         Temperature = 0.3,
-        MaxTokens = 50000
+        MaxCharsPerRequest = 50000
       };
     }
 

@@ -90,7 +90,7 @@ namespace BilingualDocs
 				// Any exception, including a null list, counts as not pending.
 				foreach (GPTFileDetailsClient job in BilingualDocExporter._pendingJobs)
 				{
-					if (job.FilePath == path)
+					if (job.SourceFilePath == path)
 					{
 						return true;
 					}

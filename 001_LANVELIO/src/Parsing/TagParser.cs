@@ -77,7 +77,7 @@ namespace Parsing
                     return message;
                 }
                 // Both edge segments must be tags longer than two characters for the empty result.
-                if (source.First<TextSegment>().Type == TagType.Tag && source.Last<TextSegment>().Type == TagType.Tag && checkEdges && (source.First<TextSegment>().Content.Length > 2 && source.Last<TextSegment>().Content.Length > 2))
+                if (source.First<TextSegment>().Type != TagType.Text && source.Last<TextSegment>().Type != TagType.Text && checkEdges && (source.First<TextSegment>().Content.Length > 2 && source.Last<TextSegment>().Content.Length > 2))
                 {
                     return message;
                 }
