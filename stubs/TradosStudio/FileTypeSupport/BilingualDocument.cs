@@ -13,6 +13,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Text;
 using System.Xml.Linq;
 using Sdl.Core.Globalization;
 using Sdl.FileTypeSupport.Framework.BilingualApi;
@@ -179,6 +180,7 @@ namespace Sdl.FileTypeSupport.Framework.Core.Utilities
             }
         }
 
+        /// <summary>The document in the stand-in's .sdlxliff form; structure is indented, segment content kept as it is.</summary>
         public XDocument ToXml()
         {
             var root = new XElement("xliff", new XAttribute("version", "1.2"));
@@ -218,7 +220,7 @@ namespace Sdl.FileTypeSupport.Framework.Core.Utilities
         public void Save(string path)
         {
             Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(path)));
-            ToXml().Save(path, SaveOptions.DisableFormatting);
+            File.WriteAllText(path, "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n" + ToXml().Root.ToString(SaveOptions.DisableFormatting), new UTF8Encoding(false));
         }
 
         private static IEnumerable<XNode> WriteItems(IEnumerable<IAbstractMarkupData> items, bool isTarget)

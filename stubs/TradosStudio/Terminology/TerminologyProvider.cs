@@ -73,7 +73,7 @@ namespace Sdl.Terminology.TerminologyProvider.Core
     {
         /// <summary>Terms equal to the text (ignoring case and spacing).</summary>
         Normal,
-        /// <summary>Terms that match the text at 70 percent or more.</summary>
+        /// <summary>Terms that match the text at 70 percent or more, character by character.</summary>
         Fuzzy,
         /// <summary>Terms that occur in the text as whole words.</summary>
         FullText
@@ -185,7 +185,7 @@ namespace Sdl.Terminology.TerminologyProvider.Core
                 case SearchMode.Normal:
                     return query == term ? 100 : 0;
                 case SearchMode.Fuzzy:
-                    int score = FuzzyMatcher.Score(query, term, false);
+                    int score = FuzzyMatcher.Score(query, term, characterBased: true);
                     return score >= 70 ? score : 0;
                 default:
                     // Whole words for words; terms that start or end with a non-word character (CJK too) as a substring.
