@@ -285,7 +285,7 @@ namespace TranslationDtos
 
         public void Post(string type, object payload)
         {
-            PostToPage?.Invoke(JsonConvert.SerializeObject(new { type, payload }));
+            PostToPage?.Invoke(JsonConvert.SerializeObject(new { type, payload }, new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore }));
         }
 
         private void PostFiles(string type, IList<TranslatableFileDto> files)
