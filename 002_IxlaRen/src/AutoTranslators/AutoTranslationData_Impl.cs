@@ -311,7 +311,8 @@ namespace IxlaRen.AutoTranslators
             _current_cisrc = cisrc;
             _current_citgt = citgt;
 
-            List<string> monthList = new List<string>();
+            // The 13th month name of a culture is empty; seeding it keeps "" out of the month alternatives.
+            List<string> monthList = new List<string> { string.Empty };
             List<string> dayList = new List<string>();
             if (this.translationSource == null)
                 this.translationSource = new ListContainer();

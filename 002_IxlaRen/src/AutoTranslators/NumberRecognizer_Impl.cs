@@ -176,7 +176,8 @@ namespace IxlaRen.AutoTranslators
 
             hits.Sort(delegate (NumberHit x, NumberHit y)
             {
-                return x.LengthInSegment.CompareTo(y.LengthInSegment);
+                // Of two hits with the same length the one with the lower (better) type comes last and is kept.
+                return x.LengthInSegment != y.LengthInSegment ? x.LengthInSegment.CompareTo(y.LengthInSegment) : y.NumberStructure.OriginalGroupType.CompareTo(x.NumberStructure.OriginalGroupType);
             });
 
             NumberHit hit = null;

@@ -1,0 +1,145 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using IxlaRen.AutoTranslators;
+using Xunit;
+
+namespace IxlaRen.Tests
+{
+    public class AutoTranslationTests
+    {
+        private static readonly CultureInfo English = new CultureInfo("en-US");
+        private static readonly CultureInfo German = new CultureInfo("de-DE");
+
+        private static void AddEntry(ListContainer list, string name, string value)
+        {
+            ListContainer entry = new ListContainer();
+            entry.Name = name;
+            entry.Add(value);
+            list.Add(entry, name);
+        }
+
+        /// <summary>Default converters plus a rule over a translation pair and a rule over a custom list.</summary>
+        private static AutoTranslationData CreateRuleData()
+        {
+            AutoTranslationData data = new AutoTranslationData();
+            data.CreateDefaultData(new LanguagePair("eng", "ger"));
+            AddEntry(data.TranslationSource, "#day#", "Monday|Tuesday");
+            AddEntry(data.TranslationDest, "#day#", "Montag|Dienstag");
+            AddEntry(data.RegexExtensionNames, "#unit#", "kg|lb");
+            AddEntry(data.AutoTranslateList, @"on (#day#)", "am $1");
+            AddEntry(data.AutoTranslateList, @"(\d+) (#unit#)", "$1$2");
+            return data;
+        }
+
+        private static AutoTranslatableHit[] Lookup(AutoTranslationHandler handler, string text)
+        {
+            List<Highlight> highlights = new List<Highlight>();
+            return handler.Lookup(SegmentBuilder.CreateFromString(text), ref highlights).OrderBy(h => h.StartPosInSegment.Value).ToArray();
+        }
+
+        [Fact]
+        public void I6_RulesListsAndPairsGiveTargetText()
+        {
+            AutoTranslationHandler handler = new AutoTranslationHandler(CreateRuleData(), true, "ger");
+
+            AutoTranslatableHit[] hits = Lookup(handler, "Ship 20 kg on Tuesday");
+
+            Assert.Equal(new[] { "20 kg->20kg", "on Tuesday->am Dienstag" }, hits.Select(h => h.S1 + "->" + h.S2));
+            Assert.Equal(5, hits[0].StartPosInSegment.Value);
+            Assert.Equal("Ship 20kg am Dienstag", handler.LookupForPreview("Ship 20 kg on Tuesday"));
+        }
+
+        [Fact]
+        public void I6_DateRuleGivesTargetForm()
+        {
+            AutoTranslationData data = new AutoTranslationData();
+            DefaultDateTimePatterns targetPatterns = new DefaultDateTimePatterns(German) { LongDatePattern = "d. MMMM yyyy" };
+            data.LoadDefaultDateTimeData(English, German, targetPatterns, true, false);
+            AutoTranslationHandler handler = new AutoTranslationHandler(data, true, "ger");
+
+            AutoTranslatableHit hit = Lookup(handler, "Delivery on 12/24/2025").Single();
+
+            Assert.Equal(AutoTransRegExprTypes.DateTypes, data.Current_RegExpression_Type);
+            Assert.Equal(" 12/24/2025", hit.S1);
+            Assert.Equal("24. Dezember 2025", hit.S2);
+        }
+
+        [Fact]
+        public void I7_UnitsAreConvertedInTargetNumberFormat()
+        {
+            AutoTranslationData data = new AutoTranslationData();
+            data.CreateDefaultData(new LanguagePair("eng", "ger"));
+
+            Assert.Equal("5 inch->12,7 cm", Lookup(new AutoTranslationHandler(data, true, "ger"), "Cut 5 inch").Select(h => h.S1 + "->" + h.S2).Single());
+            Assert.Equal("212 °F", Lookup(new AutoTranslationHandler(data, true, "eng"), "Boil at 100 °C").Single().S2);
+            Assert.Equal(12.7, new MetricConverter("inch", "cm", 2.54, 0.0, false, false).Convert(5), 6);
+        }
+
+        [Fact]
+        public void UnitBeforeValueConvertersKeepTheirOrder()
+        {
+            MetricConverter converter = new MetricConverter("USD", "EUR", 0.5, 0, true, false);
+            System.Text.RegularExpressions.Match match = converter.getRegex().Match("USD 30");
+
+            string target = converter.getRegex().Replace(match.Value, converter.getReplacePattern(match, "eng")).Replace("\uE000", "");
+
+            Assert.Equal("15 EUR", target);
+        }
+
+        [Fact]
+        public void I8_AutoTranslationSettingsSaveAndLoadBack()
+        {
+            AutoTranslationData data = CreateRuleData();
+            AutoTranslationResourceHandler resources = new AutoTranslationResourceHandler();
+            StringWriter writer = new StringWriter();
+
+            resources.SaveDataContent(writer, data);
+            AutoTranslationData loaded = resources.LoadDataContent(new StringReader(writer.ToString()));
+
+            Assert.Contains("<matchRule>on (#day#)</matchRule>", writer.ToString());
+            Assert.True(data.AutoTranslateList.EqualsLC(loaded.AutoTranslateList));
+            Assert.True(data.RegexExtensionNames.EqualsLC(loaded.RegexExtensionNames));
+            Assert.True(data.TranslationSource.EqualsLC(loaded.TranslationSource));
+            Assert.True(data.TranslationDest.EqualsLC(loaded.TranslationDest));
+            Assert.Equal(data.MetricsConverterList.Cast<MetricConverter>().Select(c => c.Source + c.Dest + c.Scale + c.Offset),
+                         loaded.MetricsConverterList.Cast<MetricConverter>().Select(c => c.Source + c.Dest + c.Scale + c.Offset));
+            Assert.IsType<AutoTranslationData>(resources.CreateDefaultResourceObject());
+        }
+
+        [Fact]
+        public void PreviewLeavesOnlyOverlappingHitsUnreplaced()
+        {
+            AutoTranslationData data = new AutoTranslationData();
+            AddEntry(data.AutoTranslateList, "alpha be", "X");
+            AddEntry(data.AutoTranslateList, "beta gamma", "Y");
+            AddEntry(data.AutoTranslateList, "delta", "D");
+            AutoTranslationHandler handler = new AutoTranslationHandler(data, true, "ger");
+
+            Assert.Equal("X D Y", handler.LookupForPreview("alpha be delta beta gamma"));
+            string overlapping = handler.LookupForPreview("alpha beta gamma");
+            Assert.StartsWith("alpha beta gamma\r\nOverlapping", overlapping);
+            Assert.EndsWith("beta gamma->Y,alpha be->X;", overlapping);
+        }
+
+        [Fact]
+        public void InvalidRulesAreRejectedWithTheOffendingEntry()
+        {
+            AutoTranslationData data = CreateRuleData();
+            AddEntry(data.AutoTranslateList, "(#missing#) x", "$1");
+            AutoTranslationHandler handler = new AutoTranslationHandler(data, false, "ger");
+
+            TargetInvocationException unknownVariable = Assert.Throws<TargetInvocationException>(() => handler.UpdateRegexList());
+            Assert.IsType<ArgumentException>(unknownVariable.InnerException);
+            Assert.Equal("(#missing#) x", handler.StringBeingValidated);
+
+            data.AutoTranslateList.RemoveName("(#missing#) x");
+            AddEntry(data.AutoTranslateList, "([a-z", "x");
+            Assert.IsType<ArgumentException>(Assert.Throws<TargetInvocationException>(() => handler.UpdateRegexList()).InnerException);
+            Assert.Equal("([a-z", handler.StringBeingValidated);
+        }
+    }
+}

@@ -1,0 +1,104 @@
+using System.IO;
+using System.Runtime.Serialization.Formatters.Binary;
+using IxlaRen.Core_Structures;
+using Xunit;
+
+namespace IxlaRen.Tests
+{
+    public class SegmentTests
+    {
+        private static readonly InlineTag OpenTag = new InlineTag(InlineTagTypes.Open, "span", new[] { new AttrValPair("class", "note") });
+        private static readonly InlineTag CloseTag = new InlineTag(InlineTagTypes.Close, "span", new AttrValPair[0]);
+
+        /// <summary>"Press " + bold "Save" + tagged " now" + structural tag + "." with "Save" inserted by a reviewer.</summary>
+        private static Segment BuildTaggedSegment(bool withInsertion)
+        {
+            SegmentBuilder builder = new SegmentBuilder();
+            builder.AppendString("Press ");
+            SegmentBuilder.ChangeTrackInfo insertion = withInsertion ? new SegmentBuilder.ChangeTrackInfo("reviewer", TimeStamp.UtcNow, false) : null;
+            builder.AppendString("Save", FormattedChar.FMT_BIT_BOLD, insertion);
+            builder.AppendInlineTag(OpenTag);
+            builder.AppendString(" now");
+            builder.AppendInlineTag(CloseTag);
+            builder.AppendStructuralTag();
+            builder.AppendChar('.');
+            return builder.ToSegment();
+        }
+
+        [Fact]
+        public void I1_BuildEditAndReadTexts()
+        {
+            Segment segment = BuildTaggedSegment(true);
+
+            Assert.Equal("Press Save now.", segment.FinalPlainText);
+            Assert.Equal("Press  now.", segment.OriginalText.BuildPlainText());
+            Assert.Equal(2, segment.NumberOfInlineTags);
+            Assert.Equal(1, segment.NumberOfStructuralTags);
+            Assert.True(segment.FinalText[6].IsFmtBold);
+            Assert.Equal(new[] { 6 }, segment.Find("save", false, true));
+
+            Segment replaced = SegmentBuilder.ReplaceSubstring(segment, "Open", CharRange.CreateFromStartLength(6, 4), true, false, out bool spoiled);
+            Assert.Equal("Press Open now.", replaced.FinalPlainText);
+            Assert.Equal("Press Open", replaced.Subsegment(0, 10).FinalPlainText);
+
+            SegmentBuilder.CreateFromString("  padded ").TrimSegment(out FormattedString leading, out Segment content, out FormattedString trailing);
+            Assert.Equal("padded", content.FinalPlainText);
+            Assert.Equal(2, leading.Length);
+            Assert.Equal(1, trailing.Length);
+        }
+
+        [Fact]
+        public void I2_CompactBytesAndBinaryFormatterRoundTrip()
+        {
+            Segment segment = BuildTaggedSegment(true);
+
+            Segment fromBytes = new Segment(new ByteBuffer(ByteBuffer.CompactSaveAndGetBytes(segment)));
+            Assert.Equal(segment, fromBytes);
+
+            BinaryFormatter formatter = new BinaryFormatter();
+            using (MemoryStream stream = new MemoryStream())
+            {
+                formatter.Serialize(stream, segment);
+                stream.Position = 0;
+                Assert.Equal(segment, (Segment)formatter.Deserialize(stream));
+            }
+        }
+
+        [Fact]
+        public void I3_XmlAndHtmlRoundTrip()
+        {
+            Segment segment = BuildTaggedSegment(false);
+
+            string xml = SegmentXMLConverter.ConvertSegment2Xml(segment, true);
+            Assert.Contains("<b>Save</b>", xml);
+            Assert.Equal(segment, SegmentXMLConverter.ConvertXML2Segment(xml, segment.ITags));
+
+            string html = SegmentHtmlConverter.ConvertSegment2Html(segment, true);
+            Assert.Equal(segment, SegmentHtmlConverter.ConvertHtml2Segment(html, segment.ITags));
+        }
+
+        [Fact]
+        public void I4_WordsTagsCharTypesAndHashes()
+        {
+            AnalyzedSegment analyzed = AnalyzedSegment.BuildWords(BuildTaggedSegment(false));
+
+            Assert.Equal(new[] { "Press", "Save", "now", "." }, analyzed.GetWordsAsStrings());
+            Assert.Equal(3, analyzed.Tags.Count);
+            Assert.True(CharType.IsWhiteSpace('\u00A0'));
+            Assert.True(CharType.IsIdeograph('字'));
+            Assert.False(CharType.IsIdeograph('a'));
+            Assert.Equal(StringHasher.GetHash("segment text"), StringHasher.GetHash(new string("segment text".ToCharArray())));
+            Assert.NotEqual(StringHasher.GetHash("segment text"), StringHasher.GetHash("segment texts"));
+        }
+
+        [Fact]
+        public void RtlRunsInLtrSegmentGetEmbeddingMarks()
+        {
+            SegmentBuilder builder = new SegmentBuilder();
+            builder.AppendString("ab\u05D0\u05D1c");
+            Segment segment = builder.ToSegment(0, 5, false, new[] { false, false, true, true, false });
+
+            Assert.Equal("ab\u202B\u05D0\u05D1\u202Cc", segment.FinalText.BuildPlainText());
+        }
+    }
+}
