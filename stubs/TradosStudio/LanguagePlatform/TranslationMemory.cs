@@ -202,7 +202,7 @@ namespace Sdl.LanguagePlatform.TranslationMemoryApi
                 return translationUnit.Id = same.Id;
             translationUnit.Id = units.Count == 0 ? 1 : units.Max(unit => unit.Id) + 1;
             translationUnit.ChangeDate = DateTime.UtcNow;
-            units.Add(translationUnit);
+            units.Add(Copy(translationUnit));
             Save();
             return translationUnit.Id;
         }
@@ -213,12 +213,16 @@ namespace Sdl.LanguagePlatform.TranslationMemoryApi
             if (index < 0)
                 return false;
             translationUnit.ChangeDate = DateTime.UtcNow;
-            units[index] = translationUnit;
+            units[index] = Copy(translationUnit);
             Save();
             return true;
         }
 
-        public TranslationUnit[] GetTranslationUnits() => units.ToArray();
+        /// <summary>Copies of the stored units; a change reaches the memory through UpdateTranslationUnit.</summary>
+        public TranslationUnit[] GetTranslationUnits() => units.Select(Copy).ToArray();
+
+        private static TranslationUnit Copy(TranslationUnit unit) =>
+            new TranslationUnit(unit.SourceSegment.Duplicate(), unit.TargetSegment.Duplicate()) { Id = unit.Id, ChangeDate = unit.ChangeDate };
 
         public SearchResults SearchText(SearchSettings settings, string text) => SearchSegment(settings, new Segment(SourceLanguage) { Elements = { new Text(text) } });
 
@@ -232,7 +236,8 @@ namespace Sdl.LanguagePlatform.TranslationMemoryApi
                 .Select(unit => new SearchResult(unit, Score(segment, query, unit.SourceSegment, characterBased)))
                 .Where(result => result.MatchPercent >= settings.MinScore)
                 .OrderByDescending(result => result.MatchPercent).ThenByDescending(result => result.TranslationUnit.ChangeDate)
-                .Take(settings.MaxResults));
+                .Take(settings.MaxResults)
+                .Select(result => new SearchResult(Copy(result.TranslationUnit), result.MatchPercent)));
             return results;
         }
 

@@ -28,7 +28,7 @@ namespace Sdl.ProjectAutomation.Core
         ProjectFile[] GetSourceLanguageFiles();
         ProjectFile[] GetTargetLanguageFiles();
 
-        /// <summary>The target files of one language; a null language gives those of every target language.</summary>
+        /// <summary>The target files of one language (none for a language the project lacks); null gives those of every target language.</summary>
         ProjectFile[] GetTargetLanguageFiles(Language language);
 
         TermbaseConfiguration GetTermbaseConfiguration();
@@ -139,7 +139,8 @@ namespace Sdl.ProjectAutomation.FileBased
 
         public ProjectFile[] GetTargetLanguageFiles() => info.TargetLanguages.SelectMany(GetFiles).ToArray();
 
-        public ProjectFile[] GetTargetLanguageFiles(Language language) => language == null ? GetTargetLanguageFiles() : GetFiles(language);
+        public ProjectFile[] GetTargetLanguageFiles(Language language) =>
+            language == null ? GetTargetLanguageFiles() : info.TargetLanguages.Contains(language) ? GetFiles(language) : new ProjectFile[0];
 
         private ProjectFile[] GetFiles(Language language)
         {
