@@ -13,11 +13,14 @@ namespace IxlaRenExample
     /// </summary>
     internal static class Program
     {
+        [STAThread]
         private static int Main(string[] args)
         {
+            if (args.Length == 1 && args[0] == "--settings")
+                return SettingsWindow.Run();
             if (args.Length == 0)
             {
-                Console.WriteLine("Usage: IxlaRenExample.exe <source text>");
+                Console.WriteLine("Usage: IxlaRenExample.exe <source text> | --settings");
                 return 1;
             }
             RunLookups(string.Join(" ", args));
