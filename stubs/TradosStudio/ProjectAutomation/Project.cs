@@ -185,6 +185,10 @@ namespace Sdl.ProjectAutomation.FileBased
             return file == null || !File.Exists(file.LocalFilePath) ? null : new BilingualContentHandler(BilingualDocument.Load(file.LocalFilePath));
         }
 
+        /// <summary>The same, for a file id given as text (the plug-in keeps file ids as strings).</summary>
+        public BilingualContentHandler GetBilingualContentHandler(string fileId) =>
+            Guid.TryParse(fileId, out Guid id) ? GetBilingualContentHandler(id) : null;
+
         private string ResolvePath(string path) => Path.GetFullPath(Path.Combine(info.LocalProjectFolder, path));
 
         private static Guid DeterministicGuid(string text)
