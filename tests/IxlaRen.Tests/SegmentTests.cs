@@ -1,5 +1,6 @@
 using System.IO;
 using System.Runtime.Serialization.Formatters.Binary;
+using System.Text.RegularExpressions;
 using IxlaRen.Core_Structures;
 using Xunit;
 
@@ -40,6 +41,8 @@ namespace IxlaRen.Tests
             Segment replaced = SegmentBuilder.ReplaceSubstring(segment, "Open", CharRange.CreateFromStartLength(6, 4), true, false, out bool spoiled);
             Assert.Equal("Press Open now.", replaced.FinalPlainText);
             Assert.Equal("Press Open", replaced.Subsegment(0, 10).FinalPlainText);
+            Assert.Equal("Open", SegmentFormattingHelper.FindProperCasing(segment, "open", IntRange.CreateFromStartLength(6, 4)));
+            Assert.Equal(CapitalizationHelper.Capitalization.ALLCAPS, CapitalizationHelper.GetCapitalization("SAVE"));
 
             SegmentBuilder.CreateFromString("  padded ").TrimSegment(out FormattedString leading, out Segment content, out FormattedString trailing);
             Assert.Equal("padded", content.FinalPlainText);
@@ -55,6 +58,13 @@ namespace IxlaRen.Tests
             Segment fromBytes = new Segment(new ByteBuffer(ByteBuffer.CompactSaveAndGetBytes(segment)));
             Assert.Equal(segment, fromBytes);
 
+            using (MemoryStream stream = new MemoryStream())
+            {
+                ByteBufferWithStream streamBuffer = new ByteBufferWithStream(stream, ByteBufferWithStream.Mode.ReadWrite);
+                ByteBufferWithStream.CompactSave(streamBuffer, segment, true);
+                Assert.Equal(segment, new Segment(streamBuffer));
+            }
+
             BinaryFormatter formatter = new BinaryFormatter();
             using (MemoryStream stream = new MemoryStream())
             {
@@ -62,6 +72,17 @@ namespace IxlaRen.Tests
                 stream.Position = 0;
                 Assert.Equal(segment, (Segment)formatter.Deserialize(stream));
             }
+        }
+
+        [Fact]
+        public void FlagsFromAnotherVersionKeepOnlyKnownNames()
+        {
+            string saved = EnumFutureCompatibleSerialization.SerializeFlags(RegexOptions.IgnoreCase | RegexOptions.Multiline);
+
+            Assert.Equal("IgnoreCase;Multiline", saved.Replace("None;", ""));
+            Assert.Equal(RegexOptions.IgnoreCase | RegexOptions.Multiline, EnumFutureCompatibleSerialization.DeserializeFlags<RegexOptions>(saved + ";RemovedOption"));
+            Assert.Equal(RegexOptions.Compiled, EnumFutureCompatibleSerialization.TryDeseralizeWithFallback("RemovedOption", RegexOptions.Compiled));
+            Assert.Throws<System.ArgumentException>(() => EnumFutureCompatibleSerialization.SerializeFlags(InlineTagTypes.Open));
         }
 
         [Fact]
