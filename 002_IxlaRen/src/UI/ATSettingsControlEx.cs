@@ -159,9 +159,7 @@ private System.Windows.Forms.DataGridTextBoxColumn dataGridTextBoxColumn2;
 		// Overwrites the designer texts with localized resources, so it must follow
 		// InitializeComponent.
 		Localize();
-		// The DataGrid keeps its horizontal scrollbar at Controls[0] and its vertical one at
-		// Controls[1], and the cast throws if that order differs. Column widths are recomputed
-		// whenever the vertical bar shows or hides.
+		// Column widths are recomputed whenever the grid's vertical bar shows or hides.
 		vs = (VScrollBar)typeof(DataGrid).GetProperty("VertScrollBar", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(dataGrid, null);
 		vs.VisibleChanged += new EventHandler(dataGrid_SizeChanged);
 	}
