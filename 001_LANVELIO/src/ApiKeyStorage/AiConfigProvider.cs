@@ -3,6 +3,9 @@ using LANVELIO.AI.PrimeTranslate.Models;
 using LANVELIO.AI.PrimeTranslate.Services;
 using System;
 using System.Collections.Generic;
+using System.Net.Http;
+using System.Threading.Tasks;
+using Newtonsoft.Json;
 using System.Runtime.CompilerServices;
 
 #nullable disable
@@ -14,6 +17,7 @@ namespace ApiKeyStorage
     private static string _serviceBaseUrl;
     public static string RegistryKeyPath;
     public static string RegistryValueName;
+    public static string ServiceUrlValueName = "serviceurl";
     private readonly Diagnostics.ILogger _logger;
     public static List<GPTModleInfo> KnownModels = new List<GPTModleInfo>();
 
@@ -24,10 +28,30 @@ namespace ApiKeyStorage
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    public static string GetStoredApiKey() => (string) null;
+    public static string GetStoredApiKey() => ReadSetting(RegistryValueName);
 
+    /// <summary>
+    /// The service address from the user's setting; the address written in the code is the default.
+    /// </summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
-    public static string GetServiceUrl() => (string) null;
+    public static string GetServiceUrl()
+    {
+      string url = ReadSetting(ServiceUrlValueName);
+      return string.IsNullOrWhiteSpace(url) ? _serviceBaseUrl : url;
+    }
+
+    public static void SaveServiceUrl(string serviceUrl)
+    {
+      RegistryKey registryKey = Registry.CurrentUser.CreateSubKey(RegistryKeyPath);
+      registryKey.SetValue(ServiceUrlValueName, (object) serviceUrl);
+      registryKey.Close();
+    }
+
+    private static string ReadSetting(string valueName)
+    {
+      using (RegistryKey registryKey = Registry.CurrentUser.OpenSubKey(RegistryKeyPath))
+        return registryKey?.GetValue(valueName) as string;
+    }
 
     /// <summary>
     /// The retry depends on constructing LicenseManager beforehand. That instance is discarded, and
@@ -35,18 +59,18 @@ namespace ApiKeyStorage
     /// </summary>
     public static string GetApiKey()
     {
-      string APIKey = QueueMonitor.Instance();
+      string APIKey = GetStoredApiKey();
       if (string.IsNullOrEmpty(APIKey))
       {
         new LicenseInterop.LicenseManager();
-        APIKey = QueueMonitor.Instance();
+        APIKey = GetStoredApiKey();
       }
       return APIKey;
     }
 
     public static string GetRequestUrl()
     {
-      return InstanceHolder191.Instance(new RequestSigning.RequestSigner());
+      return GetServiceUrl() + "gpttask";
     }
 
     /// <summary>
@@ -60,8 +84,29 @@ namespace ApiKeyStorage
       registryKey.Close();
     }
 
+    /// <summary>
+    /// Stores the service address as the user's setting and asks the service for its information;
+    /// its model list becomes KnownModels.
+    /// </summary>
+    public static async Task<ServerResponse> ConnectServerAsync(string serviceUrl)
+    {
+      if (!string.IsNullOrWhiteSpace(serviceUrl))
+        SaveServiceUrl(serviceUrl.EndsWith("/") ? serviceUrl : serviceUrl + "/");
+      using (HttpClient httpClient = new HttpClient())
+      {
+        HttpResponseMessage response = await httpClient.GetAsync(GetServiceUrl() + "serverinfo");
+        string text = await response.Content.ReadAsStringAsync();
+        if (!response.IsSuccessStatusCode)
+          throw new InvalidOperationException(text);
+        ServerResponse serverResponse = JsonConvert.DeserializeObject<ServerResponse>(text);
+        KnownModels = serverResponse.AIModels ?? new List<GPTModleInfo>();
+        Translation.WebPanel.WebPanelControl.LastServerResponse = serverResponse;
+        return serverResponse;
+      }
+    }
+
     [MethodImpl(MethodImplOptions.NoInlining)]
-    public static bool IsValidApiKey(string apiKey) => true;
+    public static bool IsValidApiKey(string apiKey) => !string.IsNullOrWhiteSpace(apiKey);
 
     /// <summary>
     /// Returns a new object each call, so a caller's changes stay local.

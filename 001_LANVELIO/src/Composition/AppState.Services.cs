@@ -36,6 +36,8 @@ namespace Composition
                 AppState.SetActiveTranslator(logger);
                 ProjectContext projectContext = new ProjectContext();
                 AppState.SetClientOptions(projectContext);
+                AppState.SetServiceConfig(new ApiKeyStorage.AiConfigProvider(logger));
+                AppState.SetTaskQueue(new PrimeTranslate.Client.PrimeAITranslateClient());
                 PrimeAiTranslator taskQueue = new PrimeAiTranslator(AppState.CacheStore(), AppState.Logger(), projectContext, AppState.ProxySettings(), AppState.ThemeProvider(), AppState.LanguageDetector(), logger);
                 AppState.ProjectTasks = taskQueue;
                 ProjectTranslationHandler translationHandler = new ProjectTranslationHandler(taskQueue);

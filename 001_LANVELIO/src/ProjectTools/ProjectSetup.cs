@@ -1,6 +1,7 @@
 using System;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Text;
 
 using LANVELIO.AI.PrimeTranslate.Models;
@@ -29,6 +30,39 @@ namespace ProjectTools
         /// </summary>
         private CultureInfo sourceCulture;
         private CultureInfo targetCulture;
+
+        public string ProjectFolder { get; private set; }
+
+        private string GetProjectName()
+        {
+            return "Expert " + this.GetLanguagePairCode();
+        }
+
+        /// <summary>
+        /// Builds the expert knowledge sent with a task: the text of each enabled expert file of
+        /// the QA data, in priority order, as ExpertKnowledgeData JSON. Plain-text files are read as
+        /// they are; bilingual files through the file-type manager.
+        /// </summary>
+        public string PrepareProject(QAData qaData, CultureInfo source, CultureInfo target)
+        {
+            this.sourceCulture = source;
+            this.targetCulture = target;
+            this.ProjectFolder = this.GetDefaultProjectFolder();
+            var knowledge = new ExpertKnowledgeData();
+            foreach (var item in (qaData?.ExpertFiles ?? new System.Collections.Generic.List<ExpertFileItem>()).Where(e => e.Enabled && File.Exists(e.FilePath)).OrderBy(e => e.Priority))
+            {
+                string extension = Path.GetExtension(item.FilePath).ToLowerInvariant();
+                knowledge.UserFiles.Add(new UserFileItem
+                {
+                    Extension = extension,
+                    FileName = Path.GetFileName(item.FilePath),
+                    TextData = extension == ".sdlxliff" ? this.ExtractText(item.FilePath) : File.ReadAllText(item.FilePath),
+                    SourceCultureName = source.Name,
+                    TargetCultureName = target.Name
+                });
+            }
+            return Newtonsoft.Json.JsonConvert.SerializeObject(knowledge);
+        }
 
         private string GetProjectFilePath()
         {
