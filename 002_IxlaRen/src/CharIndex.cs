@@ -137,7 +137,7 @@ namespace IxlaRen
         public static bool operator >(CharIndex p, int q) => p.Value > q;
 
         /// <summary>
-        /// The conversion from int is explicit only, so plain ints must be cast first.
+        /// The conversion from int is implicit, so plain ints can stand for positions.
         /// </summary>
         public static implicit operator CharIndex(int i) => new CharIndex(i);
 
