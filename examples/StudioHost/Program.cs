@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using System.Windows.Forms;
 using Sdl.Desktop.IntegrationApi;
 using Sdl.Desktop.IntegrationApi.Extensions;
+using Sdl.ProjectAutomation.FileBased;
 using Sdl.TranslationStudioAutomation.IntegrationApi;
 using Sdl.TranslationStudioAutomation.IntegrationApi.Internal;
 
@@ -15,7 +16,12 @@ namespace StudioHost
     /// Does Studio's part for the LANVELIO plug-in: opens the project folder given as the argument
     /// and makes it current, creates the plug-in's view parts from their ViewPart attributes, shows
     /// their controls, and hands the Files-view panel the page's messages read from standard input
-    /// (one JSON object a line), printing what the panel posts back.
+    /// (one JSON object a line), printing what the panel posts back. Other lines are editor commands,
+    /// done through the editor controller as Studio does them, printing what the editor pane shows:
+    ///   open &lt;target file name&gt;          opens the file in the editor, makes it active, goes to its first segment
+    ///   segment &lt;id&gt;                      makes the segment of the active document active
+    ///   confirm &lt;id&gt; [target text]        confirms the segment (sets its target when a text is given)
+    ///   close                              closes the active document
     /// </summary>
     internal static class Program
     {
@@ -39,6 +45,7 @@ namespace StudioHost
 
             var form = new Form { Text = "StudioHost - " + project.GetProjectInfo().Name, Width = 1200, Height = 850 };
             Control panel = null;
+            Control editorPane = null;
             foreach (var part in parts)
             {
                 var layout = part.GetType().GetCustomAttribute<ViewPartLayoutAttribute>();
@@ -50,6 +57,10 @@ namespace StudioHost
                 if (control.GetType().GetMethod("ReceivePageMessageAsync") != null)
                 {
                     panel = control;
+                }
+                else
+                {
+                    editorPane = control;
                 }
             }
             panel.GetType().GetEvent("MessagePostedToPage").AddEventHandler(panel, new Action<string>(json => Console.WriteLine("page <- " + json)));
@@ -67,6 +78,12 @@ namespace StudioHost
                         {
                             continue;
                         }
+                        if (!line.TrimStart().StartsWith("{"))
+                        {
+                            form.Invoke(new Action(() => RunEditorCommand(project, line.Trim())));
+                            Console.WriteLine("editor pane: " + string.Join(Environment.NewLine + "  ", editorPane.Controls.OfType<TextBox>().First().Lines));
+                            continue;
+                        }
                         Console.WriteLine("page -> " + line);
                         var task = (Task)form.Invoke(new Func<object>(() => receive.Invoke(panel, new object[] { line })));
                         task.Wait();
@@ -76,6 +93,30 @@ namespace StudioHost
             };
             Application.Run(form);
             return 0;
+        }
+
+        private static void RunEditorCommand(FileBasedProject project, string line)
+        {
+            var editor = ApplicationHost<SdlTradosStudioApplication>.Application.GetController<EditorController>();
+            string[] words = line.Split(new[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries);
+            Console.WriteLine("editor -> " + line);
+            if (words[0] == "open")
+            {
+                var document = editor.Open(project, project.GetTargetLanguageFiles().First(f => f.Name == words[1] || f.Name == words[1] + ".sdlxliff"));
+                document.SetActiveSegmentPair(document.SegmentPairs.First().Properties.Id.Id);
+            }
+            else if (words[0] == "segment")
+            {
+                editor.ActiveDocument.SetActiveSegmentPair(words[1]);
+            }
+            else if (words[0] == "confirm")
+            {
+                ((StudioDocument)editor.ActiveDocument).ConfirmSegment(words[1], words.Length > 2 ? words[2] : null);
+            }
+            else if (words[0] == "close")
+            {
+                editor.Close(editor.ActiveDocument);
+            }
         }
     }
 }

@@ -1,11 +1,18 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
+using System.Linq;
+using System.Text;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using Composition;
+using LANVELIO.AI.PrimeTranslate.Models;
+using Localization2;
 using Microsoft.Web.WebView2.Core;
 using Microsoft.Web.WebView2.WinForms;
+using Newtonsoft.Json;
+using ProjectPaths;
 using Sdl.Core.Globalization;
 using Sdl.FileTypeSupport.Framework.BilingualApi;
 using Sdl.TranslationStudioAutomation.IntegrationApi;
@@ -21,7 +28,9 @@ namespace PrimeTranslateUi
 	{
 		public const string EditorPage = "editor.html";
 
-		private Label _segmentLabel;
+		private TextBox _segmentText;
+
+		private bool _pageReady;
 
 		public PrimeTranslateControl()
 		{
@@ -33,9 +42,9 @@ namespace PrimeTranslateUi
 		{
 			components = new Container();
 			_webView = new WebView2 { Dock = DockStyle.Fill, Visible = false };
-			_segmentLabel = new Label { Dock = DockStyle.Top, Height = 24, Text = ProductName };
+			_segmentText = new TextBox { Dock = DockStyle.Fill, Multiline = true, ReadOnly = true, ScrollBars = ScrollBars.Vertical, Text = ProductName };
 			Controls.Add(_webView);
-			Controls.Add(_segmentLabel);
+			Controls.Add(_segmentText);
 		}
 
 		/// <summary>
@@ -47,7 +56,9 @@ namespace PrimeTranslateUi
 			{
 				await new WebViewLoader(_webView).InitializeAsync();
 				_webView.Visible = true;
-				_webView.CoreWebView2.Navigate(GetViewUri(EditorPage));
+				_segmentText.Visible = false;
+				_pageReady = true;
+				_webView.CoreWebView2.Navigate(GetViewUri(EditorPage) + "?lang=" + CultureHelper.GetCultureCode());
 			}
 			catch (Exception ex) when (ex is DllNotFoundException || ex is WebView2RuntimeNotFoundException)
 			{
@@ -61,8 +72,7 @@ namespace PrimeTranslateUi
 		private async Task StartupAsync()
 		{
 			SingletonHolder084.Invoke(this, SingletonHolder084.Instance084);
-			_qaData = AppState.ProjectTasks?.GetQaData();
-			_qaDataLoadedAt = DateTime.Now;
+			await LoadQaDataAsync();
 			EditorController editor = Sdl.Desktop.IntegrationApi.ApplicationHost<Sdl.TranslationStudioAutomation.IntegrationApi.Internal.SdlTradosStudioApplication>.Application.GetController<EditorController>();
 			editor.ActiveDocumentChanged += OnActiveDocumentChanged;
 			editor.Closed += OnDocumentClosed;
@@ -73,17 +83,76 @@ namespace PrimeTranslateUi
 			_isInitialized = true;
 		}
 
+		/// <summary>
+		/// The current project's QA data through the store, loaded again when the project changed or
+		/// its qadata.json was written since.
+		/// </summary>
+		private async Task<QAData> LoadQaDataAsync()
+		{
+			ProjectModel.IQaDataStore store = AppState.CacheStore();
+			if (store == null || _currentProject == null)
+			{
+				return _qaData;
+			}
+			string path = ProjectPaths2.GetQaDataPath(_currentProject);
+			if (_qaData == null || _qaDataSource != path || File.GetLastWriteTime(path) > _qaDataLoadedAt)
+			{
+				_qaDataLoadedAt = DateTime.Now;
+				_qaData = await store.LoadQaDataAsync().ConfigureAwait(false) ?? new QAData();
+				_qaDataSource = path;
+			}
+			return _qaData;
+		}
+
 		private void OnActiveSegmentContentReady(object sender, EventArgs e)
 		{
-			ISegmentPair pair = GetActiveDocument()?.ActiveSegmentPair;
-			string text = pair == null ? string.Empty : GetPlainText(pair.Source);
+			IStudioDocument document = GetActiveDocument();
+			ShowSegment(document, document?.ActiveSegmentPair);
+		}
+
+		/// <summary>
+		/// Shows the segment's source and target text and what the QA data holds for it: the TM
+		/// matches of the segment and the terms its source contains.
+		/// </summary>
+		private void ShowSegment(IStudioDocument document, ISegmentPair pair)
+		{
+			StringBuilder text = new StringBuilder();
+			if (pair != null)
+			{
+				string source = GetPlainText(pair.Source);
+				text.AppendLine(document.ActiveFile.Name + " #" + pair.Properties.Id.Id + " (" + pair.Properties.ConfirmationLevel + ")");
+				text.AppendLine(GetSourceLanguage(document).CultureInfo.Name + ": " + source);
+				text.AppendLine(GetTargetLanguage(document).CultureInfo.Name + ": " + GetPlainText(pair.Target));
+				QAData qaData = Task.Run(LoadQaDataAsync).GetAwaiter().GetResult();
+				if (qaData != null)
+				{
+					foreach (TMMatchItem match in (qaData.MatchesFromExistingTms ?? new List<TMMatchItem>()).Concat(qaData.MatchesFromPseudotm ?? new List<TMMatchItem>())
+						.Where(m => m.SegID.ToString() == pair.Properties.Id.Id && string.Equals(m.SdlXliffFilePath, document.ActiveFile.LocalFilePath, StringComparison.OrdinalIgnoreCase)))
+					{
+						text.AppendLine("TM " + match.TMName + " " + match.MatchRate + "%: " + match.MatchedSourceText + " -> " + match.MatchedTargetText + " [" + match.CurrentStatus + "]");
+					}
+					foreach (ExtractedTerm term in new[] { qaData.AIExtractedTerms, qaData.UserTermsFromMultiTerm, qaData.UserTermsFromTextFile }.Where(l => l != null).SelectMany(l => l)
+						.Where(t => !string.IsNullOrEmpty(t.Term) && source.IndexOf(t.Term, StringComparison.OrdinalIgnoreCase) >= 0))
+					{
+						text.AppendLine("Term: " + term.Term + " -> " + term.Translation + " [" + term.CurrentStatus + "]");
+					}
+				}
+			}
+			Action show = () =>
+			{
+				_segmentText.Text = text.ToString();
+				if (_pageReady)
+				{
+					_webView.CoreWebView2.PostWebMessageAsJson(JsonConvert.SerializeObject(new { type = "activeSegment", payload = new { Text = text.ToString() } }));
+				}
+			};
 			if (InvokeRequired)
 			{
-				BeginInvoke(new Action(() => _segmentLabel.Text = text));
+				BeginInvoke(show);
 			}
 			else
 			{
-				_segmentLabel.Text = text;
+				show();
 			}
 		}
 
@@ -92,10 +161,12 @@ namespace PrimeTranslateUi
 		/// </summary>
 		private void OnSegmentsConfirmationLevelChanged(object sender, EventArgs e)
 		{
-			ISegmentPair pair = GetActiveDocument()?.ActiveSegmentPair;
+			IStudioDocument document = GetActiveDocument();
+			ISegmentPair pair = document?.ActiveSegmentPair;
 			if (pair != null && pair.Properties.ConfirmationLevel >= ConfirmationLevel.Translated)
 			{
-				AppState.ProxySettings()?.MarkSegmentReviewed(_qaData, pair, _currentProject);
+				AppState.ProxySettings()?.MarkSegmentReviewed(Task.Run(LoadQaDataAsync).GetAwaiter().GetResult(), pair, _currentProject);
+				ShowSegment(document, pair);
 			}
 		}
 	}

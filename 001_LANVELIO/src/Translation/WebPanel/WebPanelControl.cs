@@ -62,7 +62,7 @@ namespace Translation.WebPanel
                 this._webView.CoreWebView2.WebMessageReceived += (sender, args) => _ = this.ReceivePageMessageAsync(args.WebMessageAsJson);
                 this._browserReady = true;
                 this._webView.Visible = true;
-                this._webView.CoreWebView2.Navigate(PrimeTranslateUi.PrimeTranslateControl.GetViewUri(StartPage));
+                this._webView.CoreWebView2.Navigate(PrimeTranslateUi.PrimeTranslateControl.GetViewUri(StartPage) + "?lang=" + Localization2.CultureHelper.GetCultureCode());
             }
             catch (Exception ex) when (ex is DllNotFoundException || ex is WebView2RuntimeNotFoundException)
             {

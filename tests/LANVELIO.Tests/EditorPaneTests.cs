@@ -1,0 +1,73 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using System.Xml.Linq;
+using PrimeTranslateUi;
+using Sdl.Desktop.IntegrationApi;
+using Sdl.Desktop.IntegrationApi.Extensions;
+using Sdl.ProjectAutomation.FileBased;
+using Sdl.TranslationStudioAutomation.IntegrationApi;
+using Sdl.TranslationStudioAutomation.IntegrationApi.Internal;
+using Xunit;
+
+// The tests share the one Studio application of the process (its current project and open documents).
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace LANVELIO.Tests
+{
+    /// <summary>
+    /// L9: the editor pane as Studio creates it, driven by the stand-in's editor controller.
+    /// </summary>
+    public class EditorPaneTests
+    {
+        private static T Controller<T>() where T : class => ApplicationHost<SdlTradosStudioApplication>.Application.GetController<T>();
+
+        private static FileBasedProject OpenSampleCopy()
+        {
+            string root = AppDomain.CurrentDomain.BaseDirectory;
+            while (!File.Exists(Path.Combine(root, "Program.sln")))
+            {
+                root = Path.GetDirectoryName(root);
+            }
+            string sample = Path.Combine(root, "examples", "StudioHost", "SampleProject");
+            string copy = Path.Combine(Path.GetTempPath(), "lanvelio-tests", Guid.NewGuid().ToString("N"));
+            foreach (string file in Directory.GetFiles(sample, "*", SearchOption.AllDirectories))
+            {
+                string target = Path.Combine(copy, file.Substring(sample.Length + 1));
+                Directory.CreateDirectory(Path.GetDirectoryName(target));
+                File.Copy(file, target);
+            }
+            string projectFile = Directory.GetFiles(copy, "*.sdlproj").Single();
+            XDocument document = XDocument.Load(projectFile);
+            document.Root.SetAttributeValue("id", Guid.NewGuid());
+            document.Save(projectFile);
+            return Controller<ProjectsController>().Open(copy);
+        }
+
+        [Fact]
+        public void L9_EditorPaneFollowsTheActiveDocumentAndMarksAConfirmedSegmentReviewed()
+        {
+            FileBasedProject project = OpenSampleCopy();
+            Type viewPart = typeof(PrimeTranslateControl).Assembly.GetTypes().Single(t => t.GetCustomAttribute<ViewPartAttribute>()?.Id == "LANVELIO_PRIMETRANS_EDITORPANE");
+            var pane = (PrimeTranslateControl)AbstractViewPartController.Create(viewPart).Control;
+            pane.CreateControl();
+            TextBox shown = pane.Controls.OfType<TextBox>().Single();
+            EditorController editor = Controller<EditorController>();
+
+            var welcome = (StudioDocument)editor.Open(project, project.GetTargetLanguageFiles().Single(f => f.Name == "Welcome.txt.sdlxliff"));
+            welcome.SetActiveSegmentPair("1");
+            Assert.Contains("en-US: Welcome to PrimeTranslate.", shown.Text);
+            Assert.Contains("de-DE: Willkommen bei PrimeTranslate.", shown.Text);
+
+            var settings = (StudioDocument)editor.Open(project, project.GetTargetLanguageFiles().Single(f => f.Name == "Settings.txt.sdlxliff"));
+            settings.SetActiveSegmentPair("3");
+            Assert.Contains("en-US: Save the file before you close the window.", shown.Text);
+
+            editor.Activate(welcome);
+            welcome.ConfirmSegment("2", "Klicken Sie auf Speichern.");
+            Assert.Contains("de-DE: Klicken Sie auf Speichern.", shown.Text);
+        }
+    }
+}
