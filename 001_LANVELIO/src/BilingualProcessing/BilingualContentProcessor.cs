@@ -10,8 +10,7 @@ using Sdl.FileTypeSupport.Framework;
 
 using LANVELIO.AI.PrimeTranslate.Services;
 using LANVELIO.AI.PrimeTranslate.Services.Translation;
-using VhN9Y1IPEtHpXKH3xhY.iv4bGrI8JM9SqGPLX9u;
-using wx5TE8WBTVgKMF2TKo8;
+using static RevisionTracking.RevisionTrackingService;
 using Formatting = Newtonsoft.Json.Formatting;
 
 namespace BilingualProcessing
@@ -39,9 +38,40 @@ namespace BilingualProcessing
             CultureInfo projectTargetCulture,
             Func<List<string>, BatchProgressInfo, IDocumentItemFactory, Sdl.FileTypeSupport.Framework.NativeApi.IPropertiesFactory, List<ISegmentPair>, System.Threading.Tasks.Task> translationCallback)
         {
+            _changeTrackingData = changeTrackingData ?? new List<RevisionTrackingInfo>();
+            _fileId = fileId;
+            _revisionAware = revisionAware;
+            _projectSourceCulture = projectSourceCulture;
+            _projectTargetCulture = projectTargetCulture;
+            _translationCallback = translationCallback;
+            _sentenceQueue = new List<ISegmentPair>();
+            _taskIds = new List<string>();
+            _batchSize = Translation.Workflow.QaTranslationWorker.MaxBatchSize > 0 ? Translation.Workflow.QaTranslationWorker.MaxBatchSize : 50;
         }
 
-        public override void ProcessParagraphUnit(IParagraphUnit paragraphUnit) { }
+        private readonly bool _revisionAware;
+        private int _batchNo;
+
+        /// <summary>
+        /// Queues the segment pairs of each text unit; with revision awareness only the segments
+        /// that have tracked revisions of this file are queued.
+        /// </summary>
+        public override void ProcessParagraphUnit(IParagraphUnit paragraphUnit)
+        {
+            if (!paragraphUnit.IsStructure)
+            {
+                foreach (ISegmentPair pair in paragraphUnit.SegmentPairs)
+                {
+                    if (_revisionAware && !_changeTrackingData.Exists(r => r.SegmentID == pair.Properties.Id.Id && string.Equals(r.SdlXliffFilePath, _fileId, StringComparison.OrdinalIgnoreCase)))
+                        continue;
+                    _sentenceQueue.Add(pair);
+                    _taskIds.Add(pair.Properties.Id.Id);
+                    if (_sentenceQueue.Count >= _batchSize)
+                        Task.Run(() => SendBatchAsync()).GetAwaiter().GetResult();
+                }
+            }
+            base.ProcessParagraphUnit(paragraphUnit);
+        }
 
         /// <summary>
         /// Segments still queued below the batch size are translated here. This must happen before
@@ -56,8 +86,22 @@ namespace BilingualProcessing
             base.FileComplete();
         }
 
-        private async Task SendBatchAsync(bool lastbatch = false) { }
-        private async Task FlushAsync() { }
-        private async System.Threading.Tasks.Task RunBatchAsync() { }
+        private async Task SendBatchAsync(bool lastbatch = false)
+        {
+            var batch = new List<ISegmentPair>(_sentenceQueue);
+            var taskIds = new List<string>(_taskIds);
+            await FlushAsync();
+            var info = new BatchProgressInfo { BatchNo = ++_batchNo, FileName = System.IO.Path.GetFileName(_fileId), LastBatch = lastbatch };
+            await _translationCallback(taskIds, info, ItemFactory, ItemFactory.PropertiesFactory, batch);
+        }
+
+        private Task FlushAsync()
+        {
+            _sentenceQueue.Clear();
+            _taskIds.Clear();
+            return Task.CompletedTask;
+        }
+
+        private System.Threading.Tasks.Task RunBatchAsync() => SendBatchAsync(true);
     }
 }

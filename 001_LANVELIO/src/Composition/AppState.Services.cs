@@ -38,9 +38,10 @@ namespace Composition
                 AppState.SetClientOptions(projectContext);
                 AppState.SetServiceConfig(new ApiKeyStorage.AiConfigProvider(logger));
                 AppState.SetTaskQueue(new PrimeTranslate.Client.PrimeAITranslateClient());
+                AppState.SetUpdateChecker(new Translation.Workflow.QaTranslationWorker(AppState.TaskQueue(), projectContext, logger, AppState.Logger()));
                 PrimeAiTranslator taskQueue = new PrimeAiTranslator(AppState.CacheStore(), AppState.Logger(), projectContext, AppState.ProxySettings(), AppState.ThemeProvider(), AppState.LanguageDetector(), logger);
                 AppState.ProjectTasks = taskQueue;
-                ProjectTranslationHandler translationHandler = new ProjectTranslationHandler(taskQueue);
+                ProjectTranslationHandler translationHandler = new ProjectTranslationHandler(taskQueue, AppState.UpdateChecker());
                 AppState.TranslationHost = translationHandler;
                 TranslationSyncHandler proofreading = new TranslationSyncHandler(projectContext, taskQueue, logger, AppState.HotkeyManager());
                 AppState.Proofreading = proofreading;

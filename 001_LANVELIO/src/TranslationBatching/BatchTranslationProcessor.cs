@@ -55,9 +55,23 @@ namespace TranslationBatching
                 Dictionary<string, string>,
                 Task> translateBatchCallback)
         {
-
-
+            _qaData = qaData;
+            SourceFilePath = sourceFile;
+            CurrentFileName = System.IO.Path.GetFileName(sourceFile);
+            _startPayload = req;
+            _metadata = metadata;
+            _sourceLanguage = sourceLanguage;
+            _targetLanguage = targetLanguage;
+            _translateBatchCallback = translateBatchCallback;
+            _allSegments = new List<ISegmentPair>();
+            // A batch closes at the worker's segment count or at the configured characters per request.
+            _batchSize = global::Translation.Workflow.QaTranslationWorker.MaxBatchSize;
+            _maxBatchSize = qaData?.AIConfiguration?.MaxCharsPerRequest ?? 50000;
         }
+
+        private int _batchNo;
+
+        private int _pendingCharacters;
         
         /// <summary>
         /// Process a paragraph unit, adding it to the current batch or 
@@ -67,7 +81,43 @@ namespace TranslationBatching
         [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public override void ProcessParagraphUnit(IParagraphUnit paragraphUnit)
         {
+            if (!paragraphUnit.IsStructure)
+            {
+                foreach (ISegmentPair pair in paragraphUnit.SegmentPairs)
+                {
+                    if (!ShouldTranslate(pair))
+                    {
+                        continue;
+                    }
+                    int characters = pair.Source.ToString().Length;
+                    if (_allSegments.Count > 0 && _pendingCharacters + characters > _maxBatchSize)
+                    {
+                        SendBatch(false);
+                    }
+                    _allSegments.Add(pair);
+                    _pendingCharacters += characters;
+                    if (_batchSize > 0 && _allSegments.Count >= _batchSize)
+                    {
+                        SendBatch(false);
+                    }
+                }
+            }
+            base.ProcessParagraphUnit(paragraphUnit);
+        }
 
+        private void SendBatch(bool lastBatch)
+        {
+            var batch = new List<ISegmentPair>(_allSegments);
+            _allSegments.Clear();
+            _pendingCharacters = 0;
+            var info = new LANVELIO.AI.PrimeTranslate.Services.Translation.BatchProgressInfo { BatchNo = ++_batchNo, FileName = CurrentFileName, LastBatch = lastBatch };
+            System.Threading.Tasks.Task.Run(() => _translateBatchCallback(_qaData, info, ItemFactory, ItemFactory.PropertiesFactory, batch, _metadata)).GetAwaiter().GetResult();
+        }
+
+        private Task ProcessFinalBatchAsync()
+        {
+            SendBatch(true);
+            return Task.CompletedTask;
         }
         
         /// <summary>
@@ -94,8 +144,13 @@ namespace TranslationBatching
         [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private bool ShouldTranslate(ISegmentPair pair)
         {
-            // Every segment pair is accepted, so this check never excludes anything.
-            return true;
+            // Locked, reviewed and exact-match segments are left as they are where the user's options say so.
+            var options = global::Translation.Workflow.QaTranslationWorker.UserSettings.Options;
+            return pair.Target != null
+                && !(options.IgnoreLocked && pair.Properties.IsLocked)
+                && !(options.IgnoreReviewed && pair.Properties.ConfirmationLevel >= Sdl.Core.Globalization.ConfirmationLevel.ApprovedTranslation)
+                && !(options.IgnoreExactMatches && pair.Properties.TranslationOrigin?.MatchPercent >= 100)
+                && pair.Source.ToString().Trim().Length > 0;
         }
 
     }

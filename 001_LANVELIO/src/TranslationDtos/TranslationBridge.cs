@@ -50,12 +50,17 @@ namespace TranslationDtos
             public const string ExportResources = "exportResources";
             public const string StartBilingualExport = "startBilingualExport";
             public const string GetAiConfig = "getAiConfig";
+            public const string SaveApiKey = "saveApiKey";
+            public const string GetApiKey = "getApiKey";
+            public const string ConnectServer = "connectServer";
             // plug-in -> page
             public const string TranslatableFiles = "translatableFiles";
             public const string ProofreadingFiles = "proofreadingFiles";
             public const string BilingualDocFiles = "bilingualDocFiles";
             public const string BilingualExportResult = "bilingualExportResult";
             public const string AiConfig = "aiConfig";
+            public const string ApiKey = "apiKey";
+            public const string ServerInfo = "serverInfo";
             public const string Progress = "progress";
             public const string Completed = "completed";
             public const string Error = "error";
@@ -175,6 +180,16 @@ namespace TranslationDtos
             public List<TranslatableFileDto> Files { get; set; }
         }
 
+        internal class ApiKeyPayload
+        {
+            public string ApiKey { get; set; }
+        }
+
+        internal class ConnectServerPayload
+        {
+            public string ServiceUrl { get; set; }
+        }
+
         internal class ExportResourcesPayload
         {
             public bool IncludeExpertFiles { get; set; }
@@ -238,6 +253,9 @@ namespace TranslationDtos
                 [MessageNames.ExportResources] = p => ExportResourcesAsync(Read<ExportResourcesPayload>(p)),
                 [MessageNames.StartBilingualExport] = p => ExportBilingualAsync(Read<BilingualExportPayload>(p)),
                 [MessageNames.GetAiConfig] = p => { Post(MessageNames.AiConfig, Need(_aiConfigProvider).GetAIConfig()); return Task.CompletedTask; },
+                [MessageNames.SaveApiKey] = p => SaveApiKeyAsync(Read<ApiKeyPayload>(p)),
+                [MessageNames.GetApiKey] = p => GetApiKeyAsync(),
+                [MessageNames.ConnectServer] = async p => Post(MessageNames.ServerInfo, await ApiKeyStorage.AiConfigProvider.ConnectServerAsync(Read<ConnectServerPayload>(p).ServiceUrl)),
             };
         }
 
@@ -301,6 +319,26 @@ namespace TranslationDtos
         private async Task ApplyNormsAsync(TranslationNormsPayload payload)
         {
             await Need(_taskQueue).ApplyTranslationNormsAsync(payload.Norms, payload.AIConfiguration);
+        }
+
+        private Task SaveApiKeyAsync(ApiKeyPayload payload)
+        {
+            if (!ApiKeyStorage.AiConfigProvider.IsValidApiKey(payload.ApiKey))
+                throw new InvalidOperationException(LANVELIO.AI.PrimeTranslate.PluginResources.str_err_invalid_apikey);
+            ApiKeyStorage.AiConfigProvider.SaveApiKey(payload.ApiKey.Trim());
+            return Task.CompletedTask;
+        }
+
+        /// <summary>
+        /// The stored key, or the one the licence places; with neither the user is asked to activate first.
+        /// </summary>
+        private Task GetApiKeyAsync()
+        {
+            string apiKey = ApiKeyStorage.AiConfigProvider.GetApiKey();
+            if (string.IsNullOrEmpty(apiKey))
+                throw new InvalidOperationException(LANVELIO.AI.PrimeTranslate.PluginResources.str_info_activatefirst);
+            Post(MessageNames.ApiKey, new { ApiKey = apiKey });
+            return Task.CompletedTask;
         }
 
         private async Task ExportResourcesAsync(ExportResourcesPayload payload)

@@ -132,3 +132,18 @@ namespace TranslationMemoryCaching
 		}
     }
 }
+
+namespace TranslationMemoryCaching
+{
+    /// <summary>
+    /// Where the plug-in keeps its secondary TM of a project: one .sdltm per target culture in the
+    /// project's LANVELIO AI folder, beside the user-confirmed and pseudo TMs.
+    /// </summary>
+    internal static class TranslationMemoryPaths
+    {
+        public static string GetPath(Sdl.ProjectAutomation.Core.IProject project, string fileId, CultureInfo culture)
+        {
+            return Path.Combine(ProjectPaths.ProjectPaths2.GetAppDataFolder(project), "secondary-" + culture.Name + ".sdltm");
+        }
+    }
+}

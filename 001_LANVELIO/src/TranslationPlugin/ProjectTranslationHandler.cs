@@ -34,9 +34,10 @@ namespace TranslationPlugin
 
             ? _taskQueue.GetQaData()
             : null;
-        public ProjectTranslationHandler(IProjectTaskQueue taskQueue)
+        public ProjectTranslationHandler(IProjectTaskQueue taskQueue, ITranslationWorkflow workflow = null)
         {
             _taskQueue = taskQueue;
+            _workflow = workflow;
             _sync = new object();
         }
         public async Task StartAsync()
@@ -59,11 +60,35 @@ namespace TranslationPlugin
         }
         public async Task StopAsync()
         {
-            await Task.Delay(1).ConfigureAwait(true);
+            // Nothing runs between starts: the page's bar goes back to waiting.
+            await ReportProgress(LANVELIO.AI.PrimeTranslate.PluginResources.str_info_ready2trans, new TranslationBridge.ProgressInfoDto { Progress01 = 0, Indeterminate = true }).ConfigureAwait(true);
         }
+        /// <summary>
+        /// The page's translation start: needs the user's API key (the licence is asked when none
+        /// is stored); the chosen files, or all of them, go to the translation workflow.
+        /// </summary>
         public async Task StartTranslation(TranslationBridge.TranslationStartPayload payload)
         {
-            await Task.Delay(1).ConfigureAwait(true);
+            string apiKey = ApiKeyStorage.AiConfigProvider.GetApiKey();
+            if (string.IsNullOrEmpty(apiKey))
+                throw new InvalidOperationException(LANVELIO.AI.PrimeTranslate.PluginResources.str_info_activatefirst);
+            if (!ApiKeyStorage.AiConfigProvider.IsValidApiKey(apiKey))
+                throw new InvalidOperationException(LANVELIO.AI.PrimeTranslate.PluginResources.str_err_invalid_apikey);
+            var start = await BuildStartPayloadAsync().ConfigureAwait(true)
+                ?? throw new InvalidOperationException(LANVELIO.AI.PrimeTranslate.PluginResources.str_error_selectfiles);
+            if (payload?.Files?.Count > 0)
+            {
+                start.IsSingleFile = payload.IsSingleFile;
+                start.Files = payload.Files;
+            }
+            var info = _taskQueue.GetProject().GetProjectInfo();
+            start.SourceLanguageName = info.SourceLanguage.DisplayName;
+            start.TargetLanguageName = string.Join(", ", info.TargetLanguages.Select(l => l.DisplayName));
+            var qaData = QaData ?? new LANVELIO.AI.PrimeTranslate.Models.QAData();
+            qaData.UserSelectedTranslatableFiles = start.Files.Where(f => f.Selected).Select(f => f.Path).ToList();
+            qaData.AvailableAIModels = ApiKeyStorage.AiConfigProvider.KnownModels;
+            qaData.AIConfiguration = qaData.AIConfiguration ?? Composition.AppState.ServiceConfig()?.GetAIConfig();
+            await _workflow.StartTranslationAsync(qaData, start, this).ConfigureAwait(true);
         }
         public void SetMessageRouter(TranslationBridge router)
         {

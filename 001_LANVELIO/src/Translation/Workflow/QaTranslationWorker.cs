@@ -9,6 +9,7 @@ using Sdl.Core.Globalization;
 using Sdl.FileTypeSupport.Framework.BilingualApi;
 using Sdl.FileTypeSupport.Framework.NativeApi;
 using Sdl.ProjectAutomation.FileBased;
+using LANVELIO.AI.PrimeTranslate;
 using LANVELIO.AI.PrimeTranslate.Models;
 using LANVELIO.AI.PrimeTranslate.Services.Translation;
 
@@ -39,6 +40,15 @@ namespace Translation.Workflow
         private Language sourceLanguage;
         private Language targetLanguage;
         private List<TMMatchItem> tmMatches;
+        private FileBasedProject currentProject;
+        private string currentFileId;
+        private double currentProgress;
+
+        /// <summary>
+        /// The user's AI configuration and editor options; the options decide which segments a run
+        /// leaves as they are.
+        /// </summary>
+        public static LANVELIO.AI.PrimeTranslate.Integration.EditorUserSettingsPayload UserSettings = new LANVELIO.AI.PrimeTranslate.Integration.EditorUserSettingsPayload();
         #endregion
 
 
@@ -62,7 +72,8 @@ namespace Translation.Workflow
             this.currentPayload = payload;
             this.translationHandler = controller;
 
-            var ProjectList = ValidationHelper.JE4oTbJsL7(payload);
+            var ProjectList = ValidationHelper.GetProjects(payload);
+            int fileCount = 0;
             
             foreach (var kvp in ProjectList)
             {
@@ -75,8 +86,10 @@ namespace Translation.Workflow
 
                 // Each project starts with a fresh glossary.
                 var glossaryUsed = new Dictionary<string, string>();
+                fileCount += await TranslateFilesAsync(project, qaData, payload, glossaryUsed);
                 await SaveGlossaryAsync(project, projectFilePath, qaData, glossaryUsed);
             }
+            await controller.ReportProgress(string.Format(PluginResources.str_fmt_allfilescompleted, fileCount), new TranslationDtos.TranslationBridge.ProgressInfoDto { Progress01 = 1.0, Indeterminate = false });
 
         }
 
@@ -87,6 +100,31 @@ namespace Translation.Workflow
 
         public static void LogMessage(string text, bool generatefolder = false)
         {
+            ErrorLogger.LogMessage(text);
+        }
+
+        /// <summary>
+        /// Runs each chosen file's target files through the batch processor, which sends the
+        /// batches to TranslateBatchAsync; the converter saves the file. Returns the files done.
+        /// </summary>
+        private async Task<int> TranslateFilesAsync(FileBasedProject project, QAData qaData, TranslationDtos.TranslationBridge.TranslationStartPayload payload, Dictionary<string, string> glossaryUsed)
+        {
+            this.currentProject = project;
+            var chosen = payload.Files.Where(f => f.Selected).Select(f => System.IO.Path.GetFileName(f.Path)).ToList();
+            var targetFiles = project.GetTargetLanguageFiles().Where(f => chosen.Contains(f.Name, StringComparer.OrdinalIgnoreCase)).ToList();
+            for (int i = 0; i < targetFiles.Count; i++)
+            {
+                var file = targetFiles[i];
+                await ApplyLanguagePairAsync(qaData, this.translator, project.GetProjectInfo().SourceLanguage, file.Language, glossaryUsed);
+                this.currentFileId = file.Id.ToString();
+                this.currentProgress = (double)i / targetFiles.Count;
+                var processor = new TranslationBatching.BatchTranslationProcessor(qaData, file.LocalFilePath, payload, glossaryUsed, sourceLanguage.CultureInfo, targetLanguage.CultureInfo, TranslateBatchAsync);
+                var converter = Sdl.FileTypeSupport.Framework.Core.Utilities.IntegrationApi.DefaultFileTypeManager.CreateInstance(true).GetConverterToDefaultBilingual(file.LocalFilePath, file.LocalFilePath, FilesQHelpers.OnMessage);
+                converter.AddBilingualProcessor(processor);
+                await Task.Run(() => converter.Parse());
+                await translationHandler.ReportProgress(string.Format(PluginResources.str_fmt_filecompleted, file.Name), new TranslationDtos.TranslationBridge.ProgressInfoDto { Progress01 = (double)(i + 1) / targetFiles.Count, Indeterminate = false });
+            }
+            return targetFiles.Count;
         }
 
         #endregion
@@ -109,7 +147,7 @@ namespace Translation.Workflow
                 }
 
 #pragma warning disable CS0618 // Type or member is obsolete
-                    foreach (var msg in FilesQHelpers.llkwc9nbNK)
+                    foreach (var msg in FilesQHelpers.Messages)
                     {
                         ErrorLogger.LogMessage("******++++++ Translation Task Event Handler: " +
                                                $" Code: {msg.Code}, Name: {msg.Name}, Description: {msg.Description}, Source: {msg.Source}, ErrorLevel: {msg.ErrorLevel}, Line: {msg.LineNumberInFile}, File: {msg.FileName}");
@@ -118,6 +156,7 @@ namespace Translation.Workflow
 #pragma warning restore CS0618 // Type or member is obsolete
 
                 ErrorLogger.LogMessage("Enter GenerateTTranslationFile");
+                System.IO.File.WriteAllText(ProjectPaths.ProjectPaths2.GetGlossaryUsedPath(project), Newtonsoft.Json.JsonConvert.SerializeObject(glossaryUsed, Newtonsoft.Json.Formatting.Indented));
                 ProjectMonolingualTranslationWorker.GenerateTranslationFile(qaData, project);
 
                 // Both PDF flags can be set, which gives two passes: false here ignores the
@@ -125,13 +164,13 @@ namespace Translation.Workflow
                 if (qaData.isgeneratepdfsnosegmentcap)
                 {
                     ErrorLogger.LogMessage("Enter CreatePdfOfFilesRegardlessSegmentCap");
-                    PdfConversionService.DhaVmyyLCRO(project, qaData, pfile.FilePath, false);
+                    PdfConversionService.CreatePdf(project, qaData, pfile.FilePath, false);
                 }
 
                 if (qaData.isgeneratepdfsnotsegmentcap)
                 {
                     ErrorLogger.LogMessage("EnInter CreatePdfOfFilesConsideringSegmentCap");
-                    PdfConversionService.DhaVmyyLCRO(project, qaData, pfile.FilePath, true);
+                    PdfConversionService.CreatePdf(project, qaData, pfile.FilePath, true);
                 }
 
                 if (qaData.iscopyterms)
@@ -152,15 +191,149 @@ namespace Translation.Workflow
         #endregion
         #region Internal Segment Processing
 
+        /// <summary>
+        /// Sends one batch to the service with the project's terms, examples, expert knowledge and
+        /// norms; each result goes into its target segment with the source's tags, and the pair
+        /// into the secondary TM.
+        /// </summary>
         private async Task TranslateBatchAsync(QAData qaData, BatchProgressInfo batchinfo, IDocumentItemFactory itmfactory, IPropertiesFactory ipropfactory, List<ISegmentPair> batchSegmentPairs, Dictionary<string, string> glossaryUsed)
         {
+            await translationHandler.ReportProgress(string.Format(PluginResources.str_fmt_translatingbatch, batchinfo.BatchNo, batchinfo.FileName), new TranslationDtos.TranslationBridge.ProgressInfoDto { Progress01 = currentProgress, Indeterminate = false });
+            var tagMaps = batchSegmentPairs.Select(p => new Dictionary<string, IAbstractMarkupData>()).ToList();
+            var sources = batchSegmentPairs.Select((p, i) => EncodeTags(p.Source, tagMaps[i], 1)).ToList();
+            AIConfig config = qaData.AIConfiguration ?? UserSettings.AIConfiguration;
+            var taskInfo = new PrimeAITranslatorGPTTaskInfo
+            {
+                GPTTaskType = "Translation",
+                SourceLangCode = sourceLanguage.CultureInfo.Name,
+                TargetLangCode = targetLanguage.CultureInfo.Name,
+                UserTerms = string.Join(Environment.NewLine, UserTermPairs(qaData).Select(t => t.Key + " => " + t.Value)),
+                FewShotExamples = string.Join(Environment.NewLine, new[] { FormatTranslationPairs(qaData) }.Concat(ReadResourceFiles(qaData.UserFewshotExamplesFilePaths)).Where(t => t.Length > 0)),
+                ModificationExamples = string.Join(Environment.NewLine, ReadResourceFiles(qaData.UserModificationsFilePaths)),
+                ExpertKnowledgeData = BuildProjectSetupText(qaData),
+                UserPrompt = string.Join(Environment.NewLine, new[] { qaData.Norms?.ToPromptString(), config.UserSpecifications }.Where(t => !string.IsNullOrWhiteSpace(t))),
+                Temperature = config.Temperature.ToString(CultureInfo.InvariantCulture),
+                AIModelName = config.ModelName,
+                ThinkingLevel = config.ThinkingLevel,
+                Text2Process = Newtonsoft.Json.JsonConvert.SerializeObject(sources)
+            };
+            PrimeAITranslateResponse response = await translationClient.TranslateAsync(taskInfo);
+            if (response.Translation.Count != batchSegmentPairs.Count)
+            {
+                throw new InvalidOperationException("The service answered " + response.Translation.Count + " translations for " + batchSegmentPairs.Count + " segments.");
+            }
+            var tm = new TranslationMemoryCaching.FileBasedTranslationMemoryCache().GetOrCreateTranslationMemory(currentProject, sourceLanguage.CultureInfo, targetLanguage.CultureInfo, currentFileId);
+            for (int i = 0; i < batchSegmentPairs.Count; i++)
+            {
+                ISegmentPair pair = batchSegmentPairs[i];
+                string tagCheck = Parsing.TagParser.RestoreTags(sources[i], qaData.Text, response.Translation[i]);
+                if (!string.IsNullOrEmpty(tagCheck))
+                {
+                    ErrorLogger.LogMessage("Tag check of segment " + pair.Properties.Id.Id + ": " + tagCheck);
+                }
+                WriteTarget(pair.Target, response.Translation[i], tagMaps[i], itmfactory, ipropfactory);
+                pair.Properties.ConfirmationLevel = ConfirmationLevel.Draft;
+                pair.Properties.TranslationOrigin = new TranslationOrigin { OriginType = "nmt", MatchPercent = 0 };
+                var sourceSegment = new Sdl.LanguagePlatform.Core.Segment(sourceLanguage.CultureInfo);
+                sourceSegment.Add(pair.Source.ToString());
+                var targetSegment = new Sdl.LanguagePlatform.Core.Segment(targetLanguage.CultureInfo);
+                targetSegment.Add(pair.Target.ToString());
+                tm.AddTranslationUnit(new Sdl.LanguagePlatform.TranslationMemory.TranslationUnit(sourceSegment, targetSegment));
+            }
+            foreach (string line in response.Glossary)
+            {
+                int arrow = line.IndexOf("=>", StringComparison.Ordinal);
+                if (arrow > 0)
+                {
+                    glossaryUsed[line.Substring(0, arrow).Trim()] = line.Substring(arrow + 2).Trim();
+                }
+            }
+        }
+
+        /// <summary>
+        /// The user's terms with a translation (text files, MultiTerm, AI extraction, then the
+        /// project's custom terms).
+        /// </summary>
+        private IEnumerable<KeyValuePair<string, string>> UserTermPairs(QAData qaData)
+        {
+            var terms = (qaData.UserTermsFromTextFile ?? new List<ExtractedTerm>()).Concat(qaData.UserTermsFromMultiTerm ?? new List<ExtractedTerm>()).Concat(qaData.AIExtractedTerms ?? new List<ExtractedTerm>())
+                .Where(t => !string.IsNullOrWhiteSpace(t.Term) && !string.IsNullOrWhiteSpace(t.Translation))
+                .Select(t => new KeyValuePair<string, string>(t.Term, t.Translation));
+            return terms.Concat(ProjectMonolingualTranslationWorker.CustomTerms).GroupBy(t => t.Key, StringComparer.OrdinalIgnoreCase).Select(g => g.First());
+        }
+
+        private static IEnumerable<string> ReadResourceFiles(List<string> paths)
+        {
+            return (paths ?? new List<string>()).Where(System.IO.File.Exists).Select(p => System.IO.File.ReadAllText(p).Trim());
+        }
+
+        /// <summary>
+        /// The segment's text with its tags as &lt;tgN-D&gt;...&lt;/tgN-D&gt; (tag pairs) and
+        /// &lt;tgN-D/&gt; (placeholders, locked content), N counting the tags and D their depth.
+        /// </summary>
+        private static string EncodeTags(IEnumerable<IAbstractMarkupData> container, Dictionary<string, IAbstractMarkupData> tags, int depth)
+        {
+            var text = new System.Text.StringBuilder();
+            foreach (IAbstractMarkupData item in container)
+            {
+                if (item is IText itemText)
+                {
+                    text.Append(itemText.Properties.Text);
+                }
+                else if (item is ITagPair || item is IPlaceholderTag || item is ILockedContent)
+                {
+                    string key = "tg" + (tags.Count + 1) + "-" + depth;
+                    tags[key] = item;
+                    text.Append(item is ITagPair tagPair ? "<" + key + ">" + EncodeTags(tagPair, tags, depth + 1) + "</" + key + ">" : "<" + key + "/>");
+                }
+                else if (item is IAbstractMarkupDataContainer inner)
+                {
+                    text.Append(EncodeTags(inner, tags, depth));
+                }
+            }
+            return text.ToString();
+        }
+
+        private static void WriteTarget(ISegment target, string translation, Dictionary<string, IAbstractMarkupData> tags, IDocumentItemFactory itemFactory, IPropertiesFactory propertiesFactory)
+        {
+            target.Clear();
+            var open = new Stack<IAbstractMarkupDataContainer>();
+            open.Push(target);
+            foreach (string piece in Regex.Split(translation, "(</?tg\\d+-\\d+/?>)", RegexOptions.IgnoreCase))
+            {
+                Match tag = Regex.Match(piece, "^<(/?)(tg\\d+-\\d+)(/?)>$", RegexOptions.IgnoreCase);
+                if (!tag.Success)
+                {
+                    if (piece.Length > 0)
+                    {
+                        open.Peek().Add(itemFactory.CreateText(propertiesFactory.CreateTextProperties(piece)));
+                    }
+                }
+                else if (tag.Groups[1].Length > 0)
+                {
+                    if (open.Count > 1)
+                    {
+                        open.Pop();
+                    }
+                }
+                else if (tags.TryGetValue(tag.Groups[2].Value.ToLowerInvariant(), out IAbstractMarkupData sourceTag))
+                {
+                    var copy = (IAbstractMarkupData)sourceTag.Clone();
+                    open.Peek().Add(copy);
+                    if (copy is ITagPair copiedPair && tag.Groups[3].Length == 0)
+                    {
+                        copiedPair.Clear();
+                        open.Push(copiedPair);
+                    }
+                }
+            }
         }
 
         private async Task TranslateTmMatchesAsync(QAData qaData, List<TMMatchItem> batchSegmentPairs, Dictionary<string, string> glossaryUsed)
         {
             try
             {
-                SupHelpers.Tlbjvw68khBslv360V1(qaData);
+                SupHelpers.BuildTranslationXml(qaData);
             }
             catch (Exception ex)
             {
@@ -183,7 +356,7 @@ namespace Translation.Workflow
 
             try
             {
-                SupHelpers.Tlbjvw68khBslv360V1(qaData);
+                SupHelpers.BuildTranslationXml(qaData);
 
                 var strxml = qaData.xmlTranslText;
 
@@ -263,6 +436,6 @@ namespace Translation.Workflow
         /// Needs the language pair set by ApplyLanguagePairAsync, because it reads both languages'
         /// CultureInfo.
         /// </summary>
-        private string BuildProjectSetupText(QAData qaData) => InstanceHolder025.JLyo2WT9IM(new ProjectTools.ProjectSetup(), qaData, sourceLanguage.CultureInfo, targetLanguage.CultureInfo, InstanceHolder025.DDOX95pGvm);
+        private string BuildProjectSetupText(QAData qaData) => new ProjectTools.ProjectSetup().PrepareProject(qaData, sourceLanguage.CultureInfo, targetLanguage.CultureInfo);
     }
 }

@@ -8,7 +8,7 @@ namespace LANVELIO.AI.PrimeTranslate.Models
 	/// Quality-check state of a project, read and written with Json.NET. No list is created here,
 	/// so any list that is never set, or is absent from the JSON, stays null.
 	/// </summary>
-	internal class QAData
+	internal partial class QAData
 	{
 		private List<string> processedFilePaths;
 
