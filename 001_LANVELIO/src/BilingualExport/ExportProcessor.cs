@@ -3,11 +3,10 @@ using LANVELIO.AI.PrimeTranslate.Services.Export;
 using Sdl.Desktop.IntegrationApi;
 using System;
 using System.Threading.Tasks;
-using eJvwtfVQMxMalsMuvVY;
 
 namespace BilingualExport
 {
-    class ExportProcessor : KBWNSjVaIZ0vwQDpqh5
+    class ExportProcessor
     {
         private readonly R3EarcJoYrC1HxkegBp.TranslationLogger _logger;
         /// <summary>
@@ -21,7 +20,9 @@ namespace BilingualExport
             string outputFile,
             BilingualExportOptions options)
         {
-            return string.Empty;
+            // The same job as BilingualExporter.ExportBilingualAsync: the composition root's exporter does it.
+            _logger.Log(R3EarcJoYrC1HxkegBp.LogLevel.Debug, "Export " + inputFile + " to " + outputFile);
+            return await Composition.AppState.ReportWriter().ExportBilingualAsync(inputFile, outputFile, options);
         }
     }
 }

@@ -36,6 +36,7 @@ namespace Composition
                 AppState.SetActiveTranslator(logger);
                 ProjectContext projectContext = new ProjectContext();
                 AppState.SetClientOptions(projectContext);
+                AppState.SetLogger(new GlossaryTranslation.GlossaryClient(projectContext));
                 AppState.SetServiceConfig(new ApiKeyStorage.AiConfigProvider(logger));
                 AppState.SetTaskQueue(new PrimeTranslate.Client.PrimeAITranslateClient());
                 AppState.SetUpdateChecker(new Translation.Workflow.QaTranslationWorker(AppState.TaskQueue(), projectContext, logger, AppState.Logger()));
@@ -45,10 +46,14 @@ namespace Composition
                 AppState.TranslationHost = translationHandler;
                 TranslationSyncHandler proofreading = new TranslationSyncHandler(projectContext, taskQueue, logger, AppState.HotkeyManager());
                 AppState.Proofreading = proofreading;
+                AppState.SetReportWriter(new BilingualExport.BilingualExporter(logger));
+                BilingualDocs.BilingualDocExporter bilingualDocs = new BilingualDocs.BilingualDocExporter(projectContext, AppState.ReportWriter(), logger);
+                AppState.BilingualDocExport = bilingualDocs;
                 AppState.Bridge = new TranslationBridge(AppState.TranslationHost, AppState.Proofreading, AppState.ProjectTasks, AppState.BilingualDocExport, AppState.TextFormatter(), AppState.ServiceConfig(), logger);
                 translationHandler.SetMessageRouter(AppState.Bridge);
                 proofreading.SetMessageRouter(AppState.Bridge);
                 taskQueue.SetProgressReporter(AppState.Bridge);
+                bilingualDocs.SetProgressReporter(AppState.Bridge);
                 AppState.isInitialized = true;
             }
         }

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Runtime.CompilerServices;
 
 #nullable disable
@@ -8,7 +9,7 @@ namespace FileChunks
   internal static class FileChunker
   {
     [MethodImpl(MethodImplOptions.NoInlining)]
-    public static byte[] ReadFileBytes(string filePath) => (byte[]) null;
+    public static byte[] ReadFileBytes(string filePath) => File.ReadAllBytes(filePath);
 
     /// <summary>
     /// Always adds one part, so an exact multiple gets a trailing empty part: 2000 bytes at 1000
@@ -20,9 +21,24 @@ namespace FileChunks
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    public static byte[] ReadFilePart(string filePath, int partIndex, int partSize) => (byte[]) null;
+    public static byte[] ReadFilePart(string filePath, int partIndex, int partSize)
+    {
+      using (FileStream stream = new FileStream(filePath, FileMode.Open, FileAccess.Read))
+      {
+        long start = (long) partIndex * partSize;
+        byte[] part = new byte[(int) System.Math.Max(0L, System.Math.Min((long) partSize, stream.Length - start))];
+        stream.Position = System.Math.Min(start, stream.Length);
+        int read = 0;
+        while (read < part.Length)
+          read += stream.Read(part, read, part.Length - read);
+        return part;
+      }
+    }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    public static bool ValidateParts(string filePath, List<byte[]> parts) => true;
+    public static bool ValidateParts(string filePath, List<byte[]> parts)
+    {
+      return parts.SelectMany(part => part).SequenceEqual(ReadFileBytes(filePath));
+    }
   }
 }

@@ -30,6 +30,12 @@ namespace PluginContracts
         /// the same call.
         /// </summary>
         Task ExportResourcesAsync(bool includeExpertFiles, string  targetPath);
+
+        /// <summary>
+        /// Picks user resource files of a kind (glossary, expert, fewshot, modification) into the QA
+        /// data; chosenFiles, when given, are taken as the dialog's choice.
+        /// </summary>
+        Task<List<string>> PickResourceFilesAsync(string kind, List<string> chosenFiles);
         
         Task RetryFailedTasksAsync();
         Task SkipCurrentTaskAsync();

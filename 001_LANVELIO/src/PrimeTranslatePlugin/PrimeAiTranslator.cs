@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using Configuration;
 using Diagnostics;
@@ -45,6 +46,8 @@ namespace PrimeTranslatePlugin
             this.qaDataNotifier = qaDataNotifier;
             this.translationDispatcher = translationDispatcher;
             this.logger = logger;
+            // The QA data belongs to the current project: another project loads its own on first use.
+            this.projectEventSource?.AddProjectChangedHandler((sender, e) => this.SetQaData(null));
         }
 
         public QAData GetQaData()
@@ -68,6 +71,91 @@ namespace PrimeTranslatePlugin
         public void SetProgressReporter(TranslationBridge bridge)
         {
             this.translationBridge = bridge;
+        }
+
+        /// <summary>
+        /// The page's resource picker: the file dialog of the kind (glossary, expert, fewshot,
+        /// modification) chooses the files; paths the page already holds are taken as that dialog's
+        /// choice. The files join the QA data's lists, a glossary's lines its user terms.
+        /// </summary>
+        public async Task<List<string>> PickResourceFilesAsync(string kind, List<string> chosenFiles)
+        {
+            List<string> files;
+            switch (kind)
+            {
+                case "glossary":
+                    GlossaryFileDialog glossaryDialog = new GlossaryFileDialog() { selectedGlossaryFiles = chosenFiles };
+                    if (chosenFiles == null)
+                        glossaryDialog.PickGlossaryFiles();
+                    files = glossaryDialog.selectedGlossaryFiles;
+                    break;
+                case "expert":
+                    ExpertFileDialog expertDialog = new ExpertFileDialog() { selectedExpertFiles = chosenFiles };
+                    if (chosenFiles == null)
+                        expertDialog.PickExpertFiles();
+                    files = expertDialog.selectedExpertFiles;
+                    break;
+                case "fewshot":
+                    FewshotFileDialog fewshotDialog = new FewshotFileDialog() { fewshotFiles = chosenFiles };
+                    if (chosenFiles == null)
+                        fewshotDialog.PickFewshotFiles();
+                    files = fewshotDialog.fewshotFiles;
+                    break;
+                case "modification":
+                    ModificationsFileDialog modificationsDialog = new ModificationsFileDialog() { modificationFiles = chosenFiles };
+                    if (chosenFiles == null)
+                        modificationsDialog.PickModificationFiles();
+                    files = modificationsDialog.modificationFiles;
+                    break;
+                default:
+                    throw new ArgumentException("Unknown resource kind: " + kind);
+            }
+            files = (files ?? new List<string>()).Where(f => File.Exists(f) && (kind == "expert" || FileFilterHelpers.Default.IsSupportedFileType(f))).ToList();
+            if (this.qaData == null)
+                this.SetQaData((this.qaDataStore != null ? await this.qaDataStore.LoadQaDataAsync() : null) ?? new QAData());
+            QAData data = this.qaData;
+            if (kind == "glossary")
+            {
+                // A glossary picked again replaces the terms read from it before.
+                GlossaryCheck picked = new GlossaryCheck() { knownGlossaryFiles = files };
+                data.UserTermsFromTextFile = data.UserTermsFromTextFile ?? new List<ExtractedTerm>();
+                data.UserTermsFromTextFile.RemoveAll(t => picked.ContainsGlossaryFile(t.TermbaseName));
+                data.UserTermsFromTextFile.AddRange(files.SelectMany(ReadGlossaryTerms));
+            }
+            else if (kind == "expert")
+            {
+                data.ExpertFiles = data.ExpertFiles ?? new List<ExpertFileItem>();
+                foreach (string file in files)
+                {
+                    FileNameMatcher matcher = new FileNameMatcher() { expectedFileName = file };
+                    if (!data.ExpertFiles.Any(e => matcher.MatchesFileName(e.FilePath)))
+                        data.ExpertFiles.Add(new ExpertFileItem() { FilePath = file, Enabled = true, Priority = data.ExpertFiles.Count });
+                }
+            }
+            else
+            {
+                List<string> list = kind == "fewshot"
+                    ? (data.UserFewshotExamplesFilePaths = data.UserFewshotExamplesFilePaths ?? new List<string>())
+                    : (data.UserModificationsFilePaths = data.UserModificationsFilePaths ?? new List<string>());
+                list.AddRange(files.Where(f => !list.Contains(f)));
+            }
+            if (this.qaDataStore != null)
+                await this.qaDataStore.SaveQaDataAsync(data);
+            return files;
+        }
+
+        /// <summary>
+        /// One term a line: "term => translation", or the two split by a tab (a comma in .csv files).
+        /// </summary>
+        private static IEnumerable<ExtractedTerm> ReadGlossaryTerms(string path)
+        {
+            char separator = Path.GetExtension(path).Equals(".csv", StringComparison.OrdinalIgnoreCase) ? ',' : '\t';
+            foreach (string line in File.ReadAllLines(path))
+            {
+                string[] parts = line.Contains("=>") ? line.Split(new[] { "=>" }, 2, StringSplitOptions.None) : line.Split(new[] { separator }, 2);
+                if (parts.Length == 2 && parts[0].Trim().Length > 0 && parts[1].Trim().Length > 0)
+                    yield return new ExtractedTerm() { Term = parts[0].Trim(), Translation = parts[1].Trim(), Origin = TermOrigin.UserFile, TermbaseName = path };
+            }
         }
 
         private sealed class GlossaryFileDialog

@@ -1,6 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using LANVELIO.AI.PrimeTranslate;
+using LANVELIO.AI.PrimeTranslate.Services.Export;
+using Newtonsoft.Json;
 using System.Threading.Tasks;
 using Sdl.ProjectAutomation.Core;
 using Sdl.ProjectAutomation.FileBased;
@@ -75,6 +79,52 @@ namespace ProjectBackupTasks
                 }
                 RestoreBackup(item);
             }
+        }
+
+        /// <summary>
+        /// Converting needs the user's API key, as every job of the service does; the licence is
+        /// asked when none is stored.
+        /// </summary>
+        private Task EnsureAuthorizedAsync()
+        {
+            string apiKey = ApiKeyStorage.AiConfigProvider.GetApiKey();
+            if (string.IsNullOrEmpty(apiKey))
+                throw new InvalidOperationException(PluginResources.str_info_activatefirst);
+            if (!ApiKeyStorage.AiConfigProvider.IsValidApiKey(apiKey))
+                throw new InvalidOperationException(PluginResources.str_err_invalid_apikey);
+            return Task.CompletedTask;
+        }
+
+        /// <summary>
+        /// Converts a project file into its bilingual form beside it, as .bil.sdlxliff: each unit's
+        /// source put into its target, with the options the parameter gives as JSON. Null when the
+        /// file is not one of the project's files.
+        /// </summary>
+        private async Task<string> ConvertSdlxliffAsync(string sdlxliffPath)
+        {
+            BackupFileMatcher matcher = new BackupFileMatcher { targetFilePath = sdlxliffPath };
+            ProjectFile[] projectFiles = project.GetSourceLanguageFiles().Concat(project.GetTargetLanguageFiles()).ToArray();
+            ProjectFile projectFile = projectFiles.FirstOrDefault(matcher.MatchesFullPath) ?? projectFiles.FirstOrDefault(matcher.MatchesFileName);
+            if (projectFile == null || !File.Exists(projectFile.LocalFilePath))
+            {
+                return null;
+            }
+            translationBridge?.ReportProgress(string.Format(PluginResources.str_fmt_genbildoc, projectFile.Name), new TranslationBridge.ProgressInfoDto { Progress01 = 0, Indeterminate = true });
+            BilingualExportOptions options = string.IsNullOrWhiteSpace(parameter) ? new BilingualExportOptions() : JsonConvert.DeserializeObject<BilingualExportOptions>(parameter);
+            Composition.AppState.EnsureInitialized();
+            string bilingualPath = GetBilingualPath(projectFile.LocalFilePath);
+            await Composition.AppState.ReportWriter().ExportBilingualAsync(projectFile.LocalFilePath, bilingualPath, options).ConfigureAwait(false);
+            translationBridge?.ReportProgress(string.Format(PluginResources.str_fmt_filecompleted, Path.GetFileName(bilingualPath)), new TranslationBridge.ProgressInfoDto { Progress01 = 1, Indeterminate = false });
+            return bilingualPath;
+        }
+
+        private Task RestoreProjectFileAsync(string projectFilePath)
+        {
+            if (File.Exists(projectFilePath + ".backup"))
+            {
+                File.Copy(projectFilePath + ".backup", projectFilePath, true);
+            }
+            return Task.CompletedTask;
         }
 
         /// <summary>

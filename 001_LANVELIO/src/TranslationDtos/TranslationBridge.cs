@@ -53,6 +53,7 @@ namespace TranslationDtos
             public const string SaveApiKey = "saveApiKey";
             public const string GetApiKey = "getApiKey";
             public const string ConnectServer = "connectServer";
+            public const string PickResourceFiles = "pickResourceFiles";
             // plug-in -> page
             public const string TranslatableFiles = "translatableFiles";
             public const string ProofreadingFiles = "proofreadingFiles";
@@ -61,6 +62,7 @@ namespace TranslationDtos
             public const string AiConfig = "aiConfig";
             public const string ApiKey = "apiKey";
             public const string ServerInfo = "serverInfo";
+            public const string ResourceFiles = "resourceFiles";
             public const string Progress = "progress";
             public const string Completed = "completed";
             public const string Error = "error";
@@ -190,6 +192,15 @@ namespace TranslationDtos
             public string ServiceUrl { get; set; }
         }
 
+        /// <summary>
+        /// The kind of resource files to pick, and the files (chosen ones in the reply).
+        /// </summary>
+        internal class ResourceFilesPayload
+        {
+            public string Kind { get; set; }
+            public List<string> Files { get; set; }
+        }
+
         internal class ExportResourcesPayload
         {
             public bool IncludeExpertFiles { get; set; }
@@ -251,6 +262,7 @@ namespace TranslationDtos
                 [MessageNames.SyncTermChanges] = p => SyncTermChangesAsync(Read<TermChangesPayload>(p)),
                 [MessageNames.TranslationNorms] = p => ApplyNormsAsync(Read<TranslationNormsPayload>(p)),
                 [MessageNames.ExportResources] = p => ExportResourcesAsync(Read<ExportResourcesPayload>(p)),
+                [MessageNames.PickResourceFiles] = p => PickResourceFilesAsync(Read<ResourceFilesPayload>(p)),
                 [MessageNames.StartBilingualExport] = p => ExportBilingualAsync(Read<BilingualExportPayload>(p)),
                 [MessageNames.GetAiConfig] = p => { Post(MessageNames.AiConfig, Need(_aiConfigProvider).GetAIConfig()); return Task.CompletedTask; },
                 [MessageNames.SaveApiKey] = p => SaveApiKeyAsync(Read<ApiKeyPayload>(p)),
@@ -344,6 +356,11 @@ namespace TranslationDtos
         private async Task ExportResourcesAsync(ExportResourcesPayload payload)
         {
             await Need(_taskQueue).ExportResourcesAsync(payload.IncludeExpertFiles, payload.TargetPath);
+        }
+
+        private async Task PickResourceFilesAsync(ResourceFilesPayload payload)
+        {
+            Post(MessageNames.ResourceFiles, new ResourceFilesPayload { Kind = payload.Kind, Files = await Need(_taskQueue).PickResourceFilesAsync(payload.Kind, payload.Files) });
         }
 
         private async Task ExportBilingualAsync(BilingualExportPayload payload)

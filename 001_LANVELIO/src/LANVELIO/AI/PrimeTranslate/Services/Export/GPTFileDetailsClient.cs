@@ -83,12 +83,28 @@ namespace LANVELIO.AI.PrimeTranslate.Services.Export
       string fewshot = "NONE",
       string userglossary = "NONE",
       string stylenametoexclude = "NONE")
+      : this(srcpath)
     {
+      this.FromLangName = fromlang;
+      this.ToLangName = tolang;
+      this.GPTInstructions = gptprompt;
+      this.GPTTaskType = tasktype;
+      this.MTEngineToUse = mtenginename;
+      this.Temperature = temperature;
+      this.GPTAPIKEY = gptapikey;
+      this.GPTORGID = gptorgid;
+      this.GPTMODELNAME = gptmdlname;
+      this.GPTSystemPrompt = sysprompt;
+      this.FewshotExamples = fewshot;
+      this.UserGlossary = userglossary;
+      this.StyleNameToExclude = stylenametoexclude;
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public GPTFileDetailsClient(string srcpath)
     {
+      this.SourceFilePath = srcpath;
+      this.FileProcessStage = GPTFileProcessingStage.Waiting4Uploading;
     }
 
     public GPTFileDetailsClient()
@@ -98,11 +114,25 @@ namespace LANVELIO.AI.PrimeTranslate.Services.Export
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void InitNecessaryData(bool srcfilesession)
     {
+      // A source-file session uploads the source itself; otherwise the intermediate file goes up
+      // (InitData4UploadingIntermediateFile).
+      this.IntermediateFilePath = this.GetIntermediateFilePath();
+      this.RefreshProcessedFilePath();
+      this.DownloadedPartsStat = new List<byte[]>();
+      if (!srcfilesession)
+        return;
+      this.GetFileHashcode();
+      this.TotalParts2Upload = FileChunks.FileChunker.CountFileParts(this.SourceFilePath, GptFileExport.GptFileExporter.PartSize);
+      this.UploadedPartsStat = new bool[this.TotalParts2Upload];
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void InitData4UploadingIntermediateFile()
     {
+      using (FileStream fileStream = new FileStream(this.IntermediateFilePath, FileMode.Open, FileAccess.Read))
+        this.FileHashcode = BitConverter.ToString(MD5.Create().ComputeHash((Stream) fileStream)).Replace("-", "");
+      this.TotalParts2Upload = FileChunks.FileChunker.CountFileParts(this.IntermediateFilePath, GptFileExport.GptFileExporter.PartSize);
+      this.UploadedPartsStat = new bool[this.TotalParts2Upload];
     }
 
     /// <summary>
@@ -120,7 +150,13 @@ namespace LANVELIO.AI.PrimeTranslate.Services.Export
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    private string GetFinalGPTInstructions2Send() => (string) null;
+    private string GetFinalGPTInstructions2Send()
+    {
+      // The instructions after the indicator: system prompt, instructions and few-shot examples
+      // that are set, joined by the separator.
+      string[] parts = new string[] { this.GPTSystemPrompt, this.GPTInstructions, this.FewshotExamples };
+      return gCopilotInstructionIndicator + string.Join(gseparator, Array.FindAll(parts, p => !string.IsNullOrWhiteSpace(p) && p != "NONE"));
+    }
 
     /// <summary>
     /// Shows the file name only, without its folder, or "NONE" when no source path is set.
@@ -136,7 +172,14 @@ namespace LANVELIO.AI.PrimeTranslate.Services.Export
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    private string GetProcessedFilePath() => (string) null;
+    private string GetProcessedFilePath()
+    {
+      // Same folder, ".bil.txt" in place of the extension: C:\jobs\report.docx gives
+      // C:\jobs\report.bil.txt.
+      if (string.IsNullOrWhiteSpace(this.SourceFilePath))
+        return string.Empty;
+      return Path.Combine(Path.GetDirectoryName(this.SourceFilePath), Path.GetFileNameWithoutExtension(this.SourceFilePath) + ".bil.txt");
+    }
 
     /// <summary>
     /// Same folder, with the extension swapped for ".int.txt": C:\jobs\report.docx gives
