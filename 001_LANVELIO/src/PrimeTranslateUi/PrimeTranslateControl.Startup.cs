@@ -127,7 +127,7 @@ namespace PrimeTranslateUi
 				if (qaData != null)
 				{
 					foreach (TMMatchItem match in (qaData.MatchesFromExistingTms ?? new List<TMMatchItem>()).Concat(qaData.MatchesFromPseudotm ?? new List<TMMatchItem>())
-						.Where(m => m.SegID.ToString() == pair.Properties.Id.Id && string.Equals(m.SdlXliffFilePath, document.ActiveFile.LocalFilePath, StringComparison.OrdinalIgnoreCase)))
+						.Where(m => m.SegID.ToString() == pair.Properties.Id.Id && m.PlainText2Translate == source))
 					{
 						text.AppendLine("TM " + match.TMName + " " + match.MatchRate + "%: " + match.MatchedSourceText + " -> " + match.MatchedTargetText + " [" + match.CurrentStatus + "]");
 					}
@@ -157,7 +157,7 @@ namespace PrimeTranslateUi
 		}
 
 		/// <summary>
-		/// A segment confirmed in the editor is marked reviewed.
+		/// A segment confirmed in the editor is marked reviewed, and the QA data saved.
 		/// </summary>
 		private void OnSegmentsConfirmationLevelChanged(object sender, EventArgs e)
 		{
@@ -165,7 +165,13 @@ namespace PrimeTranslateUi
 			ISegmentPair pair = document?.ActiveSegmentPair;
 			if (pair != null && pair.Properties.ConfirmationLevel >= ConfirmationLevel.Translated)
 			{
-				AppState.ProxySettings()?.MarkSegmentReviewed(Task.Run(LoadQaDataAsync).GetAwaiter().GetResult(), pair, _currentProject);
+				QAData qaData = Task.Run(LoadQaDataAsync).GetAwaiter().GetResult();
+				AppState.ProxySettings()?.MarkSegmentReviewed(qaData, pair, _currentProject);
+				if (qaData != null)
+				{
+					Task.Run(() => AppState.CacheStore().SaveQaDataAsync(qaData)).GetAwaiter().GetResult();
+					_qaDataLoadedAt = DateTime.Now;
+				}
 				ShowSegment(document, pair);
 			}
 		}
