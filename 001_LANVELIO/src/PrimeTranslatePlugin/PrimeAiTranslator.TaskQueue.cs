@@ -27,8 +27,14 @@ namespace PrimeTranslatePlugin
         /// </summary>
         public async Task StartAsync()
         {
+            if (string.IsNullOrEmpty(ApiKeyStorage.AiConfigProvider.GetApiKey()))
+            {
+                throw new InvalidOperationException(LANVELIO.AI.PrimeTranslate.PluginResources.str_info_activatefirst);
+            }
             this.SetQaData(await this.qaDataStore.LoadQaDataAsync() ?? new QAData());
-            await this.translationDispatcher.DispatchTranslationAsync(this.qaData, false, null, this);
+            this.translationBridge?.ReportProgress(LANVELIO.AI.PrimeTranslate.PluginResources.str_info_qa_extractterms_ai, null);
+            await this.translationDispatcher.DispatchTranslationAsync(this.qaData, false, this.qaData.AIConfiguration?.Domains, this);
+            this.translationBridge?.ReportProgress(LANVELIO.AI.PrimeTranslate.PluginResources.str_info_qa_extract_tmmatches_msg, null);
             await this.segmentReviewer.ReviewSegmentsAsync(this.qaData, this);
             await this.qaDataNotifier.NotifyQaDataChanged(this.qaData);
             await this.qaDataStore.SaveQaDataAsync(this.qaData);
@@ -240,61 +246,80 @@ namespace PrimeTranslatePlugin
             return Task.CompletedTask;
         }
 
-        public Task ApplySegmentStatusChangeAsync(TranslationBridge.TMSegmentStatusChangePayload tswp)
+        /// <summary>
+        /// A changed status or translation of a TM match: reviewed matches go into the TMs, then
+        /// the QA data is saved.
+        /// </summary>
+        public async Task ApplySegmentStatusChangeAsync(TranslationBridge.TMSegmentStatusChangePayload tswp)
         {
-            foreach (TMMatchItem item in this.MatchesOf(tswp.SdlXliffFilePath, tswp.SegID))
+            foreach (TMMatchItem item in this.MatchesOf(await this.EnsureQaDataAsync(), tswp.SdlXliffFilePath, tswp.SegID))
             {
                 item.CurrentStatus = tswp.CurrentStatus;
             }
-            return this.qaDataStore.SaveQaDataAsync(this.qaData);
+            await this.qaDataNotifier.NotifyQaDataChanged(this.qaData);
+            await this.qaDataStore.SaveQaDataAsync(this.qaData);
         }
 
-        public Task ApplySegmentTranslationChangeAsync(TranslationBridge.TMSegmentTranslationChangePayload tswp)
+        public async Task ApplySegmentTranslationChangeAsync(TranslationBridge.TMSegmentTranslationChangePayload tswp)
         {
-            foreach (TMMatchItem item in this.MatchesOf(tswp.SdlXliffFilePath, tswp.SegID))
+            foreach (TMMatchItem item in this.MatchesOf(await this.EnsureQaDataAsync(), tswp.SdlXliffFilePath, tswp.SegID))
             {
                 item.Translation = tswp.Translation;
             }
-            return this.qaDataStore.SaveQaDataAsync(this.qaData);
+            await this.qaDataNotifier.NotifyQaDataChanged(this.qaData);
+            await this.qaDataStore.SaveQaDataAsync(this.qaData);
         }
 
-        public Task ApplyTermStatusChangeAsync(TranslationBridge.TermStatusChangePayload tswp)
+        public async Task ApplyTermStatusChangeAsync(TranslationBridge.TermStatusChangePayload tswp)
         {
-            foreach (ExtractedTerm term in this.TermsOf(tswp.Term))
+            foreach (ExtractedTerm term in this.TermsOf(await this.EnsureQaDataAsync(), tswp.Term))
             {
                 term.CurrentStatus = tswp.CurrentStatus;
             }
-            return this.qaDataStore.SaveQaDataAsync(this.qaData);
+            await this.qaDataStore.SaveQaDataAsync(this.qaData);
         }
 
-        public Task ApplyTermTranslationChangeAsync(TranslationBridge.TermTranslationChangePayload tswp)
+        public async Task ApplyTermTranslationChangeAsync(TranslationBridge.TermTranslationChangePayload tswp)
         {
-            foreach (ExtractedTerm term in this.TermsOf(tswp.Term))
+            foreach (ExtractedTerm term in this.TermsOf(await this.EnsureQaDataAsync(), tswp.Term))
             {
                 term.Translation = tswp.Translation;
             }
-            return this.qaDataStore.SaveQaDataAsync(this.qaData);
+            await this.qaDataStore.SaveQaDataAsync(this.qaData);
         }
 
-        public Task ApplyTranslationNormsAsync(TranslationNorms norms, AIConfig ap)
+        public async Task ApplyTranslationNormsAsync(TranslationNorms norms, AIConfig ap)
         {
-            this.qaData.Norms = norms;
-            this.qaData.AIConfiguration = ap;
-            return this.qaDataStore.SaveQaDataAsync(this.qaData);
+            QAData data = await this.EnsureQaDataAsync();
+            data.Norms = norms;
+            data.AIConfiguration = ap;
+            await this.qaDataStore.SaveQaDataAsync(data);
         }
 
-        private IEnumerable<TMMatchItem> MatchesOf(string file, int segmentId)
+        /// <summary>
+        /// The page may change things before any QA pass: the QA data is then loaded first.
+        /// </summary>
+        private async Task<QAData> EnsureQaDataAsync()
         {
-            return (this.qaData.MatchesFromExistingTms ?? new List<TMMatchItem>())
-                .Concat(this.qaData.MatchesFromPseudotm ?? new List<TMMatchItem>())
+            if (this.qaData == null)
+            {
+                this.SetQaData(await this.qaDataStore.LoadQaDataAsync() ?? new QAData());
+            }
+            return this.qaData;
+        }
+
+        private IEnumerable<TMMatchItem> MatchesOf(QAData data, string file, int segmentId)
+        {
+            return (data.MatchesFromExistingTms ?? new List<TMMatchItem>())
+                .Concat(data.MatchesFromPseudotm ?? new List<TMMatchItem>())
                 .Where(m => m.SegID == segmentId && string.Equals(m.SdlXliffFilePath, file, StringComparison.OrdinalIgnoreCase));
         }
 
-        private IEnumerable<ExtractedTerm> TermsOf(string source)
+        private IEnumerable<ExtractedTerm> TermsOf(QAData data, string source)
         {
-            return (this.qaData.UserTermsFromMultiTerm ?? new List<ExtractedTerm>())
-                .Concat(this.qaData.UserTermsFromTextFile ?? new List<ExtractedTerm>())
-                .Concat(this.qaData.AIExtractedTerms ?? new List<ExtractedTerm>())
+            return (data.UserTermsFromMultiTerm ?? new List<ExtractedTerm>())
+                .Concat(data.UserTermsFromTextFile ?? new List<ExtractedTerm>())
+                .Concat(data.AIExtractedTerms ?? new List<ExtractedTerm>())
                 .Where(t => t.Term == source);
         }
     }

@@ -6,6 +6,8 @@ using Sdl.ProjectAutomation.Core;
 using Sdl.Terminology.TerminologyProvider.Core;
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using TermEntryHelpers;
 using System.Text.RegularExpressions;
 
 namespace TermbaseLookup;
@@ -49,18 +51,52 @@ internal class TermbaseLookup2
         }
     }
 
+    /// <summary>
+    /// The longest phrase looked up, in words (or CJK characters).
+    /// </summary>
+    private const int MaxPhraseTokens = 5;
+
     public TermbaseLookup2(IProject project)
     {
+        this.project = project;
+        logger = Composition.AppState.ActiveTranslator();
+        seenTerms = new HashSet<string>();
+        termNames = new List<string>();
     }
 
+    /// <summary>
+    /// Adds the entries of every enabled termbase of the project found in the segment's text to
+    /// the list, each marked with the file, and gives the list back with duplicates merged.
+    /// </summary>
     public List<TermEntry> GetTermEntries(CultureCode sourceLanguage, CultureCode targetLanguage, string segmentText, List<TermEntry> list, string xliffpath)
     {
-        return null;
+        List<TermEntry> found = new List<TermEntry>();
+        seenTerms.Clear();
+        termbaseUris = GetTermbaseUris();
+        totalCount = termbaseUris.Length;
+        for (currentIndex = 0; currentIndex < totalCount && !IsCancelled; currentIndex++)
+        {
+            try
+            {
+                GetTermEntries(termbaseUris[currentIndex], sourceLanguage, targetLanguage, segmentText, found);
+            }
+            catch (Exception ex)
+            {
+                logger?.Error("Termbase lookup in " + termbaseUris[currentIndex] + " failed.", ex);
+            }
+        }
+        found.ForEach(entry => entry.SDLXliffFilePath = xliffpath);
+        list.AddRange(found);
+        return TermEntryUtilities.RemoveDuplicateTerms(list);
     }
 
     private List<TermEntry> GetTermEntries(Uri termbaseUri, CultureCode sourceLanguage, CultureCode targetLanguage, string segmentText, List<TermEntry> list)
     {
-        return null;
+        List<TermbaseLanguageIndex> indexes = project.GetTermbaseConfiguration().LanguageIndexes;
+        CultureCode termbaseSource = FindTermbaseLanguage(indexes, sourceLanguage, out _) ?? sourceLanguage;
+        CultureCode termbaseTarget = FindTermbaseLanguage(indexes, targetLanguage, out _) ?? targetLanguage;
+        LoadTermEntries(new FileTerminologyProvider(termbaseUri), segmentText, termbaseSource, termbaseTarget, list);
+        return list;
     }
 
     /// <summary>
@@ -78,8 +114,53 @@ internal class TermbaseLookup2
         return text.Substring(start, num);
     }
 
+    /// <summary>
+    /// Looks up the text's phrases, longest first; the words of a phrase that was found are not
+    /// looked up again in shorter phrases. CJK characters count as words of their own.
+    /// </summary>
     public void LoadTermEntries(ITerminologyProvider provider, string text, CultureCode sourceLanguage, CultureCode targetLanguage, List<TermEntry> list)
     {
+        if (FindProviderLanguage(provider, sourceLanguage, out ILanguage source) == null || FindProviderLanguage(provider, targetLanguage, out ILanguage target) == null)
+        {
+            logger?.LogInfo(provider.Name + " has no " + sourceLanguage + " or " + targetLanguage + " terms.");
+            return;
+        }
+        List<TokenSpan> spans = Tokenize(text ?? string.Empty);
+        bool[] covered = new bool[spans.Count];
+        for (int count = Math.Min(MaxPhraseTokens, spans.Count); count > 0; count--)
+        {
+            for (int start = 0; start + count <= spans.Count; start++)
+            {
+                if (Enumerable.Range(start, count).Any(i => covered[i]))
+                {
+                    continue;
+                }
+                string phrase = NormalizeWhitespace(GetSpanText(text, spans, start, count));
+                string key = provider.Name + "\u0001" + phrase;
+                IList<SearchResult> results = seenTerms.Contains(key) ? new List<SearchResult>() : provider.Search(phrase, source, target, 10, SearchMode.Normal, true);
+                if (results.Count == 0)
+                {
+                    // Phrases without a hit are not looked up again.
+                    seenTerms.Add(key);
+                }
+                foreach (SearchResult result in results)
+                {
+                    TermEntry entry = CreateTermEntry(provider.GetEntry(result.Id).Languages, sourceLanguage, provider.Name, targetLanguage);
+                    if (entry == null)
+                    {
+                        continue;
+                    }
+                    entry.Score = result.Score;
+                    for (int i = start; i < start + count; i++)
+                    {
+                        covered[i] = true;
+                    }
+                    // An entry met again, or another entry with the same text, is merged by
+                    // RemoveDuplicateTerms.
+                    list.Add(entry);
+                }
+            }
+        }
     }
 
     /// <summary>
@@ -92,36 +173,99 @@ internal class TermbaseLookup2
         return regex.Replace(text, " ").ToLower();
     }
 
+    /// <summary>
+    /// The entry's first source term with the entry's target terms; null when the entry has no
+    /// term in either language.
+    /// </summary>
     private TermEntry CreateTermEntry(IList<EntryLanguage> languages, CultureCode sourceLanguage, string termbaseName, CultureCode targetLanguage)
     {
-        return null;
+        TermEntry source = GetTermsForLanguage(languages, sourceLanguage).FirstOrDefault();
+        List<TermEntry> targets = GetTermsForLanguage(languages, targetLanguage);
+        if (source == null || targets.Count == 0)
+        {
+            return null;
+        }
+        source.TermbaseName = termbaseName;
+        targets.ForEach(target => target.TermbaseName = termbaseName);
+        source.Terms = targets;
+        return source;
     }
 
     private Uri[] GetTermbaseUris()
     {
-        return null;
+        List<Termbase> termbases = project.GetTermbaseConfiguration().Termbases.FindAll(Predicates.IsEnabledTermbase ?? (Predicates.IsEnabledTermbase = Predicates.Instance.IsEnabled));
+        termNames = termbases.Select(termbase => termbase.Name).ToList();
+        return termbases.Select(termbase => new TermbaseSettings { Path = termbase.FilePath, Local = true }.GetProviderUri()).ToArray();
     }
 
+    /// <summary>
+    /// The termbase's code for a project language, from the project's language indexes.
+    /// </summary>
     private CultureCode FindTermbaseLanguage(List<TermbaseLanguageIndex> indexes, CultureCode language, out string indexName)
     {
-        indexName = null;
-        return null;
+        TermbaseLanguageIndex index = indexes.FirstOrDefault(i => i.ProjectLanguage != null && new CultureCode(i.ProjectLanguage).Equals(language) && !string.IsNullOrEmpty(i.TermbaseLanguage));
+        indexName = index?.TermbaseLanguage;
+        return indexName == null ? null : new CultureCode(indexName);
     }
 
     private CultureCode FindProviderLanguage(ITerminologyProvider provider, CultureCode language, out ILanguage providerLanguage)
     {
-        providerLanguage = null;
-        return null;
+        providerLanguage = provider.GetLanguages().FirstOrDefault(l => string.Equals(l.Name, language.Name, StringComparison.OrdinalIgnoreCase));
+        return providerLanguage == null ? null : new CultureCode(providerLanguage.Name);
     }
 
+    /// <summary>
+    /// The terms of one language, with the Status field's forbidden and preferred marks.
+    /// </summary>
     private List<TermEntry> GetTermsForLanguage(IList<EntryLanguage> languages, CultureCode language)
     {
-        return null;
+        Func<EntryField, bool> isStatus = Predicates.IsStatusField ?? (Predicates.IsStatusField = Predicates.Instance.IsStatus);
+        return languages.Where(new LanguageFilter { language = language }.Accepts)
+            .SelectMany(entryLanguage => entryLanguage.Terms)
+            .Select(term =>
+            {
+                string status = term.Fields.FirstOrDefault(isStatus)?.Value;
+                return new TermEntry
+                {
+                    Text = term.Value,
+                    Language = language,
+                    Status = status,
+                    IsForbidden = string.Equals(status, "Forbidden", StringComparison.OrdinalIgnoreCase),
+                    IsPreferred = string.Equals(status, "Preferred", StringComparison.OrdinalIgnoreCase)
+                };
+            }).ToList();
     }
 
+    /// <summary>
+    /// Runs of letters and digits are words; each CJK character is a word of its own; everything
+    /// else separates words.
+    /// </summary>
     private List<TokenSpan> Tokenize(string text)
     {
-        return null;
+        List<TokenSpan> spans = new List<TokenSpan>();
+        int i = 0;
+        while (i < text.Length)
+        {
+            if (IsCjkChar(text[i]))
+            {
+                spans.Add(new TokenSpan { StartIndex = i, Length = 1, IsCjk = true });
+                i++;
+            }
+            else if (char.IsLetterOrDigit(text[i]))
+            {
+                int start = i;
+                while (i < text.Length && char.IsLetterOrDigit(text[i]) && !IsCjkChar(text[i]))
+                {
+                    i++;
+                }
+                spans.Add(new TokenSpan { StartIndex = start, Length = i - start });
+            }
+            else
+            {
+                i++;
+            }
+        }
+        return spans;
     }
 
     /// <summary>
@@ -207,7 +351,7 @@ internal class TermbaseLookup2
 
         internal bool Accepts(EntryLanguage entryLanguage)
         {
-            return true;
+            return string.Equals(entryLanguage.Name, language.Name, StringComparison.OrdinalIgnoreCase);
         }
     }
 }

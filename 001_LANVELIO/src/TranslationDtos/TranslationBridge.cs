@@ -50,6 +50,7 @@ namespace TranslationDtos
             public const string ExportResources = "exportResources";
             public const string StartBilingualExport = "startBilingualExport";
             public const string GetAiConfig = "getAiConfig";
+            public const string GetQaData = "getQaData";
             public const string SaveApiKey = "saveApiKey";
             public const string GetApiKey = "getApiKey";
             public const string ConnectServer = "connectServer";
@@ -60,6 +61,7 @@ namespace TranslationDtos
             public const string BilingualDocFiles = "bilingualDocFiles";
             public const string BilingualExportResult = "bilingualExportResult";
             public const string AiConfig = "aiConfig";
+            public const string QaData = "qaData";
             public const string ApiKey = "apiKey";
             public const string ServerInfo = "serverInfo";
             public const string ResourceFiles = "resourceFiles";
@@ -265,6 +267,7 @@ namespace TranslationDtos
                 [MessageNames.PickResourceFiles] = p => PickResourceFilesAsync(Read<ResourceFilesPayload>(p)),
                 [MessageNames.StartBilingualExport] = p => ExportBilingualAsync(Read<BilingualExportPayload>(p)),
                 [MessageNames.GetAiConfig] = p => { Post(MessageNames.AiConfig, Need(_aiConfigProvider).GetAIConfig()); return Task.CompletedTask; },
+                [MessageNames.GetQaData] = p => PostQaDataAsync(),
                 [MessageNames.SaveApiKey] = p => SaveApiKeyAsync(Read<ApiKeyPayload>(p)),
                 [MessageNames.GetApiKey] = p => GetApiKeyAsync(),
                 [MessageNames.ConnectServer] = async p => Post(MessageNames.ServerInfo, await ApiKeyStorage.AiConfigProvider.ConnectServerAsync(Read<ConnectServerPayload>(p).ServiceUrl)),
@@ -351,6 +354,19 @@ namespace TranslationDtos
                 throw new InvalidOperationException(LANVELIO.AI.PrimeTranslate.PluginResources.str_info_activatefirst);
             Post(MessageNames.ApiKey, new { ApiKey = apiKey });
             return Task.CompletedTask;
+        }
+
+        /// <summary>
+        /// The QA data of the last QA pass, or the project's saved QA data before any pass.
+        /// </summary>
+        private async Task PostQaDataAsync()
+        {
+            IProjectTaskQueue taskQueue = Need(_taskQueue);
+            if (taskQueue.GetQaData() == null)
+            {
+                await taskQueue.ReloadQueueAsync();
+            }
+            Post(MessageNames.QaData, new { qaData = taskQueue.GetQaData() });
         }
 
         private async Task ExportResourcesAsync(ExportResourcesPayload payload)

@@ -16,7 +16,7 @@ namespace TranslationPlugin
     using System.IO;
     using System.Linq;
     using System;
-    internal class ProjectTranslationHandler : IProjectLifecycle, TranslationBridge.ITranslationHost
+    internal class ProjectTranslationHandler : IProjectLifecycle, TranslationBridge.ITranslationHost, ITermChangeSync, TermTranslation.ITermChangeSync
     {
         private readonly IProjectEventSource _eventSource;
         private readonly ITranslationWorkflow _workflow;
@@ -146,8 +146,16 @@ namespace TranslationPlugin
      IList<TranslationBridge.TranslatableFileDto> files,
      TranslationBridge msgrouter)
         {
-            await Task.Delay(1).ConfigureAwait(true);
+            // The changed term translations go into the targets of the given files, or of all the
+            // project's target files when none is given.
+            var paths = (files ?? new List<TranslationBridge.TranslatableFileDto>()).Select(f => f.FullPath ?? f.Path).ToList();
+            if (paths.Count == 0)
+                paths = (_taskQueue?.GetProject()?.GetTargetLanguageFiles() ?? new ProjectFile[0]).Select(f => f.LocalFilePath).ToList();
+            int changed = paths.Where(File.Exists).Sum(path => TermChanges.TermChangeHelper.ApplyToFile(path, changes));
+            msgrouter?.ReportProgress(changed + " segments changed.", new TranslationBridge.ProgressInfoDto { Progress01 = 1 });
+            await Task.CompletedTask.ConfigureAwait(true);
         }
+        public Task SyncTermChangesAsync(IEnumerable<TermChangeItem> cache, IList<TranslationBridge.TranslatableFileDto> filesInfoList, TranslationBridge currentProject) => ApplyTermChanges(cache, filesInfoList, currentProject);
         private static string GetProjectDirectory(IProject proj)
         {
             // Only file-based projects have a folder, and a path with no parent also yields an

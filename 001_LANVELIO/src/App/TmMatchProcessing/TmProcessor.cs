@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using LANVELIO.AI.PrimeTranslate;
@@ -12,6 +14,8 @@ using Sdl.LanguagePlatform.TranslationMemory;
 using Sdl.LanguagePlatform.TranslationMemoryApi;
 using Sdl.ProjectAutomation.Core;
 using Sdl.ProjectAutomation.FileBased;
+using Sdl.FileTypeSupport.Framework.Core.Utilities.IntegrationApi;
+using ProjectPaths;
 
 namespace App.TmMatchProcessing
 {
@@ -37,34 +41,243 @@ namespace App.TmMatchProcessing
 
         private PrimeTranslatePlugin.PrimeAiTranslator translator;
 
+        private string currentFilePath;
+
         public TmProcessor(Networking.IProjectEventSource projectContextService, Diagnostics.ILogger logger)
         {
+            this.projectContextService = projectContextService;
+            this.logger = logger;
         }
 
+        /// <summary>
+        /// The TM part of the QA pass, over the files of the first target language: each segment's
+        /// best match in the project's TMs and the user-confirmed TM goes to
+        /// MatchesFromExistingTms, its best match in the pseudo-TM to MatchesFromPseudotm; then
+        /// confirmed segments are kept in the user-confirmed TM and every translated segment in
+        /// the pseudo-TM.
+        /// </summary>
         public Task ReviewSegmentsAsync(QAData qaData, PrimeTranslatePlugin.PrimeAiTranslator qactrlr)
         {
+            translator = qactrlr;
+            IProject project = qaData.Project ?? projectContextService.GetProject();
+            string targetCode = qaData.TargetLanguageFiles?.Keys.FirstOrDefault() ?? project.GetProjectInfo().TargetLanguages[0].IsoAbbreviation;
+            SetLanguages(project, targetCode);
+            ITranslationMemoryLanguageDirection tmDir = FindProjectTranslationMemory(project);
+            string pseudoTmPath = ProjectPaths2.GetPseudoTmPath(project);
+            ITranslationMemoryLanguageDirection tbDir = OpenOrCreateTranslationMemory(pseudoTmPath, sourceCulture, targetCulture, "Pseudo TM of the project's translations").LanguageDirection;
+            List<ITranslationProviderLanguageDirection> providers = new List<ITranslationProviderLanguageDirection>();
+            foreach (string path in project.GetTranslationMemoryFilePaths().Where(File.Exists))
+            {
+                FileBasedTranslationMemory tm = new FileBasedTranslationMemory(GetWorkingCopyPath(path));
+                if (new CultureCode(tm.SourceLanguage).Equals(sourceCulture) && new CultureCode(tm.TargetLanguage).Equals(targetCulture))
+                {
+                    providers.Add(tm.LanguageDirection);
+                }
+            }
+            providers.Add(tmDir);
+            InitializeSession(pseudoTmPath, sourceCulture, targetCulture, providers, tmDir, tbDir, qaData);
+            qaData.ProjectTMPaths = project.GetTranslationMemoryFilePaths().ToList();
+            foreach (ProjectFile file in qaData.TargetLanguageFiles?[targetCode] ?? project.GetTargetLanguageFiles(new Language(targetCode)))
+            {
+                if (qaData.IsCancelled)
+                {
+                    break;
+                }
+                if (!File.Exists(file.LocalFilePath))
+                {
+                    continue;
+                }
+                currentFilePath = file.LocalFilePath;
+                foreach (ISegmentPair pair in ReadSegmentPairs(file.LocalFilePath))
+                {
+                    ProcessSegment(pair, sourceCulture, targetCulture, providers, tmDir, tbDir, qaData, GetPlainText(pair.Source));
+                }
+            }
+            logger?.LogInfo("TM matches: " + string.Join(", ", primaryCounts.Select(c => c.Key + " " + c.Value)) + "; pseudo-TM matches: " + secondaryCounts.Values.Sum() + "; TM units written: " + tertiaryCounts.Values.Sum() + ".");
             return Task.CompletedTask;
         }
 
+        /// <summary>
+        /// The project's user-confirmed TM, created when missing.
+        /// </summary>
         private ITranslationMemoryLanguageDirection FindProjectTranslationMemory(IProject project)
         {
-            return null;
+            string suffix = ((System.Globalization.CultureInfo)sourceCulture).TwoLetterISOLanguageName + "2" + ((System.Globalization.CultureInfo)targetCulture).TwoLetterISOLanguageName;
+            return OpenOrCreateTranslationMemory(ProjectPaths2.GetUserConfirmedTmPath(project, suffix), sourceCulture, targetCulture, "User confirmed segments").LanguageDirection;
         }
 
+        /// <summary>
+        /// A segment confirmed in the editor goes into the project's user-confirmed TM, and its
+        /// matches in the QA data take its translation and are marked reviewed (a segment without
+        /// one gets its match in the user-confirmed TM).
+        /// </summary>
         public void MarkSegmentReviewed(QAData qaData, ISegmentPair segmentPair, IProject project)
         {
+            project = project ?? qaData?.Project ?? projectContextService.GetProject();
+            SetLanguages(project, qaData?.TargetLanguageFiles?.Keys.FirstOrDefault() ?? project.GetProjectInfo().TargetLanguages[0].IsoAbbreviation);
+            string sourceText = GetPlainText(segmentPair.Source);
+            string targetText = GetPlainText(segmentPair.Target);
+            if (string.IsNullOrWhiteSpace(sourceText) || string.IsNullOrWhiteSpace(targetText))
+            {
+                return;
+            }
+            ITranslationMemoryLanguageDirection tmDir = FindProjectTranslationMemory(project);
+            UpdateTranslationMemory(sourceText, targetText, tmDir);
+            if (qaData == null)
+            {
+                return;
+            }
+            int.TryParse(segmentPair.Properties.Id.Id, out int segmentId);
+            List<TMMatchItem> matches = qaData.MatchesFromExistingTms ?? (qaData.MatchesFromExistingTms = new List<TMMatchItem>());
+            List<TMMatchItem> own = matches.Concat(qaData.MatchesFromPseudotm ?? new List<TMMatchItem>()).Where(m => m.SegID == segmentId && m.PlainText2Translate == sourceText).ToList();
+            if (own.Count == 0)
+            {
+                own.Add(new TMMatchItem { PlainText2Translate = sourceText, MatchedSourceText = sourceText, MatchedTargetText = targetText, MatchRate = 100, TMName = tmDir.TranslationProvider.Name, SegID = segmentId });
+                matches.AddRange(own);
+            }
+            foreach (TMMatchItem item in own)
+            {
+                item.Translation = targetText;
+                item.CurrentStatus = ItemStatus.Reviewed;
+            }
         }
 
         private void InitializeSession(string tmPath, CultureCode sourceLang, CultureCode targetLang, IList<ITranslationProviderLanguageDirection> targetTranslationProviders, ITranslationMemoryLanguageDirection tmDir, ITranslationMemoryLanguageDirection tbDir, QAData qaData)
         {
+            qaData.MatchesFromExistingTms = new List<TMMatchItem>();
+            qaData.MatchesFromPseudotm = new List<TMMatchItem>();
+            qaData.UsedTMPaths = targetTranslationProviders.Select(td => td.TranslationProvider.Uri.LocalPath).Concat(new[] { tmPath }).ToList();
+            primaryCounts = new Dictionary<string, int>();
+            secondaryCounts = new Dictionary<string, int>();
+            tertiaryCounts = new Dictionary<string, int>();
+            logger?.LogInfo("TM pass " + sourceLang + " > " + targetLang + " over " + targetTranslationProviders.Count + " TMs and the pseudo-TM " + tmPath + ".");
         }
 
+        /// <summary>
+        /// A match that only repeats the segment's own translation at 100 percent is left out.
+        /// </summary>
         private void ProcessSegment(ISegmentPair segmentId, CultureCode sourceLang, CultureCode targetLang, IList<ITranslationProviderLanguageDirection> targetTranslationProviders, ITranslationMemoryLanguageDirection tmDir, ITranslationMemoryLanguageDirection tbDir, QAData qaData, string sourceText)
         {
+            if (string.IsNullOrWhiteSpace(sourceText))
+            {
+                return;
+            }
+            string targetText = GetPlainText(segmentId.Target);
+            string sourcePlain = sourceText.Replace("\n", " ").Replace("\r", " ");
+            string sourceXml = System.Security.SecurityElement.Escape(sourcePlain);
+            int.TryParse(segmentId.Properties.Id.Id, out int id);
+            TMMatchItem best = targetTranslationProviders.Select(td => FindBestMatch(td, sourceText, sourcePlain, sourceXml, false))
+                .Where(m => m != null && !(m.MatchRate == 100 && m.MatchedTargetText == targetText))
+                .OrderByDescending(m => m.MatchRate).FirstOrDefault();
+            TMMatchItem pseudo = FindBestMatch(tbDir, sourceText, sourcePlain, sourceXml, true);
+            foreach (var (match, list, counts) in new[] { (best, qaData.MatchesFromExistingTms, primaryCounts), (pseudo, qaData.MatchesFromPseudotm, secondaryCounts) })
+            {
+                if (match == null || (match.MatchRate == 100 && match.MatchedTargetText == targetText))
+                {
+                    continue;
+                }
+                match.SdlXliffFilePath = currentFilePath;
+                match.SegID = id;
+                list.Add(match);
+                counts[match.TMName] = (counts.TryGetValue(match.TMName, out int n) ? n : 0) + 1;
+            }
+            if (string.IsNullOrWhiteSpace(targetText))
+            {
+                return;
+            }
+            if (segmentId.Properties.ConfirmationLevel >= Sdl.Core.Globalization.ConfirmationLevel.Translated)
+            {
+                UpdateTranslationMemory(sourceText, targetText, tmDir);
+            }
+            TranslationUnit recorded = tbDir.GetTranslationUnits().FirstOrDefault(u => ToSingleLinePlainText(u.SourceSegment) == sourceText);
+            string history = recorded == null ? null : ToSingleLinePlainText(recorded.TargetSegment);
+            if (GetLatestPseudoTranslation(history) != targetText)
+            {
+                UpdateTranslationMemory(sourceText, BuildPseudoTargetJson(targetText, segmentId.Properties.ConcurrencyToken, history), tbDir);
+            }
         }
 
+        /// <summary>
+        /// Adds a unit for the source, or gives the unit with that source the new target.
+        /// </summary>
         private void UpdateTranslationMemory(string sourceText, string originalTarget, ITranslationMemoryLanguageDirection tmDir)
         {
+            TranslationUnit unit = tmDir.GetTranslationUnits().FirstOrDefault(u => ToSingleLinePlainText(u.SourceSegment) == sourceText);
+            if (unit == null)
+            {
+                AddToTranslationMemory(sourceText, sourceText, originalTarget, tmDir);
+            }
+            else if (ToSingleLinePlainText(unit.TargetSegment) != originalTarget)
+            {
+                UpdateTranslationUnit(unit, originalTarget, sourceText, ToSingleLinePlainText(unit.TargetSegment), tmDir);
+            }
+            else
+            {
+                return;
+            }
+            string name = tmDir.TranslationProvider.Name;
+            tertiaryCounts = tertiaryCounts ?? new Dictionary<string, int>();
+            tertiaryCounts[name] = (tertiaryCounts.TryGetValue(name, out int n) ? n : 0) + 1;
+        }
+
+        /// <summary>
+        /// The unit holding the given source and target: the first argument is the unit's source.
+        /// </summary>
+        internal void AddTranslationUnit(string source, string target, ITranslationMemoryLanguageDirection tmDir)
+        {
+            TranslationUnit unit = new TranslationUnit(new Segment(sourceCulture), new Segment(targetCulture));
+            unit.SourceSegment.Add(source);
+            unit.TargetSegment.Add(target);
+            tmDir.AddTranslationUnit(unit);
+        }
+
+        /// <summary>
+        /// The target a unit gets: the new target when there is one, else the segment's target.
+        /// </summary>
+        internal string BuildTargetText(string sourcePlain, string targetPlain, string newTarget)
+        {
+            return string.IsNullOrEmpty(newTarget) ? targetPlain : newTarget;
+        }
+
+        /// <summary>
+        /// The AI translation of the newest node of a pseudo-target, or null.
+        /// </summary>
+        private static string GetLatestPseudoTranslation(string json)
+        {
+            try
+            {
+                return string.IsNullOrWhiteSpace(json) ? null : JsonConvert.DeserializeObject<List<PseudoTargetStringNode>>(json)?.LastOrDefault()?.AITranslation;
+            }
+            catch (JsonException)
+            {
+                return null;
+            }
+        }
+
+        private void SetLanguages(IProject project, string targetCode)
+        {
+            sourceCulture = new CultureCode(project.GetProjectInfo().SourceLanguage);
+            targetCulture = new CultureCode(targetCode);
+        }
+
+        private static List<ISegmentPair> ReadSegmentPairs(string filePath)
+        {
+            SegmentPairCollector collector = new SegmentPairCollector();
+            var converter = DefaultFileTypeManager.CreateInstance(true).GetConverterToDefaultBilingual(filePath, filePath, null);
+            converter.AddBilingualProcessor(collector);
+            converter.Parse();
+            return collector.SegmentPairs;
+        }
+
+        private class SegmentPairCollector : AbstractBilingualContentProcessor
+        {
+            public List<ISegmentPair> SegmentPairs { get; } = new List<ISegmentPair>();
+
+            public override void ProcessParagraphUnit(IParagraphUnit paragraphUnit)
+            {
+                SegmentPairs.AddRange(paragraphUnit.SegmentPairs);
+                base.ProcessParagraphUnit(paragraphUnit);
+            }
         }
 
         /// <summary>
@@ -80,9 +293,36 @@ namespace App.TmMatchProcessing
             return new PlainTextExtractor(seg).Text();
         }
 
+        /// <summary>
+        /// The best match of one TM for the segment's plain source; in the pseudo-TM (isTB) the
+        /// unit's target is a pseudo-target, whose newest translation is the match.
+        /// </summary>
         private TMMatchItem FindBestMatch(ITranslationProviderLanguageDirection td, string sourceText, string sourcePlain, string sourceXml, bool isTB)
         {
-            return null;
+            SearchResult best = td.SearchText(new SearchSettings { MaxResults = 1 }, sourcePlain).BestMatch;
+            if (best == null)
+            {
+                return null;
+            }
+            string target = ToSingleLinePlainText(best.TranslationUnit.TargetSegment);
+            if (isTB)
+            {
+                target = GetLatestPseudoTranslation(target);
+            }
+            if (string.IsNullOrEmpty(target))
+            {
+                return null;
+            }
+            return new TMMatchItem
+            {
+                PlainText2Translate = sourceText,
+                MatchedSourceText = ToSingleLinePlainText(best.TranslationUnit.SourceSegment),
+                MatchedTargetText = target,
+                Translation = target,
+                MatchRate = best.MatchPercent,
+                TMName = td.TranslationProvider.Name,
+                CurrentStatus = ItemStatus.TranslatedUnreviewed
+            };
         }
 
         /// <summary>
@@ -142,9 +382,21 @@ namespace App.TmMatchProcessing
             return JsonConvert.SerializeObject(nodes);
         }
 
+        /// <summary>
+        /// A copy of a project TM in the temporary folder, refreshed when the TM is newer, so that
+        /// searching it leaves the project's file alone.
+        /// </summary>
         private string GetWorkingCopyPath(string fullPath)
         {
-            return null;
+            // One folder per TM path, so the copy keeps the TM's file name (its name in the matches).
+            string folder = Path.Combine(Path.GetTempPath(), "LANVELIO AI", "TMs", Math.Abs(StringComparer.OrdinalIgnoreCase.GetHashCode(fullPath)).ToString());
+            Directory.CreateDirectory(folder);
+            string copy = Path.Combine(folder, Path.GetFileName(fullPath));
+            if (!File.Exists(copy) || File.GetLastWriteTimeUtc(copy) < File.GetLastWriteTimeUtc(fullPath))
+            {
+                File.Copy(fullPath, copy, true);
+            }
+            return copy;
         }
 
         /// <summary>
@@ -161,7 +413,77 @@ namespace App.TmMatchProcessing
 
         private FileBasedTranslationMemory OpenOrCreateTranslationMemory(string path, CultureCode sourceCode, CultureCode targetCode, string desc, bool createNew = false)
         {
-            return null;
+            if (!createNew && File.Exists(path))
+            {
+                return new FileBasedTranslationMemory(path);
+            }
+            FileBasedTranslationMemory tm = new FileBasedTranslationMemory(path, desc, sourceCode, targetCode, FuzzyIndexes.SourceWordBased | FuzzyIndexes.TargetWordBased, Sdl.LanguagePlatform.Core.Tokenization.BuiltinRecognizers.RecognizeAll);
+            tm.Save();
+            return tm;
+        }
+    }
+
+    /// <summary>
+    /// Stands for TmProcessor.BuildTargetText, the target a TM unit gets.
+    /// </summary>
+    internal static class DiffEngine
+    {
+        public static string Instance(TmProcessor processor, string sourcePlain, string targetPlain, string newTarget)
+        {
+            return processor.BuildTargetText(sourcePlain, targetPlain, newTarget);
+        }
+
+        public static string JLyo2WT9IM(TmProcessor processor, string sourcePlain, string targetPlain, string newTarget, Func<TmProcessor, string, string, string, string> member)
+        {
+            return member(processor, sourcePlain, targetPlain, newTarget);
+        }
+    }
+
+    /// <summary>
+    /// Stands for TmProcessor.AddTranslationUnit.
+    /// </summary>
+    internal static class StateHolder038
+    {
+        public static void Instance(TmProcessor processor, string source, string target, ITranslationMemoryLanguageDirection tmDir)
+        {
+            processor.AddTranslationUnit(source, target, tmDir);
+        }
+
+        public static void JLyo2WT9IM(TmProcessor processor, string source, string target, ITranslationMemoryLanguageDirection tmDir, Action<TmProcessor, string, string, ITranslationMemoryLanguageDirection> member)
+        {
+            member(processor, source, target, tmDir);
+        }
+    }
+
+    /// <summary>
+    /// Stands for setting PseudoTargetStringNode.AITranslation.
+    /// </summary>
+    internal static class PrinterDriver
+    {
+        public static void Instance(PseudoTargetStringNode node, string aiTranslation)
+        {
+            node.AITranslation = aiTranslation;
+        }
+
+        public static void JLyo2WT9IM(PseudoTargetStringNode node, string aiTranslation, Action<PseudoTargetStringNode, string> member)
+        {
+            member(node, aiTranslation);
+        }
+    }
+
+    /// <summary>
+    /// Stands for setting PseudoTargetStringNode.SystemRevision.
+    /// </summary>
+    internal static class SingletonHolder035
+    {
+        public static void Instance035(PseudoTargetStringNode node, string systemRevision)
+        {
+            node.SystemRevision = systemRevision;
+        }
+
+        public static void JLyo2WT9IM(PseudoTargetStringNode node, string systemRevision, Action<PseudoTargetStringNode, string> member)
+        {
+            member(node, systemRevision);
         }
     }
 }

@@ -29,13 +29,13 @@ using LANVELIO.AI.PrimeTranslate.Models;
 using LANVELIO.AI.PrimeTranslate.Services.Translation;
 using LANVELIO.AI.PrimeTranslate.Services.Analysis;
 using LANVELIO.AI.PrimeTranslate.Services.Terms;
-using LANVELIO.AI.PrimeTranslate.Views;
 using Diagnostics;
 using Infrastructure;
 using Networking;
 using PrimeTranslatePlugin;
 using ProjectTools;
-using ouHKVaN0y8Eguokv323;
+using TermbaseLookup;
+using TermEntryHelpers;
 
 namespace PrimeTranslate.Workflow
 {
@@ -84,6 +84,8 @@ namespace PrimeTranslate.Workflow
 
                 // Step 2: Extract terminology from target language using AI
                 var aiTerms = await ExtractTargetTerminologyAsync(qaData, segmentPairs, bilingual, domains);
+                qaData.AIExtractedTerms = aiTerms;
+                LookupTermbaseTerms(qaData, segmentPairs);
 
                 // Step 3: For each segment, check target against terminology
                 foreach (var info in segmentPairs)
@@ -101,8 +103,8 @@ namespace PrimeTranslate.Workflow
                         // null term text becomes "", which every string contains, so it is never
                         // reported.
                         var missingTerms = aiTerms.Where(t =>
-                            !info.TargetText.ToLower().Contains(t.ExtractedText?.ToLower() ?? ""))
-                            .Select(t => t.ExtractedText)
+                            !info.TargetText.ToLower().Contains(t.Term?.ToLower() ?? ""))
+                            .Select(t => t.Term)
                             .Where(t => !string.IsNullOrEmpty(t))
                             .Distinct()
                             .ToList();
@@ -196,8 +198,8 @@ namespace PrimeTranslate.Workflow
             {
                 foreach (var file in qaData.TargetLanguageFiles[targetLanguage])
                 {
-                    FileBasedProject fileBasedProject = qaData.Project.GetFileBasedProject();
-                    var bilingualContentHandler = fileBasedProject.GetBilingualContentHandler(file.FileId);
+                    FileBasedProject fileBasedProject = qaData.Project as FileBasedProject;
+                    var bilingualContentHandler = fileBasedProject.GetBilingualContentHandler(file.Id);
 
                     if (bilingualContentHandler == null) continue;
 
@@ -271,7 +273,7 @@ namespace PrimeTranslate.Workflow
                     // advances for skipped ones.
                     if (!qaData.QAObjects.ContainsKey(info.SegmentId)) continue;
 
-                    var project = qaData.Project.GetProject();
+                    var project = qaData.Project;
                     var singleFileWriter = new PrimeAI_WriteSegmentToFile(project);
 
                     // sourceFiles is passed before the current path is appended, so the writer
@@ -327,10 +329,10 @@ namespace PrimeTranslate.Workflow
                 {
                     if (qaData.IsCancelled) break;
 
-                    var fileBasedProject = qaData.Project.GetFileBasedProject();
+                    var fileBasedProject = qaData.Project as FileBasedProject;
                     if (fileBasedProject == null) continue;
 
-                    var bilingualContentHandler = fileBasedProject.GetBilingualContentHandler(file.FileId);
+                    var bilingualContentHandler = fileBasedProject.GetBilingualContentHandler(file.Id);
                     if (bilingualContentHandler == null) continue;
 
                     while (bilingualContentHandler.HasMoreContent)
@@ -448,7 +450,7 @@ namespace PrimeTranslate.Workflow
                     // Terms from all batches are concatenated, so a term found in several batches
                     // appears several times. The Distinct in the per-segment check removes the
                     // repeats from the report.
-                    return allTerms.Where(t => !string.IsNullOrEmpty(t.ExtractedText)).ToList();
+                    return allTerms.Where(t => !string.IsNullOrEmpty(t.Term)).ToList();
                 }
                 else
                 {
@@ -502,6 +504,31 @@ namespace PrimeTranslate.Workflow
             }
 
             return batches;
+        }
+
+        /// <summary>
+        /// The entries of the project's termbases for each segment's source, merged once each,
+        /// become the QA data's MultiTerm terms; the translation is the preferred target term, or
+        /// else the first that is not forbidden.
+        /// </summary>
+        private void LookupTermbaseTerms(QAData qaData, List<SegmentInfo> segmentPairs)
+        {
+            var sourceLanguage = new CultureCode(qaData.Project.GetProjectInfo().SourceLanguage);
+            var targetLanguage = new CultureCode(qaData.TargetLanguageFiles.Keys.First());
+            var lookup = new TermbaseLookup2(qaData.Project);
+            var entries = new List<TermEntry>();
+            foreach (var info in segmentPairs)
+            {
+                entries = lookup.GetTermEntries(sourceLanguage, targetLanguage, info.SourceText, entries, info.FilePath);
+            }
+            qaData.UserTermsFromMultiTerm = TermEntryUtilities.RemoveDuplicateTerms(entries).Select(entry => new ExtractedTerm
+            {
+                Term = entry.Text,
+                Translation = (entry.Terms.FirstOrDefault(t => t.IsPreferred) ?? entry.Terms.FirstOrDefault(t => !t.IsForbidden))?.Text,
+                Origin = TermOrigin.MultiTerm,
+                TermbaseName = entry.TermbaseName,
+                SdlXliffFilePath = entry.SDLXliffFilePath
+            }).ToList();
         }
 
         private string PrepareProject(QAData qaData)

@@ -29,6 +29,11 @@ namespace LANVELIO.AI.PrimeTranslate.Services.TM
             }
         }
 
+        /// <summary>
+        /// The translation this node records for the segment.
+        /// </summary>
+        public string AITranslation { get; set; }
+
         private string segmentID;
 
         private string xliffPath;

@@ -124,9 +124,17 @@ namespace LANVELIO.AI.PrimeTranslate.Services.Terms
             return (TermbaseSettings)xmlSerializer.Deserialize(textReader);
         }
 
+        /// <summary>
+        /// The terminology provider's URI: "sdltb." before the file URI of a local termbase, or
+        /// before the server address of one on a server.
+        /// </summary>
         public Uri GetProviderUri()
         {
-            return null;
+            bool remote = Path.StartsWith(TerminologyProviderHttpHeader, StringComparison.OrdinalIgnoreCase);
+            string location = remote || Path.StartsWith(TerminologyProviderLocalFileUriScheme, StringComparison.OrdinalIgnoreCase)
+                ? Path
+                : new Uri(System.IO.Path.GetFullPath(Path)).AbsoluteUri;
+            return new Uri(TerminologyProviderUriScheme + location);
         }
 
         public Uri GetProviderUnqualifiedUri()
@@ -164,13 +172,26 @@ namespace LANVELIO.AI.PrimeTranslate.Services.Terms
             return new Uri(uri.OriginalString.Replace(TerminologyProviderUriScheme, string.Empty).Trim());
         }
 
+        /// <summary>
+        /// The termbase's address without scheme prefix and name, in lower case; settings without
+        /// a path keep the legacy id.
+        /// </summary>
         public string GetId()
         {
-            return null;
+            return string.IsNullOrEmpty(Path) ? TerminologyProviderLegacyHash : GetProviderUnqualifiedUri().AbsoluteUri.ToLowerInvariant();
         }
 
+        /// <summary>
+        /// Sets Path from a provider URI: the file of a local termbase, or the server address with
+        /// the termbase's name after the path separator.
+        /// </summary>
         public void CreatePath(Uri uri, string name)
         {
+            Uri location = RemoveTerminologyProviderUriScheme(uri);
+            Local = location.IsFile;
+            Path = Local
+                ? location.LocalPath
+                : location.OriginalString + TerminologyProviderPathSeparator + name;
         }
 
         static TermbaseSettings()
