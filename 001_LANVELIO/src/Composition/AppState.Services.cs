@@ -50,6 +50,7 @@ namespace Composition
                 ProjectTranslationHandler translationHandler = new ProjectTranslationHandler(taskQueue, AppState.UpdateChecker());
                 AppState.TranslationHost = translationHandler;
                 AppState.SetTextFormatter(translationHandler);
+                AppState.SetHotkeyManager(new RevisionTracking.RevisionTrackingService(AppState.TaskQueue(), projectContext, logger));
                 TranslationSyncHandler proofreading = new TranslationSyncHandler(projectContext, taskQueue, logger, AppState.HotkeyManager());
                 AppState.Proofreading = proofreading;
                 AppState.SetReportWriter(new BilingualExport.BilingualExporter(logger));

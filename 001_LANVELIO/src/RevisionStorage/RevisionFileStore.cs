@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.IO;
 using Newtonsoft.Json;
 using static RevisionTracking.RevisionTrackingService;
 
@@ -17,6 +19,35 @@ namespace RevisionStorage
             // Appends to the full path and keeps any existing extension, so doc.sdlxliff becomes
             // doc.sdlxliff.revt.
             return path += ".revt";
+        }
+
+        /// <summary>
+        /// Keeps a file's revisions beside it (doc.sdlxliff.revt).
+        /// </summary>
+        public static void Save(string sdlxliffPath, List<RevisionTrackingInfo> revisions)
+        {
+            Write(GetRevisionFilePath(sdlxliffPath), revisions);
+        }
+
+        /// <summary>
+        /// The revisions kept beside the file; none when there is no revision file.
+        /// </summary>
+        public static List<RevisionTrackingInfo> Load(string sdlxliffPath)
+        {
+            return Read(GetRevisionFilePath(sdlxliffPath));
+        }
+
+        public static void Write(string revisionFilePath, List<RevisionTrackingInfo> revisions)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(revisionFilePath)));
+            File.WriteAllText(revisionFilePath, JsonConvert.SerializeObject(revisions, SerializerSettings));
+        }
+
+        public static List<RevisionTrackingInfo> Read(string revisionFilePath)
+        {
+            return File.Exists(revisionFilePath)
+                ? JsonConvert.DeserializeObject<List<RevisionTrackingInfo>>(File.ReadAllText(revisionFilePath), SerializerSettings) ?? new List<RevisionTrackingInfo>()
+                : new List<RevisionTrackingInfo>();
         }
     }
 }

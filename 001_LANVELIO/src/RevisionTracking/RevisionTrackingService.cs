@@ -62,14 +62,14 @@ namespace RevisionTracking
 
 		private string GetQaContext(QAData a)
 		{
-			return InstanceHolder025.Invoke(new ProjectSetup(), a, sourceLanguage.CultureInfo, targetLanguage.CultureInfo, InstanceHolder025.Instance);
+			return new ProjectSetup().PrepareProject(a, sourceLanguage.CultureInfo, targetLanguage.CultureInfo);
 		}
 
 		static RevisionTrackingService()
 		{
 			ProcessedCount = 0;
 			FailedCount = 0;
-			MarkupTagName = ContourMapper.Invoke(ContourMapper.Instance);
+			MarkupTagName = SegmentTagging2.SegmentTagger.MarkupTagName;
 			secretKey = "YOUR_SECRET_KEY";
 			// Built once here, after MarkupTagName is set, so later changes to either static field
 			// leave TagRegex unchanged. The three groups match opening, closing and self-closing
@@ -78,6 +78,7 @@ namespace RevisionTracking
 			TagPattern = "(<\\s*" + MarkupTagName + ".*?\\>)|(<\\s*\\/\\s*" + MarkupTagName + ".*?\\>)|(\\<\\s*" + MarkupTagName + ".*?/\\s*\\>)";
 			// Tag names match in any letter case.
 			TagRegex = new Regex(TagPattern, RegexOptions.IgnoreCase | RegexOptions.Compiled);
+			TokenRegex = new Regex(TagPattern + "|\\w+|\\s+|[^\\w\\s]", RegexOptions.IgnoreCase);
 		}
 
 		private readonly Dictionary<string, FileChangeStatistics> fileStatistics;
@@ -87,6 +88,19 @@ namespace RevisionTracking
 		private List<RevisionTrackingInfo> fileRevisions;
 
 		private List<RevisionTrackingInfo> batchRevisions;
+
+		private TranslationBridge bridge;
+
+		public RevisionTrackingService(ITranslationClient translationClient, IProjectEventSource projectEventSource, ILogger logger)
+		{
+			this.translationClient = translationClient;
+			this.projectEventSource = projectEventSource;
+			this.logger = logger;
+			this.fileStatistics = new Dictionary<string, FileChangeStatistics>(StringComparer.OrdinalIgnoreCase);
+			this.currentRevisions = new List<RevisionTrackingInfo>();
+			this.fileRevisions = new List<RevisionTrackingInfo>();
+			this.batchRevisions = new List<RevisionTrackingInfo>();
+		}
 
 		internal sealed class FileChangeStatistics
         {

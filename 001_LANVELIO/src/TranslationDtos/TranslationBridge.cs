@@ -50,6 +50,7 @@ namespace TranslationDtos
             public const string ExportResources = "exportResources";
             public const string StartBilingualExport = "startBilingualExport";
             public const string GetAiConfig = "getAiConfig";
+            public const string GetRevisions = "getRevisions";
             public const string GetQaData = "getQaData";
             public const string SaveApiKey = "saveApiKey";
             public const string GetApiKey = "getApiKey";
@@ -61,6 +62,7 @@ namespace TranslationDtos
             public const string BilingualDocFiles = "bilingualDocFiles";
             public const string BilingualExportResult = "bilingualExportResult";
             public const string AiConfig = "aiConfig";
+            public const string Revisions = "revisions";
             public const string QaData = "qaData";
             public const string ApiKey = "apiKey";
             public const string ServerInfo = "serverInfo";
@@ -120,8 +122,12 @@ namespace TranslationDtos
             public bool Indeterminate { get; set; }
         }
 
-        // The proofreading start carries what the page sends; the proofreading job names its fields.
-        internal class ProofreadingStartPayload { }
+        // The proofreading start carries what the page sends, as the translation start does: the chosen target files.
+        internal class ProofreadingStartPayload
+        {
+            public bool IsSingleFile { get; set; }
+            public List<FileDto> Files { get; set; }
+        }
 
         /// <summary>
         /// A revision of the proofreading page (RevisionTrackingInfo), named by its file and segment.
@@ -267,6 +273,7 @@ namespace TranslationDtos
                 [MessageNames.PickResourceFiles] = p => PickResourceFilesAsync(Read<ResourceFilesPayload>(p)),
                 [MessageNames.StartBilingualExport] = p => ExportBilingualAsync(Read<BilingualExportPayload>(p)),
                 [MessageNames.GetAiConfig] = p => { Post(MessageNames.AiConfig, Need(_aiConfigProvider).GetAIConfig()); return Task.CompletedTask; },
+                [MessageNames.GetRevisions] = p => { Post(MessageNames.Revisions, new { revisions = Need(_proofreadingSync as TranslationSync.TranslationSyncHandler).RevisionTrackings }); return Task.CompletedTask; },
                 [MessageNames.GetQaData] = p => PostQaDataAsync(),
                 [MessageNames.SaveApiKey] = p => SaveApiKeyAsync(Read<ApiKeyPayload>(p)),
                 [MessageNames.GetApiKey] = p => GetApiKeyAsync(),

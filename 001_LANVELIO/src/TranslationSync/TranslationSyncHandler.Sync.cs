@@ -34,6 +34,8 @@ namespace TranslationSync
         public async Task ApplyProofreadingStartAsync(TranslationBridge.ProofreadingStartPayload payload, TranslationBridge bridge)
         {
             messageRouter = bridge;
+            if (string.IsNullOrEmpty(ApiKeyStorage.AiConfigProvider.GetApiKey()))
+                throw new InvalidOperationException(LANVELIO.AI.PrimeTranslate.PluginResources.str_info_activatefirst);
             await workflow.ProofreadAsync(ResolveQAData(), payload, bridge, this);
         }
 
@@ -60,7 +62,10 @@ namespace TranslationSync
         {
             foreach (RevisionTrackingService.RevisionTrackingInfo revision in RevisionsOf(payload.SdlXliffFilePath, payload.SegmentID))
             {
+                // The markup is redone from the original target (its unchanged and deleted runs).
+                string original = string.Concat(RevisionTrackingService.ParseRevisionMarkup(revision.RevisionTrackings).Where(n => n.RevType != LANVELIO.AI.PrimeTranslate.Utilities.RevisionTypeEnum.Rev_Insert).Select(n => n.Text));
                 revision.RevisedSegment = payload.RevisedSegment;
+                revision.RevisionTrackings = RevisionTrackingService.BuildRevisionMarkup(RevisionTrackingService.GetRevisionNodes(original, payload.RevisedSegment));
             }
             return Task.CompletedTask;
         }

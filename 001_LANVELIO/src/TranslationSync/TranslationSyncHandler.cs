@@ -50,6 +50,22 @@ namespace TranslationSync
             // compare case-sensitively, and the caller's list is stored by reference, so later
             // changes to it show here.
             revisionsByFile[sdlxliffpath] = revtrackings;
+            Sdl.ProjectAutomation.Core.IProject project = projectEvents.GetProject();
+            System.Globalization.CultureInfo source = project.GetProjectInfo().SourceLanguage.CultureInfo;
+            System.Globalization.CultureInfo target = RevisionTrackingService.GetFileLanguage(project, sdlxliffpath).CultureInfo;
+            var processor = new RevisionProcessing.RevisionContentProcessor(sdlxliffpath, revtrackings, source, target, 50, (texts, info, itemFactory, propertiesFactory, pairs) =>
+            {
+                messageRouter?.ReportProgress(string.Format(LANVELIO.AI.PrimeTranslate.PluginResources.str_fmt_applyrevsionsbatch, info.BatchNo, info.FileName), new TranslationBridge.ProgressInfoDto { Indeterminate = true });
+                for (int i = 0; i < pairs.Count; i++)
+                {
+                    RevisionProcessing.RevisionContentProcessor.WriteTarget(pairs[i].Target, texts[i], target, itemFactory);
+                }
+                return Task.CompletedTask;
+            });
+            var converter = Sdl.FileTypeSupport.Framework.Core.Utilities.IntegrationApi.DefaultFileTypeManager.CreateInstance(true).GetConverterToDefaultBilingual(sdlxliffpath, sdlxliffpath, null);
+            converter.AddBilingualProcessor(processor);
+            await Task.Run(() => converter.Parse());
+            logger?.LogInfo("Accepted revisions written to " + sdlxliffpath + ".");
         }
     }
 }

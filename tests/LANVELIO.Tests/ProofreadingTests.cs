@@ -1,0 +1,228 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Xml.Linq;
+using AiService;
+using ApiKeyStorage;
+using Composition;
+using DisplayFiltering;
+using LANVELIO.AI.PrimeTranslate.Models;
+using LANVELIO.AI.PrimeTranslate.Utilities;
+using Microsoft.Win32;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using ProjectPaths;
+using RevisionIndexing;
+using RevisionStorage;
+using RevisionTracking;
+using Sdl.Desktop.IntegrationApi;
+using Sdl.Desktop.IntegrationApi.Extensions;
+using Sdl.FileTypeSupport.Framework.BilingualApi;
+using Sdl.FileTypeSupport.Framework.Core.Utilities;
+using Sdl.ProjectAutomation.FileBased;
+using Sdl.TranslationStudioAutomation.IntegrationApi;
+using Sdl.TranslationStudioAutomation.IntegrationApi.Internal;
+using Translation.WebPanel;
+using Xunit;
+
+namespace LANVELIO.Tests
+{
+    /// <summary>
+    /// L5: proofreading through the bridge over a copy of the sample project, with the AI service
+    /// stand-in; the revision markup rules and the error paths.
+    /// </summary>
+    [Collection("AI service settings")]
+    public class ProofreadingTests : IDisposable
+    {
+        private static readonly Dictionary<string, string> ProjectTerms = new Dictionary<string, string> { ["welcome"] = "Willkommen", ["save"] = "Speichern", ["window"] = "Fenster" };
+
+        private readonly string previousKeyPath = AiConfigProvider.RegistryKeyPath;
+
+        private readonly AiServiceHost service = new AiServiceHost();
+
+        public ProofreadingTests()
+        {
+            AiConfigProvider.RegistryKeyPath = previousKeyPath + " test " + Guid.NewGuid().ToString("N");
+            service.Start(0);
+            AiConfigProvider.SaveApiKey("test-key-" + Guid.NewGuid().ToString("N"));
+            AiConfigProvider.SaveServiceUrl(service.BaseUrl);
+        }
+
+        public void Dispose()
+        {
+            service.Dispose();
+            Registry.CurrentUser.DeleteSubKeyTree(AiConfigProvider.RegistryKeyPath, false);
+            AiConfigProvider.RegistryKeyPath = previousKeyPath;
+        }
+
+        /// <summary>
+        /// A copy of the sample project in which the translator left some English words in the targets;
+        /// the project's kept terms (glossary used) translate them.
+        /// </summary>
+        private static FileBasedProject OpenSampleCopy()
+        {
+            string root = AppDomain.CurrentDomain.BaseDirectory;
+            while (!File.Exists(Path.Combine(root, "Program.sln")))
+                root = Path.GetDirectoryName(root);
+            string sample = Path.Combine(root, "examples", "StudioHost", "SampleProject");
+            string copy = Path.Combine(Path.GetTempPath(), "lanvelio-tests", Guid.NewGuid().ToString("N"));
+            foreach (string file in Directory.GetFiles(sample, "*", SearchOption.AllDirectories))
+            {
+                string target = Path.Combine(copy, file.Substring(sample.Length + 1));
+                Directory.CreateDirectory(Path.GetDirectoryName(target));
+                File.Copy(file, target);
+            }
+            string projectFile = Directory.GetFiles(copy, "*.sdlproj").Single();
+            XDocument document = XDocument.Load(projectFile);
+            document.Root.SetAttributeValue("id", Guid.NewGuid());
+            document.Save(projectFile);
+            Replace(Path.Combine(copy, "de-DE", "Welcome.txt.sdlxliff"), ("Willkommen bei", "Welcome bei"), (">Speichern</g>", ">save</g>"));
+            Replace(Path.Combine(copy, "de-DE", "Settings.txt.sdlxliff"), ("das Fenster", "das window"));
+            FileBasedProject project = ApplicationHost<SdlTradosStudioApplication>.Application.GetController<ProjectsController>().Open(copy);
+            File.WriteAllText(ProjectPaths2.GetGlossaryUsedPath(project), JsonConvert.SerializeObject(ProjectTerms));
+            return project;
+        }
+
+        private static void Replace(string path, params (string Old, string New)[] changes)
+        {
+            File.WriteAllText(path, changes.Aggregate(File.ReadAllText(path), (text, change) => text.Replace(change.Old, change.New)));
+        }
+
+        private static WebPanelControl CreatePanel()
+        {
+            Type viewPart = typeof(AppState).Assembly.GetTypes().Single(t => t.GetCustomAttribute<ViewPartAttribute>()?.Id == "LANVELIO.AI.PrimeTranslate.ViewPart");
+            // Creating the control installs the WinForms context, whose message loop Studio runs, not the test.
+            SynchronizationContext context = SynchronizationContext.Current;
+            var panel = (WebPanelControl)AbstractViewPartController.Create(viewPart).Control;
+            SynchronizationContext.SetSynchronizationContext(context);
+            return panel;
+        }
+
+        private static async Task<List<JObject>> SendAsync(WebPanelControl panel, string type, object payload = null)
+        {
+            var posted = new List<JObject>();
+            Action<string> handler = json => posted.Add(JObject.Parse(json));
+            panel.MessagePostedToPage += handler;
+            await panel.ReceivePageMessageAsync(JsonConvert.SerializeObject(new { type, payload }));
+            panel.MessagePostedToPage -= handler;
+            Assert.DoesNotContain(posted, m => (string)m["type"] == "error");
+            return posted;
+        }
+
+        private static object StartPayload(FileBasedProject project)
+        {
+            return new { IsSingleFile = false, Files = project.GetTargetLanguageFiles().Select(f => new { Path = f.LocalFilePath, Name = f.Name, Selected = true }) };
+        }
+
+        private static string PathOf(FileBasedProject project, string name) => project.GetTargetLanguageFiles().Single(f => f.Name == name).LocalFilePath;
+
+        private static ISegmentPair Pair(string path, string id) => BilingualDocument.Load(path).SegmentPairs.Single(p => p.Properties.Id.Id == id);
+
+        [Fact]
+        public async Task L5_ProofreadingThroughTheBridgeTracksRevisionsAppliesAcceptedOnesAndFiltersTheEditor()
+        {
+            FileBasedProject project = OpenSampleCopy();
+            string welcome = PathOf(project, "Welcome.txt.sdlxliff"), settings = PathOf(project, "Settings.txt.sdlxliff");
+            WebPanelControl panel = CreatePanel();
+            await SendAsync(panel, "resetProofreading");
+
+            await SendAsync(panel, "startProofreading", StartPayload(project));
+            JArray revisions = (JArray)(await SendAsync(panel, "getRevisions")).Single(m => (string)m["type"] == "revisions")["payload"]["revisions"];
+
+            var markup = revisions.ToDictionary(r => (string)r["SdlXliffFileName"] + "#" + (string)r["SegmentID"], r => (string)r["RevisionTrackings"]);
+            Assert.Equal(new Dictionary<string, string>
+            {
+                ["Settings.txt.sdlxliff#1"] = "Öffnen Sie das <del>window</del><ins>Fenster</ins> <tg1-1>Einstellungen</tg1-1>.",
+                ["Welcome.txt.sdlxliff#1"] = "<del>Welcome</del><ins>Willkommen</ins> bei <tg1-1>PrimeTranslate</tg1-1>.",
+                ["Welcome.txt.sdlxliff#2"] = "Klicken Sie auf <tg2-1><del>save</del><ins>Speichern</ins></tg2-1>, um Ihre Änderungen zu behalten.",
+            }, markup);
+            Assert.Equal(new[] { "1", "2" }, RevisionFileStore.Load(welcome).Select(r => r.SegmentID));
+            Assert.Equal(new[] { markup["Welcome.txt.sdlxliff#1"], markup["Welcome.txt.sdlxliff#2"] }, RevisionFileStore.Load(welcome).Select(r => r.RevisionTrackings));
+
+            await SendAsync(panel, "revisedTranslationChange", new { SdlXliffFilePath = welcome, SegmentID = "2", RevisedSegment = "Klicken Sie jetzt auf <tg2-1>Speichern</tg2-1>, um Ihre Änderungen zu behalten." });
+            await SendAsync(panel, "revisedStatusChange", new { SdlXliffFilePath = welcome, SegmentID = "2", CurrentStatus = "Reviewed" });
+            await SendAsync(panel, "revisedStatusChange", new { SdlXliffFilePath = welcome, SegmentID = "1", CurrentStatus = "UnTranslated" });
+            await SendAsync(panel, "completeProofreading");
+
+            ISegmentPair accepted = Pair(welcome, "2");
+            Assert.Equal("Klicken Sie jetzt auf Speichern, um Ihre Änderungen zu behalten.", accepted.Target.ToString());
+            Assert.Equal("2", accepted.Target.OfType<ITagPair>().Single().StartTagProperties.TagId);
+            Assert.Equal("Welcome bei PrimeTranslate.", Pair(welcome, "1").Target.ToString());
+            Assert.Equal("Öffnen Sie das window Einstellungen.", Pair(settings, "1").Target.ToString());
+            var kept = new RevisionIndex(RevisionFileStore.Read(ProjectPaths2.GetModTrackingsPath(project, null, new CultureInfo("de-DE"))), true);
+            Assert.Equal(3, kept.Revisions.Count);
+            RevisionTrackingService.RevisionTrackingInfo keptRevision = kept.FindRevision(RevisionIndex.GetKey("2", Proofreading.ProofreadingContentProcessor.GetPlainText(Pair(welcome, "2").Source, new CultureInfo("en-US"))));
+            Assert.Equal(ItemStatus.Reviewed, keptRevision.CurrentStatus);
+            Assert.Equal("Klicken Sie <ins>jetzt </ins>auf <tg2-1><del>save</del><ins>Speichern</ins></tg2-1>, um Ihre Änderungen zu behalten.", keptRevision.RevisionTrackings);
+
+            var document = new StudioDocument(project, project.GetTargetLanguageFiles().Single(f => f.Name == "Welcome.txt.sdlxliff"));
+            var editorRevisions = await AppState.HotkeyManager().GetRevisionsForEditorAsync(null, new CultureInfo("en-US"), new CultureInfo("de-DE"), document.ItemFactory, document.ItemFactory.PropertiesFactory, document.SegmentPairs.ToList());
+            Assert.Equal(new[] { "1", "2" }, editorRevisions.Select(r => r.SegID));
+            Assert.Equal("Willkommen bei PrimeTranslate.", editorRevisions[0].NewTargetSegment.ToString());
+            document.SetActiveFilter(new SegmentIdDisplayFilter(editorRevisions.Select(r => r.SegID).ToList()));
+            Assert.Equal(new[] { "1", "2" }, document.FilteredSegmentPairs.Select(p => p.Properties.Id.Id));
+        }
+
+        [Fact]
+        public async Task L5_PauseHoldsTheRunUntilResumeAndResetClearsTheRevisions()
+        {
+            FileBasedProject project = OpenSampleCopy();
+            WebPanelControl panel = CreatePanel();
+            await SendAsync(panel, "resetProofreading");
+            await SendAsync(panel, "pauseProofreading");
+
+            Task<List<JObject>> run = SendAsync(panel, "startProofreading", StartPayload(project));
+            await Task.Delay(500);
+            Assert.False(run.IsCompleted);
+            Assert.Empty(RevisionFileStore.Load(PathOf(project, "Welcome.txt.sdlxliff")));
+            await SendAsync(panel, "resumeProofreading");
+            await run;
+            Assert.Equal(3, ((TranslationSync.TranslationSyncHandler)AppState.Proofreading).RevisionTrackings.Count);
+
+            await SendAsync(panel, "resetProofreading");
+            Assert.Empty(((TranslationSync.TranslationSyncHandler)AppState.Proofreading).RevisionTrackings);
+            // Nothing was completed, so nothing is kept for the editor either.
+            var document = new StudioDocument(project, project.GetTargetLanguageFiles().First());
+            Assert.Empty(await AppState.HotkeyManager().GetRevisionsForEditorAsync(null, new CultureInfo("en-US"), new CultureInfo("de-DE"), document.ItemFactory, document.ItemFactory.PropertiesFactory, document.SegmentPairs.ToList()));
+        }
+
+        [Theory]
+        [InlineData("Klicken Sie auf", "Klicken Sie jetzt auf", "Klicken Sie <ins>jetzt </ins>auf")]
+        [InlineData("Öffnen Sie das Fenster", "Öffnen Sie Fenster", "Öffnen Sie <del>das </del>Fenster")]
+        [InlineData("Willkommen bei <tg1-1>X</tg1-1>", "Willkommen im <tg1-1>X</tg1-1>", "Willkommen <del>bei</del><ins>im</ins> <tg1-1>X</tg1-1>")]
+        [InlineData("A <tg1-1>B</tg1-1>", "A B", "A <del><tg1-1></del>B<del></tg1-1></del>")]
+        [InlineData("gleich", "gleich", "gleich")]
+        public void RevisionMarkupMarksDeletionsBeforeInsertionsAndKeepsTagsWhole(string before, string after, string expected)
+        {
+            List<RevisionInfoNode> nodes = RevisionTrackingService.GetRevisionNodes(before, after);
+            Assert.Equal(expected, RevisionTrackingService.BuildRevisionMarkup(nodes));
+            Assert.Equal(nodes, RevisionTrackingService.ParseRevisionMarkup(expected));
+            Assert.Equal(before, string.Concat(nodes.Where(n => n.RevType != RevisionTypeEnum.Rev_Insert).Select(n => n.Text)));
+            Assert.Equal(after, string.Concat(nodes.Where(n => n.RevType != RevisionTypeEnum.Rev_Delete).Select(n => n.Text)));
+        }
+
+        [Fact]
+        public async Task ProofreadingWithoutChosenFilesOrWithoutKeyIsReportedAsAnError()
+        {
+            FileBasedProject project = OpenSampleCopy();
+            WebPanelControl panel = CreatePanel();
+            var posted = new List<JObject>();
+            panel.MessagePostedToPage += json => posted.Add(JObject.Parse(json));
+
+            await panel.ReceivePageMessageAsync(JsonConvert.SerializeObject(new { type = "startProofreading", payload = new { IsSingleFile = true, Files = new object[0] } }));
+            Assert.Equal(LANVELIO.AI.PrimeTranslate.PluginResources.str_error_selectfiles, (string)posted.Single(m => (string)m["type"] == "error")["payload"]["message"]);
+
+            posted.Clear();
+            Registry.CurrentUser.DeleteSubKeyTree(AiConfigProvider.RegistryKeyPath, false);
+            AiConfigProvider.SaveServiceUrl(service.BaseUrl);
+            await panel.ReceivePageMessageAsync(JsonConvert.SerializeObject(new { type = "startProofreading", payload = StartPayload(project) }));
+            Assert.Equal(LANVELIO.AI.PrimeTranslate.PluginResources.str_info_activatefirst, (string)posted.Single(m => (string)m["type"] == "error")["payload"]["message"]);
+            Assert.Empty(RevisionFileStore.Load(PathOf(project, "Welcome.txt.sdlxliff")));
+        }
+    }
+}
