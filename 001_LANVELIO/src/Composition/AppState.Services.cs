@@ -9,8 +9,7 @@ namespace Composition
 {
     /// <summary>
     /// The composition root: the one place that creates the plug-in's services, once, when Studio
-    /// creates the first view part. A service whose class is not in the build stays null, and the
-    /// bridge answers its messages with an error.
+    /// creates the first view part.
     /// </summary>
     internal static partial class AppState
     {
