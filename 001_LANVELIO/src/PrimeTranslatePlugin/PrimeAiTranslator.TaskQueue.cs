@@ -34,6 +34,7 @@ namespace PrimeTranslatePlugin
             this.SetQaData(await this.qaDataStore.LoadQaDataAsync() ?? new QAData());
             this.translationBridge?.ReportProgress(LANVELIO.AI.PrimeTranslate.PluginResources.str_info_qa_extractterms_ai, null);
             await this.translationDispatcher.DispatchTranslationAsync(this.qaData, false, this.qaData.AIConfiguration?.Domains, this);
+            await this.translationDispatcher.DispatchQaDataAsync(this.qaData);
             this.translationBridge?.ReportProgress(LANVELIO.AI.PrimeTranslate.PluginResources.str_info_qa_extract_tmmatches_msg, null);
             await this.segmentReviewer.ReviewSegmentsAsync(this.qaData, this);
             await this.qaDataNotifier.NotifyQaDataChanged(this.qaData);
