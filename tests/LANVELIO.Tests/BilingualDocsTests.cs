@@ -15,6 +15,7 @@ using Sdl.FileTypeSupport.Framework.Core.Utilities;
 using Sdl.ProjectAutomation.FileBased;
 using Translation.WebPanel;
 using Xunit;
+using static LANVELIO.Tests.TestSupport;
 
 namespace LANVELIO.Tests
 {
@@ -29,7 +30,7 @@ namespace LANVELIO.Tests
 
         private static async Task<List<JObject>> ExportAsync(WebPanelControl panel, string file, string layout, string color, string sourcePos, bool fastMode)
         {
-            return await PageSession.SendAsync(panel, "startBilingualExport", new { FileIds = new[] { file }, Options = new { LayoutMode = layout, ColorMode = color, SourcePos = sourcePos, EnableFastMode = fastMode } });
+            return await SendAsync(panel, "startBilingualExport", new { FileIds = new[] { file }, Options = new { LayoutMode = layout, ColorMode = color, SourcePos = sourcePos, EnableFastMode = fastMode } });
         }
 
         private static void AssertListedInJobs(string document)
@@ -41,8 +42,8 @@ namespace LANVELIO.Tests
         [Fact]
         public async Task L8_FastModeWritesEachSourceNextToItsTargetInTheChosenLayout()
         {
-            FileBasedProject project = PageSession.OpenSampleCopy();
-            WebPanelControl panel = PageSession.CreatePanel();
+            FileBasedProject project = OpenSampleCopy();
+            WebPanelControl panel = CreatePanel();
 
             List<JObject> posted = await ExportAsync(panel, TargetFile(project, "Welcome.txt.sdlxliff"), "ParagraphByParagraph", "HighlightTarget", "TargetBeforeSource", true);
 
@@ -66,14 +67,12 @@ namespace LANVELIO.Tests
             GptFileExporter.PartSize = 16;
             try
             {
-                using (PageSession.OwnSettings())
-                using (var service = new AiServiceHost())
+                using (new TestSettings())
+                using (var service = StartAiService(false))
                 {
-                    service.Start(0);
-                    AiConfigProvider.SaveApiKey("test-key-" + Guid.NewGuid().ToString("N"));
-                    FileBasedProject project = PageSession.OpenSampleCopy();
-                    WebPanelControl panel = PageSession.CreatePanel();
-                    await PageSession.SendAsync(panel, "connectServer", new { ServiceUrl = service.BaseUrl });
+                    FileBasedProject project = OpenSampleCopy();
+                    WebPanelControl panel = CreatePanel();
+                    await SendAsync(panel, "connectServer", new { ServiceUrl = service.BaseUrl });
 
                     List<JObject> posted = await ExportAsync(panel, TargetFile(project, "Welcome.txt.sdlxliff"), "SideBySide", "None", "TargetBeforeSource", false);
 
@@ -95,11 +94,11 @@ namespace LANVELIO.Tests
         [Fact]
         public async Task L8_WithoutAKeyTheServiceJobStopsWithTheActivationMessage()
         {
-            using (PageSession.OwnSettings())
+            using (new TestSettings())
             {
-                FileBasedProject project = PageSession.OpenSampleCopy();
+                FileBasedProject project = OpenSampleCopy();
 
-                List<JObject> posted = await ExportAsync(PageSession.CreatePanel(), TargetFile(project, "Welcome.txt.sdlxliff"), "SideBySide", "None", "SourceBeforeTarget", false);
+                List<JObject> posted = await ExportAsync(CreatePanel(), TargetFile(project, "Welcome.txt.sdlxliff"), "SideBySide", "None", "SourceBeforeTarget", false);
 
                 Assert.Equal(PluginResources.str_info_activatefirst, (string)posted.Single(m => (string)m["type"] == "error")["payload"]["message"]);
                 Assert.False(Directory.Exists(Path.Combine(project.GetProjectInfo().LocalProjectFolder, "LANVELIO Bilingual Docs")));
@@ -109,7 +108,7 @@ namespace LANVELIO.Tests
         [Fact]
         public void L8_FileChunkerPartsReassembleToTheFileAndAChangedPartIsFound()
         {
-            string path = PageSession.WriteFile(Path.Combine(Path.GetTempPath(), "lanvelio-tests", Guid.NewGuid().ToString("N")), "upload.txt", "0123456789abcdefghijklmnopqrstuvwxyzABCD");
+            string path = WriteFile(Path.Combine(Path.GetTempPath(), "lanvelio-tests", Guid.NewGuid().ToString("N")), "upload.txt", "0123456789abcdefghijklmnopqrstuvwxyzABCD");
             int count = FileChunker.CountFileParts(path, 16);
             List<byte[]> parts = Enumerable.Range(0, count).Select(i => FileChunker.ReadFilePart(path, i, 16)).ToList();
 
@@ -124,10 +123,10 @@ namespace LANVELIO.Tests
         [Fact]
         public async Task L8_ConverterConvertsTheFirstBilingualFileAndRestoresTheBackups()
         {
-            using (PageSession.OwnSettings())
+            using (new TestSettings())
             {
                 AiConfigProvider.SaveApiKey("test-key-" + Guid.NewGuid().ToString("N"));
-                FileBasedProject project = PageSession.OpenSampleCopy();
+                FileBasedProject project = OpenSampleCopy();
                 string target = TargetFile(project, "Welcome.txt.sdlxliff");
                 string source = project.GetSourceLanguageFiles().Single(f => f.Name == "Settings.txt.sdlxliff").LocalFilePath;
                 string original = File.ReadAllText(source);

@@ -28,6 +28,7 @@ using Sdl.TranslationStudioAutomation.IntegrationApi.Internal;
 using TermbaseLookup;
 using Translation.WebPanel;
 using Xunit;
+using static LANVELIO.Tests.TestSupport;
 
 namespace LANVELIO.Tests
 {
@@ -37,64 +38,12 @@ namespace LANVELIO.Tests
     /// </summary>
     public class QaTests
     {
-        private static ProjectsController Projects => ApplicationHost<SdlTradosStudioApplication>.Application.GetController<ProjectsController>();
-
         /// <summary>
-        /// The API key and service URL under a settings key of the test's own, removed at the end.
-        /// </summary>
-        private sealed class OwnSettings : IDisposable
-        {
-            private readonly string previousPath = AiConfigProvider.RegistryKeyPath;
-
-            public OwnSettings()
-            {
-                AiConfigProvider.RegistryKeyPath = previousPath + " qa test " + Guid.NewGuid().ToString("N");
-            }
-
-            public void Dispose()
-            {
-                Registry.CurrentUser.DeleteSubKeyTree(AiConfigProvider.RegistryKeyPath, false);
-                AiConfigProvider.RegistryKeyPath = previousPath;
-            }
-        }
-
-        private static FileBasedProject OpenSampleCopy(string termbaseXml = null)
-        {
-            string root = AppDomain.CurrentDomain.BaseDirectory;
-            while (!File.Exists(Path.Combine(root, "Program.sln")))
-            {
-                root = Path.GetDirectoryName(root);
-            }
-            string sample = Path.Combine(root, "examples", "StudioHost", "SampleProject");
-            string copy = Path.Combine(Path.GetTempPath(), "lanvelio-tests", Guid.NewGuid().ToString("N"));
-            foreach (string file in Directory.GetFiles(sample, "*", SearchOption.AllDirectories))
-            {
-                string target = Path.Combine(copy, file.Substring(sample.Length + 1));
-                Directory.CreateDirectory(Path.GetDirectoryName(target));
-                File.Copy(file, target);
-            }
-            if (termbaseXml != null)
-            {
-                File.WriteAllText(Path.Combine(copy, "Terms.termbase.xml"), termbaseXml);
-            }
-            string projectFile = Directory.GetFiles(copy, "*.sdlproj").Single();
-            XDocument document = XDocument.Load(projectFile);
-            document.Root.SetAttributeValue("id", Guid.NewGuid());
-            document.Save(projectFile);
-            return Projects.Open(copy);
-        }
-
-        /// <summary>
-        /// One page message through the bridge of the composition root, off the test's thread.
+        /// One page message through the bridge of the composition root, off the test's thread; it posts no error.
         /// </summary>
         private static async Task<List<JObject>> SendAsync(string type, object payload)
         {
-            AppState.EnsureInitialized();
-            var posted = new List<JObject>();
-            Action<string> handler = json => posted.Add(JObject.Parse(json));
-            AppState.Bridge.PostToPage += handler;
-            await Task.Run(() => AppState.Bridge.HandlePageMessageAsync(JsonConvert.SerializeObject(new { type, payload })));
-            AppState.Bridge.PostToPage -= handler;
+            List<JObject> posted = await SendToBridgeAsync(type, payload);
             Assert.DoesNotContain(posted, m => (string)m["type"] == "error");
             return posted;
         }
@@ -102,12 +51,9 @@ namespace LANVELIO.Tests
         [Fact]
         public async Task L6_QaPassFlagsMissingTermsFindsTmMatchesAndTermbaseTermsSavesQaDataAndSyncsTermChanges()
         {
-            using (new OwnSettings())
-            using (var service = new AiServiceHost())
+            using (new TestSettings())
+            using (StartAiService(true))
             {
-                service.Start(0);
-                AiConfigProvider.SaveApiKey("test-key-" + Guid.NewGuid().ToString("N"));
-                AiConfigProvider.SaveServiceUrl(service.BaseUrl);
                 FileBasedProject project = OpenSampleCopy();
                 await SendAsync("startQa", new { });
                 QAData qaData = JObject.FromObject((await SendAsync("getQaData", new { })).Single()["payload"]["qaData"]).ToObject<QAData>();
@@ -154,16 +100,11 @@ namespace LANVELIO.Tests
         [Fact]
         public async Task L6_QaPassWithoutKeyStopsWithTheActivationMessage()
         {
-            using (new OwnSettings())
+            using (new TestSettings())
             {
                 OpenSampleCopy();
-                AppState.EnsureInitialized();
-                var posted = new List<JObject>();
-                Action<string> handler = json => posted.Add(JObject.Parse(json));
-                AppState.Bridge.PostToPage += handler;
 
-                await Task.Run(() => AppState.Bridge.HandlePageMessageAsync(JsonConvert.SerializeObject(new { type = "startQa", payload = new { } })));
-                AppState.Bridge.PostToPage -= handler;
+                List<JObject> posted = await SendToBridgeAsync("startQa", new { });
 
                 Assert.Equal(PluginResources.str_info_activatefirst, (string)posted.Single(m => (string)m["type"] == "error")["payload"]["message"]);
             }
@@ -172,14 +113,14 @@ namespace LANVELIO.Tests
         [Fact]
         public void TermbaseLookupFindsLongestPhrasesFirstCjkByCharacterAndMergesDuplicateEntries()
         {
-            FileBasedProject project = OpenSampleCopy(@"<Termbase name=""Rules"">
+            FileBasedProject project = OpenSampleCopy(changeCopy: copy => File.WriteAllText(Path.Combine(copy, "Terms.termbase.xml"), @"<Termbase name=""Rules"">
   <Entry id=""1""><Term language=""en-US"">new message</Term><Term language=""de-DE"">neue Nachricht</Term></Entry>
   <Entry id=""2""><Term language=""en-US"">message</Term><Term language=""de-DE"">Nachricht</Term></Entry>
   <Entry id=""3""><Term language=""en-US"">数据库</Term><Term language=""de-DE"">Datenbank</Term></Entry>
   <Entry id=""4""><Term language=""en-US"">数据</Term><Term language=""de-DE"">Daten</Term></Entry>
   <Entry id=""5""><Term language=""en-US"">save</Term><Term language=""de-DE"" status=""Preferred"">speichern</Term><Term language=""de-DE"" status=""Forbidden"">sichern</Term></Entry>
   <Entry id=""6""><Term language=""en-US"">save</Term><Term language=""de-DE"">abspeichern</Term></Entry>
-</Termbase>");
+</Termbase>"));
             var lookup = new TermbaseLookup2(project);
 
             List<TermEntry> entries = lookup.GetTermEntries(new CultureCode("en-US"), new CultureCode("de-DE"), "Save the new message to the 数据库, then save the new   message again.", new List<TermEntry>(), "a.sdlxliff");

@@ -19,82 +19,10 @@ using Sdl.TranslationStudioAutomation.IntegrationApi;
 using Sdl.TranslationStudioAutomation.IntegrationApi.Internal;
 using Translation.WebPanel;
 using Xunit;
+using static LANVELIO.Tests.TestSupport;
 
 namespace LANVELIO.Tests
 {
-    /// <summary>
-    /// What the resource and bilingual-document tests share: the user's settings under a key of the
-    /// test's own, a copy of the sample project opened as the current one, and the Files-view page.
-    /// </summary>
-    internal static class PageSession
-    {
-        public static IDisposable OwnSettings()
-        {
-            string previous = AiConfigProvider.RegistryKeyPath;
-            AiConfigProvider.RegistryKeyPath = previous + " test " + Guid.NewGuid().ToString("N");
-            return new Cleanup(() =>
-            {
-                Registry.CurrentUser.DeleteSubKeyTree(AiConfigProvider.RegistryKeyPath, false);
-                AiConfigProvider.RegistryKeyPath = previous;
-            });
-        }
-
-        public static FileBasedProject OpenSampleCopy()
-        {
-            string root = AppDomain.CurrentDomain.BaseDirectory;
-            while (!File.Exists(Path.Combine(root, "Program.sln")))
-            {
-                root = Path.GetDirectoryName(root);
-            }
-            string sample = Path.Combine(root, "examples", "StudioHost", "SampleProject");
-            string copy = Path.Combine(Path.GetTempPath(), "lanvelio-tests", Guid.NewGuid().ToString("N"));
-            foreach (string file in Directory.GetFiles(sample, "*", SearchOption.AllDirectories))
-            {
-                string target = Path.Combine(copy, file.Substring(sample.Length + 1));
-                Directory.CreateDirectory(Path.GetDirectoryName(target));
-                File.Copy(file, target);
-            }
-            string projectFile = Directory.GetFiles(copy, "*.sdlproj").Single();
-            XDocument document = XDocument.Load(projectFile);
-            document.Root.SetAttributeValue("id", Guid.NewGuid());
-            document.Save(projectFile);
-            return ApplicationHost<SdlTradosStudioApplication>.Application.GetController<ProjectsController>().Open(copy);
-        }
-
-        public static WebPanelControl CreatePanel()
-        {
-            Type viewPart = typeof(Composition.AppState).Assembly.GetTypes().Single(t => t.GetCustomAttribute<ViewPartAttribute>()?.Id == "LANVELIO.AI.PrimeTranslate.ViewPart");
-            return (WebPanelControl)AbstractViewPartController.Create(viewPart).Control;
-        }
-
-        public static async Task<List<JObject>> SendAsync(WebPanelControl panel, string type, object payload)
-        {
-            var posted = new List<JObject>();
-            Action<string> handler = json => posted.Add(JObject.Parse(json));
-            panel.MessagePostedToPage += handler;
-            await panel.ReceivePageMessageAsync(JsonConvert.SerializeObject(new { type, payload }));
-            panel.MessagePostedToPage -= handler;
-            return posted;
-        }
-
-        public static string WriteFile(string folder, string name, string text)
-        {
-            Directory.CreateDirectory(folder);
-            string path = Path.Combine(folder, name);
-            File.WriteAllText(path, text);
-            return path;
-        }
-
-        private sealed class Cleanup : IDisposable
-        {
-            private readonly Action action;
-
-            public Cleanup(Action action) => this.action = action;
-
-            public void Dispose() => action();
-        }
-    }
-
     /// <summary>
     /// L7: the user's glossary, expert, few-shot and modification files picked through the page, in
     /// the QA data and in the next translation request; the expert dictionary; the resource export.
@@ -104,7 +32,7 @@ namespace LANVELIO.Tests
     {
         private static async Task<JObject> PickAsync(WebPanelControl panel, string kind, params string[] files)
         {
-            List<JObject> posted = await PageSession.SendAsync(panel, "pickResourceFiles", new { Kind = kind, Files = files });
+            List<JObject> posted = await SendAsync(panel, "pickResourceFiles", new { Kind = kind, Files = files });
             Assert.DoesNotContain(posted, m => (string)m["type"] == "error");
             return posted.Single(m => (string)m["type"] == "resourceFiles");
         }
@@ -124,18 +52,16 @@ namespace LANVELIO.Tests
         public async Task L7_PickedFilesGoIntoTheQaDataTheNextTranslationAndTheExport()
         {
             string folder = Path.Combine(Path.GetTempPath(), "lanvelio-tests", Guid.NewGuid().ToString("N"));
-            string glossary = PageSession.WriteFile(folder, "glossary.tsv", "PrimeTranslate\tPrimeÜbersetzer\nno translation\n");
-            string fewshot = PageSession.WriteFile(folder, "fewshot.txt", "could not be opened => konnte nicht geöffnet werden\n");
-            string modification = PageSession.WriteFile(folder, "modification.txt", "Fenster => Dialog\n");
-            string expert = PageSession.WriteFile(folder, "expert.csv", "new messages,neue Nachrichten\n");
-            using (PageSession.OwnSettings())
-            using (var service = new AiServiceHost())
+            string glossary = WriteFile(folder, "glossary.tsv", "PrimeTranslate\tPrimeÜbersetzer\nno translation\n");
+            string fewshot = WriteFile(folder, "fewshot.txt", "could not be opened => konnte nicht geöffnet werden\n");
+            string modification = WriteFile(folder, "modification.txt", "Fenster => Dialog\n");
+            string expert = WriteFile(folder, "expert.csv", "new messages,neue Nachrichten\n");
+            using (new TestSettings())
+            using (var service = StartAiService(false))
             {
-                service.Start(0);
-                AiConfigProvider.SaveApiKey("test-key-" + Guid.NewGuid().ToString("N"));
-                FileBasedProject project = PageSession.OpenSampleCopy();
-                WebPanelControl panel = PageSession.CreatePanel();
-                await PageSession.SendAsync(panel, "connectServer", new { ServiceUrl = service.BaseUrl });
+                FileBasedProject project = OpenSampleCopy();
+                WebPanelControl panel = CreatePanel();
+                await SendAsync(panel, "connectServer", new { ServiceUrl = service.BaseUrl });
                 try
                 {
                     JObject reply = await PickAsync(panel, "glossary", glossary);
@@ -152,7 +78,7 @@ namespace LANVELIO.Tests
                     Assert.Contains(modification, qaData.UserModificationsFilePaths);
                     Assert.Contains(qaData.ExpertFiles, e => e.FilePath == expert && e.Enabled);
 
-                    List<JObject> posted = await PageSession.SendAsync(panel, "startTranslation", new { IsSingleFile = true, Files = new[] { new { Path = project.GetSourceLanguageFiles().First(f => f.Name == "Welcome.txt.sdlxliff").LocalFilePath, Name = "Welcome.txt.sdlxliff", Selected = true } } });
+                    List<JObject> posted = await SendAsync(panel, "startTranslation", new { IsSingleFile = true, Files = new[] { new { Path = project.GetSourceLanguageFiles().First(f => f.Name == "Welcome.txt.sdlxliff").LocalFilePath, Name = "Welcome.txt.sdlxliff", Selected = true } } });
                     Assert.DoesNotContain(posted, m => (string)m["type"] == "error");
                     var targets = BilingualDocument.Load(project.GetTargetLanguageFiles().Single(f => f.Name == "Welcome.txt.sdlxliff").LocalFilePath).SegmentPairs.Select(p => p.Target.ToString()).ToList();
                     // The glossary's term, the few-shot example and the expert file's entry came back from the service.
@@ -161,7 +87,7 @@ namespace LANVELIO.Tests
                     Assert.Contains(targets, t => t.Contains("neue Nachrichten"));
 
                     string exportFolder = Path.Combine(folder, "export");
-                    posted = await PageSession.SendAsync(panel, "exportResources", new { IncludeExpertFiles = true, TargetPath = exportFolder });
+                    posted = await SendAsync(panel, "exportResources", new { IncludeExpertFiles = true, TargetPath = exportFolder });
                     Assert.DoesNotContain(posted, m => (string)m["type"] == "error");
                     Assert.Equal(new[] { "expert.csv", "fewshot.txt", "modification.txt" }, Directory.GetFiles(exportFolder).Select(Path.GetFileName).OrderBy(n => n));
                 }
@@ -176,10 +102,10 @@ namespace LANVELIO.Tests
         public async Task L7_AGlossaryPickedAgainReplacesItsTermsAndOnlyTextFilesAreTaken()
         {
             string folder = Path.Combine(Path.GetTempPath(), "lanvelio-tests", Guid.NewGuid().ToString("N"));
-            string glossary = PageSession.WriteFile(folder, "terms.csv", "alpha,Alpha-DE\nbeta,Beta-DE\n");
-            string document = PageSession.WriteFile(folder, "terms.docx", "not a glossary");
-            PageSession.OpenSampleCopy();
-            WebPanelControl panel = PageSession.CreatePanel();
+            string glossary = WriteFile(folder, "terms.csv", "alpha,Alpha-DE\nbeta,Beta-DE\n");
+            string document = WriteFile(folder, "terms.docx", "not a glossary");
+            OpenSampleCopy();
+            WebPanelControl panel = CreatePanel();
             try
             {
                 JObject reply = await PickAsync(panel, "glossary", glossary, document);

@@ -5,6 +5,7 @@ using Composition;
 using LANVELIO.AI.PrimeTranslate;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using static LANVELIO.Tests.TestSupport;
 
 namespace LANVELIO.Tests
 {

@@ -17,6 +17,7 @@ using Sdl.TranslationStudioAutomation.IntegrationApi.Internal;
 using Translation.WebPanel;
 using TranslationDtos;
 using Xunit;
+using static LANVELIO.Tests.TestSupport;
 
 namespace LANVELIO.Tests
 {
@@ -25,33 +26,6 @@ namespace LANVELIO.Tests
     /// </summary>
     public class StartTests
     {
-        private static ProjectsController Projects => ApplicationHost<SdlTradosStudioApplication>.Application.GetController<ProjectsController>();
-
-        /// <summary>
-        /// A copy of the sample project with its own project id, so that tests may change it.
-        /// </summary>
-        private static string CopySampleProject()
-        {
-            string root = AppDomain.CurrentDomain.BaseDirectory;
-            while (!File.Exists(Path.Combine(root, "Program.sln")))
-            {
-                root = Path.GetDirectoryName(root);
-            }
-            string sample = Path.Combine(root, "examples", "StudioHost", "SampleProject");
-            string copy = Path.Combine(Path.GetTempPath(), "lanvelio-tests", Guid.NewGuid().ToString("N"));
-            foreach (string file in Directory.GetFiles(sample, "*", SearchOption.AllDirectories))
-            {
-                string target = Path.Combine(copy, file.Substring(sample.Length + 1));
-                Directory.CreateDirectory(Path.GetDirectoryName(target));
-                File.Copy(file, target);
-            }
-            string projectFile = Directory.GetFiles(copy, "*.sdlproj").Single();
-            XDocument project = XDocument.Load(projectFile);
-            project.Root.SetAttributeValue("id", Guid.NewGuid());
-            project.Save(projectFile);
-            return copy;
-        }
-
         private static List<AbstractViewPartController> CreateViewParts()
         {
             return typeof(AppState).Assembly.GetTypes()

@@ -26,29 +26,10 @@ using Translation.Workflow;
 using TranslationDtos;
 using TranslationMemoryCaching;
 using Xunit;
+using static LANVELIO.Tests.TestSupport;
 
 namespace LANVELIO.Tests
 {
-    /// <summary>
-    /// The user's settings (API key, service URL) under a key of the test's own, removed at the end:
-    /// AiConfigProvider.RegistryKeyPath redirects where they are kept.
-    /// </summary>
-    internal sealed class TestSettings : IDisposable
-    {
-        private readonly string previousPath = AiConfigProvider.RegistryKeyPath;
-
-        public TestSettings()
-        {
-            AiConfigProvider.RegistryKeyPath = previousPath + " test " + Guid.NewGuid().ToString("N");
-        }
-
-        public void Dispose()
-        {
-            Registry.CurrentUser.DeleteSubKeyTree(AiConfigProvider.RegistryKeyPath, false);
-            AiConfigProvider.RegistryKeyPath = previousPath;
-        }
-    }
-
     /// <summary>
     /// L4: the page's translation start through the bridge, over a copy of the sample project, with the
     /// AI service stand-in.
@@ -56,54 +37,8 @@ namespace LANVELIO.Tests
     [Collection("AI service settings")]
     public class TranslationTests
     {
+        // The project's terms of an earlier run: sent as user terms, so the service's results differ from the sources.
         private static readonly Dictionary<string, string> ProjectTerms = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase) { ["file"] = "Datei", ["window"] = "Fenster", ["save"] = "Speichern" };
-
-        private static ProjectsController Projects => ApplicationHost<SdlTradosStudioApplication>.Application.GetController<ProjectsController>();
-
-        private static FileBasedProject OpenSampleCopy()
-        {
-            string root = AppDomain.CurrentDomain.BaseDirectory;
-            while (!File.Exists(Path.Combine(root, "Program.sln")))
-            {
-                root = Path.GetDirectoryName(root);
-            }
-            string sample = Path.Combine(root, "examples", "StudioHost", "SampleProject");
-            string copy = Path.Combine(Path.GetTempPath(), "lanvelio-tests", Guid.NewGuid().ToString("N"));
-            foreach (string file in Directory.GetFiles(sample, "*", SearchOption.AllDirectories))
-            {
-                string target = Path.Combine(copy, file.Substring(sample.Length + 1));
-                Directory.CreateDirectory(Path.GetDirectoryName(target));
-                File.Copy(file, target);
-            }
-            string projectFile = Directory.GetFiles(copy, "*.sdlproj").Single();
-            XDocument document = XDocument.Load(projectFile);
-            document.Root.SetAttributeValue("id", Guid.NewGuid());
-            document.Save(projectFile);
-            FileBasedProject project = Projects.Open(copy);
-            // The project's terms of an earlier run: sent as user terms, so the service's results differ from the sources.
-            File.WriteAllText(ProjectPaths2.GetGlossaryUsedPath(project), JsonConvert.SerializeObject(ProjectTerms));
-            return project;
-        }
-
-        private static WebPanelControl CreatePanel()
-        {
-            Type viewPart = typeof(Composition.AppState).Assembly.GetTypes().Single(t => t.GetCustomAttribute<ViewPartAttribute>()?.Id == "LANVELIO.AI.PrimeTranslate.ViewPart");
-            // Creating the control installs the WinForms context, whose message loop Studio runs, not the test.
-            var context = System.Threading.SynchronizationContext.Current;
-            var panel = (WebPanelControl)AbstractViewPartController.Create(viewPart).Control;
-            System.Threading.SynchronizationContext.SetSynchronizationContext(context);
-            return panel;
-        }
-
-        private static async Task<List<JObject>> SendAsync(WebPanelControl panel, string type, object payload)
-        {
-            var posted = new List<JObject>();
-            Action<string> handler = json => posted.Add(JObject.Parse(json));
-            panel.MessagePostedToPage += handler;
-            await panel.ReceivePageMessageAsync(JsonConvert.SerializeObject(new { type, payload }));
-            panel.MessagePostedToPage -= handler;
-            return posted;
-        }
 
         private static object StartPayload(FileBasedProject project, params string[] names)
         {
@@ -120,11 +55,9 @@ namespace LANVELIO.Tests
         public async Task L4_TranslationStartTranslatesTheChosenFilesWithTagsProgressGlossaryAndSecondaryTm()
         {
             using (new TestSettings())
-            using (var service = new AiServiceHost())
+            using (var service = StartAiService(false))
             {
-                service.Start(0);
-                AiConfigProvider.SaveApiKey("test-key-" + Guid.NewGuid().ToString("N"));
-                FileBasedProject project = OpenSampleCopy();
+                FileBasedProject project = OpenSampleCopy(ProjectTerms);
                 WebPanelControl panel = CreatePanel();
                 List<JObject> connected = await SendAsync(panel, "connectServer", new { ServiceUrl = service.BaseUrl });
                 Assert.Equal("serverInfo", (string)connected[0]["type"]);
@@ -167,12 +100,9 @@ namespace LANVELIO.Tests
             try
             {
                 using (new TestSettings())
-                using (var service = new AiServiceHost())
+                using (var service = StartAiService(true))
                 {
-                    service.Start(0);
-                    AiConfigProvider.SaveApiKey("test-key");
-                    AiConfigProvider.SaveServiceUrl(service.BaseUrl);
-                    FileBasedProject project = OpenSampleCopy();
+                    FileBasedProject project = OpenSampleCopy(ProjectTerms);
 
                     List<JObject> posted = await SendAsync(CreatePanel(), "startTranslation", StartPayload(project, "Welcome.txt.sdlxliff"));
 
@@ -206,12 +136,9 @@ namespace LANVELIO.Tests
             try
             {
                 using (new TestSettings())
-                using (var service = new AiServiceHost())
+                using (var service = StartAiService(true))
                 {
-                    service.Start(0);
-                    AiConfigProvider.SaveApiKey("test-key");
-                    AiConfigProvider.SaveServiceUrl(service.BaseUrl);
-                    FileBasedProject project = OpenSampleCopy();
+                    FileBasedProject project = OpenSampleCopy(ProjectTerms);
                     string target = project.GetTargetLanguageFiles().Single(f => f.Name == "Welcome.txt.sdlxliff").LocalFilePath;
                     File.WriteAllText(target, File.ReadAllText(target).Replace("conf=\"Translated\">Willkommen", "conf=\"ApprovedTranslation\">Willkommen"));
 
@@ -232,12 +159,10 @@ namespace LANVELIO.Tests
         public async Task L4_ServiceErrorReachesThePageAsAnErrorMessage()
         {
             using (new TestSettings())
-            using (var service = new AiServiceHost())
+            using (var service = StartAiService(false))
             {
-                service.Start(0);
-                AiConfigProvider.SaveApiKey("test-key");
                 AiConfigProvider.SaveServiceUrl(service.BaseUrl + "nosuchservice/");
-                FileBasedProject project = OpenSampleCopy();
+                FileBasedProject project = OpenSampleCopy(ProjectTerms);
                 string target = project.GetTargetLanguageFiles().First().LocalFilePath;
                 string before = File.ReadAllText(target);
 
