@@ -51,14 +51,36 @@ namespace LANVELIO.Tests
             return Controller<ProjectsController>().Open(copy);
         }
 
+        /// <summary>
+        /// The editor pane as Studio creates it (one per process), on a thread of its own that runs its message loop.
+        /// </summary>
+        private static readonly Lazy<PrimeTranslateControl> Pane = new Lazy<PrimeTranslateControl>(() =>
+        {
+            Type viewPart = typeof(PrimeTranslateControl).Assembly.GetTypes().Single(t => t.GetCustomAttribute<ViewPartAttribute>()?.Id == "LANVELIO_PRIMETRANS_EDITORPANE");
+            PrimeTranslateControl pane = null;
+            var created = new System.Threading.ManualResetEventSlim();
+            var thread = new System.Threading.Thread(() => { pane = (PrimeTranslateControl)AbstractViewPartController.Create(viewPart).Control; pane.CreateControl(); created.Set(); Application.Run(); }) { IsBackground = true };
+            thread.Start();
+            created.Wait();
+            return pane;
+        });
+
+        /// <summary>
+        /// Runs test steps on the pane's thread, as Studio raises the editor's events on it.
+        /// </summary>
+        internal static TextBox OnPaneThread(Action steps)
+        {
+            Pane.Value.Invoke(steps);
+            return Pane.Value.Controls.OfType<TextBox>().Single();
+        }
+
         [Fact]
-        public void L9_EditorPaneFollowsTheActiveDocumentAndMarksAConfirmedSegmentReviewed()
+        public void L9_EditorPaneFollowsTheActiveDocumentAndMarksAConfirmedSegmentReviewed() => OnPaneThread(FollowActiveDocument);
+
+        private void FollowActiveDocument()
         {
             FileBasedProject project = OpenSampleCopy();
-            Type viewPart = typeof(PrimeTranslateControl).Assembly.GetTypes().Single(t => t.GetCustomAttribute<ViewPartAttribute>()?.Id == "LANVELIO_PRIMETRANS_EDITORPANE");
-            var pane = (PrimeTranslateControl)AbstractViewPartController.Create(viewPart).Control;
-            pane.CreateControl();
-            TextBox shown = pane.Controls.OfType<TextBox>().Single();
+            TextBox shown = Pane.Value.Controls.OfType<TextBox>().Single();
             EditorController editor = Controller<EditorController>();
 
             var welcome = (StudioDocument)editor.Open(project, project.GetTargetLanguageFiles().Single(f => f.Name == "Welcome.txt.sdlxliff"));

@@ -10,7 +10,6 @@ using System.Xml.Linq;
 using AiService;
 using ApiKeyStorage;
 using Composition;
-using DisplayFiltering;
 using LANVELIO.AI.PrimeTranslate.Models;
 using LANVELIO.AI.PrimeTranslate.Utilities;
 using Microsoft.Win32;
@@ -164,8 +163,18 @@ namespace LANVELIO.Tests
             var editorRevisions = await AppState.HotkeyManager().GetRevisionsForEditorAsync(null, new CultureInfo("en-US"), new CultureInfo("de-DE"), document.ItemFactory, document.ItemFactory.PropertiesFactory, document.SegmentPairs.ToList());
             Assert.Equal(new[] { "1", "2" }, editorRevisions.Select(r => r.SegID));
             Assert.Equal("Willkommen bei PrimeTranslate.", editorRevisions[0].NewTargetSegment.ToString());
-            document.SetActiveFilter(new SegmentIdDisplayFilter(editorRevisions.Select(r => r.SegID).ToList()));
-            Assert.Equal(new[] { "1", "2" }, document.FilteredSegmentPairs.Select(p => p.Properties.Id.Id));
+            // The editor pane lists the open document's revisions and filters the editor to them.
+            EditorController editor = ApplicationHost<SdlTradosStudioApplication>.Application.GetController<EditorController>();
+            IStudioDocument open = null;
+            var shown = EditorPaneTests.OnPaneThread(() =>
+            {
+                editor.GetDocuments().ToList().ForEach(editor.Close);
+                open = editor.Open(project, project.GetTargetLanguageFiles().Single(f => f.Name == "Welcome.txt.sdlxliff"));
+            });
+            Assert.Contains("Revision #1 [UnTranslated]: " + markup["Welcome.txt.sdlxliff#1"], shown.Text);
+            Assert.Contains("Revision #2 [Reviewed]: " + keptRevision.RevisionTrackings, shown.Text);
+            Assert.Equal(new[] { "1", "2" }, open.FilteredSegmentPairs.Select(p => p.Properties.Id.Id));
+            EditorPaneTests.OnPaneThread(() => editor.Close(open));
         }
 
         [Fact]

@@ -7,12 +7,14 @@ using System.Text;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using Composition;
+using DisplayFiltering;
 using LANVELIO.AI.PrimeTranslate.Models;
 using Localization2;
 using Microsoft.Web.WebView2.Core;
 using Microsoft.Web.WebView2.WinForms;
 using Newtonsoft.Json;
 using ProjectPaths;
+using RevisionTracking;
 using Sdl.Core.Globalization;
 using Sdl.FileTypeSupport.Framework.BilingualApi;
 using Sdl.TranslationStudioAutomation.IntegrationApi;
@@ -31,6 +33,8 @@ namespace PrimeTranslateUi
 		private TextBox _segmentText;
 
 		private bool _pageReady;
+
+		private string _revisionsText = string.Empty;
 
 		public PrimeTranslateControl()
 		{
@@ -79,6 +83,7 @@ namespace PrimeTranslateUi
 			if (editor.ActiveDocument != null)
 			{
 				StateHolder125.Invoke(this, editor.ActiveDocument, StateHolder125.Instance);
+				ShowRevisions(editor.ActiveDocument);
 			}
 			_isInitialized = true;
 		}
@@ -102,6 +107,20 @@ namespace PrimeTranslateUi
 				_qaDataSource = path;
 			}
 			return _qaData;
+		}
+
+		/// <summary>
+		/// Lists the document's revisions from proofreading and filters the editor to their
+		/// segments; without revisions the filter is cleared.
+		/// </summary>
+		private void ShowRevisions(IStudioDocument document)
+		{
+			_itemFactory = document.ItemFactory;
+			_propertiesFactory = _itemFactory.PropertiesFactory;
+			List<RevisionTrackingService.RevisionTrackingInfo4EditorView> revisions = Task.Run(() => AppState.HotkeyManager().GetRevisionsForEditorAsync(_qaData, GetSourceLanguage(document).CultureInfo, GetTargetLanguage(document).CultureInfo, _itemFactory, _propertiesFactory, document.SegmentPairs.ToList())).GetAwaiter().GetResult();
+			document.SetActiveFilter(revisions.Count > 0 ? new SegmentIdDisplayFilter(revisions.Select(r => r.SegID).ToList()) : null);
+			_revisionsText = string.Concat(revisions.Select(r => "Revision #" + r.SegID + " [" + r.CurrentStatus + "]: " + r.RevisionTrackings + Environment.NewLine));
+			ShowSegment(document, document.ActiveSegmentPair);
 		}
 
 		private void OnActiveSegmentContentReady(object sender, EventArgs e)
@@ -138,6 +157,7 @@ namespace PrimeTranslateUi
 					}
 				}
 			}
+			text.Append(_revisionsText);
 			Action show = () =>
 			{
 				_segmentText.Text = text.ToString();

@@ -147,6 +147,7 @@ namespace PrimeTranslateUi
 				return;
 			}
 			StateHolder125.Invoke(this, c.Document, StateHolder125.Instance);
+			ShowRevisions(c.Document);
 		}
 
 		private IStudioDocument GetActiveDocument()
