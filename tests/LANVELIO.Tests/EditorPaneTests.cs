@@ -16,6 +16,7 @@ using Sdl.ProjectAutomation.FileBased;
 using Sdl.TranslationStudioAutomation.IntegrationApi;
 using Sdl.TranslationStudioAutomation.IntegrationApi.Internal;
 using Xunit;
+using static LANVELIO.Tests.TestSupport;
 
 // The tests share the one Studio application of the process (its current project and open documents).
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -27,53 +28,6 @@ namespace LANVELIO.Tests
     /// </summary>
     public class EditorPaneTests
     {
-        private static T Controller<T>() where T : class => ApplicationHost<SdlTradosStudioApplication>.Application.GetController<T>();
-
-        private static FileBasedProject OpenSampleCopy()
-        {
-            string root = AppDomain.CurrentDomain.BaseDirectory;
-            while (!File.Exists(Path.Combine(root, "Program.sln")))
-            {
-                root = Path.GetDirectoryName(root);
-            }
-            string sample = Path.Combine(root, "examples", "StudioHost", "SampleProject");
-            string copy = Path.Combine(Path.GetTempPath(), "lanvelio-tests", Guid.NewGuid().ToString("N"));
-            foreach (string file in Directory.GetFiles(sample, "*", SearchOption.AllDirectories))
-            {
-                string target = Path.Combine(copy, file.Substring(sample.Length + 1));
-                Directory.CreateDirectory(Path.GetDirectoryName(target));
-                File.Copy(file, target);
-            }
-            string projectFile = Directory.GetFiles(copy, "*.sdlproj").Single();
-            XDocument document = XDocument.Load(projectFile);
-            document.Root.SetAttributeValue("id", Guid.NewGuid());
-            document.Save(projectFile);
-            return Controller<ProjectsController>().Open(copy);
-        }
-
-        /// <summary>
-        /// The editor pane as Studio creates it (one per process), on a thread of its own that runs its message loop.
-        /// </summary>
-        private static readonly Lazy<PrimeTranslateControl> Pane = new Lazy<PrimeTranslateControl>(() =>
-        {
-            Type viewPart = typeof(PrimeTranslateControl).Assembly.GetTypes().Single(t => t.GetCustomAttribute<ViewPartAttribute>()?.Id == "LANVELIO_PRIMETRANS_EDITORPANE");
-            PrimeTranslateControl pane = null;
-            var created = new System.Threading.ManualResetEventSlim();
-            var thread = new System.Threading.Thread(() => { pane = (PrimeTranslateControl)AbstractViewPartController.Create(viewPart).Control; pane.CreateControl(); created.Set(); Application.Run(); }) { IsBackground = true };
-            thread.Start();
-            created.Wait();
-            return pane;
-        });
-
-        /// <summary>
-        /// Runs test steps on the pane's thread, as Studio raises the editor's events on it.
-        /// </summary>
-        internal static TextBox OnPaneThread(Action steps)
-        {
-            Pane.Value.Invoke(steps);
-            return Pane.Value.Controls.OfType<TextBox>().Single();
-        }
-
         [Fact]
         public void L9_EditorPaneFollowsTheActiveDocumentAndMarksAConfirmedSegmentReviewed() => OnPaneThread(FollowActiveDocument);
 

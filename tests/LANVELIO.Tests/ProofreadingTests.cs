@@ -28,6 +28,7 @@ using Sdl.TranslationStudioAutomation.IntegrationApi;
 using Sdl.TranslationStudioAutomation.IntegrationApi.Internal;
 using Translation.WebPanel;
 using Xunit;
+using static LANVELIO.Tests.TestSupport;
 
 namespace LANVELIO.Tests
 {
@@ -40,75 +41,34 @@ namespace LANVELIO.Tests
     {
         private static readonly Dictionary<string, string> ProjectTerms = new Dictionary<string, string> { ["welcome"] = "Willkommen", ["save"] = "Speichern", ["window"] = "Fenster" };
 
-        private readonly string previousKeyPath = AiConfigProvider.RegistryKeyPath;
+        private readonly TestSettings testSettings = new TestSettings();
 
-        private readonly AiServiceHost service = new AiServiceHost();
-
-        public ProofreadingTests()
-        {
-            AiConfigProvider.RegistryKeyPath = previousKeyPath + " test " + Guid.NewGuid().ToString("N");
-            service.Start(0);
-            AiConfigProvider.SaveApiKey("test-key-" + Guid.NewGuid().ToString("N"));
-            AiConfigProvider.SaveServiceUrl(service.BaseUrl);
-        }
+        private readonly AiServiceHost service = StartAiService(true);
 
         public void Dispose()
         {
             service.Dispose();
-            Registry.CurrentUser.DeleteSubKeyTree(AiConfigProvider.RegistryKeyPath, false);
-            AiConfigProvider.RegistryKeyPath = previousKeyPath;
+            testSettings.Dispose();
         }
 
         /// <summary>
         /// A copy of the sample project in which the translator left some English words in the targets;
         /// the project's kept terms (glossary used) translate them.
         /// </summary>
-        private static FileBasedProject OpenSampleCopy()
+        private static FileBasedProject OpenSampleCopy() => TestSupport.OpenSampleCopy(ProjectTerms, copy =>
         {
-            string root = AppDomain.CurrentDomain.BaseDirectory;
-            while (!File.Exists(Path.Combine(root, "Program.sln")))
-                root = Path.GetDirectoryName(root);
-            string sample = Path.Combine(root, "examples", "StudioHost", "SampleProject");
-            string copy = Path.Combine(Path.GetTempPath(), "lanvelio-tests", Guid.NewGuid().ToString("N"));
-            foreach (string file in Directory.GetFiles(sample, "*", SearchOption.AllDirectories))
-            {
-                string target = Path.Combine(copy, file.Substring(sample.Length + 1));
-                Directory.CreateDirectory(Path.GetDirectoryName(target));
-                File.Copy(file, target);
-            }
-            string projectFile = Directory.GetFiles(copy, "*.sdlproj").Single();
-            XDocument document = XDocument.Load(projectFile);
-            document.Root.SetAttributeValue("id", Guid.NewGuid());
-            document.Save(projectFile);
             Replace(Path.Combine(copy, "de-DE", "Welcome.txt.sdlxliff"), ("Willkommen bei", "Welcome bei"), (">Speichern</g>", ">save</g>"));
             Replace(Path.Combine(copy, "de-DE", "Settings.txt.sdlxliff"), ("das Fenster", "das window"));
-            FileBasedProject project = ApplicationHost<SdlTradosStudioApplication>.Application.GetController<ProjectsController>().Open(copy);
-            File.WriteAllText(ProjectPaths2.GetGlossaryUsedPath(project), JsonConvert.SerializeObject(ProjectTerms));
-            return project;
-        }
+        });
 
         private static void Replace(string path, params (string Old, string New)[] changes)
         {
             File.WriteAllText(path, changes.Aggregate(File.ReadAllText(path), (text, change) => text.Replace(change.Old, change.New)));
         }
 
-        private static WebPanelControl CreatePanel()
-        {
-            Type viewPart = typeof(AppState).Assembly.GetTypes().Single(t => t.GetCustomAttribute<ViewPartAttribute>()?.Id == "LANVELIO.AI.PrimeTranslate.ViewPart");
-            // Creating the control installs the WinForms context, whose message loop Studio runs, not the test.
-            SynchronizationContext context = SynchronizationContext.Current;
-            var panel = (WebPanelControl)AbstractViewPartController.Create(viewPart).Control;
-            SynchronizationContext.SetSynchronizationContext(context);
-            return panel;
-        }
-
         private static async Task<List<JObject>> SendAsync(WebPanelControl panel, string type, object payload = null)
         {
-            var posted = new List<JObject>();
-            Action<string> handler = json => posted.Add(JObject.Parse(json));
-            panel.MessagePostedToPage += handler;
-            await panel.ReceivePageMessageAsync(JsonConvert.SerializeObject(new { type, payload }));
-            panel.MessagePostedToPage -= handler;
+            List<JObject> posted = await TestSupport.SendAsync(panel, type, payload);
             Assert.DoesNotContain(posted, m => (string)m["type"] == "error");
             return posted;
         }
@@ -164,9 +124,9 @@ namespace LANVELIO.Tests
             Assert.Equal(new[] { "1", "2" }, editorRevisions.Select(r => r.SegID));
             Assert.Equal("Willkommen bei PrimeTranslate.", editorRevisions[0].NewTargetSegment.ToString());
             // The editor pane lists the open document's revisions and filters the editor to them.
-            EditorController editor = ApplicationHost<SdlTradosStudioApplication>.Application.GetController<EditorController>();
+            EditorController editor = Controller<EditorController>();
             IStudioDocument open = null;
-            var shown = EditorPaneTests.OnPaneThread(() =>
+            var shown = OnPaneThread(() =>
             {
                 editor.GetDocuments().ToList().ForEach(editor.Close);
                 open = editor.Open(project, project.GetTargetLanguageFiles().Single(f => f.Name == "Welcome.txt.sdlxliff"));
@@ -174,7 +134,7 @@ namespace LANVELIO.Tests
             Assert.Contains("Revision #1 [UnTranslated]: " + markup["Welcome.txt.sdlxliff#1"], shown.Text);
             Assert.Contains("Revision #2 [Reviewed]: " + keptRevision.RevisionTrackings, shown.Text);
             Assert.Equal(new[] { "1", "2" }, open.FilteredSegmentPairs.Select(p => p.Properties.Id.Id));
-            EditorPaneTests.OnPaneThread(() => editor.Close(open));
+            OnPaneThread(() => editor.Close(open));
         }
 
         [Fact]

@@ -12,6 +12,7 @@ using Composition;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using PrimeTranslateUi;
 using ProjectPaths;
 using Sdl.Desktop.IntegrationApi;
 using Sdl.Desktop.IntegrationApi.Extensions;
@@ -110,24 +111,15 @@ namespace LANVELIO.Tests
             return project;
         }
 
-        /// <summary>
-        /// The control of a view part as Studio creates it. Creating it installs the WinForms context, whose
-        /// message loop Studio runs, not the test; the test's own context is kept.
-        /// </summary>
-        private static T CreateViewPartControl<T>(string viewPartId, bool createHandle) where T : System.Windows.Forms.Control
+        public static WebPanelControl CreatePanel()
         {
-            Type viewPart = typeof(AppState).Assembly.GetTypes().Single(t => t.GetCustomAttribute<ViewPartAttribute>()?.Id == viewPartId);
+            Type viewPart = typeof(AppState).Assembly.GetTypes().Single(t => t.GetCustomAttribute<ViewPartAttribute>()?.Id == "LANVELIO.AI.PrimeTranslate.ViewPart");
+            // Creating the control installs the WinForms context, whose message loop Studio runs, not the test.
             SynchronizationContext context = SynchronizationContext.Current;
-            var control = (T)AbstractViewPartController.Create(viewPart).Control;
-            if (createHandle)
-            {
-                control.CreateControl();
-            }
+            var panel = (WebPanelControl)AbstractViewPartController.Create(viewPart).Control;
             SynchronizationContext.SetSynchronizationContext(context);
-            return control;
+            return panel;
         }
-
-        public static WebPanelControl CreatePanel() => CreateViewPartControl<WebPanelControl>("LANVELIO.AI.PrimeTranslate.ViewPart", false);
 
         /// <summary>
         /// One page message to the panel; what the panel posts back to the page meanwhile.
@@ -155,6 +147,29 @@ namespace LANVELIO.Tests
             await Task.Run(() => AppState.Bridge.HandlePageMessageAsync(JsonConvert.SerializeObject(new { type, payload })));
             AppState.Bridge.PostToPage -= handler;
             return posted;
+        }
+
+        /// <summary>
+        /// The editor pane as Studio creates it (one per process), on a thread of its own that runs its message loop.
+        /// </summary>
+        public static readonly Lazy<PrimeTranslateControl> Pane = new Lazy<PrimeTranslateControl>(() =>
+        {
+            Type viewPart = typeof(PrimeTranslateControl).Assembly.GetTypes().Single(t => t.GetCustomAttribute<ViewPartAttribute>()?.Id == "LANVELIO_PRIMETRANS_EDITORPANE");
+            PrimeTranslateControl pane = null;
+            var created = new ManualResetEventSlim();
+            var thread = new Thread(() => { pane = (PrimeTranslateControl)AbstractViewPartController.Create(viewPart).Control; pane.CreateControl(); created.Set(); System.Windows.Forms.Application.Run(); }) { IsBackground = true };
+            thread.Start();
+            created.Wait();
+            return pane;
+        });
+
+        /// <summary>
+        /// Runs test steps on the pane's thread, as Studio raises the editor's events on it.
+        /// </summary>
+        public static System.Windows.Forms.TextBox OnPaneThread(Action steps)
+        {
+            Pane.Value.Invoke(steps);
+            return Pane.Value.Controls.OfType<System.Windows.Forms.TextBox>().Single();
         }
 
         public static string WriteFile(string folder, string name, string text)
