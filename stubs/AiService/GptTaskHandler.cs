@@ -11,7 +11,8 @@
 //   "FewShotExamples":      "source => target" lines (translation)
 //   "ModificationExamples": "before => after" lines (proofreading)
 //   "ExpertKnowledgeData":  ExpertKnowledgeData as JSON ({"UserFiles":[{"Extension":".csv","TextData":"...",...}]});
-//                           its .csv/.tsv/.txt files are glossaries, one pair a line
+//                           its .csv/.tsv/.txt files are glossaries, one pair a line, and so are the
+//                           "source<TAB>target" lines of a bilingual .sdlxliff file
 //   the other members (languages, model, temperature, prompt, ...) steer the model and are not read here.
 // answer 200: PrimeAITranslateResponse as JSON:
 //   {"TokenCount": words of the units sent and answered, "Translation": [one text per unit, in order],
@@ -30,7 +31,7 @@ namespace AiService
 {
     internal static class GptTaskHandler
     {
-        private static readonly string[] GlossaryExtensions = { ".csv", ".tsv", ".txt" };
+        private static readonly string[] GlossaryExtensions = { ".csv", ".tsv", ".txt", ".sdlxliff" };
 
         public static GptTaskResult Process(GptTaskInfo task)
         {

@@ -83,6 +83,12 @@ namespace LANVELIO.Tests
                         + "The file could not be opened.\tThe file could not be opened.\n", File.ReadAllText(document));
                     AssertListedInJobs(document);
                     Assert.False(File.Exists(Path.ChangeExtension(TargetFile(project, "Welcome.txt.sdlxliff"), ".int.txt")));
+
+                    // With the service gone the upload fails; the file is left pending neither here nor in the jobs file, so it is exported again.
+                    service.Stop();
+                    Assert.Contains(await ExportAsync(panel, TargetFile(project, "Welcome.txt.sdlxliff"), "SideBySide", "None", "TargetBeforeSource", false), m => (string)m["type"] == "error");
+                    Assert.DoesNotContain(JObject.Parse(File.ReadAllText(ProjectPaths2.GetBilJobsPath()))["PendingJobs"], j => (string)j["SourceFilePath"] == TargetFile(project, "Welcome.txt.sdlxliff"));
+                    Assert.DoesNotContain(await ExportAsync(panel, TargetFile(project, "Welcome.txt.sdlxliff"), "SideBySide", "None", "TargetBeforeSource", true), m => (string)m["type"] == "error");
                 }
             }
             finally

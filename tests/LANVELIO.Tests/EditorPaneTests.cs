@@ -3,10 +3,12 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using System.Xml.Linq;
 using Composition;
 using LANVELIO.AI.PrimeTranslate.Models;
+using Newtonsoft.Json.Linq;
 using PrimeTranslateUi;
 using ProjectPaths;
 using Sdl.Desktop.IntegrationApi;
@@ -31,6 +33,11 @@ namespace LANVELIO.Tests
         [Fact]
         public void L9_EditorPaneFollowsTheActiveDocumentAndMarksAConfirmedSegmentReviewed() => OnPaneThread(FollowActiveDocument);
 
+        /// <summary>
+        /// A page message through the bridge, waited for on the pane's thread without its context.
+        /// </summary>
+        private static List<JObject> ToBridge(string type, object payload) => Task.Run(() => SendToBridgeAsync(type, payload)).GetAwaiter().GetResult();
+
         private void FollowActiveDocument()
         {
             FileBasedProject project = OpenSampleCopy();
@@ -50,15 +57,21 @@ namespace LANVELIO.Tests
             Assert.Contains("Term: save -> speichern [UnTranslated]", shown.Text);
             Assert.DoesNotContain("Term: open", shown.Text);
 
+            // The Files-view page holds the QA data too; a change made there after the editor's keeps the editor's mark.
+            ToBridge("getQaData", null);
             editor.Activate(welcome);
             welcome.ConfirmSegment("2", "Klicken Sie auf Speichern.");
             Assert.Contains("de-DE: Klicken Sie auf Speichern.", shown.Text);
             Assert.Contains("Click Save to keep your changes. -> Klicken Sie auf Speichern. [Reviewed]", shown.Text);
+            ToBridge("termStatusChange", new { Term = "save", CurrentStatus = "Reviewed" });
+            JToken shownOnPage = ToBridge("getQaData", null).Single(m => (string)m["type"] == "qaData")["payload"]["qaData"];
+            Assert.Equal((int)ItemStatus.Reviewed, (int)shownOnPage["MatchesFromExistingTms"].Single(m => (int)m["SegID"] == 2)["CurrentStatus"]);
 
             QAData saved = AppState.CacheStore().LoadQaDataAsync().GetAwaiter().GetResult();
             TMMatchItem reviewed = saved.MatchesFromExistingTms.Single(m => m.SegID == 2);
             Assert.Equal(ItemStatus.Reviewed, reviewed.CurrentStatus);
             Assert.Equal("Klicken Sie auf Speichern.", reviewed.Translation);
+            Assert.Equal(ItemStatus.Reviewed, saved.AIExtractedTerms.Single(t => t.Term == "save").CurrentStatus);
             var units = new FileBasedTranslationMemory(ProjectPaths2.GetUserConfirmedTmPath(project, "en2de")).GetTranslationUnits();
             Assert.Equal("Klicken Sie auf Speichern.", units.Single(u => u.SourceSegment.ToPlain() == "Click Save to keep your changes.").TargetSegment.ToPlain());
         }

@@ -138,7 +138,7 @@ namespace LANVELIO.Tests
         }
 
         [Fact]
-        public async Task L5_PauseHoldsTheRunUntilResumeAndResetClearsTheRevisions()
+        public async Task L5_PauseHoldsTheRunUntilResumeAndRevisionsKeptBesideTheFilesAreReadBackAfterAReset()
         {
             FileBasedProject project = OpenSampleCopy();
             WebPanelControl panel = CreatePanel();
@@ -155,9 +155,11 @@ namespace LANVELIO.Tests
 
             await SendAsync(panel, "resetProofreading");
             Assert.Empty(((TranslationSync.TranslationSyncHandler)AppState.Proofreading).RevisionTrackings);
-            // Nothing was completed, so nothing is kept for the editor either.
-            var document = new StudioDocument(project, project.GetTargetLanguageFiles().First());
-            Assert.Empty(await AppState.HotkeyManager().GetRevisionsForEditorAsync(null, new CultureInfo("en-US"), new CultureInfo("de-DE"), document.ItemFactory, document.ItemFactory.PropertiesFactory, document.SegmentPairs.ToList()));
+            // As in a new session: nothing was completed, and the editor and the page read the revisions kept beside the files.
+            var document = new StudioDocument(project, project.GetTargetLanguageFiles().Single(f => f.Name == "Welcome.txt.sdlxliff"));
+            Assert.Equal(new[] { "1", "2" }, (await AppState.HotkeyManager().GetRevisionsForEditorAsync(null, new CultureInfo("en-US"), new CultureInfo("de-DE"), document.ItemFactory, document.ItemFactory.PropertiesFactory, document.SegmentPairs.ToList())).Select(r => r.SegID));
+            JArray revisions = (JArray)(await SendAsync(panel, "getRevisions")).Single(m => (string)m["type"] == "revisions")["payload"]["revisions"];
+            Assert.Equal(new[] { "Settings.txt.sdlxliff#1", "Welcome.txt.sdlxliff#1", "Welcome.txt.sdlxliff#2" }, revisions.Select(r => (string)r["SdlXliffFileName"] + "#" + (string)r["SegmentID"]).OrderBy(k => k));
         }
 
         [Theory]

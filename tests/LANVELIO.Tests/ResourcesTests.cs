@@ -25,7 +25,8 @@ namespace LANVELIO.Tests
 {
     /// <summary>
     /// L7: the user's glossary, expert, few-shot and modification files picked through the page, in
-    /// the QA data and in the next translation request; the expert dictionary; the resource export.
+    /// the QA data and, in a later session too, in the next translation request; the expert
+    /// dictionary; the resource export.
     /// </summary>
     [Collection("AI service settings")]
     public class ResourcesTests
@@ -56,6 +57,7 @@ namespace LANVELIO.Tests
             string fewshot = WriteFile(folder, "fewshot.txt", "could not be opened => konnte nicht geöffnet werden\n");
             string modification = WriteFile(folder, "modification.txt", "Fenster => Dialog\n");
             string expert = WriteFile(folder, "expert.csv", "new messages,neue Nachrichten\n");
+            string bilingualExpert = WriteFile(folder, "expert.sdlxliff", "<xliff version=\"1.2\"><file original=\"expert.txt\" source-language=\"en-US\" target-language=\"de-DE\"><body><trans-unit id=\"1\"><source><seg id=\"1\">to keep your changes</seg></source><target><seg id=\"1\">um Ihre Änderungen zu behalten</seg></target></trans-unit></body></file></xliff>");
             using (new TestSettings())
             using (var service = StartAiService(false))
             {
@@ -69,7 +71,7 @@ namespace LANVELIO.Tests
                     Assert.Equal(new[] { glossary }, reply["payload"]["Files"].ToObject<string[]>());
                     await PickAsync(panel, "fewshot", fewshot);
                     await PickAsync(panel, "modification", modification);
-                    await PickAsync(panel, "expert", expert);
+                    await PickAsync(panel, "expert", expert, bilingualExpert);
 
                     QAData qaData = Composition.AppState.ProjectTasks.GetQaData();
                     ExtractedTerm term = qaData.UserTermsFromTextFile.Single(t => t.TermbaseName == glossary);
@@ -78,6 +80,10 @@ namespace LANVELIO.Tests
                     Assert.Contains(modification, qaData.UserModificationsFilePaths);
                     Assert.Contains(qaData.ExpertFiles, e => e.FilePath == expert && e.Enabled);
 
+                    // A later session: the picks come from the saved QA data.
+                    Projects.Activate(null);
+                    Projects.Activate(project);
+
                     List<JObject> posted = await SendAsync(panel, "startTranslation", new { IsSingleFile = true, Files = new[] { new { Path = project.GetSourceLanguageFiles().First(f => f.Name == "Welcome.txt.sdlxliff").LocalFilePath, Name = "Welcome.txt.sdlxliff", Selected = true } } });
                     Assert.DoesNotContain(posted, m => (string)m["type"] == "error");
                     var targets = BilingualDocument.Load(project.GetTargetLanguageFiles().Single(f => f.Name == "Welcome.txt.sdlxliff").LocalFilePath).SegmentPairs.Select(p => p.Target.ToString()).ToList();
@@ -85,15 +91,16 @@ namespace LANVELIO.Tests
                     Assert.Contains(targets, t => t.Contains("PrimeÜbersetzer"));
                     Assert.Contains(targets, t => t.Contains("konnte nicht geöffnet werden"));
                     Assert.Contains(targets, t => t.Contains("neue Nachrichten"));
+                    Assert.Contains(targets, t => t.Contains("um Ihre Änderungen zu behalten"));
 
                     string exportFolder = Path.Combine(folder, "export");
                     posted = await SendAsync(panel, "exportResources", new { IncludeExpertFiles = true, TargetPath = exportFolder });
                     Assert.DoesNotContain(posted, m => (string)m["type"] == "error");
-                    Assert.Equal(new[] { "expert.csv", "fewshot.txt", "modification.txt" }, Directory.GetFiles(exportFolder).Select(Path.GetFileName).OrderBy(n => n));
+                    Assert.Equal(new[] { "expert.csv", "expert.sdlxliff", "fewshot.txt", "modification.txt" }, Directory.GetFiles(exportFolder).Select(Path.GetFileName).OrderBy(n => n));
                 }
                 finally
                 {
-                    ForgetPicks(Composition.AppState.ProjectTasks.GetQaData(), glossary, fewshot, modification, expert);
+                    ForgetPicks(Composition.AppState.ProjectTasks.GetQaData(), glossary, fewshot, modification, expert, bilingualExpert);
                 }
             }
         }

@@ -157,7 +157,20 @@ namespace BilingualDocs
 							BilingualDocExporter._pendingJobs.Add(job);
 						}
 						this.SaveJobs();
-						await GptFileExport.GptFileExporter.UploadFileAsync(job, job.IntermediateFilePath);
+						try
+						{
+							await GptFileExport.GptFileExporter.UploadFileAsync(job, job.IntermediateFilePath);
+						}
+						catch
+						{
+							// A job whose upload failed is no longer pending: the file can be exported again.
+							lock (this._generatedDocs)
+							{
+								BilingualDocExporter._pendingJobs.Remove(job);
+							}
+							this.SaveJobs();
+							throw;
+						}
 						this.SaveJobs();
 						await this.FinishServiceJobAsync(job);
 					}

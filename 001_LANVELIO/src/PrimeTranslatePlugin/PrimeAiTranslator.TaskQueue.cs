@@ -20,6 +20,7 @@ namespace PrimeTranslatePlugin
         private readonly List<KeyValuePair<string, string>> doneTasks = new List<KeyValuePair<string, string>>();
         private readonly HashSet<string> lockedFiles = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
         private bool isPaused;
+        private DateTime qaDataLoadedAt;
 
         /// <summary>
         /// The QA pass: loads the project's QA data, extracts and checks the terminology, finds
@@ -31,14 +32,14 @@ namespace PrimeTranslatePlugin
             {
                 throw new InvalidOperationException(LANVELIO.AI.PrimeTranslate.PluginResources.str_info_activatefirst);
             }
-            this.SetQaData(await this.qaDataStore.LoadQaDataAsync() ?? new QAData());
+            QAData data = await this.EnsureQaDataAsync();
             this.translationBridge?.ReportProgress(LANVELIO.AI.PrimeTranslate.PluginResources.str_info_qa_extractterms_ai, null);
-            await this.translationDispatcher.DispatchTranslationAsync(this.qaData, false, this.qaData.AIConfiguration?.Domains, this);
-            await this.translationDispatcher.DispatchQaDataAsync(this.qaData);
+            await this.translationDispatcher.DispatchTranslationAsync(data, false, data.AIConfiguration?.Domains, this);
+            await this.translationDispatcher.DispatchQaDataAsync(data);
             this.translationBridge?.ReportProgress(LANVELIO.AI.PrimeTranslate.PluginResources.str_info_qa_extract_tmmatches_msg, null);
-            await this.segmentReviewer.ReviewSegmentsAsync(this.qaData, this);
-            await this.qaDataNotifier.NotifyQaDataChanged(this.qaData);
-            await this.qaDataStore.SaveQaDataAsync(this.qaData);
+            await this.segmentReviewer.ReviewSegmentsAsync(data, this);
+            await this.qaDataNotifier.NotifyQaDataChanged(data);
+            await this.qaDataStore.SaveQaDataAsync(data);
         }
 
         public Task EnqueueAddedFilesAsync(List<string> projectFiles) => this.EnqueueAsync("added", projectFiles);
@@ -117,10 +118,7 @@ namespace PrimeTranslatePlugin
             await this.qaDataStore.SaveQaDataAsync(this.qaData);
         }
 
-        public async Task ReloadQueueAsync()
-        {
-            this.SetQaData(await this.qaDataStore.LoadQaDataAsync() ?? new QAData());
-        }
+        public Task ReloadQueueAsync() => this.EnsureQaDataAsync();
 
         /// <summary>
         /// Applies the first waiting task to the QA data's file lists; a task that throws is kept
@@ -231,8 +229,9 @@ namespace PrimeTranslatePlugin
         /// Copies the user's few-shot and modification files, and the expert files when asked,
         /// into the target folder.
         /// </summary>
-        public Task ExportResourcesAsync(bool includeExpertFiles, string targetPath)
+        public async Task ExportResourcesAsync(bool includeExpertFiles, string targetPath)
         {
+            await this.EnsureQaDataAsync();
             Directory.CreateDirectory(targetPath);
             IEnumerable<string> files = (this.qaData?.UserFewshotExamplesFilePaths ?? new List<string>())
                 .Concat(this.qaData?.UserModificationsFilePaths ?? new List<string>());
@@ -244,7 +243,6 @@ namespace PrimeTranslatePlugin
             {
                 File.Copy(file, Path.Combine(targetPath, Path.GetFileName(file)), true);
             }
-            return Task.CompletedTask;
         }
 
         /// <summary>
@@ -298,12 +296,15 @@ namespace PrimeTranslatePlugin
         }
 
         /// <summary>
-        /// The page may change things before any QA pass: the QA data is then loaded first.
+        /// The project's current QA data: loaded when there is none yet (the page may change
+        /// things before any QA pass) and again when its qadata.json was written since, as the
+        /// editor pane saves it too.
         /// </summary>
         private async Task<QAData> EnsureQaDataAsync()
         {
-            if (this.qaData == null)
+            if (this.qaData == null || File.GetLastWriteTime(ProjectPaths.ProjectPaths2.GetQaDataPath(this.GetProject())) > this.qaDataLoadedAt)
             {
+                this.qaDataLoadedAt = DateTime.Now;
                 this.SetQaData(await this.qaDataStore.LoadQaDataAsync() ?? new QAData());
             }
             return this.qaData;

@@ -111,9 +111,7 @@ namespace PrimeTranslatePlugin
                     throw new ArgumentException("Unknown resource kind: " + kind);
             }
             files = (files ?? new List<string>()).Where(f => File.Exists(f) && (kind == "expert" || FileFilterHelpers.Default.IsSupportedFileType(f))).ToList();
-            if (this.qaData == null)
-                this.SetQaData((this.qaDataStore != null ? await this.qaDataStore.LoadQaDataAsync() : null) ?? new QAData());
-            QAData data = this.qaData;
+            QAData data = await this.EnsureQaDataAsync();
             if (kind == "glossary")
             {
                 // A glossary picked again replaces the terms read from it before.
@@ -139,8 +137,7 @@ namespace PrimeTranslatePlugin
                     : (data.UserModificationsFilePaths = data.UserModificationsFilePaths ?? new List<string>());
                 list.AddRange(files.Where(f => !list.Contains(f)));
             }
-            if (this.qaDataStore != null)
-                await this.qaDataStore.SaveQaDataAsync(data);
+            await this.qaDataStore.SaveQaDataAsync(data);
             return files;
         }
 

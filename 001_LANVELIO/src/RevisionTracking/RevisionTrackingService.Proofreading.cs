@@ -185,8 +185,22 @@ namespace RevisionTracking
 		}
 
 		/// <summary>
+		/// The revisions an earlier session kept beside the project's target files (.revt), for the
+		/// files that have none among the given ones.
+		/// </summary>
+		public static List<RevisionTrackingInfo> LoadKeptRevisions(IProject project, List<RevisionTrackingInfo> revisions)
+		{
+			return (project?.GetTargetLanguageFiles() ?? new ProjectFile[0])
+				.Select(f => f.LocalFilePath)
+				.Where(p => !string.IsNullOrEmpty(p) && !revisions.Exists(r => string.Equals(r.SdlXliffFilePath, p, StringComparison.OrdinalIgnoreCase)))
+				.SelectMany(RevisionFileStore.Load)
+				.ToList();
+		}
+
+		/// <summary>
 		/// The revisions of the open document's segment pairs: the current run's, or else those kept
-		/// for the project and target culture; each with its revised target as a segment.
+		/// for the project and target culture, and those kept beside files that have none of these;
+		/// each with its revised target as a segment.
 		/// </summary>
 		public Task<List<RevisionTrackingInfo4EditorView>> GetRevisionsForEditorAsync(QAData qaData, CultureInfo idCtSrc, CultureInfo idCtTgt, IDocumentItemFactory idif, IPropertiesFactory ipf, List<ISegmentPair> tus)
 		{
@@ -194,7 +208,7 @@ namespace RevisionTracking
 			List<RevisionTrackingInfo> revisions = syncHandler?.RevisionTrackings.Count > 0 || project == null
 				? syncHandler?.RevisionTrackings ?? new List<RevisionTrackingInfo>()
 				: RevisionFileStore.Read(ProjectPaths2.GetModTrackingsPath(project, null, idCtTgt));
-			var index = new RevisionIndex(revisions, false);
+			var index = new RevisionIndex(revisions.Concat(LoadKeptRevisions(project, revisions)).ToList(), false);
 			var result = new List<RevisionTrackingInfo4EditorView>();
 			foreach (ISegmentPair pair in tus)
 			{

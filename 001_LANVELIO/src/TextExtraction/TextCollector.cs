@@ -1,5 +1,6 @@
 using System.Text;
 
+using LANVELIO.AI.PrimeTranslate;
 using Sdl.FileTypeSupport.Framework.BilingualApi;
 
 namespace TextExtraction
@@ -15,6 +16,18 @@ namespace TextExtraction
         public TextCollector()
         {
             this.text = new StringBuilder();
+        }
+
+        /// <summary>
+        /// Each text unit gives one line: its source text and its target text, split by a tab.
+        /// </summary>
+        public override void ProcessParagraphUnit(IParagraphUnit paragraphUnit)
+        {
+            if (!paragraphUnit.IsStructure)
+            {
+                this.text.AppendLine(new PlainTextExtractor(paragraphUnit.Source).Text() + "\t" + (paragraphUnit.Target == null ? "" : new PlainTextExtractor(paragraphUnit.Target).Text()));
+            }
+            base.ProcessParagraphUnit(paragraphUnit);
         }
 
         public string GetText()

@@ -273,7 +273,7 @@ namespace TranslationDtos
                 [MessageNames.PickResourceFiles] = p => PickResourceFilesAsync(Read<ResourceFilesPayload>(p)),
                 [MessageNames.StartBilingualExport] = p => ExportBilingualAsync(Read<BilingualExportPayload>(p)),
                 [MessageNames.GetAiConfig] = p => { Post(MessageNames.AiConfig, Need(_aiConfigProvider).GetAIConfig()); return Task.CompletedTask; },
-                [MessageNames.GetRevisions] = p => { Post(MessageNames.Revisions, new { revisions = Need(_proofreadingSync as TranslationSync.TranslationSyncHandler).RevisionTrackings }); return Task.CompletedTask; },
+                [MessageNames.GetRevisions] = p => { Post(MessageNames.Revisions, new { revisions = Need(_proofreadingSync as TranslationSync.TranslationSyncHandler).LoadRevisions() }); return Task.CompletedTask; },
                 [MessageNames.GetQaData] = p => PostQaDataAsync(),
                 [MessageNames.SaveApiKey] = p => SaveApiKeyAsync(Read<ApiKeyPayload>(p)),
                 [MessageNames.GetApiKey] = p => GetApiKeyAsync(),
@@ -364,15 +364,12 @@ namespace TranslationDtos
         }
 
         /// <summary>
-        /// The QA data of the last QA pass, or the project's saved QA data before any pass.
+        /// The project's current QA data: that of the last QA pass, or the saved one when written since.
         /// </summary>
         private async Task PostQaDataAsync()
         {
             IProjectTaskQueue taskQueue = Need(_taskQueue);
-            if (taskQueue.GetQaData() == null)
-            {
-                await taskQueue.ReloadQueueAsync();
-            }
+            await taskQueue.ReloadQueueAsync();
             Post(MessageNames.QaData, new { qaData = taskQueue.GetQaData() });
         }
 

@@ -84,6 +84,7 @@ namespace TranslationPlugin
             var info = _taskQueue.GetProject().GetProjectInfo();
             start.SourceLanguageName = info.SourceLanguage.DisplayName;
             start.TargetLanguageName = string.Join(", ", info.TargetLanguages.Select(l => l.DisplayName));
+            await _taskQueue.ReloadQueueAsync().ConfigureAwait(true);
             var qaData = QaData ?? new LANVELIO.AI.PrimeTranslate.Models.QAData();
             qaData.UserSelectedTranslatableFiles = start.Files.Where(f => f.Selected).Select(f => f.Path).ToList();
             qaData.AvailableAIModels = ApiKeyStorage.AiConfigProvider.KnownModels;

@@ -21,6 +21,15 @@ namespace TranslationSync
 
         public List<RevisionTrackingService.RevisionTrackingInfo> RevisionTrackings => revisionTrackings;
 
+        /// <summary>
+        /// The revisions, with those an earlier session kept beside the files that have none here.
+        /// </summary>
+        public List<RevisionTrackingService.RevisionTrackingInfo> LoadRevisions()
+        {
+            revisionTrackings.AddRange(RevisionTrackingService.LoadKeptRevisions(projectEvents.GetProject(), revisionTrackings));
+            return revisionTrackings;
+        }
+
         public Task StartAsync()
         {
             return ResumeSyncAsync();
