@@ -91,8 +91,6 @@ namespace BilingualMarkup
             // option: the text goes before the segment's content, else after it.
             try
             {
-                // Position 0 puts the text and its line break before the segment's existing
-                // content.
                 targetSegment.Insert(option ? 0 : targetSegment.Count, ItemFactory.CreateText(ItemFactory.PropertiesFactory.CreateTextProperties(text)));
             }
             catch (Exception)

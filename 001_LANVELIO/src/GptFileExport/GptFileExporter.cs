@@ -60,7 +60,7 @@ namespace GptFileExport
 
         public static bool IsValidPath(string path)
         {
-            return AiConfigProvider.IsValidApiKey(path);
+            return !string.IsNullOrWhiteSpace(path) && path.IndexOfAny(System.IO.Path.GetInvalidPathChars()) < 0;
         }
 
         /// <summary>

@@ -84,11 +84,11 @@ namespace RevisionProcessing
 
         /// <summary>
         /// Writes a markup text (SegmentTagger) into the target segment: its text, and copies of the
-        /// target's own tags where the text names them.
+        /// tags of tagSource (the target's own when null) where the text names them.
         /// </summary>
-        public static void WriteTarget(ISegment target, string markupText, CultureInfo culture, IDocumentItemFactory itemFactory)
+        public static void WriteTarget(ISegment target, string markupText, CultureInfo culture, IDocumentItemFactory itemFactory, ISegment tagSource = null)
         {
-            var converter = new SegmentConverter(target, culture);
+            var converter = new SegmentConverter(tagSource ?? target, culture);
             var tagger = new SegmentTagger(converter.GetSegment(), true);
             tagger.GetPlainText();
             Segment revised = tagger.ParseSegment(markupText, culture);

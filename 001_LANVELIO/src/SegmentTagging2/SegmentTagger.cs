@@ -64,8 +64,7 @@ namespace SegmentTagging2
 
         public Segment ParseSegment(string text, CultureInfo culture)
         {
-            // Null or empty text yields an empty Segment rather than null, and the culture goes
-            // unused.
+            // Null or empty text yields an empty Segment rather than null, without the culture.
             if (string.IsNullOrEmpty(text))
             {
                 return new Segment();

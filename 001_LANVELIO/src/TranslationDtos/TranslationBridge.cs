@@ -18,8 +18,7 @@ namespace TranslationDtos
     /// <summary>
     /// Message router between the Files-view page and the plug-in. The page posts a JSON object
     /// {"type": name, "payload": {...}}; the bridge hands the payload to the handler of that name
-    /// and posts results and progress back to the page in the same shape. A handler that is not
-    /// in the plug-in yet (null) is answered with an error message.
+    /// and posts results and progress back to the page in the same shape.
     /// </summary>
     internal class TranslationBridge
     {
@@ -251,29 +250,29 @@ namespace TranslationDtos
             _logger = logger;
             _routes = new Dictionary<string, Func<JToken, Task>>(StringComparer.Ordinal)
             {
-                [MessageNames.GetTranslatableFiles] = async p => PostFiles(MessageNames.TranslatableFiles, await Need(_translationHost).GetTranslatableFiles()),
-                [MessageNames.GetProofreadingFiles] = async p => PostFiles(MessageNames.ProofreadingFiles, await Need(_proofreadingSync).GetTranslatableFilesAsync()),
-                [MessageNames.GetBilingualDocFiles] = async p => PostFiles(MessageNames.BilingualDocFiles, await Need(_exportWorkflow).GetTranslatableFilesAsync()),
-                [MessageNames.StartTranslation] = p => Need(_translationHost).StartTranslation(Read<TranslationStartPayload>(p)),
-                [MessageNames.StartProofreading] = p => Need(_proofreadingSync).ApplyProofreadingStartAsync(Read<ProofreadingStartPayload>(p), this),
-                [MessageNames.RevisedTranslationChange] = p => Need(_proofreadingSync).ApplyRevisedTranslationChangeAsync(Read<PFRevisedTranslationChangePayload>(p)),
-                [MessageNames.RevisedStatusChange] = p => Need(_proofreadingSync).ApplyRevisedStatusChangeAsync(Read<PFRevisedTranslationStatusChangePayload>(p)),
-                [MessageNames.PauseProofreading] = p => Need(_proofreadingSync).PauseSyncAsync(),
-                [MessageNames.ResumeProofreading] = p => Need(_proofreadingSync).ResumeSyncAsync(),
-                [MessageNames.ResetProofreading] = p => Need(_proofreadingSync).ResetSyncStateAsync(),
-                [MessageNames.CompleteProofreading] = p => Need(_proofreadingSync).CompleteSyncAsync(),
-                [MessageNames.StartQa] = p => Need(_taskQueue).StartAsync(),
-                [MessageNames.SegmentStatusChange] = p => Need(_taskQueue).ApplySegmentStatusChangeAsync(Read<TMSegmentStatusChangePayload>(p)),
-                [MessageNames.SegmentTranslationChange] = p => Need(_taskQueue).ApplySegmentTranslationChangeAsync(Read<TMSegmentTranslationChangePayload>(p)),
-                [MessageNames.TermStatusChange] = p => Need(_taskQueue).ApplyTermStatusChangeAsync(Read<TermStatusChangePayload>(p)),
-                [MessageNames.TermTranslationChange] = p => Need(_taskQueue).ApplyTermTranslationChangeAsync(Read<TermTranslationChangePayload>(p)),
+                [MessageNames.GetTranslatableFiles] = async p => PostFiles(MessageNames.TranslatableFiles, await _translationHost.GetTranslatableFiles()),
+                [MessageNames.GetProofreadingFiles] = async p => PostFiles(MessageNames.ProofreadingFiles, await _proofreadingSync.GetTranslatableFilesAsync()),
+                [MessageNames.GetBilingualDocFiles] = async p => PostFiles(MessageNames.BilingualDocFiles, await _exportWorkflow.GetTranslatableFilesAsync()),
+                [MessageNames.StartTranslation] = p => _translationHost.StartTranslation(Read<TranslationStartPayload>(p)),
+                [MessageNames.StartProofreading] = p => _proofreadingSync.ApplyProofreadingStartAsync(Read<ProofreadingStartPayload>(p), this),
+                [MessageNames.RevisedTranslationChange] = p => _proofreadingSync.ApplyRevisedTranslationChangeAsync(Read<PFRevisedTranslationChangePayload>(p)),
+                [MessageNames.RevisedStatusChange] = p => _proofreadingSync.ApplyRevisedStatusChangeAsync(Read<PFRevisedTranslationStatusChangePayload>(p)),
+                [MessageNames.PauseProofreading] = p => _proofreadingSync.PauseSyncAsync(),
+                [MessageNames.ResumeProofreading] = p => _proofreadingSync.ResumeSyncAsync(),
+                [MessageNames.ResetProofreading] = p => _proofreadingSync.ResetSyncStateAsync(),
+                [MessageNames.CompleteProofreading] = p => _proofreadingSync.CompleteSyncAsync(),
+                [MessageNames.StartQa] = p => _taskQueue.StartAsync(),
+                [MessageNames.SegmentStatusChange] = p => _taskQueue.ApplySegmentStatusChangeAsync(Read<TMSegmentStatusChangePayload>(p)),
+                [MessageNames.SegmentTranslationChange] = p => _taskQueue.ApplySegmentTranslationChangeAsync(Read<TMSegmentTranslationChangePayload>(p)),
+                [MessageNames.TermStatusChange] = p => _taskQueue.ApplyTermStatusChangeAsync(Read<TermStatusChangePayload>(p)),
+                [MessageNames.TermTranslationChange] = p => _taskQueue.ApplyTermTranslationChangeAsync(Read<TermTranslationChangePayload>(p)),
                 [MessageNames.SyncTermChanges] = p => SyncTermChangesAsync(Read<TermChangesPayload>(p)),
                 [MessageNames.TranslationNorms] = p => ApplyNormsAsync(Read<TranslationNormsPayload>(p)),
                 [MessageNames.ExportResources] = p => ExportResourcesAsync(Read<ExportResourcesPayload>(p)),
                 [MessageNames.PickResourceFiles] = p => PickResourceFilesAsync(Read<ResourceFilesPayload>(p)),
                 [MessageNames.StartBilingualExport] = p => ExportBilingualAsync(Read<BilingualExportPayload>(p)),
-                [MessageNames.GetAiConfig] = p => { Post(MessageNames.AiConfig, Need(_aiConfigProvider).GetAIConfig()); return Task.CompletedTask; },
-                [MessageNames.GetRevisions] = p => { Post(MessageNames.Revisions, new { revisions = Need(_proofreadingSync as TranslationSync.TranslationSyncHandler).RevisionTrackings }); return Task.CompletedTask; },
+                [MessageNames.GetAiConfig] = p => { Post(MessageNames.AiConfig, _aiConfigProvider.GetAIConfig()); return Task.CompletedTask; },
+                [MessageNames.GetRevisions] = p => { Post(MessageNames.Revisions, new { revisions = ((TranslationSync.TranslationSyncHandler)_proofreadingSync).RevisionTrackings }); return Task.CompletedTask; },
                 [MessageNames.GetQaData] = p => PostQaDataAsync(),
                 [MessageNames.SaveApiKey] = p => SaveApiKeyAsync(Read<ApiKeyPayload>(p)),
                 [MessageNames.GetApiKey] = p => GetApiKeyAsync(),
@@ -296,7 +295,7 @@ namespace TranslationDtos
             try
             {
                 JObject message = JObject.Parse(json);
-                type = (string)(message["type"] ?? message["name"]);
+                type = (string)message["type"];
                 if (type == null || !_routes.TryGetValue(type, out Func<JToken, Task> route))
                 {
                     throw new InvalidOperationException("Unknown page message: " + (type ?? json));
@@ -335,12 +334,12 @@ namespace TranslationDtos
 
         private async Task SyncTermChangesAsync(TermChangesPayload payload)
         {
-            await Need(_termChangeSync).SyncTermChangesAsync(payload.Changes, payload.Files, this);
+            await _termChangeSync.SyncTermChangesAsync(payload.Changes, payload.Files, this);
         }
 
         private async Task ApplyNormsAsync(TranslationNormsPayload payload)
         {
-            await Need(_taskQueue).ApplyTranslationNormsAsync(payload.Norms, payload.AIConfiguration);
+            await _taskQueue.ApplyTranslationNormsAsync(payload.Norms, payload.AIConfiguration);
         }
 
         private Task SaveApiKeyAsync(ApiKeyPayload payload)
@@ -368,38 +367,32 @@ namespace TranslationDtos
         /// </summary>
         private async Task PostQaDataAsync()
         {
-            IProjectTaskQueue taskQueue = Need(_taskQueue);
-            if (taskQueue.GetQaData() == null)
+            if (_taskQueue.GetQaData() == null)
             {
-                await taskQueue.ReloadQueueAsync();
+                await _taskQueue.ReloadQueueAsync();
             }
-            Post(MessageNames.QaData, new { qaData = taskQueue.GetQaData() });
+            Post(MessageNames.QaData, new { qaData = _taskQueue.GetQaData() });
         }
 
         private async Task ExportResourcesAsync(ExportResourcesPayload payload)
         {
-            await Need(_taskQueue).ExportResourcesAsync(payload.IncludeExpertFiles, payload.TargetPath);
+            await _taskQueue.ExportResourcesAsync(payload.IncludeExpertFiles, payload.TargetPath);
         }
 
         private async Task PickResourceFilesAsync(ResourceFilesPayload payload)
         {
-            Post(MessageNames.ResourceFiles, new ResourceFilesPayload { Kind = payload.Kind, Files = await Need(_taskQueue).PickResourceFilesAsync(payload.Kind, payload.Files) });
+            Post(MessageNames.ResourceFiles, new ResourceFilesPayload { Kind = payload.Kind, Files = await _taskQueue.PickResourceFilesAsync(payload.Kind, payload.Files) });
         }
 
         private async Task ExportBilingualAsync(BilingualExportPayload payload)
         {
-            string result = await Need(_exportWorkflow).ExportToFileAsync(payload.FileIds, payload.Options, WebView);
+            string result = await _exportWorkflow.ExportToFileAsync(payload.FileIds, payload.Options, WebView);
             Post(MessageNames.BilingualExportResult, new { result });
         }
 
         private static T Read<T>(JToken payload) where T : new()
         {
             return payload == null || payload.Type == JTokenType.Null ? new T() : payload.ToObject<T>();
-        }
-
-        private static T Need<T>(T handler) where T : class
-        {
-            return handler ?? throw new InvalidOperationException(typeof(T).Name + " is not available in this build.");
         }
     }
 }

@@ -199,8 +199,7 @@ namespace Translation.Workflow
         private async Task TranslateBatchAsync(QAData qaData, BatchProgressInfo batchinfo, IDocumentItemFactory itmfactory, IPropertiesFactory ipropfactory, List<ISegmentPair> batchSegmentPairs, Dictionary<string, string> glossaryUsed)
         {
             await translationHandler.ReportProgress(string.Format(PluginResources.str_fmt_translatingbatch, batchinfo.BatchNo, batchinfo.FileName), new TranslationDtos.TranslationBridge.ProgressInfoDto { Progress01 = currentProgress, Indeterminate = false });
-            var tagMaps = batchSegmentPairs.Select(p => new Dictionary<string, IAbstractMarkupData>()).ToList();
-            var sources = batchSegmentPairs.Select((p, i) => EncodeTags(p.Source, tagMaps[i], 1)).ToList();
+            var sources = batchSegmentPairs.Select(p => new SegmentTagging2.SegmentTagger(new SegmentConversion.SegmentConverter(p.Source, sourceLanguage.CultureInfo).GetSegment()).GetPlainText()).ToList();
             AIConfig config = qaData.AIConfiguration ?? UserSettings.AIConfiguration;
             var taskInfo = new PrimeAITranslatorGPTTaskInfo
             {
@@ -231,7 +230,7 @@ namespace Translation.Workflow
                 {
                     ErrorLogger.LogMessage("Tag check of segment " + pair.Properties.Id.Id + ": " + tagCheck);
                 }
-                WriteTarget(pair.Target, response.Translation[i], tagMaps[i], itmfactory, ipropfactory);
+                RevisionProcessing.RevisionContentProcessor.WriteTarget(pair.Target, response.Translation[i], targetLanguage.CultureInfo, itmfactory, pair.Source);
                 pair.Properties.ConfirmationLevel = ConfirmationLevel.Draft;
                 pair.Properties.TranslationOrigin = new TranslationOrigin { OriginType = "nmt", MatchPercent = 0 };
                 var sourceSegment = new Sdl.LanguagePlatform.Core.Segment(sourceLanguage.CultureInfo);
@@ -265,68 +264,6 @@ namespace Translation.Workflow
         private static IEnumerable<string> ReadResourceFiles(List<string> paths)
         {
             return (paths ?? new List<string>()).Where(System.IO.File.Exists).Select(p => System.IO.File.ReadAllText(p).Trim());
-        }
-
-        /// <summary>
-        /// The segment's text with its tags as &lt;tgN-D&gt;...&lt;/tgN-D&gt; (tag pairs) and
-        /// &lt;tgN-D/&gt; (placeholders, locked content), N counting the tags and D their depth.
-        /// </summary>
-        private static string EncodeTags(IEnumerable<IAbstractMarkupData> container, Dictionary<string, IAbstractMarkupData> tags, int depth)
-        {
-            var text = new System.Text.StringBuilder();
-            foreach (IAbstractMarkupData item in container)
-            {
-                if (item is IText itemText)
-                {
-                    text.Append(itemText.Properties.Text);
-                }
-                else if (item is ITagPair || item is IPlaceholderTag || item is ILockedContent)
-                {
-                    string key = "tg" + (tags.Count + 1) + "-" + depth;
-                    tags[key] = item;
-                    text.Append(item is ITagPair tagPair ? "<" + key + ">" + EncodeTags(tagPair, tags, depth + 1) + "</" + key + ">" : "<" + key + "/>");
-                }
-                else if (item is IAbstractMarkupDataContainer inner)
-                {
-                    text.Append(EncodeTags(inner, tags, depth));
-                }
-            }
-            return text.ToString();
-        }
-
-        private static void WriteTarget(ISegment target, string translation, Dictionary<string, IAbstractMarkupData> tags, IDocumentItemFactory itemFactory, IPropertiesFactory propertiesFactory)
-        {
-            target.Clear();
-            var open = new Stack<IAbstractMarkupDataContainer>();
-            open.Push(target);
-            foreach (string piece in Regex.Split(translation, "(</?tg\\d+-\\d+/?>)", RegexOptions.IgnoreCase))
-            {
-                Match tag = Regex.Match(piece, "^<(/?)(tg\\d+-\\d+)(/?)>$", RegexOptions.IgnoreCase);
-                if (!tag.Success)
-                {
-                    if (piece.Length > 0)
-                    {
-                        open.Peek().Add(itemFactory.CreateText(propertiesFactory.CreateTextProperties(piece)));
-                    }
-                }
-                else if (tag.Groups[1].Length > 0)
-                {
-                    if (open.Count > 1)
-                    {
-                        open.Pop();
-                    }
-                }
-                else if (tags.TryGetValue(tag.Groups[2].Value.ToLowerInvariant(), out IAbstractMarkupData sourceTag))
-                {
-                    var copy = (IAbstractMarkupData)sourceTag.Clone();
-                    open.Peek().Add(copy);
-                    if (copy is ITagPair copiedPair && tag.Groups[3].Length == 0)
-                    {
-                        copiedPair.Clear();
-                        open.Push(copiedPair);
-                    }
-                }
-            }
         }
 
         private async Task TranslateTmMatchesAsync(QAData qaData, List<TMMatchItem> batchSegmentPairs, Dictionary<string, string> glossaryUsed)
