@@ -97,17 +97,6 @@ namespace IxlaRen.Tests
         }
 
         [Fact]
-        public void ChangeSetCancelsAnAddedItemThatIsRemovedAgain()
-        {
-            IncrementalChangeData<string> changes = new IncrementalChangeData<string>();
-            changes.AddNew("a");
-            changes.RemoveItem("a");
-            Assert.False(changes.HasChanges);
-            changes.RemoveItem("b");
-            Assert.Equal(new[] { "b" }, changes.DeleteList);
-        }
-
-        [Fact]
         public void LoadingRejectsAnotherRootElement()
         {
             Exception error = Assert.ThrowsAny<Exception>(() => new NonTranslatableResourceHandler().LoadDataContent(new StringReader("<autoTrans/>")));

@@ -4,8 +4,7 @@ using System.Collections.Generic;
 namespace IxlaRen.AutoTranslators
 {
     /// <summary>
-    /// A change set of items to add and items to remove. Adding an item that is queued for
-    /// removal cancels that removal, and the other way round.
+    /// A change set of items to add and items to remove.
     /// </summary>
     [Serializable]
     public class IncrementalChangeData<T> : IDataWithTimestamp
@@ -26,14 +25,12 @@ namespace IxlaRen.AutoTranslators
 
         public void AddNew(T item)
         {
-            if (!DeleteList.Remove(item))
-                NewList.Add(item);
+            NewList.Add(item);
         }
 
         public void RemoveItem(T item)
         {
-            if (!NewList.Remove(item))
-                DeleteList.Add(item);
+            DeleteList.Add(item);
         }
     }
 }
