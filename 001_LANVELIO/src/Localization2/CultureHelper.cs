@@ -1,7 +1,6 @@
 using System;
 using System.Globalization;
 
-using Sdl.Core.PluginFramework;
 using Sdl.ProjectAutomation.FileBased;
 
 namespace Localization2

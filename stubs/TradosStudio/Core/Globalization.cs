@@ -1,5 +1,5 @@
 // Stand-in for the Trados Studio SDK assembly Sdl.Core.Globalization (languages, culture codes, code pages,
-// confirmation levels) and for Sdl.Core.PluginFramework (the plug-in attribute).
+// confirmation levels).
 using System;
 using System.Globalization;
 using System.Text;
@@ -93,20 +93,5 @@ namespace Sdl.Core.Globalization
         Translated,
         ApprovedTranslation,
         ApprovedSignOff
-    }
-}
-
-namespace Sdl.Core.PluginFramework
-{
-    /// <summary>Names the plug-in an assembly holds.</summary>
-    [AttributeUsage(AttributeTargets.Assembly)]
-    public sealed class PluginAttribute : Attribute
-    {
-        public PluginAttribute(string name)
-        {
-            Name = name;
-        }
-
-        public string Name { get; }
     }
 }

@@ -25,18 +25,16 @@ namespace Sdl.FileTypeSupport.Framework.NativeApi
         string Text { get; set; }
     }
 
-    /// <summary>A tag's id, its native content (for example "&lt;b&gt;") and the text shown for it.</summary>
+    /// <summary>A tag's id and its native content (for example "&lt;b&gt;").</summary>
     public interface ITagProperties
     {
         string TagId { get; }
         string TagContent { get; set; }
-        string DisplayText { get; }
     }
 
     public interface IPropertiesFactory
     {
         ITextProperties CreateTextProperties(string text);
-        ITagProperties CreateTagProperties(string tagId, string tagContent);
     }
 }
 
@@ -169,7 +167,6 @@ namespace Sdl.FileTypeSupport.Framework.BilingualApi
     /// <summary>The source or target side of a paragraph unit: its segments and the markup between them.</summary>
     public interface IParagraph : IAbstractMarkupDataContainer
     {
-        IParagraphUnit ParentParagraphUnit { get; }
     }
 
     public interface IParagraphUnit
@@ -193,9 +190,6 @@ namespace Sdl.FileTypeSupport.Framework.BilingualApi
     {
         IPropertiesFactory PropertiesFactory { get; }
         IText CreateText(ITextProperties textProperties);
-        ITagPair CreateTagPair(ITagProperties startTagProperties, ITagProperties endTagProperties);
-        IPlaceholderTag CreatePlaceholderTag(ITagProperties tagProperties);
-        IRevisionMarker CreateRevisionMarker(RevisionType revisionType, string author);
         ICommentMarker CreateCommentMarker(string comment, string author);
     }
 

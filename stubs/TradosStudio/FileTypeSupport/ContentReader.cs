@@ -13,9 +13,6 @@ namespace Sdl.FileTypeSupport.Framework.Core.Utilities.BackgroundTaskManager
 {
     public class CalculationOptions
     {
-        /// <summary>Structure units (not translated) give their tags too; by default their content is empty.</summary>
-        public bool IncludeStructure { get; set; }
-
         public static CalculationOptions DefaultCalculationOptions => new CalculationOptions();
     }
 
@@ -36,15 +33,15 @@ namespace Sdl.FileTypeSupport.Framework.Core.Utilities.BackgroundTaskManager
         public string PropertyId { get; set; }
     }
 
-    /// <summary>The content of one paragraph unit: ITranslatableSegment items and Tag items, in document order.</summary>
+    /// <summary>The content of one paragraph unit: ITranslatableSegment items and Tag items, in document order (none for a structure unit).</summary>
     public class ParagraphContent : IEnumerable<object>
     {
         private readonly List<object> items = new List<object>();
 
-        public ParagraphContent(ParagraphUnit unit, CalculationOptions options)
+        public ParagraphContent(ParagraphUnit unit)
         {
             ContentProperties = new ContentProperties { PropertyId = unit.Id };
-            if (unit.IsStructure && !options.IncludeStructure)
+            if (unit.IsStructure)
                 return;
             int anchor = 0;
             foreach (var item in unit.Source)
@@ -159,6 +156,6 @@ namespace Sdl.FileTypeSupport.Framework.Core.Utilities.BackgroundTaskManager
 
         public bool HasMoreContent => handler.HasMoreContent;
 
-        public ParagraphContent GetContent(CalculationOptions options) => new ParagraphContent(handler.ReadNext(), options);
+        public ParagraphContent GetContent(CalculationOptions options) => new ParagraphContent(handler.ReadNext());
     }
 }

@@ -28,7 +28,6 @@ namespace Sdl.FileTypeSupport.Framework.Core
 
         public string TagId { get; }
         public string TagContent { get; set; }
-        public string DisplayText => string.IsNullOrEmpty(TagContent) ? "{" + TagId + "}" : TagContent;
     }
 
     /// <summary>A list of markup items that keeps each item's Parent pointing at it.</summary>
@@ -273,12 +272,6 @@ namespace Sdl.FileTypeSupport.Framework.Core
 
     public class MarkupParagraph : MarkupContainer, IParagraph
     {
-        public MarkupParagraph(IParagraphUnit parentParagraphUnit)
-        {
-            ParentParagraphUnit = parentParagraphUnit;
-        }
-
-        public IParagraphUnit ParentParagraphUnit { get; }
     }
 
     public class SegmentPair : ISegmentPair
@@ -300,8 +293,8 @@ namespace Sdl.FileTypeSupport.Framework.Core
         {
             Id = id;
             IsStructure = isStructure;
-            Source = new MarkupParagraph(this);
-            Target = new MarkupParagraph(this);
+            Source = new MarkupParagraph();
+            Target = new MarkupParagraph();
         }
 
         public string Id { get; }
@@ -342,16 +335,12 @@ namespace Sdl.FileTypeSupport.Framework.Core
     public class PropertiesFactory : IPropertiesFactory
     {
         public ITextProperties CreateTextProperties(string text) => new TextProperties { Text = text };
-        public ITagProperties CreateTagProperties(string tagId, string tagContent) => new TagProperties(tagId, tagContent);
     }
 
     public class DocumentItemFactory : IDocumentItemFactory
     {
         public IPropertiesFactory PropertiesFactory { get; } = new PropertiesFactory();
         public IText CreateText(ITextProperties textProperties) => new MarkupText(textProperties);
-        public ITagPair CreateTagPair(ITagProperties startTagProperties, ITagProperties endTagProperties) => new MarkupTagPair(startTagProperties, endTagProperties);
-        public IPlaceholderTag CreatePlaceholderTag(ITagProperties tagProperties) => new MarkupPlaceholderTag(tagProperties);
-        public IRevisionMarker CreateRevisionMarker(RevisionType revisionType, string author) => new MarkupRevisionMarker { RevisionType = revisionType, Author = author, Date = DateTime.Now };
         public ICommentMarker CreateCommentMarker(string comment, string author) => new MarkupCommentMarker { Comment = comment, Author = author };
     }
 }

@@ -98,8 +98,6 @@ namespace Sdl.LanguagePlatform.Core
 
         public void Clear() => Elements.Clear();
 
-        public bool IsEmpty => !Elements.Any(e => !(e is Text text) || text.Value.Length > 0);
-
         /// <summary>The segment's text with the tags left out, except text placeholders, which give their text.</summary>
         public string ToPlain()
         {

@@ -21,9 +21,7 @@ namespace Sdl.LanguagePlatform.TranslationMemory
     public enum FuzzyIndexes
     {
         SourceWordBased = 1,
-        SourceCharacterBased = 2,
-        TargetWordBased = 4,
-        TargetCharacterBased = 8
+        TargetWordBased = 4
     }
 
     public class TranslationUnit
@@ -72,19 +70,17 @@ namespace Sdl.LanguagePlatform.TranslationMemory
         public SearchResult BestMatch => Count > 0 ? this[0] : null;
     }
 
-    /// <summary>Match rate of two texts from the edit distance of their words (or characters).</summary>
+    /// <summary>Match rate of two texts from the edit distance of their words.</summary>
     internal static class FuzzyMatcher
     {
         private static readonly Regex WordPattern = new Regex(@"[\p{IsCJKUnifiedIdeographs}\p{IsCJKCompatibilityIdeographs}\p{IsHiragana}\p{IsKatakana}]|[\w]+|[^\s\w]", RegexOptions.Compiled);
 
-        public static string[] Tokenize(string text, bool characterBased) =>
-            characterBased ? text.Where(c => !char.IsWhiteSpace(c)).Select(c => c.ToString()).ToArray()
-                           : WordPattern.Matches(text).Cast<Match>().Select(m => m.Value).ToArray();
+        public static string[] Tokenize(string text) => WordPattern.Matches(text).Cast<Match>().Select(m => m.Value).ToArray();
 
-        public static int Score(string query, string candidate, bool characterBased)
+        public static int Score(string query, string candidate)
         {
-            var a = Tokenize(query, characterBased);
-            var b = Tokenize(candidate, characterBased);
+            var a = Tokenize(query);
+            var b = Tokenize(candidate);
             if (a.Length == 0 || b.Length == 0)
                 return a.Length == b.Length ? 100 : 0;
             if (a.Length == b.Length && a.Zip(b, (x, y) => string.Equals(x, y, StringComparison.OrdinalIgnoreCase)).All(same => same))
@@ -229,11 +225,10 @@ namespace Sdl.LanguagePlatform.TranslationMemoryApi
         /// <summary>Units whose source matches the segment at MinScore or more, best first (newer first among equals).</summary>
         public SearchResults SearchSegment(SearchSettings settings, Segment segment)
         {
-            bool characterBased = (FuzzyIndexes & FuzzyIndexes.SourceWordBased) == 0 && (FuzzyIndexes & FuzzyIndexes.SourceCharacterBased) != 0;
             string query = segment.ToString();
             var results = new SearchResults();
             results.AddRange(units
-                .Select(unit => new SearchResult(unit, Score(segment, query, unit.SourceSegment, characterBased)))
+                .Select(unit => new SearchResult(unit, Score(segment, query, unit.SourceSegment)))
                 .Where(result => result.MatchPercent >= settings.MinScore)
                 .OrderByDescending(result => result.MatchPercent).ThenByDescending(result => result.TranslationUnit.ChangeDate)
                 .Take(settings.MaxResults)
@@ -241,9 +236,9 @@ namespace Sdl.LanguagePlatform.TranslationMemoryApi
             return results;
         }
 
-        private static int Score(Segment segment, string query, Segment candidate, bool characterBased)
+        private static int Score(Segment segment, string query, Segment candidate)
         {
-            int score = FuzzyMatcher.Score(segment.ToPlain(), candidate.ToPlain(), characterBased);
+            int score = FuzzyMatcher.Score(segment.ToPlain(), candidate.ToPlain());
             return score == 100 && query != candidate.ToString() ? 99 : score;
         }
 

@@ -13,7 +13,6 @@ using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Xml.Linq;
-using Sdl.LanguagePlatform.TranslationMemory;
 
 namespace Sdl.Terminology.TerminologyProvider.Core
 {
@@ -72,11 +71,7 @@ namespace Sdl.Terminology.TerminologyProvider.Core
     public enum SearchMode
     {
         /// <summary>Terms equal to the text (ignoring case and spacing).</summary>
-        Normal,
-        /// <summary>Terms that match the text at 70 percent or more, character by character.</summary>
-        Fuzzy,
-        /// <summary>Terms that occur in the text as whole words.</summary>
-        FullText
+        Normal
     }
 
     public class SearchResult
@@ -161,7 +156,7 @@ namespace Sdl.Terminology.TerminologyProvider.Core
                     continue;
                 var best = entry.Languages.Where(l => SameLanguage(l.Name, source))
                     .SelectMany(l => l.Terms)
-                    .Select(term => new SearchResult { Id = entry.Id, Text = term.Value, Score = Score(query, Normalize(term.Value), mode), Language = source })
+                    .Select(term => new SearchResult { Id = entry.Id, Text = term.Value, Score = Score(query, Normalize(term.Value)), Language = source })
                     .Where(result => result.Score > 0)
                     .OrderByDescending(result => result.Score).ThenByDescending(result => result.Text.Length)
                     .FirstOrDefault();
@@ -176,24 +171,6 @@ namespace Sdl.Terminology.TerminologyProvider.Core
 
         private static string Normalize(string text) => Regex.Replace(text ?? string.Empty, @"\s+", " ").Trim().ToLowerInvariant();
 
-        private static int Score(string query, string term, SearchMode mode)
-        {
-            if (term.Length == 0)
-                return 0;
-            switch (mode)
-            {
-                case SearchMode.Normal:
-                    return query == term ? 100 : 0;
-                case SearchMode.Fuzzy:
-                    int score = FuzzyMatcher.Score(query, term, characterBased: true);
-                    return score >= 70 ? score : 0;
-                default:
-                    // Whole words for words; terms that start or end with a non-word character (CJK too) as a substring.
-                    string pattern = (Regex.IsMatch(term, @"^\w") ? @"(?<!\w)" : "") + Regex.Escape(term) + (Regex.IsMatch(term, @"\w$") ? @"(?!\w)" : "");
-                    if (Regex.IsMatch(term, @"\p{IsCJKUnifiedIdeographs}"))
-                        pattern = Regex.Escape(term);
-                    return Regex.IsMatch(query, pattern) ? 100 : 0;
-            }
-        }
+        private static int Score(string query, string term) => term.Length > 0 && query == term ? 100 : 0;
     }
 }
