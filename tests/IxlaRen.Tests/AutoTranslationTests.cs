@@ -82,12 +82,13 @@ namespace IxlaRen.Tests
         [Fact]
         public void UnitBeforeValueConvertersKeepTheirOrder()
         {
-            MetricConverter converter = new MetricConverter("USD", "EUR", 0.5, 0, true, false);
-            System.Text.RegularExpressions.Match match = converter.getRegex().Match("USD 30");
+            AutoTranslationData data = new AutoTranslationData();
+            data.CreateDefaultData(new LanguagePair("eng", "ger"));
+            data.MetricsConverterList.Add(new MetricConverter("USD", "EUR", 0.5, 0, true, false));
 
-            string target = converter.getRegex().Replace(match.Value, converter.getReplacePattern(match, "eng")).Replace("\uE000", "");
+            AutoTranslatableHit hit = Lookup(new AutoTranslationHandler(data, true, "eng"), "Pay USD 30").Single();
 
-            Assert.Equal("15 EUR", target);
+            Assert.Equal("USD 30->15 EUR", hit.S1 + "->" + hit.S2);
         }
 
         [Fact]

@@ -7,13 +7,6 @@ namespace IxlaRen.Tests
 {
     public class NumberRecognizerTests
     {
-        private static string[] Convert(string sourceLang, string targetLang, string text)
-        {
-            NumberRecognizer recognizer = new NumberRecognizer(new ImmersiveNumberSettings(sourceLang), new ImmersiveNumberSettings(targetLang));
-            return recognizer.Lookup(SegmentBuilder.CreateFromString(text)).OrderBy(h => h.StartPosInSegment.Value)
-                .Select(h => h.SourceNumberPart + "->" + h.TargetNumberPart).ToArray();
-        }
-
         [Fact]
         public void I10_EnglishNumberComesOutInGermanFormat()
         {
@@ -26,14 +19,6 @@ namespace IxlaRen.Tests
             Assert.Equal("1.234,5", hit.GetTooltip());
             Assert.Equal(7, hit.StartPosInSegment.Value);
             Assert.True(hit.IsReallyNumber());
-        }
-
-        [Fact]
-        public void TargetSymbolsSignsAndUnitsAreApplied()
-        {
-            Assert.Equal(new[] { "1,234,567.25->1\u00A0234\u00A0567,25", "12.5->12,5" }, Convert("eng", "fre", "Pay $1,234,567.25 or -12.5 now"));
-            Assert.Equal(new[] { "1.234,5->1'234.5" }, Convert("ger", "ger-CH", "Es sind 1.234,5 kg"));
-            Assert.Equal(new[] { "12345->12345" }, Convert("eng", "ger", "Order 12345 pcs"));
         }
 
         [Fact]

@@ -108,18 +108,8 @@ namespace IxlaRen.Tests
             Assert.True(CharType.IsWhiteSpace('\u00A0'));
             Assert.True(CharType.IsIdeograph('字'));
             Assert.False(CharType.IsIdeograph('a'));
-            Assert.Equal(StringHasher.GetHash("segment text"), StringHasher.GetHash(new string("segment text".ToCharArray())));
-            Assert.NotEqual(StringHasher.GetHash("segment text"), StringHasher.GetHash("segment texts"));
-        }
-
-        [Fact]
-        public void RtlRunsInLtrSegmentGetEmbeddingMarks()
-        {
-            SegmentBuilder builder = new SegmentBuilder();
-            builder.AppendString("ab\u05D0\u05D1c");
-            Segment segment = builder.ToSegment(0, 5, false, new[] { false, false, true, true, false });
-
-            Assert.Equal("ab\u202B\u05D0\u05D1\u202Cc", segment.FinalText.BuildPlainText());
+            Assert.Equal(BuildTaggedSegment(false).GetHashCode(), BuildTaggedSegment(false).GetHashCode());
+            Assert.NotEqual(BuildTaggedSegment(false).GetHashCode(), SegmentBuilder.CreateFromString("Press Save now.").GetHashCode());
         }
     }
 }

@@ -18,9 +18,16 @@ namespace IxlaRen.Tests
     /// Mono and Xvfb. Under Mono a MessageBox is a modal MessageBoxForm: a timer records its text and
     /// closes it, so the messages the page reports are checked without a box blocking the test.
     /// </summary>
-    public class SettingsScreenTests
+    public class SettingsScreenTests : IDisposable
     {
         private static readonly ResourceManager Strings = new ResourceManager("IxlaRen.Properties.Resources", typeof(AutoTranslationControl).Assembly);
+
+        private readonly string previousConfigHome = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
+
+        public void Dispose()
+        {
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", previousConfigHome);
+        }
 
         private static T Get<T>(object owner, string field)
         {

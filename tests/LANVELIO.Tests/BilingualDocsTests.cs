@@ -23,7 +23,6 @@ namespace LANVELIO.Tests
     /// L8: bilingual documents of the sample project's files, made here (fast mode) or by the AI
     /// service stand-in from an upload in parts; the project converter.
     /// </summary>
-    [Collection("AI service settings")]
     public class BilingualDocsTests
     {
         private static string TargetFile(FileBasedProject project, string name) => project.GetTargetLanguageFiles().Single(f => f.Name == name).LocalFilePath;

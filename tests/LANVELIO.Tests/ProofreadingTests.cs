@@ -36,7 +36,6 @@ namespace LANVELIO.Tests
     /// L5: proofreading through the bridge over a copy of the sample project, with the AI service
     /// stand-in; the revision markup rules and the error paths.
     /// </summary>
-    [Collection("AI service settings")]
     public class ProofreadingTests : IDisposable
     {
         private static readonly Dictionary<string, string> ProjectTerms = new Dictionary<string, string> { ["welcome"] = "Willkommen", ["save"] = "Speichern", ["window"] = "Fenster" };

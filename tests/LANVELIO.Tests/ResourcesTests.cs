@@ -27,7 +27,6 @@ namespace LANVELIO.Tests
     /// L7: the user's glossary, expert, few-shot and modification files picked through the page, in
     /// the QA data and in the next translation request; the expert dictionary; the resource export.
     /// </summary>
-    [Collection("AI service settings")]
     public class ResourcesTests
     {
         private static async Task<JObject> PickAsync(WebPanelControl panel, string kind, params string[] files)

@@ -13,7 +13,6 @@ namespace LANVELIO.Tests
     /// L3: the API key kept per user, the licence asked when none is (the stand-in refuses), the
     /// service address from a setting.
     /// </summary>
-    [Collection("AI service settings")]
     public class SettingsTests
     {
         [Fact]

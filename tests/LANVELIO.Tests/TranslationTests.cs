@@ -34,7 +34,6 @@ namespace LANVELIO.Tests
     /// L4: the page's translation start through the bridge, over a copy of the sample project, with the
     /// AI service stand-in.
     /// </summary>
-    [Collection("AI service settings")]
     public class TranslationTests
     {
         // The project's terms of an earlier run: sent as user terms, so the service's results differ from the sources.
