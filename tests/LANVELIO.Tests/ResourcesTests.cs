@@ -28,7 +28,6 @@ namespace LANVELIO.Tests
     /// the QA data and, in a later session too, in the next translation request; the expert
     /// dictionary; the resource export.
     /// </summary>
-    [Collection("AI service settings")]
     public class ResourcesTests
     {
         private static async Task<JObject> PickAsync(WebPanelControl panel, string kind, params string[] files)
