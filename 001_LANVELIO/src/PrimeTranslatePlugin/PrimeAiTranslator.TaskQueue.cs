@@ -231,13 +231,13 @@ namespace PrimeTranslatePlugin
         /// </summary>
         public async Task ExportResourcesAsync(bool includeExpertFiles, string targetPath)
         {
-            await this.EnsureQaDataAsync();
+            QAData data = await this.EnsureQaDataAsync();
             Directory.CreateDirectory(targetPath);
-            IEnumerable<string> files = (this.qaData?.UserFewshotExamplesFilePaths ?? new List<string>())
-                .Concat(this.qaData?.UserModificationsFilePaths ?? new List<string>());
+            IEnumerable<string> files = (data.UserFewshotExamplesFilePaths ?? new List<string>())
+                .Concat(data.UserModificationsFilePaths ?? new List<string>());
             if (includeExpertFiles)
             {
-                files = files.Concat((this.qaData?.ExpertFiles ?? new List<ExpertFileItem>()).Select(e => e.FilePath));
+                files = files.Concat((data.ExpertFiles ?? new List<ExpertFileItem>()).Select(e => e.FilePath));
             }
             foreach (string file in files.Where(File.Exists))
             {

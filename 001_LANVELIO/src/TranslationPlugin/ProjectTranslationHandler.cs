@@ -85,7 +85,7 @@ namespace TranslationPlugin
             start.SourceLanguageName = info.SourceLanguage.DisplayName;
             start.TargetLanguageName = string.Join(", ", info.TargetLanguages.Select(l => l.DisplayName));
             await _taskQueue.ReloadQueueAsync().ConfigureAwait(true);
-            var qaData = QaData ?? new LANVELIO.AI.PrimeTranslate.Models.QAData();
+            var qaData = QaData;
             qaData.UserSelectedTranslatableFiles = start.Files.Where(f => f.Selected).Select(f => f.Path).ToList();
             qaData.AvailableAIModels = ApiKeyStorage.AiConfigProvider.KnownModels;
             qaData.AIConfiguration = qaData.AIConfiguration ?? Composition.AppState.ServiceConfig()?.GetAIConfig();
