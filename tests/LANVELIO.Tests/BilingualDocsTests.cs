@@ -43,8 +43,12 @@ namespace LANVELIO.Tests
         {
             FileBasedProject project = OpenSampleCopy();
             WebPanelControl panel = CreatePanel();
+            // A pair inside a pair and a commented word give their text once, in order.
+            string welcome = TargetFile(project, "Welcome.txt.sdlxliff");
+            File.WriteAllText(welcome, File.ReadAllText(welcome).Replace("The file could not be opened.</seg></source>",
+                "The <g id=\"5\" open=\"&lt;b&gt;\" close=\"&lt;/b&gt;\">file <g id=\"6\" open=\"&lt;i&gt;\" close=\"&lt;/i&gt;\">could</g></g> <mrk mtype=\"x-comment\" comment=\"check\" author=\"me\">not</mrk> be opened.</seg></source>"));
 
-            List<JObject> posted = await ExportAsync(panel, TargetFile(project, "Welcome.txt.sdlxliff"), "ParagraphByParagraph", "HighlightTarget", "TargetBeforeSource", true);
+            List<JObject> posted = await ExportAsync(panel, welcome, "ParagraphByParagraph", "HighlightTarget", "TargetBeforeSource", true);
 
             Assert.DoesNotContain(posted, m => (string)m["type"] == "error");
             string document = Path.Combine(project.GetProjectInfo().LocalProjectFolder, "LANVELIO Bilingual Docs", "Welcome.txt.bil.txt");

@@ -41,7 +41,7 @@ namespace LANVELIO.AI.PrimeTranslate.Integration
             }
 
             // The tags themselves add no text, but the content they enclose is kept in order.
-            foreach (var child in tagPair.AllSubItems)
+            foreach (var child in tagPair)
             {
                 child.AcceptVisitor(this);
             }
@@ -71,7 +71,7 @@ namespace LANVELIO.AI.PrimeTranslate.Integration
                 return;
             }
 
-            foreach (var child in marker.AllSubItems)
+            foreach (var child in marker)
             {
                 child.AcceptVisitor(this);
             }
@@ -97,6 +97,15 @@ namespace LANVELIO.AI.PrimeTranslate.Integration
 
         public void VisitCommentMarker(ICommentMarker commentMarker)
         {
+            if (commentMarker == null)
+            {
+                return;
+            }
+
+            foreach (var child in commentMarker)
+            {
+                child.AcceptVisitor(this);
+            }
         }
 
         public void VisitRevisionMarker(IRevisionMarker revisionMarker)
