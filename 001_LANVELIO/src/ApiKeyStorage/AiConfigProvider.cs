@@ -109,6 +109,19 @@ namespace ApiKeyStorage
     public static bool IsValidApiKey(string apiKey) => !string.IsNullOrWhiteSpace(apiKey);
 
     /// <summary>
+    /// A job of the service needs the user's API key: without one the user is asked to activate
+    /// first (the licence is asked when none is stored).
+    /// </summary>
+    public static void RequireApiKey()
+    {
+      string apiKey = GetApiKey();
+      if (string.IsNullOrEmpty(apiKey))
+        throw new InvalidOperationException(LANVELIO.AI.PrimeTranslate.PluginResources.str_info_activatefirst);
+      if (!IsValidApiKey(apiKey))
+        throw new InvalidOperationException(LANVELIO.AI.PrimeTranslate.PluginResources.str_err_invalid_apikey);
+    }
+
+    /// <summary>
     /// Returns a new object each call, so a caller's changes stay local.
     /// </summary>
     public AIConfig GetAIConfig()

@@ -117,11 +117,7 @@ namespace BilingualDocs
 			this._currentOptions = bilingualOptions ?? new BilingualExportOptions();
 			if (!this._currentOptions.EnableFastMode)
 			{
-				string apiKey = ApiKeyStorage.AiConfigProvider.GetApiKey();
-				if (string.IsNullOrEmpty(apiKey))
-					throw new InvalidOperationException(PluginResources.str_info_activatefirst);
-				if (!ApiKeyStorage.AiConfigProvider.IsValidApiKey(apiKey))
-					throw new InvalidOperationException(PluginResources.str_err_invalid_apikey);
+				ApiKeyStorage.AiConfigProvider.RequireApiKey();
 			}
 			await this.StartAsync();
 			FileBasedProject project = (FileBasedProject)this._projectEvents.GetProject();

@@ -17,6 +17,11 @@ namespace BilingualProcessing
 
         public override void ProcessParagraphUnit(IParagraphUnit paragraphUnit)
         {
+            foreach (ISegmentPair pair in paragraphUnit.SegmentPairs)
+            {
+                _segmentPairs.Add(pair);
+            }
+            base.ProcessParagraphUnit(paragraphUnit);
         }
 
         public override void SetFileProperties(IFileProperties fileInfo)

@@ -87,11 +87,7 @@ namespace ProjectBackupTasks
         /// </summary>
         private Task EnsureAuthorizedAsync()
         {
-            string apiKey = ApiKeyStorage.AiConfigProvider.GetApiKey();
-            if (string.IsNullOrEmpty(apiKey))
-                throw new InvalidOperationException(PluginResources.str_info_activatefirst);
-            if (!ApiKeyStorage.AiConfigProvider.IsValidApiKey(apiKey))
-                throw new InvalidOperationException(PluginResources.str_err_invalid_apikey);
+            ApiKeyStorage.AiConfigProvider.RequireApiKey();
             return Task.CompletedTask;
         }
 

@@ -55,6 +55,8 @@ namespace RevisionTracking
 				throw new InvalidOperationException(PluginResources.str_error_selectfiles);
 			}
 			currentRevisions = new List<RevisionTrackingInfo>();
+			// The project's terms kept by earlier runs join the user's terms (QaTranslationWorker.UserTermPairs).
+			Translation.Workflow.ProjectMonolingualTranslationWorker.InitializeCustomTerms((Sdl.ProjectAutomation.FileBased.FileBasedProject)project);
 			int batchSize = Translation.Workflow.QaTranslationWorker.MaxBatchSize > 0 ? Translation.Workflow.QaTranslationWorker.MaxBatchSize : 50;
 			for (int i = 0; i < files.Count; i++)
 			{
@@ -96,7 +98,7 @@ namespace RevisionTracking
 				GPTTaskType = "Proofreading",
 				SourceLangCode = sourceLanguage.CultureInfo.Name,
 				TargetLangCode = targetLanguage.CultureInfo.Name,
-				UserTerms = string.Join(Environment.NewLine, GetUserTerms(qaData).Select(t => t.Key + " => " + t.Value)),
+				UserTerms = string.Join(Environment.NewLine, Translation.Workflow.QaTranslationWorker.UserTermPairs(qaData).Select(t => t.Key + " => " + t.Value)),
 				ModificationExamples = string.Join(Environment.NewLine, (qaData.UserModificationsFilePaths ?? new List<string>()).Where(File.Exists).Select(p => File.ReadAllText(p).Trim())),
 				ExpertKnowledgeData = GetQaContext(qaData),
 				UserPrompt = qaData.Norms?.ToPromptString(),
@@ -141,22 +143,6 @@ namespace RevisionTracking
 				fileStatistics[fileId].ModifiedSegmentCount++;
 				fileStatistics[fileId].SegmentIds.Add(revision.SegmentID);
 			}
-		}
-
-		/// <summary>
-		/// The user's terms with a translation, then the project's terms kept by earlier runs.
-		/// </summary>
-		private IEnumerable<KeyValuePair<string, string>> GetUserTerms(QAData qaData)
-		{
-			var terms = (qaData.UserTermsFromTextFile ?? new List<ExtractedTerm>()).Concat(qaData.UserTermsFromMultiTerm ?? new List<ExtractedTerm>()).Concat(qaData.AIExtractedTerms ?? new List<ExtractedTerm>())
-				.Where(t => !string.IsNullOrWhiteSpace(t.Term) && !string.IsNullOrWhiteSpace(t.Translation))
-				.Select(t => new KeyValuePair<string, string>(t.Term, t.Translation));
-			string glossaryUsed = ProjectPaths2.GetGlossaryUsedPath(projectEventSource.GetProject());
-			if (File.Exists(glossaryUsed))
-			{
-				terms = terms.Concat(JsonConvert.DeserializeObject<Dictionary<string, string>>(File.ReadAllText(glossaryUsed)) ?? new Dictionary<string, string>());
-			}
-			return terms.GroupBy(t => t.Key, StringComparer.OrdinalIgnoreCase).Select(g => g.First());
 		}
 
 		/// <summary>

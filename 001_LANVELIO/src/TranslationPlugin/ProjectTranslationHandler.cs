@@ -69,11 +69,7 @@ namespace TranslationPlugin
         /// </summary>
         public async Task StartTranslation(TranslationBridge.TranslationStartPayload payload)
         {
-            string apiKey = ApiKeyStorage.AiConfigProvider.GetApiKey();
-            if (string.IsNullOrEmpty(apiKey))
-                throw new InvalidOperationException(LANVELIO.AI.PrimeTranslate.PluginResources.str_info_activatefirst);
-            if (!ApiKeyStorage.AiConfigProvider.IsValidApiKey(apiKey))
-                throw new InvalidOperationException(LANVELIO.AI.PrimeTranslate.PluginResources.str_err_invalid_apikey);
+            ApiKeyStorage.AiConfigProvider.RequireApiKey();
             var start = await BuildStartPayloadAsync().ConfigureAwait(true)
                 ?? throw new InvalidOperationException(LANVELIO.AI.PrimeTranslate.PluginResources.str_error_selectfiles);
             if (payload?.Files?.Count > 0)

@@ -63,13 +63,7 @@ namespace App.QaProcessing
         /// </summary>
         private FileBasedTranslationMemory LoadTranslationMemory(string path, CultureCode sourceCode, CultureCode targetCode, string desc)
         {
-            if (File.Exists(path))
-            {
-                return new FileBasedTranslationMemory(path);
-            }
-            FileBasedTranslationMemory tm = new FileBasedTranslationMemory(path, desc, sourceCode, targetCode, FuzzyIndexes.SourceWordBased | FuzzyIndexes.TargetWordBased, Sdl.LanguagePlatform.Core.Tokenization.BuiltinRecognizers.RecognizeAll);
-            tm.Save();
-            return tm;
+            return App.TmMatchProcessing.TmProcessor.OpenOrCreateTranslationMemory(path, sourceCode, targetCode, desc);
         }
 
         /// <summary>

@@ -14,7 +14,6 @@ using Sdl.LanguagePlatform.TranslationMemory;
 using Sdl.LanguagePlatform.TranslationMemoryApi;
 using Sdl.ProjectAutomation.Core;
 using Sdl.ProjectAutomation.FileBased;
-using Sdl.FileTypeSupport.Framework.Core.Utilities.IntegrationApi;
 using ProjectPaths;
 
 namespace App.TmMatchProcessing
@@ -88,7 +87,9 @@ namespace App.TmMatchProcessing
                     continue;
                 }
                 currentFilePath = file.LocalFilePath;
-                foreach (ISegmentPair pair in ReadSegmentPairs(file.LocalFilePath))
+                List<ISegmentPair> pairs = new List<ISegmentPair>();
+                ProjectFileConversion.ProjectFileHelper.ParseBilingualSegments(file.LocalFilePath, pairs);
+                foreach (ISegmentPair pair in pairs)
                 {
                     ProcessSegment(pair, sourceCulture, targetCulture, providers, tmDir, tbDir, qaData, GetPlainText(pair.Source));
                 }
@@ -260,26 +261,6 @@ namespace App.TmMatchProcessing
             targetCulture = new CultureCode(targetCode);
         }
 
-        private static List<ISegmentPair> ReadSegmentPairs(string filePath)
-        {
-            SegmentPairCollector collector = new SegmentPairCollector();
-            var converter = DefaultFileTypeManager.CreateInstance(true).GetConverterToDefaultBilingual(filePath, filePath, null);
-            converter.AddBilingualProcessor(collector);
-            converter.Parse();
-            return collector.SegmentPairs;
-        }
-
-        private class SegmentPairCollector : AbstractBilingualContentProcessor
-        {
-            public List<ISegmentPair> SegmentPairs { get; } = new List<ISegmentPair>();
-
-            public override void ProcessParagraphUnit(IParagraphUnit paragraphUnit)
-            {
-                SegmentPairs.AddRange(paragraphUnit.SegmentPairs);
-                base.ProcessParagraphUnit(paragraphUnit);
-            }
-        }
-
         /// <summary>
         /// A null segment yields an empty string instead of throwing, so callers can pass a missing
         /// target directly.
@@ -411,7 +392,7 @@ namespace App.TmMatchProcessing
             return seg.ToPlain().Replace("\n", " ").Replace("\r", " ");
         }
 
-        private FileBasedTranslationMemory OpenOrCreateTranslationMemory(string path, CultureCode sourceCode, CultureCode targetCode, string desc, bool createNew = false)
+        internal static FileBasedTranslationMemory OpenOrCreateTranslationMemory(string path, CultureCode sourceCode, CultureCode targetCode, string desc, bool createNew = false)
         {
             if (!createNew && File.Exists(path))
             {

@@ -253,7 +253,7 @@ namespace Translation.Workflow
         /// The user's terms with a translation (text files, MultiTerm, AI extraction, then the
         /// project's custom terms).
         /// </summary>
-        private IEnumerable<KeyValuePair<string, string>> UserTermPairs(QAData qaData)
+        internal static IEnumerable<KeyValuePair<string, string>> UserTermPairs(QAData qaData)
         {
             var terms = (qaData.UserTermsFromTextFile ?? new List<ExtractedTerm>()).Concat(qaData.UserTermsFromMultiTerm ?? new List<ExtractedTerm>()).Concat(qaData.AIExtractedTerms ?? new List<ExtractedTerm>())
                 .Where(t => !string.IsNullOrWhiteSpace(t.Term) && !string.IsNullOrWhiteSpace(t.Translation))
