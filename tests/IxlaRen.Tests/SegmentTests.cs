@@ -1,4 +1,7 @@
+using System;
 using System.IO;
+using System.Linq;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Text.RegularExpressions;
 using IxlaRen.Core_Structures;
@@ -72,6 +75,47 @@ namespace IxlaRen.Tests
                 stream.Position = 0;
                 Assert.Equal(segment, (Segment)formatter.Deserialize(stream));
             }
+
+            ByteBuffer binary = new ByteBuffer(new byte[0]);
+            binary.ReserveSpace(4);
+            binary.WriteBinary(segment);
+            binary.WriteBinary(new System.Collections.ArrayList { "not asked for" });
+            binary.Position = 0;
+            Assert.Equal(segment, binary.ReadBinary<Segment>());
+            Assert.Throws<SerializationException>(() => binary.ReadBinary<object>());
+        }
+
+        /// <summary>A pipe-like stream: it cannot seek or tell its length and gives at most 3 bytes a read.</summary>
+        private class TrickleStream : MemoryStream
+        {
+            public TrickleStream(byte[] data) : base(data) { }
+            public override bool CanSeek => false;
+            public override long Length => throw new NotSupportedException();
+            public override int Read(byte[] buffer, int offset, int count) => base.Read(buffer, offset, Math.Min(count, 3));
+        }
+
+        [Fact]
+        public void I2_StreamBufferReadsPipeLikeAndEndedStreams()
+        {
+            Segment segment = BuildTaggedSegment(true);
+            byte[] bytes = ByteBuffer.CompactSaveAndGetBytes(segment);
+
+            ByteBufferWithStream pipe = new ByteBufferWithStream(new TrickleStream(bytes), ByteBufferWithStream.Mode.Read);
+            Assert.Equal(segment, new Segment(pipe));
+            Assert.True(pipe.EndReached);
+            Assert.Throws<Exception>(() => pipe.ReadByte());
+
+            pipe = new ByteBufferWithStream(new TrickleStream(bytes), ByteBufferWithStream.Mode.Read);
+            pipe.Position = 4;
+            Assert.Equal(bytes.Skip(4).Take(6), pipe.ReadBytes(6));
+            Assert.Throws<Exception>(() => pipe.PeekByte(bytes.Length));
+            pipe.Position = bytes.Length;
+            Assert.True(pipe.EndReached);
+
+            ByteBufferWithStream file = new ByteBufferWithStream(new MemoryStream(bytes), ByteBufferWithStream.Mode.Read);
+            Assert.Equal(segment, new Segment(file));
+            Assert.Throws<Exception>(() => file.PeekByte());
+            Assert.True(file.EndReached);
         }
 
         [Fact]
@@ -83,7 +127,11 @@ namespace IxlaRen.Tests
             Assert.Equal(RegexOptions.IgnoreCase | RegexOptions.Multiline, EnumFutureCompatibleSerialization.DeserializeFlags<RegexOptions>(saved + ";RemovedOption"));
             Assert.Equal(RegexOptions.Compiled, EnumFutureCompatibleSerialization.TryDeseralizeWithFallback("RemovedOption", RegexOptions.Compiled));
             Assert.Throws<System.ArgumentException>(() => EnumFutureCompatibleSerialization.SerializeFlags(InlineTagTypes.Open));
+            Assert.Equal(SignedFlags.Low | SignedFlags.Top, EnumFutureCompatibleSerialization.DeserializeFlags<SignedFlags>("Low;Top"));
         }
+
+        [Flags]
+        private enum SignedFlags { None = 0, Low = 1, Top = int.MinValue }
 
         [Fact]
         public void I3_XmlAndHtmlRoundTrip()
@@ -96,6 +144,18 @@ namespace IxlaRen.Tests
 
             string html = SegmentHtmlConverter.ConvertSegment2Html(segment, true);
             Assert.Equal(segment, SegmentHtmlConverter.ConvertHtml2Segment(html, segment.ITags));
+
+            Segment astral = SegmentBuilder.CreateFromString("Smile \U0001F600");
+            Assert.Equal(astral, SegmentHtmlConverter.ConvertHtml2Segment(SegmentHtmlConverter.ConvertSegment2Html(astral, true), astral.ITags));
+
+            SegmentBuilder builder = new SegmentBuilder();
+            builder.AppendInlineTag(OpenTag);
+            builder.AppendString("a");
+            builder.AppendInlineTag(CloseTag);
+            builder.AppendString("b");
+            builder.AppendInlineTag(new InlineTag(InlineTagTypes.Close, "b", new AttrValPair[0]));
+            Segment orphanClose = builder.ToSegment();
+            Assert.Equal(orphanClose, SegmentXMLConverter.ConvertXML2Segment(SegmentXMLConverter.ConvertSegment2Xml(orphanClose, true), orphanClose.ITags));
         }
 
         [Fact]

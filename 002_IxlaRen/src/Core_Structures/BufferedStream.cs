@@ -28,6 +28,17 @@ namespace IxlaRen.Core_Structures
         {
             get
             {
+                if (buffer != null && !stream.CanSeek)
+                {
+                    // A stream that cannot seek does not know its length: the rest of it is recorded
+                    // in memory, and the length is all that it delivered.
+                    long position = buffer.Position;
+                    buffer.Position = streamPosition;
+                    stream.CopyTo(buffer);
+                    streamPosition = buffer.Position;
+                    buffer.Position = position;
+                    return buffer.Length;
+                }
                 if (buffer != null)
                     return Math.Max(stream.Length, buffer.Length);
                 return stream.Length;
@@ -96,13 +107,18 @@ namespace IxlaRen.Core_Structures
                 // 4. return the part we need
                 int loaded    = count + Math.Abs(remaining);
                 var temp      = new byte[loaded];
-                int isloaded = stream.Read(temp, 0, loaded);
+                // A stream may give fewer bytes than asked before its end, so reading goes on until
+                // all are in or the stream ends.
+                int isloaded = 0, got;
+                while (isloaded < loaded && (got = stream.Read(temp, isloaded, loaded - isloaded)) > 0)
+                    isloaded += got;
                 // Rewinding to streamPosition makes the gap bytes land at their true offsets.
                 this.buffer.Position = streamPosition;
-                this.buffer.Write(temp, 0, loaded);
-                copyRange(temp, buffer, Math.Abs(remaining), count);
+                this.buffer.Write(temp, 0, isloaded);
+                copyRange(temp, buffer, Math.Abs(remaining), offset, count);
                 streamPosition += isloaded;
-                read           += isloaded;
+                // The skipped gap is not part of what the caller gets.
+                read           += Math.Max(0, isloaded - Math.Abs(remaining));
             }
             return read;
         }
@@ -110,8 +126,7 @@ namespace IxlaRen.Core_Structures
         public override int ReadByte()
         {
             byte[] b = new byte[1];
-            Read(b, 0, 1);
-            return b[0];
+            return Read(b, 0, 1) == 0 ? -1 : b[0];
         }
 
         public override long Seek(long offset, SeekOrigin origin)
@@ -148,16 +163,16 @@ namespace IxlaRen.Core_Structures
         }
 
         /// <summary>
-        /// Copies count bytes of from, starting at offset, into to starting at index 0.
+        /// Copies count bytes of from, starting at offset, into to starting at toOffset.
         /// </summary>
-        private void copyRange(byte[] from, byte[] to, int offset, int count)
+        private void copyRange(byte[] from, byte[] to, int offset, int toOffset, int count)
         {
             if (from == null) throw new ArgumentNullException("from");
             if (to == null) throw new ArgumentNullException("to");
             if (offset + count > from.Length)
                 throw new ArgumentOutOfRangeException(
                                                       "from.Length is smaller than the size of the data to copy.");
-            for (int i = offset; i < offset + count; i++) to[i - offset] = from[i];
+            for (int i = offset; i < offset + count; i++) to[toOffset + i - offset] = from[i];
         }
     }
 }

@@ -96,8 +96,8 @@ namespace IxlaRen.Core_Structures
         {
             int desiredSize = buf.Length;
 
-            // 2x-ing till the requested size is reached
-            for (; desiredSize < bufSize; desiredSize *= 2) ;
+            // 2x-ing till the requested size is reached; an empty buffer starts from 1
+            for (; desiredSize < bufSize; desiredSize = Math.Max(desiredSize * 2, 1)) ;
 
             if (desiredSize > buf.Length)
                 reallocBuf(desiredSize);
@@ -142,7 +142,7 @@ namespace IxlaRen.Core_Structures
 
         void reallocBuf(int exactSize)
         {
-            if (exactSize <= buf.Length)
+            if (buf != null && exactSize <= buf.Length)
                 throw new ArgumentException("Requested exact size " + exactSize + " is less than current buffer length at " + buf.Length, "exactSize");
 
             byte[] newBuf = allocateBytesRetry(exactSize, true);
@@ -189,7 +189,7 @@ namespace IxlaRen.Core_Structures
 
         protected virtual void write(params byte[] bytes)
         {
-            if (current + bytes.Length > buf.Length)
+            while (current + bytes.Length > (buf?.Length ?? 0))
                 reallocBuf();
 
             foreach (byte b in bytes)
@@ -574,7 +574,7 @@ namespace IxlaRen.Core_Structures
         {
             if (offset < 0 || offset + count > data.Length)
                 throw new ArgumentOutOfRangeException("Offset " + offset + " is negative or beyond length of data (" + data.Length + ")");
-            if (current + count > buf.Length)
+            if (current + count > (buf?.Length ?? 0))
                 reallocBuf(current + count + 256);
             Array.Copy(data, offset, buf, current, count);
             current += count;
@@ -1071,7 +1071,25 @@ namespace IxlaRen.Core_Structures
         public TItem ReadBinary<TItem>()
         {
             using (System.IO.MemoryStream memStr = new System.IO.MemoryStream(this.ReadBytes(this.ReadInt())))
-                return (TItem)new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter().Deserialize(memStr);
+                return (TItem)new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter { Binder = new RequestedTypeBinder(typeof(TItem)) }.Deserialize(memStr);
+        }
+
+        // Lets ReadBinary create only the type it is asked for, so bytes from outside cannot make it build any other object.
+        private class RequestedTypeBinder : System.Runtime.Serialization.SerializationBinder
+        {
+            private readonly Type requestedType;
+
+            public RequestedTypeBinder(Type requestedType)
+            {
+                this.requestedType = requestedType;
+            }
+
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                if (typeName == requestedType.FullName && new System.Reflection.AssemblyName(assemblyName).Name == requestedType.Assembly.GetName().Name)
+                    return requestedType;
+                throw new System.Runtime.Serialization.SerializationException("Binary data holds type " + typeName + " where " + requestedType.FullName + " was expected");
+            }
         }
     }
 }

@@ -132,8 +132,12 @@ namespace IxlaRen.Core_Structures
 		protected override byte[] read(int length)
 		{
 			byte[] result = new byte[length];
-			// Any count other than length is reported as reading past the end.
-			if (stream.Read(result, 0, length) != length)
+			// A stream may give fewer bytes than asked before its end, so reading goes on until
+			// length bytes are in; only a stream that ends first is read past its end.
+			int total = 0, got;
+			while (total < length && (got = stream.Read(result, total, length - total)) > 0)
+				total += got;
+			if (total != length)
 				throw new Exception("Attempting to read beyond end of stream");
 				
 			return result;
@@ -155,6 +159,9 @@ namespace IxlaRen.Core_Structures
 		public override byte PeekByte()
 		{
 			int b = stream.ReadByte();
+			// At the end nothing was read, so there is nothing to step back over and no byte to give.
+			if (b == -1)
+				throw new Exception("Attempting to peek beyond end of stream");
 			// Steps back over the byte just read, so the position is unchanged afterwards.
 			stream.Seek(-1, SeekOrigin.Current);
 			return (byte)b;
@@ -173,6 +180,8 @@ namespace IxlaRen.Core_Structures
 			stream.Seek(offset, SeekOrigin.Current);
 			int b = stream.ReadByte();
 			stream.Seek(position, SeekOrigin.Begin);
+			if (b == -1)
+				throw new Exception("Attempting to peek beyond end of stream");
 			return (byte)b;
 		}
 

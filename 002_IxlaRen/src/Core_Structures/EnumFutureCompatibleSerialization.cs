@@ -110,8 +110,10 @@ namespace IxlaRen.Core_Structures
 			foreach (var flag in value.Split(new char[] { SeparatorChar }))
 			{
 				TEnum enumFlag;
+				// The hex text is the member's bits in its own width, so a negative member of a
+				// signed type gives its bits instead of overflowing.
 				if(Enum.TryParse(flag, out enumFlag))
-					v |= Convert.ToUInt64(enumFlag);
+					v |= Convert.ToUInt64(((Enum)(object)enumFlag).ToString("X"), 16);
 			}
 
 			// The combined bits are narrowed to the enum's underlying type and passed through

@@ -81,8 +81,9 @@ namespace IxlaRen.Core_Structures
                 }
 
                 // Encoding keeps a literal '<' or '&' in the text from being read as markup on the
-                // way back.
-                sb.Append(WebUtility.HtmlEncode(ch.CharValue.ToString()));
+                // way back. A half of a surrogate pair is no markup and goes as it is, since encoded
+                // alone it would become the replacement char.
+                sb.Append(char.IsSurrogate(ch.CharValue) ? ch.CharValue.ToString() : WebUtility.HtmlEncode(ch.CharValue.ToString()));
             }
 
             // Passing false for every format closes all formats still open, so the output ends

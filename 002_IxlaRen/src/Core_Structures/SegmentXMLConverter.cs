@@ -125,9 +125,10 @@ namespace IxlaRen.Core_Structures
         //We find the next inline tag that closes the one in the tagStack
         private static InlineTag getClosingTag(int lastPos, IList<InlineTag> iTags)
         {
-            // If no open tag is pending, this takes the next Close tag at or after lastPos and
-            // moves lastTagPosition past it. Otherwise it pops the latest open tag and takes the
-            // next Close tag with the same Name after lastPos. Null means the caller adds nothing.
+            // If no open tag is pending, this takes the next Close tag at or after lastPos.
+            // Otherwise it pops the latest open tag and takes the next Close tag with the same Name
+            // at or after lastPos. Either way lastTagPosition moves past the tag taken, so no Close
+            // tag is used twice. Null means the caller adds nothing.
             if (tagStack.Count == 0)
             {
                 for (int i = lastPos; i < iTags.Count; i++)
@@ -144,11 +145,11 @@ namespace IxlaRen.Core_Structures
 
             var lastIndex = tagStack.Pop();
 
-            for (int i = lastPos + 1; i < iTags.Count; i++)
+            for (int i = lastPos; i < iTags.Count; i++)
             {
                 if (iTags[i].Name == lastIndex.Name && iTags[i].TagType == InlineTagTypes.Close)
                 {
-                    lastTagPosition = i;
+                    lastTagPosition = i + 1;
                     return iTags[i];
                 }
             }

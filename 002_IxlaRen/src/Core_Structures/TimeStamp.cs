@@ -70,11 +70,11 @@ namespace IxlaRen.Core_Structures
             // The current time is counted in seconds from the same start as the DateTime
             // constructor, but it is not clamped. A result at or below the given Time is replaced
             // by that Time plus one, so the result always sorts after the argument even when the
-            // local clock runs behind.
+            // local clock runs behind. MaxValue has nothing after it and is returned as it is.
             uint now = (uint)((DateTime.UtcNow.Ticks / TicksInASecond) - SecondsAtMinSupportedValue);
             if (now <= graterThanThis.Time)
             {
-                return new TimeStamp(graterThanThis.Time + 1);
+                return new TimeStamp(graterThanThis.Time == UInt32.MaxValue ? UInt32.MaxValue : graterThanThis.Time + 1);
             }
             else
             {
