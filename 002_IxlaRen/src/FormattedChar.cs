@@ -93,8 +93,9 @@ namespace IxlaRen
         /// </summary>
         public bool Equals(FormattedChar other)
         {
-            // Equality needs the same character and all the same flag bits, marker included.
-            return this.CharValue == other.CharValue && this.Flags == other.Flags;
+            // Equality needs the same character and all the same flag bits, marker included. Null
+            // is never equal.
+            return (object)other != null && this.CharValue == other.CharValue && this.Flags == other.Flags;
         }
 
         /// <summary>

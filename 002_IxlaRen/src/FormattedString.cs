@@ -57,18 +57,21 @@ namespace IxlaRen
         /// </summary>
         public static bool HasUniformNonDefaultFormatting(FormattedString str)
         {
-            if (str.Length == 0)
+            int first = 0;
+            while (first < str.Length && str[first].IsMarker)
+                ++first;
+            if (first == str.Length)
                 return false;
 
             // The marker bit is forced on both sides so it never decides equality. The first
-            // character sets the expected formatting, and if it has none the result is false. Bold
-            // (1) gives 33, so a bold-italic character (35) fails the test.
-            byte fmt = (byte)(str[0].Flags | FormattedChar.FMT_BIT_MARKER);
+            // non-marker character sets the expected formatting, and if it has none the result is
+            // false. Bold (1) gives 33, so a bold-italic character (35) fails the test.
+            byte fmt = (byte)(str[first].Flags | FormattedChar.FMT_BIT_MARKER);
             if (fmt == FormattedChar.FMT_BIT_MARKER)
                 return false;
 
-            // Later markers are skipped, but the first character is used even when it is a marker.
-            for (int i = 1; i < str.Length; ++i)
+            // Markers are skipped.
+            for (int i = first + 1; i < str.Length; ++i)
                 if (!str[i].IsMarker && ((byte)(str[i].Flags | FormattedChar.FMT_BIT_MARKER) != fmt))
                     return false;
 

@@ -64,14 +64,9 @@ namespace IxlaRen
         {
             if (this.phase > 2) { return false; }
 
-            // Text that still holds a '>' or ',' is wrapped in the quote for the current match
-            // mode. Other text is only trimmed.
-            s = (s.IndexOf(InlineTagAttrMatcher.CharTagDelim) == -1 &&
-                        s.IndexOf(InlineTagAttrMatcher.CharAttrDelim) == -1) ?
-                        s.Trim() :
-                        ((this.phase >= 2) && !this.allowAttrSubstringMatch) ?
-                                InlineTagAttrMatcher.CharSqAttrStr + s.Trim() + InlineTagAttrMatcher.CharSqAttrStr :
-                                InlineTagAttrMatcher.CharDqAttrStr + s.Trim() + InlineTagAttrMatcher.CharDqAttrStr;
+            // The parser has already taken the quotes off, so a '>' or ',' from quoted text is
+            // kept as it is. The text is only trimmed.
+            s = s.Trim();
             if (this.phase == 0) { this.TagName = s; }
             if (this.phase == 1) { this.AttrName = s; }
             if (this.phase == 2) { this.AttrValue = s; }

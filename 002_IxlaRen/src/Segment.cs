@@ -270,7 +270,7 @@ namespace IxlaRen
 		{
 			get
 			{
-				return NumberOfInlineTags + NumberOfStructuralTags;
+				return FinalView.NumberOfInlineTags + FinalView.NumberOfStructuralTags;
 			}
 		}
 

@@ -1101,6 +1101,7 @@ namespace IxlaRen
                 dc.CharValue = FormattedChar.CHR_StructTag;
                 dc.ITag = null;
                 dc.Flags = getFlagByte(c);
+                dc.Flags |= FormattedChar.FMT_BIT_MARKER;
                 dc.ChangeTrackInfo = trackInfo;
                 elements.Insert(pos, dc);
             }
@@ -1484,11 +1485,12 @@ namespace IxlaRen
             int startLength = pos;
 
             int endPos = 0;
-            // The end scan is skipped when the front scan reached the shorter builder's length.
+            // The end scan is skipped when the front scan reached the shorter builder's length,
+            // and never reaches into the part the front scan took.
             if (startLength != max)
             {
                 endPos = 0;
-                while (endPos < max)
+                while (endPos < max - startLength)
                 {
                     DecoratedChar c = elements[elements.Count - 1 - endPos];
                     DecoratedChar t = targetSegment.elements[targetSegment.elements.Count - 1 - endPos];

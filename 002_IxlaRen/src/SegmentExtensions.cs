@@ -455,6 +455,9 @@ namespace IxlaRen
 			}
 
 			List<int> instances = new List<int>();
+			// An empty search text has no occurrences.
+			if (searchText.Length == 0)
+				return instances.ToArray();
 
 			if (!onlyWholeWords)
 			{
@@ -692,6 +695,8 @@ namespace IxlaRen
                                 if (attributeCache[itagAndAttributeNameKey].Count == 0)
                                     attributeCache.Remove(itagAndAttributeNameKey);
                             }
+                            else
+                                attributes.Add(attribute); // no reference value left: keep its own
                         }
                         
                         replacementTags.Add(new InlineTag(itag.TagType, itag.Name, attributes.ToArray()));
@@ -729,8 +734,8 @@ namespace IxlaRen
             //chop off the required number from the end
             bool[] deleted = ChangeTrackData.BuildBoolArrayFromRanges(s.Text.Length, s.Deletions);
             // Scans from the end and skips deleted tags, because they do not count in the final
-            // view. Index 0 is never checked.
-            for (int i = sb.Length - 1; i > 0 && removeThisMany > 0; --i)
+            // view.
+            for (int i = sb.Length - 1; i >= 0 && removeThisMany > 0; --i)
             {
                 if (sb.GetElementAt(i).IsStructuralTag && !deleted[i])
                 {

@@ -44,6 +44,7 @@ namespace IxlaRen.Tests
             Assert.True(Language.EqualOrSubLangOfTheOther("por-BR", "por"));
             Assert.False(Language.EqualOrSubLangOfTheOther("zho-CN", "zho-TW"));
             Assert.Equal("nor", LangCodeHelper.GetMainLangCode("nno"));
+            Assert.True(Language.Similar("nob", "nno"));
             LangCodeHelper.SplitCombinedCode(LangCodeHelper.GetCombinedCode("ell", "eng"), out string source, out string target);
             Assert.Equal("ell|eng", source + "|" + target);
         }

@@ -51,6 +51,41 @@ namespace IxlaRen.Tests
         }
 
         [Fact]
+        public async System.Threading.Tasks.Task I1_TagsCountsFindTrimAndEquality()
+        {
+            SegmentBuilder builder = new SegmentBuilder();
+            builder.AppendString("Save", FormattedChar.FMT_BIT_BOLD);
+            builder.AppendStructuralTag(new SegmentBuilder.ChangeTrackInfo("reviewer", TimeStamp.UtcNow, true));
+            builder.InsertFormattedChar(0, new FormattedChar(FormattedChar.CHR_StructTag, FormattedChar.FMT_BIT_MARKER));
+            Segment segment = builder.ToSegment();
+            Assert.Equal(1, segment.FinalView.NumberOfStructuralTags);
+            Assert.Equal(1, segment.FinalView.NumberOfTags);
+            Assert.True(FormattedString.HasUniformNonDefaultFormatting(segment.FinalText));
+            Assert.False(new FormattedChar('a', 0).Equals((object)"a"));
+
+            var find = System.Threading.Tasks.Task.Run(() => segment.Find("", true, false));
+            Assert.Same(find, await System.Threading.Tasks.Task.WhenAny(find, System.Threading.Tasks.Task.Delay(5000)));
+            Assert.Empty(await find);
+
+            SegmentBuilder target = new SegmentBuilder();
+            target.AppendString(" x   ");
+            SegmentBuilder spaces = new SegmentBuilder();
+            spaces.AppendString("   ");
+            spaces.TrimCommonWhitespace(ref target, out FormattedString leading, out FormattedString trailing);
+            Assert.Equal(3, leading.Length + trailing.Length);
+            Assert.Equal("x ", target.ToSegment().FinalPlainText);
+
+            InlineTag link = new InlineTag(InlineTagTypes.Empty, "a", new[] { new AttrValPair("title", System.Guid.NewGuid()) });
+            SegmentBuilder linked = new SegmentBuilder();
+            linked.AppendInlineTag(link);
+            Segment copied = linked.ToSegment().CopyTranslatableAttributeLocations(SegmentBuilder.CreateFromString("no tags"));
+            Assert.Equal(link.Attributes, copied.ITags[0].Attributes);
+
+            InlineTagAttrItem rule = InlineTagAttrMatcher.CreateInlineTagAttrItemList("span>class>\"a,b\"")[0];
+            Assert.True(rule.MatchesInlineTag(new InlineTag(InlineTagTypes.Open, "span", new[] { new AttrValPair("class", "a,b") })));
+        }
+
+        [Fact]
         public void I2_CompactBytesAndBinaryFormatterRoundTrip()
         {
             Segment segment = BuildTaggedSegment(true);
@@ -110,6 +145,16 @@ namespace IxlaRen.Tests
             Assert.False(CharType.IsIdeograph('a'));
             Assert.Equal(BuildTaggedSegment(false).GetHashCode(), BuildTaggedSegment(false).GetHashCode());
             Assert.NotEqual(BuildTaggedSegment(false).GetHashCode(), SegmentBuilder.CreateFromString("Press Save now.").GetHashCode());
+        }
+
+        [Fact]
+        public void I4_OneDigitDayDatesAndFullWidthParentheses()
+        {
+            AnalyzedSegment analyzed = AnalyzedSegment.BuildWordsForTM(SegmentBuilder.CreateFromString("5/12/2025 5-12-2025 5.12.2025"));
+
+            Assert.Equal(new[] { "5/12/2025", "5-12-2025", "5.12.2025" }, analyzed.GetWordsAsStrings());
+            Assert.Equal(new uint[] { 777, 775, 779 }, analyzed.EntityWordInfos);
+            Assert.Equal(new[] { "（", "abc", "）" }, AnalyzedSegment.BuildWords(SegmentBuilder.CreateFromString("（abc）")).GetWordsAsStrings());
         }
     }
 }

@@ -50,9 +50,9 @@ namespace IxlaRen.Core_Structures
 			if (string.IsNullOrEmpty(langCode))
 				return "";
 
-			// "nnb" and "nno" both map to "nor". Other codes keep their first three letters, e.g.
+			// "nob" and "nno" both map to "nor". Other codes keep their first three letters, e.g.
 			// "deu-CH" gives "deu".
-			if (langCode == "nnb"
+			if (langCode == "nob"
 				|| langCode == "nno"
 			)
 				return "nor";
