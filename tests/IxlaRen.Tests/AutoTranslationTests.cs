@@ -4,6 +4,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading.Tasks;
 using IxlaRen.AutoTranslators;
 using Xunit;
 
@@ -51,6 +52,11 @@ namespace IxlaRen.Tests
             Assert.Equal(new[] { "20 kg->20kg", "on Tuesday->am Dienstag" }, hits.Select(h => h.S1 + "->" + h.S2));
             Assert.Equal(5, hits[0].StartPosInSegment.Value);
             Assert.Equal("Ship 20kg am Dienstag", handler.LookupForPreview("Ship 20 kg on Tuesday"));
+            List<Highlight> created = null;
+            handler.Lookup(SegmentBuilder.CreateFromString("Ship 20 kg on Tuesday"), ref created);
+            Assert.Equal(2, created.Count);
+            created = new List<Highlight>();
+            Assert.Empty(new AutoTranslationHandler_Impl(CreateRuleData(), true, "ger").ScanWordBoundaries(SegmentBuilder.CreateFromString("Ship 20 kg"), ref created));
         }
 
         [Fact]
@@ -66,6 +72,19 @@ namespace IxlaRen.Tests
             Assert.Equal(AutoTransRegExprTypes.DateTypes, data.Current_RegExpression_Type);
             Assert.Equal(" 12/24/2025", hit.S1);
             Assert.Equal("24. Dezember 2025", hit.S2);
+
+            AutoTranslationData spanish = new AutoTranslationData();
+            spanish.LoadDefaultDateTimeData(new CultureInfo("es-ES"), German, targetPatterns, true, false);
+            Assert.Equal("24. Dezember 2025", Lookup(new AutoTranslationHandler(spanish, true, "ger"), "Entrega el 24 de diciembre de 2025").Single().S2);
+            AutoTranslationData chinese = new AutoTranslationData();
+            chinese.LoadDefaultDateTimeData(new CultureInfo("zh-CN"), German, targetPatterns, true, false);
+            Assert.Equal("24. Dezember 2025", Lookup(new AutoTranslationHandler(chinese, true, "ger"), "日期二零二五年十二月二十四日").Single().S2);
+        }
+
+        [Fact]
+        public void ChineseLongTimeWritesZeroParts()
+        {
+            Assert.Equal("零时三十分零秒", new AutoTranslatableHit("0:30:00", "0:30:00", 0, 7).ConvertToChineseLongTime(English));
         }
 
         [Fact]
@@ -95,6 +114,8 @@ namespace IxlaRen.Tests
         public void I8_AutoTranslationSettingsSaveAndLoadBack()
         {
             AutoTranslationData data = CreateRuleData();
+            AddEntry(data.TranslationSource, "#greeting#", "Hi|Hello");
+            AddEntry(data.TranslationDest, "#greeting#", "|Hallo");
             AutoTranslationResourceHandler resources = new AutoTranslationResourceHandler();
             StringWriter writer = new StringWriter();
 
@@ -109,6 +130,15 @@ namespace IxlaRen.Tests
             Assert.Equal(data.MetricsConverterList.Cast<MetricConverter>().Select(c => c.Source + c.Dest + c.Scale + c.Offset),
                          loaded.MetricsConverterList.Cast<MetricConverter>().Select(c => c.Source + c.Dest + c.Scale + c.Offset));
             Assert.IsType<AutoTranslationData>(resources.CreateDefaultResourceObject());
+
+            // Empty sections written self-closing, and a pair whose only destination is empty.
+            Task<AutoTranslationData> sparse = Task.Run(() => resources.LoadDataContent(new StringReader(
+                "<autoTrans><customLists/><translationPairs><translationPair><name>#d#</name><pairs><pair source=\"Sunday\" destination=\"\"/></pairs></translationPair></translationPairs><conversions/></autoTrans>")));
+            Assert.True(sparse.Wait(10000));
+            Assert.Empty(sparse.Result.MetricsConverterList);
+            writer = new StringWriter();
+            resources.SaveDataContent(writer, sparse.Result);
+            Assert.Contains("<pair source=\"Sunday\" destination=\"\" />", writer.ToString());
         }
 
         [Fact]

@@ -26,6 +26,9 @@ namespace IxlaRen.Tests
 
             Assert.Equal(new[] { "ixlaren@8", "New York City@19" }, hits.OrderBy(h => h.StartPosInSegment.Value).Select(h => h.S1 + "@" + h.StartPosInSegment));
             Assert.Equal(2, highlights.Count);
+            List<Highlight> created = null;
+            new NonTranslationHandler(data, "eng").Lookup(SegmentBuilder.CreateFromString("Install IxlaRen."), ref created);
+            Assert.Single(created);
         }
 
         [Fact]

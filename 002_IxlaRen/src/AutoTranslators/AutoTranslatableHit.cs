@@ -25,7 +25,8 @@ namespace IxlaRen.AutoTranslators
 
             // Every assignment, the constructor's included, normalizes the text. Runs of 月 or 日
             // collapse to one, then each Chinese digit becomes an ASCII digit, one character at a
-            // time. 十 becomes "10" literally, so "二十" gives "210" and "十二" gives "102". A null
+            // time. 十 gives a 1 when no digit precedes it and a 0 when none follows, so "二十"
+            // gives "20", "十二" gives "12", "二十五" gives "25" and "十" gives "10". A null
             // value makes Regex.Replace throw.
             set
             {
@@ -66,7 +67,8 @@ namespace IxlaRen.AutoTranslators
                                 s2mod += "9";
                                 break;
                             case '十':
-                                s2mod += "10";
+                                s2mod += (i > 0 && "一二三四五六七八九".IndexOf(value[i - 1]) >= 0 ? "" : "1")
+                                    + (i + 1 < value.Length && "一二三四五六七八九".IndexOf(value[i + 1]) >= 0 ? "" : "0");
                                 break;
                             case '零':
                                 s2mod += "0";
@@ -354,8 +356,8 @@ namespace IxlaRen.AutoTranslators
 
         /// <summary>
         /// Like ConvertToChineseLongDate, overwrites _s2 only on success. Hour, minute and second
-        /// each follow the day rule: 14:05:30 gives 一十四时五分三十秒. A 0 value produces no digit, so
-        /// midnight gives 时 with nothing before it.
+        /// each follow the day rule: 14:05:30 gives 一十四时五分三十秒. A 0 value is written 零, so
+        /// midnight gives 零时零分零秒.
         /// </summary>
         public string ConvertToChineseLongTime(CultureInfo ci)
         {
@@ -419,9 +421,8 @@ namespace IxlaRen.AutoTranslators
                             resultString += "九";
                             break;
                         case '0':
-                            // A 0 digit adds nothing; resultString is never null here, so this
-                            // line changes nothing.
-                            resultString = resultString ?? "";
+                            // A units 0 adds nothing after 十; a value of 0 alone is written 零.
+                            if (hh.Length == 1) resultString += "零";
                             break;
                         default:
                             resultString += c;
@@ -473,7 +474,7 @@ namespace IxlaRen.AutoTranslators
                             resultString += "九";
                             break;
                         case '0':
-                            resultString = resultString ?? "";
+                            if (mm.Length == 1) resultString += "零";
                             break;
                         default:
                             resultString += c;
@@ -526,7 +527,7 @@ namespace IxlaRen.AutoTranslators
                             resultString += "九";
                             break;
                         case '0':
-                            resultString = resultString ?? "";
+                            if (ss.Length == 1) resultString += "零";
                             break;
                         default:
                             resultString += c;

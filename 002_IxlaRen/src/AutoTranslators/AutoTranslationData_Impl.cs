@@ -108,12 +108,13 @@ namespace IxlaRen.AutoTranslators
 
         /// <summary>
         /// Year, month and day are written in Chinese numerals here. The year takes two to four
-        /// characters, and month and day take one or two, with the character for ten allowed. The
-        /// captured characters go into the ${yr}, ${m} and ${d} replacement unchanged.
+        /// characters, the month one or two and the day one to three (二十四 is 24), with the
+        /// character for ten allowed. The captured characters go into the ${yr}, ${m} and ${d}
+        /// replacement unchanged.
         /// </summary>
-        public static string gZhoLongDateRegExpr = @"\s*(?<yr>[零一二三四五六七八九]{2,4})\s*年\s*(?<m>[零一二三四五六七八九十]{1,2})\s*月\s*(?<d>[零一二三四五六七八九十]{1,2})\s*日";
+        public static string gZhoLongDateRegExpr = @"\s*(?<yr>[零一二三四五六七八九]{2,4})\s*年\s*(?<m>[零一二三四五六七八九十]{1,2})\s*月\s*(?<d>[零一二三四五六七八九十]{1,3})\s*日";
         public static string gZhoLongYearMonthRegExpr = @"\s*(?<yr>[零一二三四五六七八九]{2,4})\s*年\s*(?<m>[零一二三四五六七八九十]{1,2})\s*月\s*";
-        public static string gZhoLongMonthDayRegExpr = @"\s*(?<m>[零一二三四五六七八九十]{1,2})\s*月\s*(?<d>[零一二三四五六七八九十]{1,2})\s*日";
+        public static string gZhoLongMonthDayRegExpr = @"\s*(?<m>[零一二三四五六七八九十]{1,2})\s*月\s*(?<d>[零一二三四五六七八九十]{1,3})\s*日";
 
         /// <summary>
         /// Western long-date shapes are added for any source that is not a nonspacing language,
@@ -765,9 +766,14 @@ namespace IxlaRen.AutoTranslators
             // Automatically created patterns, such as the LongDatePattern in zh-CN, is in the format
             // yyyy年M月d日
             // These are NOT escaped, and hence must be escaped first
+            // Quoted literal text, such as ' de ' in es-ES, is set aside behind one private-use
+            // character per piece, so its letters are not read as tokens; it is put back escaped
+            // at the end.
+            List<string> literals = new List<string>();
+            pattern = Regex.Replace(pattern, @"'[^']*'|""[^""]*""", m => { literals.Add(m.Value.Substring(1, m.Length - 2)); return ((char)(0xE100 + literals.Count - 1)).ToString(); });
             pattern = pattern.Replace(@"'", string.Empty);
-            // Quote marks that delimit literal text in .NET format strings are removed, and the
-            // text between them is kept.
+            // Remaining quote marks that delimit literal text in .NET format strings are removed,
+            // and the text between them is kept.
             pattern = pattern.Replace(@"""", string.Empty);
             // Escaping makes separators literal: "dd.MM.yyyy" becomes dd\.MM\.yyyy, so '.' no
             // longer matches any character. Regex.Escape also turns a space into "\ ".
@@ -823,6 +829,8 @@ namespace IxlaRen.AutoTranslators
                 pattern = pattern.Replace(gD1Placeholder, gD1RegExpr);
             }
 
+            for (int i = 0; i < literals.Count; i++)
+                pattern = pattern.Replace(((char)(0xE100 + i)).ToString(), Regex.Escape(literals[i]));
             return pattern;
         }
 
@@ -836,6 +844,10 @@ namespace IxlaRen.AutoTranslators
             // Automatically created patterns, such as the LongTimePattern in zh-CN, is in the format
             // h:mm:ss
             // These are NOT escaped, and hence must be escaped first
+            // Quoted literal text, such as ' Uhr' in de-DE, is set aside as in
+            // ConvertDatePatternToRegExp.
+            List<string> literals = new List<string>();
+            pattern = Regex.Replace(pattern, @"'[^']*'|""[^""]*""", m => { literals.Add(m.Value.Substring(1, m.Length - 2)); return ((char)(0xE100 + literals.Count - 1)).ToString(); });
             pattern = pattern.Replace(@"'", string.Empty);
             pattern = pattern.Replace(@"""", string.Empty);
             pattern = Regex.Escape(pattern);
@@ -878,6 +890,8 @@ namespace IxlaRen.AutoTranslators
                 pattern = pattern.Replace(gY5Placeholder, gTimeDesignatorRegExpr);
             }
 
+            for (int i = 0; i < literals.Count; i++)
+                pattern = pattern.Replace(((char)(0xE100 + i)).ToString(), Regex.Escape(literals[i]));
             return pattern;
         }
     }

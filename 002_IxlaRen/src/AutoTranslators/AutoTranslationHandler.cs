@@ -98,7 +98,11 @@ namespace IxlaRen.AutoTranslators
             // parameter. A plain List<Highlight> type would not match.
             Type p1 = typeof(List<Highlight>).MakeByRefType();
             Type p2 = typeof(bool);
-            return t.GetMethod(NamesToSetAtRunTime.g76_AutoTransHdlr_mtd_lookup, new Type[] { p0, p1, p2 }).Invoke(Implement_obj, new object[] { segment, highLights, performOnOriginalView }) as AutoTranslatableHit[];
+            // Invoke writes the ref argument back into the array only, so it is copied out to the caller.
+            object[] args = new object[] { segment, highLights, performOnOriginalView };
+            AutoTranslatableHit[] hits = t.GetMethod(NamesToSetAtRunTime.g76_AutoTransHdlr_mtd_lookup, new Type[] { p0, p1, p2 }).Invoke(Implement_obj, args) as AutoTranslatableHit[];
+            highLights = (List<Highlight>)args[1];
+            return hits;
         }
 
         public string LookupForPreview(string input)

@@ -452,7 +452,7 @@ namespace IxlaRen.AutoTranslators
 
 		public AutoTranslatableHit[] ScanWordBoundaries(Segment segment, ref List<Highlight> highLights, bool performOnOriginalView = false)
 		{
-			Segment srcSegment = null;
+			Segment srcSegment = segment;
 			List<string> sentenceList = new List<string>();
 			AutoTranslatableHit[] highlightsAsArray = new AutoTranslatableHit[highLights.Count];
 			if (object.Equals(srcSegment, Segment.Empty) || srcSegment.FinalView.PlainText.Length == 0)
@@ -942,7 +942,7 @@ namespace IxlaRen.AutoTranslators
 				ListContainer OneRuleSet2 = (ListContainer)autoTranslationData.RegexExtensionNames.List[k];
 				for (int l = 0; l < OneRuleSet2.List.Count; l++)
 				{
-					CustomLists.Add(autoTranslationData.RegexExtensionNames.Names[k].ToString(), OneRuleSet2.List[0].ToString());
+					CustomLists.Add(autoTranslationData.RegexExtensionNames.Names[k].ToString(), OneRuleSet2.List[l].ToString());
 				}
 			}
 			for (int m = 0; m < autoTranslationData.TranslationSource.Names.Count; m++)

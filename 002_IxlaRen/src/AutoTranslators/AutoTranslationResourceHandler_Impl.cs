@@ -112,12 +112,12 @@ namespace IxlaRen.AutoTranslators
                     result.WriteEndElement();
                     WriteNewLineWithSpace(result, 3);
                     result.WriteStartElement("pairs");
-                    // Only the source count is checked. lcDest.List[0] is read under the same
-                    // condition, so the destination must be non-empty whenever the source is.
+                    // Only the source count is checked. A destination container with no entry,
+                    // as a single pair with an empty destination loads, reads as one empty piece.
                     if (lcSource.List.Count > 0)
                     {
                         string[] sources = ((string)lcSource.List[0]).Split(new char[] { '|' });
-                        string[] destinations = ((string)lcDest.List[0]).Split(new char[] { '|' }); //Assumption: Both lists have same amount of elements
+                        string[] destinations = (lcDest.List.Count > 0 ? (string)lcDest.List[0] : string.Empty).Split(new char[] { '|' }); //Assumption: Both lists have same amount of elements
                         for (int j = 0; j < sources.Length; j++)
                         {
                             WriteNewLineWithSpace(result, 4);
@@ -210,10 +210,11 @@ namespace IxlaRen.AutoTranslators
                 if (!reader.Name.Equals("autoTrans"))
                     throw new Exception("Invalid root element");
 
-                // Each section reader returns positioned on its own end tag, and the next Read
-                // moves past it. Unknown elements are stepped over node by node. A section that
+                // Each section reader returns positioned on its own end tag, or on the section
+                // itself when it is empty, and the next Read moves past it. Unknown elements are stepped over node by node. A section that
                 // appears twice keeps only its last occurrence, because each reader assigns a
-                // fresh container.
+                // fresh container. An empty root written self-closing has no sections to read.
+                if (!reader.IsEmptyElement)
                 do
                 {
                     reader.Read();
@@ -267,6 +268,8 @@ namespace IxlaRen.AutoTranslators
         private void ReadAutoTransRules(XmlTextReader reader, ref AutoTranslationData atd)
         {
             ListContainer lcList = new ListContainer();
+            // A section written empty and self-closing has no end tag to stop at.
+            if (!reader.IsEmptyElement)
             do
             {
                 reader.Read();
@@ -332,6 +335,7 @@ namespace IxlaRen.AutoTranslators
         private void ReadCustomLists(XmlTextReader reader, ref AutoTranslationData atd)
         {
             ListContainer lcList = new ListContainer();
+            if (!reader.IsEmptyElement)
             do
             {
                 reader.Read();
@@ -367,7 +371,7 @@ namespace IxlaRen.AutoTranslators
                             name = reader.Value;
                         }
                     }
-                    else if (reader.Name.Equals("items"))
+                    else if (reader.Name.Equals("items") && !reader.IsEmptyElement)
                     {
                         do
                         {
@@ -412,6 +416,7 @@ namespace IxlaRen.AutoTranslators
         {
             ListContainer lcSource = new ListContainer();
             ListContainer lcDest = new ListContainer();
+            if (!reader.IsEmptyElement)
             do
             {
                 reader.Read();
@@ -449,7 +454,7 @@ namespace IxlaRen.AutoTranslators
                             name = reader.Value;
                         }
                     }
-                    else if (reader.Name.Equals("pairs"))
+                    else if (reader.Name.Equals("pairs") && !reader.IsEmptyElement)
                     {
                         do
                         {
@@ -469,8 +474,10 @@ namespace IxlaRen.AutoTranslators
                             }
                         }
                         while (!(reader.Name.Equals("pairs") && reader.NodeType == XmlNodeType.EndElement));
-                        srcs = srcs.Trim(new char[] { '|' });
-                        dests = dests.Trim(new char[] { '|' });
+                        // Only the leading '|' of each join is dropped, so empty pieces keep
+                        // their places on both sides.
+                        srcs = srcs.Length > 0 ? srcs.Substring(1) : srcs;
+                        dests = dests.Length > 0 ? dests.Substring(1) : dests;
                     }
                 }
             }
@@ -507,6 +514,7 @@ namespace IxlaRen.AutoTranslators
         private void ReadConversions(XmlTextReader reader, ref AutoTranslationData atd)
         {
             atd.MetricsConverterList = new ArrayList(); //needed if resource file wasnt found/ default constructor was not invoked 
+            if (!reader.IsEmptyElement)
             do
             {
                 reader.Read();

@@ -41,7 +41,11 @@ namespace IxlaRen.AutoTranslators
             Type hr_list_type = typeof(List<Highlight>).MakeByRefType();
             Type b_type = typeof(bool);
 
-            return (_implement_obj.GetType().GetMethod(NamesToSetAtRunTime.g76_AutoTransHdlr_mtd_lookup, new Type[] { seg_type, hr_list_type, b_type }).Invoke(_implement_obj, new object[] { input, highLights, performOnOriginalView })) as List<NonTranslatableHit>;
+            // Invoke writes the ref argument back into the array only, so it is copied out to the caller.
+            object[] args = new object[] { input, highLights, performOnOriginalView };
+            List<NonTranslatableHit> hits = (_implement_obj.GetType().GetMethod(NamesToSetAtRunTime.g76_AutoTransHdlr_mtd_lookup, new Type[] { seg_type, hr_list_type, b_type }).Invoke(_implement_obj, args)) as List<NonTranslatableHit>;
+            highLights = (List<Highlight>)args[1];
+            return hits;
         }
 
     }

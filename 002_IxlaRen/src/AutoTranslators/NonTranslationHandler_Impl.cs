@@ -56,7 +56,7 @@ namespace IxlaRen.AutoTranslators
 
         /// <summary>
         /// Keeps the longest hits. Hits are sorted by ascending length and walked from the end, and
-        /// a hit is dropped when its start falls inside a hit already kept. Example: "New York
+        /// a hit is dropped when its range overlaps a hit already kept. Example: "New York
         /// City" at 0 (length 13) is kept and "York" at 4 is dropped.
         /// </summary>
         private List<NonTranslatableHit> RemoveIntersectingEntries(List<NonTranslatableHit> array)
@@ -70,7 +70,7 @@ namespace IxlaRen.AutoTranslators
                 bool flag = true;
                 for (int j = 0; j < list.Count; j++)
                 {
-                    if (nonTranslatableHit.StartPosInSegment >= list[j].StartPosInSegment && nonTranslatableHit.StartPosInSegment < list[j].StartPosInSegment + list[j].LengthInSegment)
+                    if (nonTranslatableHit.StartPosInSegment + nonTranslatableHit.LengthInSegment > list[j].StartPosInSegment && nonTranslatableHit.StartPosInSegment < list[j].StartPosInSegment + list[j].LengthInSegment)
                     {
                         flag = false;
                         break;
