@@ -142,5 +142,47 @@ namespace IxlaRen.Tests
             Assert.IsType<ArgumentException>(Assert.Throws<TargetInvocationException>(() => handler.UpdateRegexList()).InnerException);
             Assert.Equal("([a-z", handler.StringBeingValidated);
         }
+
+        [Fact]
+        public void ListContainerAndStrDictKeepKeysAlignedWithValues()
+        {
+            ListContainer rules = new ListContainer();
+            ListContainer first = new ListContainer { Name = new System.Text.RegularExpressions.Regex("a-b") };
+            rules.Add(first, "first");
+            rules.Add(new ListContainer { Name = new System.Text.RegularExpressions.Regex("c") }, "second");
+            rules.Add(new ListContainer { Name = new System.Text.RegularExpressions.Regex("d-e") }, "third");
+
+            rules.RemoveElement(first);
+            Assert.Equal(0, rules.FindName("second"));
+            typeof(ListContainer).GetMethod("ClearExpressionsThatDoesNotContain", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(rules, new object[] { "-" });
+            Assert.Equal(new object[] { "third" }, rules.Names.ToArray());
+
+            ListContainer unnamed = new ListContainer();
+            unnamed.Add(new ListContainer { Name = "x" });
+            unnamed.Add(new ListContainer { Name = "y" });
+            Assert.Equal(1, unnamed.RemoveName("y"));
+            Assert.Single(unnamed.Names);
+
+            StrDict dict = new StrDict();
+            dict.Add("a", null);
+            dict.Add("b", "x");
+            Assert.Equal("x", dict.GetValueByIndex("b"));
+        }
+
+        [Fact]
+        public void RulePreprocesserRejectsALeadingQuantifiedGroupAndRoundTripsOnePipedChild()
+        {
+            RulePreprocesser preprocesser = new RulePreprocesser();
+            ListContainer rules = new ListContainer();
+            AddEntry(rules, "(a+)+b", "x|y");
+            AddEntry(rules, "c", "z");
+
+            ListContainer roundTrip = preprocesser.SplitTransform(preprocesser.ConcatTransform(rules, true), true);
+            Assert.Equal("x|y", ((ListContainer)roundTrip.List[0]).List[0]);
+
+            Assert.False(preprocesser.IsEverySegmentationRuleAllowed(rules));
+            preprocesser.RemoveNotAllowedSegmentationRules(rules);
+            Assert.Equal(new object[] { "c" }, rules.Names.ToArray());
+        }
     }
 }

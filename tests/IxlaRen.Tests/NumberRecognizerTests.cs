@@ -42,6 +42,15 @@ namespace IxlaRen.Tests
         }
 
         [Fact]
+        public void MixedHitEndingTheSegmentWithAPeriodHasVeryLowPriorityAfterLeadingSpaces()
+        {
+            NumberHit hit = new NumberRecognizer(new ImmersiveNumberSettings("eng"), new ImmersiveNumberSettings("ger"))
+                .Lookup(SegmentBuilder.CreateFromString("  Model A12.")).Single();
+
+            Assert.Equal(NumberHit.NumberType.VeryLowPriorityMixed, hit.NumberStructure.OriginalGroupType);
+        }
+
+        [Fact]
         public void MissingSettingsLeaveTheRecognizerInert()
         {
             Assert.Null(new NumberRecognizer(null, new ImmersiveNumberSettings("ger")).Lookup(SegmentBuilder.CreateFromString("1,234.5")));

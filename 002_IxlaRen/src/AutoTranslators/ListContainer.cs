@@ -92,6 +92,7 @@ namespace IxlaRen.AutoTranslators
 				if (list[i] == element)
 				{
 					list.RemoveAt(i);
+					names.RemoveAt(i);
 					return i;
 				}
 			}
@@ -108,10 +109,10 @@ namespace IxlaRen.AutoTranslators
 		{
 			for (int i = 0; i < list.Count; i++)
 			{
-				if (((ListContainer)list[i]).Name == name)
+				if (Equals(((ListContainer)list[i]).Name, name))
 				{
 					list.RemoveAt(i);
-					names.Remove(name);
+					names.RemoveAt(i);
 					return i;
 				}
 			}
@@ -162,7 +163,7 @@ namespace IxlaRen.AutoTranslators
 		// Encuentra el elemento con nombre name y devuelve la posicion
 		public int FindName(string name)
 		{
-			// ArrayList.IndexOf uses Equals, so string names match by value here, unlike
+			// ArrayList.IndexOf uses Equals, so string names match by value here, as in
 			// RemoveName.
 			return names.IndexOf(name);
 		}
@@ -177,6 +178,7 @@ namespace IxlaRen.AutoTranslators
 				if (!((Regex)((ListContainer)this.list[i]).Name).ToString().Contains(divPattern))
 				{
 					this.list.RemoveAt(i);
+					this.names.RemoveAt(i);
 				}
 			}
 		}

@@ -28,8 +28,9 @@ namespace IxlaRen.AutoTranslators
 
         /// <summary>
         /// Creates the folder if needed. A missing file yields a fresh empty table on each call,
-        /// and nothing is cached. Read errors are swallowed. The table is cached before ReadXml, so
-        /// after a failed read later calls return that same, possibly partly filled, table.
+        /// and nothing is cached. A read error is shown as Save shows its errors. The table is cached
+        /// before ReadXml, so after a failed read later calls return that same, possibly partly
+        /// filled, table.
         /// </summary>
         public static CommonExpsDataTable Load()
         {
@@ -57,8 +58,9 @@ namespace IxlaRen.AutoTranslators
                     return _myregularexpressions;
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                MessageBox.Show(ex.Message, Resources.str_name_error, MessageBoxButtons.OK);
             }
 
             return new CommonExpsDataTable();

@@ -190,7 +190,7 @@ namespace IxlaRen.AutoTranslators
 
                 for (int j = 0; j < withoutOverlappingHits.Count; j++)
                 {
-                    if (hit.StartPosInSegment >= withoutOverlappingHits[j].StartPosInSegment && hit.StartPosInSegment < withoutOverlappingHits[j].StartPosInSegment + withoutOverlappingHits[j].LengthInSegment)
+                    if (hit.StartPosInSegment + hit.LengthInSegment > withoutOverlappingHits[j].StartPosInSegment && hit.StartPosInSegment < withoutOverlappingHits[j].StartPosInSegment + withoutOverlappingHits[j].LengthInSegment)
                     {
                         toadd = false;
                         break;
@@ -710,7 +710,7 @@ namespace IxlaRen.AutoTranslators
                     }
 
 
-                    if (type == NumberHit.NumberType.MixedAnything && m.Value.EndsWith(".") && m.Index + m.Value.Length == sourceSegment.FinalView.PlainText.Length)
+                    if (type == NumberHit.NumberType.MixedAnything && m.Value.EndsWith(".") && ntr.StartPos + m.Index + m.Value.Length == sourceSegment.FinalView.PlainText.Length)
                     {
                         tempType = NumberHit.NumberType.VeryLowPriorityMixed;
                     }

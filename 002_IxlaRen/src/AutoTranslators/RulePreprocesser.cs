@@ -222,8 +222,8 @@ namespace IxlaRen.AutoTranslators
         /// <summary>
         /// Reverse of ConcatTransform. With brackets, items split only at ")|(" and each part loses
         /// its outer parentheses: "(a)|(b\|c)" gives "a" and "b|c". An item without ")|(" is kept
-        /// as is, without unescaping. Without brackets, the split is at every "|" not preceded by a
-        /// backslash: "a|b\|c" gives "a" and "b|c".
+        /// whole and only unescaped: "b\|c" gives "b|c". Without brackets, the split is at every
+        /// "|" not preceded by a backslash: "a|b\|c" gives "a" and "b|c".
         /// </summary>
         public ListContainer SplitTransform(ListContainer mainList, bool brackets)
         {
@@ -273,7 +273,7 @@ namespace IxlaRen.AutoTranslators
                         }
                         else
                         {
-                            outputList.Add(concatenatedString);
+                            outputList.Add(DeescapePipes(concatenatedString));
                         }
 
                     }
@@ -490,17 +490,17 @@ namespace IxlaRen.AutoTranslators
 
         /// <summary>
         /// Pairs each unescaped "(" with its closing ")" using a stack. A ")" with no open "(" is
-        /// ignored, and unclosed "(" are dropped. The scan starts at 1 so input[i - 1] exists.
+        /// ignored, and unclosed "(" are dropped. A "(" at index 0 has no backslash before it.
         /// </summary>
         private void findPairs(string input, ArrayList pairs)
         {
             ArrayList find = new ArrayList();
 
-            for (int i = 1; i < input.Length; i++)
+            for (int i = 0; i < input.Length; i++)
             {
                 if (input[i] == '(')
                 {
-                    if (input[i - 1].ToString() != @"\")
+                    if (i == 0 || input[i - 1].ToString() != @"\")
                     {
                         find.Add(i);
                         continue;
@@ -508,7 +508,7 @@ namespace IxlaRen.AutoTranslators
                 }
                 if (input[i] == ')')
                 {
-                    if (input[i - 1].ToString() != @"\")
+                    if (i != 0 && input[i - 1].ToString() != @"\")
                     {
                         int last = find.Count - 1;
                         pair p = new pair();
@@ -614,7 +614,7 @@ namespace IxlaRen.AutoTranslators
                 ListContainer segmentRule = (ListContainer) input.List[i];
                 if (!isSegmentationRuleAllowed(segmentRule.Name.ToString(), notAllowed))
                 {
-                    input.List.RemoveAt(i);
+                    input.RemoveAt(i);
                 }
             }
         }

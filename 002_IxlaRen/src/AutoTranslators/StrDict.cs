@@ -70,20 +70,17 @@ namespace IxlaRen.AutoTranslators
         }
         
         /// <summary>
-        /// Grows by one slot only when the array is empty or its last slot is filled; otherwise the
-        /// trailing null slot is reused.
+        /// Grows by one slot, also when the last slot holds null, so Index and Value stay the same
+        /// length.
         /// </summary>
         private void Extend(ref string[] myArray)
         {
-            if (myArray.Length == 0 || myArray[myArray.Length - 1] != null)
+            string[] tmp = new string[myArray.Length + 1];
+            for (int i = 0; i <= myArray.GetUpperBound(0); i++)
             {
-                string[] tmp = new string[myArray.Length + 1];
-                for (int i = 0; i <= myArray.GetUpperBound(0); i++)
-                {
-                    tmp[i] = myArray[i];
-                }
-                myArray = tmp;
+                tmp[i] = myArray[i];
             }
+            myArray = tmp;
         }
         /// <summary>
         /// Returns a new array of the keys in insertion order, so changing it does not affect the
@@ -123,12 +120,12 @@ namespace IxlaRen.AutoTranslators
         public void EscapeSeparatedValueList(string index, char separator)
         {
             string SeparatedValueList = GetValueByIndex(index);
-            string EscapedSeparatedValueList = "";
+            string EscapedSeparatedValueList = null;
 
             foreach (string valuetoescape in SeparatedValueList.Split(new char[] { separator }))
             {
                 string escapedvaluetoescape = Regex.Escape(valuetoescape);
-                EscapedSeparatedValueList = (EscapedSeparatedValueList == "") ? escapedvaluetoescape : EscapedSeparatedValueList + separator.ToString() + escapedvaluetoescape;
+                EscapedSeparatedValueList = (EscapedSeparatedValueList == null) ? escapedvaluetoescape : EscapedSeparatedValueList + separator.ToString() + escapedvaluetoescape;
             }
             SetValueByIndex(index, EscapedSeparatedValueList);
         }
@@ -144,12 +141,12 @@ namespace IxlaRen.AutoTranslators
         public void UnEscapeSeparatedValueList(string index, char separator)
         {
             string SeparatedValueList = GetValueByIndex(index);
-            string UnEscapedSeparatedValueList = "";
+            string UnEscapedSeparatedValueList = null;
 
             foreach (string valuetoescape in SeparatedValueList.Split(new char[] { separator }))
             {
                 string escapedvaluetoescape = Regex.Unescape(valuetoescape);
-                UnEscapedSeparatedValueList = (UnEscapedSeparatedValueList == "") ? escapedvaluetoescape : UnEscapedSeparatedValueList + separator.ToString() + escapedvaluetoescape;
+                UnEscapedSeparatedValueList = (UnEscapedSeparatedValueList == null) ? escapedvaluetoescape : UnEscapedSeparatedValueList + separator.ToString() + escapedvaluetoescape;
             }
             SetValueByIndex(index, UnEscapedSeparatedValueList);
         }
@@ -176,10 +173,10 @@ namespace IxlaRen.AutoTranslators
                     }
                 }
             }
-            string SortedValueList = "";
+            string SortedValueList = null;
             foreach (string valuetosort in valuearray)
             {
-                SortedValueList = (SortedValueList == "") ? valuetosort : SortedValueList + separator.ToString() + valuetosort;
+                SortedValueList = (SortedValueList == null) ? valuetosort : SortedValueList + separator.ToString() + valuetosort;
             }
             SetValueByIndex(index, SortedValueList);
         }
@@ -213,15 +210,15 @@ namespace IxlaRen.AutoTranslators
                     }
                 }
             }
-            string SortedValueList = "";
+            string SortedValueList = null;
             foreach (string valuetosort in valuearray)
             {
-                SortedValueList = (SortedValueList == "") ? valuetosort : SortedValueList + separator.ToString() + valuetosort;
+                SortedValueList = (SortedValueList == null) ? valuetosort : SortedValueList + separator.ToString() + valuetosort;
             }
-            string SortedTiedValueList = "";
+            string SortedTiedValueList = null;
             foreach (string tiedvaluetosort in tiedvaluearray)
             {
-                SortedTiedValueList = (SortedTiedValueList == "") ? tiedvaluetosort : SortedTiedValueList + separator.ToString() + tiedvaluetosort;
+                SortedTiedValueList = (SortedTiedValueList == null) ? tiedvaluetosort : SortedTiedValueList + separator.ToString() + tiedvaluetosort;
             }
             SetValueByIndex(index, SortedValueList);
             tiedvaluelist = SortedTiedValueList;
