@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Globalization;
@@ -39,6 +40,22 @@ namespace IxlaRen.Tests
             Get<TextBox>(owner, textBox).Text = text;
             Get<Button>(owner, button).PerformClick();
             Application.DoEvents();
+        }
+
+        /// <summary>Types the text into the box and presses Enter in it.</summary>
+        private static void PressEnter(object owner, string textBox, string text)
+        {
+            TextBox box = Get<TextBox>(owner, textBox);
+            box.Text = text;
+            typeof(Control).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(box, new object[] { new KeyEventArgs(Keys.Return) });
+            Application.DoEvents();
+        }
+
+        /// <summary>Makes the row current and clicks the grid, which fills the editor's text boxes from it.</summary>
+        private static void ClickRow(DataGrid grid, int row)
+        {
+            grid.CurrentRowIndex = row;
+            typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(grid, new object[] { EventArgs.Empty });
         }
 
         private static AutoTranslationHandler CreateDefaultHandler()
@@ -141,6 +158,97 @@ namespace IxlaRen.Tests
                 typeof(ToolStrip).GetMethod("OnItemClicked", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(menu, new object[] { new ToolStripItemClickedEventArgs(addEntry) });
                 Assert.Equal("Weight", menu.Items[0].Text);
                 Assert.Contains("Weight", File.ReadAllText(Path.Combine(configFolder, ATSettingsControl.gGCTFolderName, ATSettingsControl.gMyRegularExpressionsFileName)));
+            }
+        }
+
+        [Fact]
+        public void RulesEditorKeepsItsLimitsWhenEnterIsPressed()
+        {
+            ListContainer patterns = new ListContainer();
+            foreach (string[] rule in new[] { new[] { "a", "1", "2" }, new[] { "b", "1" } })
+            {
+                ListContainer pattern = new ListContainer { Name = rule[0] };
+                foreach (string replacement in rule.Skip(1))
+                    pattern.Add(replacement);
+                patterns.Add(pattern, pattern.Name);
+            }
+            ATSettingsControl rules = new ATSettingsControl { MaxMainElement = 2, MaxChildElement = 2 };
+            List<string> messages = new List<string>();
+
+            using (Form form = new Form { ClientSize = new Size(600, 320) })
+            using (Timer timer = WatchDialogs(messages))
+            {
+                form.Controls.Add(rules);
+                form.Show();
+                // "a" is selected and its replacements are full.
+                rules.MainList = patterns;
+                Application.DoEvents();
+                Assert.False(Get<Button>(rules, "btnChildAdd").Enabled);
+
+                // Enter adds nothing to a full replacement list nor to a full pattern list.
+                PressEnter(rules, "txtChild", "3");
+                PressEnter(rules, "txtMain", "c");
+                Assert.Equal(new object[] { "1", "2" }, ((ListContainer)patterns.List[0]).List.ToArray());
+                Assert.Equal(new object[] { "a", "b" }, patterns.Names.ToArray());
+                Assert.Equal(new[] { Strings.GetString("Msg_ListFull"), Strings.GetString("Msg_ListFull") }, messages);
+
+                // A pattern with room left takes replacements again.
+                Get<ListBox>(rules, "lstMain").SelectedIndex = 1;
+                Assert.True(Get<Button>(rules, "btnChildAdd").Enabled);
+            }
+        }
+
+        [Fact]
+        public void PairAndConversionTablesRefuseAChangedDuplicateSourceAndHandleDeletes()
+        {
+            AutoTranslationHandler handler = CreateDefaultHandler();
+            AutoTranslationControl page = new AutoTranslationControl { Dock = DockStyle.Fill };
+            page.AutoTranslationHandler = handler;
+            page.Init();
+            List<string> messages = new List<string>();
+
+            using (Form form = new Form { ClientSize = new Size(720, 560) })
+            using (Timer timer = WatchDialogs(messages))
+            {
+                form.Controls.Add(page);
+                form.Show();
+                Application.DoEvents();
+                TabControl tabs = Get<TabControl>(page, "tabControl");
+
+                // Translation pairs: the first month's source changed to the second's.
+                tabs.SelectedIndex = 2;
+                Application.DoEvents();
+                ATSettingsControlEx pairs = Get<ATSettingsControlEx>(page, "lang2Control");
+                ListBox groups = Get<ListBox>(pairs, "lstMain");
+                groups.SelectedIndex = groups.Items.IndexOf("#GALDENIAenMONS#");
+                ListContainer months = (ListContainer)pairs.MainList1.List[pairs.MainList1.FindName("#GALDENIAenMONS#")];
+                ClickRow(pairs.dataGrid, 0);
+                Type(pairs, "txtSource", (string)months.List[1], "btnChange");
+                Assert.Equal(new[] { Strings.GetString("Msg_SameItem") }, messages);
+                Assert.Equal("January", months.List[0]);
+                // Deleting both pairs of a group leaves it empty in the handler.
+                groups.SelectedIndex = groups.Items.IndexOf("#GALDENIAenTDSG#");
+                Get<Button>(pairs, "btnDel").PerformClick();
+                Get<Button>(pairs, "btnDel").PerformClick();
+                Assert.Empty(((ListContainer)handler.TranslationSource.List[handler.TranslationSource.FindName("#GALDENIAenTDSG#")]).List);
+
+                // Conversions: the first rule's source changed to the second's.
+                tabs.SelectedIndex = 3;
+                Application.DoEvents();
+                ConvControl conversions = Get<ConvControl>(page, "convControl");
+                ClickRow(conversions.dataGrid, 0);
+                Type(conversions, "txtSource", "°F", "btnChange");
+                Assert.Equal(new[] { Strings.GetString("Msg_SameItem"), Strings.GetString("Msg_SameItem") }, messages);
+                Assert.Equal("inch", ((MetricConverter)conversions.MetricConverterList[0]).Source);
+
+                // Deleting the first of three rules leaves the other two editable.
+                Get<Button>(conversions, "btnDel").PerformClick();
+                Assert.Equal(2, conversions.MetricConverterList.Count);
+                Assert.True(Get<Button>(conversions, "btnChange").Enabled && Get<Button>(conversions, "btnDel").Enabled);
+                // With no rules from the host, Delete has nothing to remove.
+                conversions.MetricConverterList = new ArrayList();
+                Get<Button>(conversions, "btnDel").PerformClick();
+                Assert.Empty(conversions.MetricConverterList);
             }
         }
 

@@ -367,6 +367,7 @@ namespace IxlaRen.UI
 			// The editor's table replaces the current one whatever button closed the dialog, and
 			// the menu is rebuilt from it.
 			this._myregularexpressions = dlg.MyRegularExpressions;
+			dlg.Dispose();
 
 			ResetMyRegularExpressionsMenuItems();
 
@@ -412,8 +413,9 @@ namespace IxlaRen.UI
 
 			this.ctxmenuReplacements.Items.Add(new ToolStripSeparator());
 			// and then populate it the regular expression menu items
-			foreach(RegexItem itm in itms)
-				this.ctxmenuReplacements.Items.Add(itm.DisplayText).Tag = itm;
+			if (itms != null)
+				foreach(RegexItem itm in itms)
+					this.ctxmenuReplacements.Items.Add(itm.DisplayText).Tag = itm;
 
 		} // fn
 
@@ -1015,8 +1017,7 @@ namespace IxlaRen.UI
                 this.lstChild.SelectedIndex = 0;
                 this.btnChildDel.Enabled = true;
                 this.btnChildChange.Enabled = true;
-                if (tmpListCon.List.Count == this.maxChildElement)
-                    this.btnChildAdd.Enabled = false;
+                this.btnChildAdd.Enabled = tmpListCon.List.Count != this.maxChildElement;
             }
             else
             {
@@ -1052,7 +1053,7 @@ namespace IxlaRen.UI
             if (this.mainList.FindName(this.txtMain.Text) == -1 && this.txtMain.Text != "" && this.txtMain.Text != null)
             {
                 // A limit of 0 means no limit.
-                if ((this.maxMainElement != 0 && this.mainList.List.Count <= this.maxMainElement) || this.maxMainElement == 0)
+                if ((this.maxMainElement != 0 && this.mainList.List.Count < this.maxMainElement) || this.maxMainElement == 0)
                 {
                     ListContainer newContainer = new ListContainer();
                     newContainer.Name = this.txtMain.Text;
@@ -1101,7 +1102,7 @@ namespace IxlaRen.UI
 
         private void addChild()
         {
-            if (this.ValidateItemBeforeSave != null && !this.ValidateItemBeforeSave(this.txtMain.Text))
+            if (this.ValidateItemBeforeSave != null && !this.ValidateItemBeforeSave(this.txtChild.Text))
                 return;
 
             if (this.lstMain.SelectedIndex < 0)
@@ -1114,7 +1115,7 @@ namespace IxlaRen.UI
 
             if (tmpList.FindElement(this.txtChild.Text) == -1 && this.txtChild.Text != "" && this.txtChild.Text != null)
             {
-                if ((this.maxChildElement != 0 && tmpList.List.Count <= this.maxChildElement) || this.maxChildElement == 0)
+                if ((this.maxChildElement != 0 && tmpList.List.Count < this.maxChildElement) || this.maxChildElement == 0)
                 {
                     tmpList.Add((Object)this.txtChild.Text);
                     this.mainList.List[index] = tmpList;
@@ -1185,7 +1186,7 @@ namespace IxlaRen.UI
 
         private void saveChildChange()
         {
-            if (this.ValidateItemBeforeSave != null && !this.ValidateItemBeforeSave(this.txtMain.Text))
+            if (this.ValidateItemBeforeSave != null && !this.ValidateItemBeforeSave(this.txtChild.Text))
                 return;
 
             if (this.lstMain.SelectedIndex < 0)
@@ -1281,7 +1282,7 @@ namespace IxlaRen.UI
 
             this.mainList.List[index] = tmpList;
             this.lstChild.Items.RemoveAt(this.lstChild.SelectedIndex);
-            this.lstChild.BackColor = Color.Orange;
+            this.lstChild.BackColor = (tmpList.List.Count == 0) ? Color.Orange : Color.White;
 
             if (tmpList.List.Count >= 1)
             {

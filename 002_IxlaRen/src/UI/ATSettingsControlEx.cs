@@ -892,7 +892,7 @@ private System.Windows.Forms.DataGridTextBoxColumn dataGridTextBoxColumn2;
 
 
 			// Error check to prevent null entries by verifying the input strings!
-			if(validateRow(values, true, -1))
+			if((maxChildElement == 0 || subList1.List.Count < maxChildElement) && validateRow(values, true, -1))
 			{
 				// Save the changes to the sublist
 				subList1.Add(txtSource.Text);
@@ -1000,7 +1000,8 @@ private System.Windows.Forms.DataGridTextBoxColumn dataGridTextBoxColumn2;
 		txtDest.BackColor = System.Drawing.Color.White;
 
 		int Position = dataGrid.CurrentRowIndex;
-		if(Position >= 0 && lstMain.SelectedIndex >= 0)
+		// Mono gives CurrentRowIndex 0 on an empty grid, hence the Count test.
+		if(Position >= 0 && Position < dataTable1.Rows.Count && lstMain.SelectedIndex >= 0)
 		{
 			int mainIndex = mainList1.FindName(lstMain.Items[lstMain.SelectedIndex].ToString());
 			ListContainer subList1 = (ListContainer)mainList1.List[mainIndex];
@@ -1081,9 +1082,10 @@ private System.Windows.Forms.DataGridTextBoxColumn dataGridTextBoxColumn2;
 				sourceList.Add(rowElements[0].ToString());
 				destinationList.Add(rowElements[1].ToString());
 			}
-			else	// otherwise just rewrite the temporary sublist with the new entry
+			else	// otherwise the changed entry goes last, in place of its old one, for the same check
 			{
-				sourceList[rowIndex] = rowElements[0].ToString();
+				sourceList.RemoveAt(rowIndex);
+				sourceList.Add(rowElements[0].ToString());
 				destinationList[rowIndex] = rowElements[1].ToString();
 			}
 

@@ -101,6 +101,7 @@ namespace IxlaRen.UI
 
                 // Refills the text boxes from the current row, or blanks them when there is none.
                 dataGridSelectionChanged(null, null);
+                btnChange.Enabled = btnDel.Enabled = value.Count > 0;
             }
         }
 
@@ -712,8 +713,8 @@ namespace IxlaRen.UI
 
                     //Just in case the table is empty. 
                     int selIndex = dataGrid.CurrentRowIndex;
-                    // Passing the selected index makes validateRow put the new source in that slot
-                    // instead of appending it.
+                    // Passing the selected index makes validateRow check the new source in place of
+                    // that slot's old one.
                     if (selIndex >= 0 && validateRow(row, false, selIndex))
                     {
                         //both in the converterList and the dataTable
@@ -753,8 +754,8 @@ namespace IxlaRen.UI
                 else
                 {
                     dataGrid.CurrentRowIndex = 0;
-                    btnChange.Enabled = false;
-                    btnDel.Enabled = false;
+                    btnChange.Enabled = dataTable1.Rows.Count > 0;
+                    btnDel.Enabled = dataTable1.Rows.Count > 0;
                 }
                 // Reloads the text boxes for the row that is now current.
                 dataGridSelectionChanged(null, null);
@@ -992,7 +993,10 @@ namespace IxlaRen.UI
             }
             else
             {
-                sourceList[rowIndex] = rowElements[0].ToString();
+                // The changed source goes last, in place of its old one, as duplicateItem checks
+                // only the last entry.
+                sourceList.RemoveAt(rowIndex);
+                sourceList.Add(rowElements[0].ToString());
                 destList[rowIndex] = rowElements[1].ToString();
             }
 

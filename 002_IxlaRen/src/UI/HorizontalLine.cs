@@ -42,6 +42,8 @@ namespace IxlaRen.UI
                 {
                     components.Dispose();
                 }
+                this.penDark.Dispose();
+                this.penLight.Dispose();
             }
             base.Dispose( disposing );
         }
