@@ -54,19 +54,25 @@ namespace LANVELIO.Tests
             using (new TestSettings())
             using (StartAiService(true))
             {
-                FileBasedProject project = OpenSampleCopy();
+                // Welcome's segment 1 keeps "Trados Studio" in its target, its segment 2 names it in the source only.
+                FileBasedProject project = OpenSampleCopy(changeCopy: copy =>
+                {
+                    string file = Path.Combine(copy, "de-DE", "Welcome.txt.sdlxliff");
+                    File.WriteAllText(file, File.ReadAllText(file).Replace("PrimeTranslate</g>.</seg></target>", "PrimeTranslate</g> für Trados Studio.</seg></target>")
+                        .Replace("to keep your changes.", "to keep your changes in Trados Studio."));
+                });
                 await SendAsync("startQa", new { });
                 QAData qaData = JObject.FromObject((await SendAsync("getQaData", new { })).Single()["payload"]["qaData"]).ToObject<QAData>();
 
-                // The service finds "Klicken Sie", "Öffnen Sie" and "Fenster Einstellungen" in the targets; ids are per
-                // file, so segment 1 is the last file's "Öffnen Sie das Fenster Einstellungen.".
-                Assert.Contains("Klicken Sie", qaData.QAObjects["1"].MissingTerminology);
-                Assert.DoesNotContain("Öffnen Sie", qaData.QAObjects["1"].MissingTerminology);
-                Assert.DoesNotContain("Fenster Einstellungen", qaData.QAObjects["1"].MissingTerminology);
-                Assert.Equal(qaData.QAObjects.Keys.OrderBy(k => k), qaData.SegmentTokens.Keys.OrderBy(k => k));
-
+                // The service finds "Trados Studio", "Klicken Sie", "Öffnen Sie" and "Fenster Einstellungen" in the
+                // targets; a term is missing only where the source has it and the target lacks it. Ids are per file:
+                // Settings' segment 2, with no target, leaves Welcome's segment 2 its own result and comment.
                 string welcome = project.GetTargetLanguageFiles().Single(f => f.Name == "Welcome.txt.sdlxliff").LocalFilePath;
                 string settings = project.GetTargetLanguageFiles().Single(f => f.Name == "Settings.txt.sdlxliff").LocalFilePath;
+                Assert.Equal(new[] { "Welcome.txt.sdlxliff #2: Missing terminology: Trados Studio" }, new[] { welcome, settings }
+                    .SelectMany(f => BilingualDocument.Load(f).SegmentPairs.SelectMany(p => p.Target.OfType<ICommentMarker>().Select(c => Path.GetFileName(f) + " #" + p.Properties.Id.Id + ": " + c.Comment))));
+                Assert.Equal(qaData.QAObjects.Keys.OrderBy(k => k), qaData.SegmentTokens.Keys.OrderBy(k => k));
+
                 TMMatchItem opened = qaData.MatchesFromExistingTms.Single(m => m.SdlXliffFilePath == welcome && m.SegID == 4);
                 Assert.Equal(100, opened.MatchRate);
                 Assert.Equal("Die Datei konnte nicht geöffnet werden.", opened.MatchedTargetText);

@@ -55,7 +55,7 @@ namespace LANVELIO.Tests
             PairEventArgs change = Assert.Single(changes);
             Assert.Equal(first.GetProjectInfo().Id.ToString(), change.Key);
             Assert.Equal(second.GetProjectInfo().Id.ToString(), change.Value);
-            Assert.Equal(second.FilePath, AppState.ClientOptions().GetProjectId());
+            Assert.Equal(change.Value, AppState.ClientOptions().GetProjectId());
         }
 
         [Fact]

@@ -155,6 +155,13 @@ namespace LANVELIO.Tests
         }
 
         [Fact]
+        public void L4_TagCheckTellsATargetThatRepeatsTheSourceFromATranslation()
+        {
+            const string source = "Open the <tg1-1>Settings</tg1-1> window.";
+            Assert.NotEqual(Parsing.TagParser.RestoreTags(source, string.Empty, source), Parsing.TagParser.RestoreTags(source, string.Empty, "Öffnen Sie das Fenster <tg1-1>Einstellungen</tg1-1>."));
+        }
+
+        [Fact]
         public async Task L4_ServiceErrorReachesThePageAsAnErrorMessage()
         {
             using (new TestSettings())

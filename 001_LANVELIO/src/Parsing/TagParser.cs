@@ -48,7 +48,7 @@ namespace Parsing
                 source.AddRange(from s in TagParser.ParseSegments(targetText)
                                 select new TextSegment(s.Type, s.Content.Replace(text.Substring(0, 5), text2)));
                 List<string> list = source.Select((TextSegment s) => s.Content).ToList<string>();
-                string text3 = String.Join("AB", list);
+                string text3 = String.Concat(list);
                 if (text3.Contains("AB"))
                 {
                     // The checks run in this order, so a text that matches several of them gets

@@ -45,13 +45,13 @@ namespace ProjectTracking
 		[System.Runtime.CompilerServices.SpecialName]
 		public string GetProjectId()
 		{
-			return this.projectPath;
+			return this.projectId;
 		}
 
 		[System.Runtime.CompilerServices.SpecialName]
 		public string GetProjectName()
 		{
-			return this.projectId;
+			return this.projectPath;
 		}
 
 		[System.Runtime.CompilerServices.SpecialName]

@@ -59,8 +59,7 @@ namespace TranslationMemoryCaching
 				return FileBasedTranslationMemoryCache.translationMemories[str];
 			}
 			this.LoadTranslationMemory(str, sourceCulture, targetCulture);
-			// If all load attempts fail, no entry is added and this indexer throws
-			// KeyNotFoundException.
+			// If all load attempts fail, LoadTranslationMemory throws the last attempt's exception.
 			return FileBasedTranslationMemoryCache.translationMemories[str];
 		}
 
@@ -79,9 +78,9 @@ namespace TranslationMemoryCaching
 		}
 
 		/// <summary>
-		/// Makes up to three attempts (num 0, 1, 2). After a failed attempt, the file is deleted so
-		/// the next attempt recreates it from scratch. If every attempt fails, the method returns
-		/// without adding anything.
+		/// Makes up to three attempts (num 0, 1, 2). After a failed attempt but the last, the file is
+		/// deleted so the next attempt recreates it from scratch. If every attempt fails, the last
+		/// attempt's exception is thrown.
 		/// </summary>
 		private void LoadTranslationMemory(string path, CultureInfo sourceCulture, CultureInfo targetCulture)
 		{
@@ -105,7 +104,7 @@ namespace TranslationMemoryCaching
 					FileBasedTranslationMemoryCache.translationMemories.Add(path, fileBasedTranslationMemory1);
 					return;
 				}
-				catch
+				catch when (num < 2)
 				{
 				}
 				try

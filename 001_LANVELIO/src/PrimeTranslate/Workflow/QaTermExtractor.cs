@@ -95,14 +95,16 @@ namespace PrimeTranslate.Workflow
                     // Check missing terminology using AI-extracted terms from target language
                     if (aiTerms != null && aiTerms.Count > 0 && !string.IsNullOrWhiteSpace(info.TargetText))
                     {
-                        // A term counts as missing when its lower-cased text appears nowhere in
-                        // the lower-cased target, so a hit inside a longer word still counts as
-                        // present. Terms come from the whole project, so each segment is checked
-                        // against every term. With terms "API key" and "endpoint" and the target
-                        // "Set the endpoint", the status reads "Missing terminology: API key". A
-                        // null term text becomes "", which every string contains, so it is never
-                        // reported.
+                        // A term counts as missing when its lower-cased text appears in the
+                        // lower-cased source but nowhere in the lower-cased target, so a hit inside
+                        // a longer word still counts as present. Terms come from the whole project,
+                        // so a segment is checked only against the terms its source holds. With
+                        // terms "API key" and "endpoint", the source "Set the API key endpoint" and
+                        // the target "Set the endpoint", the status reads "Missing terminology: API
+                        // key". A null term text becomes "", which every string contains, so it is
+                        // never reported.
                         var missingTerms = aiTerms.Where(t =>
+                            info.SourceText.ToLower().Contains(t.Term?.ToLower() ?? "") &&
                             !info.TargetText.ToLower().Contains(t.Term?.ToLower() ?? ""))
                             .Select(t => t.Term)
                             .Where(t => !string.IsNullOrEmpty(t))
@@ -119,9 +121,8 @@ namespace PrimeTranslate.Workflow
                     // Thread-safe store
                     lock (qaData.QAObjects)
                     {
-                        // The upsert keeps a single entry per segment id. Ids are taken per file,
-                        // so if two files share an id, the later segment's result replaces the
-                        // earlier one.
+                        // The upsert keeps a single entry per segment. Ids are taken per file, so
+                        // the key holds the file path too.
                         if (qaData.QAObjects.ContainsKey(info.SegmentId))
                             qaData.QAObjects[info.SegmentId] = qaStatus;
                         else
@@ -179,9 +180,9 @@ namespace PrimeTranslate.Workflow
             }
             catch (Exception ex)
             {
-                // Failures are logged and swallowed here, so the caller cannot tell a failed
-                // writeback from a successful one.
+                // The exception is rethrown after logging so the caller sees a failed writeback.
                 CYRALOR.JUICE.Logr.Logger.LogEx("PrimeAI Error  QA check and store", ex);
+                throw;
             }
         }
 
@@ -238,7 +239,7 @@ namespace PrimeTranslate.Workflow
                                     results.Add(new SegmentInfo
                                     {
                                         FilePath = file.LocalFilePath,
-                                        SegmentId = segment.Properties.Id.ToString(),
+                                        SegmentId = file.LocalFilePath + "|" + segment.Properties.Id,
                                         SourceText = sourceSegment?.GetNormalizedText() ?? "",
                                         TargetText = targetSegment.GetNormalizedText() ?? "",
                                         ConcurrencyToken = targetSegment.ConcurrencyToken
@@ -373,7 +374,7 @@ namespace PrimeTranslate.Workflow
                                     segmentPairs.Add(new SegmentInfo
                                     {
                                         FilePath = file.LocalFilePath,
-                                        SegmentId = segment.Properties.Id.ToString(),
+                                        SegmentId = file.LocalFilePath + "|" + segment.Properties.Id,
                                         SourceText = sourceText,
                                         TargetText = targetText,
                                         ConcurrencyToken = targetSegment.ConcurrencyToken
@@ -465,9 +466,9 @@ namespace PrimeTranslate.Workflow
             catch (Exception ex)
             {
                 CYRALOR.JUICE.Logr.Logger.LogEx("PrimeAI Error  extract target terms", ex);
-                // Extraction failures are logged and turned into an empty list, so the QA pass
-                // continues with no terms instead of failing.
-                return new List<ExtractedTerm>();
+                // Extraction failures are logged and rethrown, so the QA pass fails instead of
+                // reporting no missing terms.
+                throw;
             }
         }
 

@@ -33,7 +33,7 @@ namespace LANVELIO.AI.PrimeTranslate.Services.Analysis
             {
                 return Task.FromResult(0);
             }
-            var processor = new QaCommentProcessor(qaObjects, autosave, onSource, "LANVELIO AI " + taskName);
+            var processor = new QaCommentProcessor(qaObjects, autosave, onSource, "LANVELIO AI " + taskName, filePath);
             var converter = DefaultFileTypeManager.CreateInstance(true).GetConverterToDefaultBilingual(filePath, filePath, null);
             converter.AddBilingualProcessor(processor);
             converter.Parse();
@@ -62,13 +62,15 @@ namespace LANVELIO.AI.PrimeTranslate.Services.Analysis
             private readonly bool apply;
             private readonly bool onSource;
             private readonly string author;
+            private readonly string filePath;
 
-            public QaCommentProcessor(Dictionary<string, PrimeAIQAStatus> qaObjects, bool apply, bool onSource, string author)
+            public QaCommentProcessor(Dictionary<string, PrimeAIQAStatus> qaObjects, bool apply, bool onSource, string author, string filePath)
             {
                 this.qaObjects = qaObjects;
                 this.apply = apply;
                 this.onSource = onSource;
                 this.author = author;
+                this.filePath = filePath;
             }
 
             public int Count { get; private set; }
@@ -80,7 +82,7 @@ namespace LANVELIO.AI.PrimeTranslate.Services.Analysis
                     PrimeAIQAStatus status;
                     lock (qaObjects)
                     {
-                        if (!qaObjects.TryGetValue(pair.Properties.Id.Id, out status)) continue;
+                        if (!qaObjects.TryGetValue(filePath + "|" + pair.Properties.Id.Id, out status)) continue;
                     }
                     Count++;
                     ISegment segment = onSource ? pair.Source : pair.Target;
