@@ -79,6 +79,11 @@ namespace IxlaRen.Tests
             AutoTranslationData chinese = new AutoTranslationData();
             chinese.LoadDefaultDateTimeData(new CultureInfo("zh-CN"), German, targetPatterns, true, false);
             Assert.Equal("24. Dezember 2025", Lookup(new AutoTranslationHandler(chinese, true, "ger"), "日期二零二五年十二月二十四日").Single().S2);
+            AutoTranslationData longDates = new AutoTranslationData();
+            longDates.LoadDefaultDateTimeData(English, German, new DefaultDateTimePatterns(German), true, false);
+            AutoTranslationHandler longDateHandler = new AutoTranslationHandler(longDates, true, "ger");
+            Assert.Equal("Mittwoch, 24. Dezember 2025", Lookup(longDateHandler, "Due Wednesday, December 24, 2025").Single().S2);
+            Assert.Equal("Mittwoch, 24. Dezember 2025", Lookup(longDateHandler, "Due December 24, 2025").Single().S2);
         }
 
         [Fact]

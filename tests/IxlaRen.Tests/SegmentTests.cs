@@ -112,7 +112,7 @@ namespace IxlaRen.Tests
             }
 
             ByteBuffer binary = new ByteBuffer(new byte[0]);
-            binary.ReserveSpace(4);
+            Assert.True(System.Threading.Tasks.Task.Run(() => binary.ReserveSpace(4)).Wait(5000));
             binary.WriteBinary(segment);
             binary.WriteBinary(new System.Collections.ArrayList { "not asked for" });
             binary.Position = 0;

@@ -92,8 +92,8 @@ namespace IxlaRen.AutoTranslators
         public static string gM2RegExpr = @"\s*(?<m>[0-9]{2})\s*";
         public static string gM1RegExpr = @"\s*(?<m>[0-9]{1,2})\s*";
 
-        public static string gD4RegExpr = @"\s*(?<d>" + _day_name + @")\s*";
-        public static string gD3RegExpr = @"\s*(?<d>" + _day_name + @"\.?)\s*";
+        public static string gD4RegExpr = @"\s*(?<dn>" + _day_name + @")\s*";
+        public static string gD3RegExpr = @"\s*(?<dn>" + _day_name + @"\.?)\s*";
         public static string gD2RegExpr = @"\s*(?<d>[0-9]{2})\s*";
         public static string gD1RegExpr = @"\s*(?<d>[0-9]{1,2})\s*";
 
@@ -474,8 +474,8 @@ namespace IxlaRen.AutoTranslators
                 // becomes \s*(?<m>#GALDENIAenMONS#)\s*.
                 gM4RegExpr = @"\s*(?<m>" + _month_name + @")\s*";
                 gM3RegExpr = @"\s*(?<m>" + _month_name + @"\.?)\s*";
-                gD4RegExpr = @"\s*(?<d>" + _day_name + @")\s*";
-                gD3RegExpr = @"\s*(?<d>" + _day_name + @"\.?)\s*";
+                gD4RegExpr = @"\s*(?<dn>" + _day_name + @")\s*";
+                gD3RegExpr = @"\s*(?<dn>" + _day_name + @"\.?)\s*";
                 gTimeDesignatorRegExpr = @"\s*(?<tt>" + _time_designator + @")\s*";
 
                 if (autoTranslateList == null)
@@ -793,8 +793,11 @@ namespace IxlaRen.AutoTranslators
             pattern = pattern.Replace(@"MM", replacement ? gMonReplacementPlaceholder : gM2Placeholder);
             pattern = pattern.Replace(@"M", replacement ? gMonReplacementPlaceholder : gM1Placeholder);
 
-            pattern = pattern.Replace(@"dddd", replacement ? gDayReplacementPlaceholder : gD4Placeholder);
-            pattern = pattern.Replace(@"ddd", replacement ? gDayReplacementPlaceholder : gD3Placeholder);
+            // A day name has its own group, dn, so it never stands in for the day number ${d}. A
+            // replacement writes no day name: the source may have none, and the hit's
+            // standardization to the target's long date pattern gives the date's own day name.
+            pattern = pattern.Replace(@"dddd", replacement ? string.Empty : gD4Placeholder);
+            pattern = pattern.Replace(@"ddd", replacement ? string.Empty : gD3Placeholder);
             pattern = pattern.Replace(@"dd", replacement ? gDayReplacementPlaceholder : gD2Placeholder);
             pattern = pattern.Replace(@"d", replacement ? gDayReplacementPlaceholder : gD1Placeholder);
 

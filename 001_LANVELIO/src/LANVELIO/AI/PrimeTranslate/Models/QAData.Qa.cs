@@ -12,7 +12,8 @@ namespace LANVELIO.AI.PrimeTranslate.Models
 	internal partial class QAData
 	{
 		/// <summary>
-		/// Keyed by segment id. Created here because the check locks on it.
+		/// Keyed by file path and segment id ("path|id"), since ids restart per file. Created here
+		/// because the check locks on it.
 		/// </summary>
 		public Dictionary<string, PrimeAIQAStatus> QAObjects { get; set; } = new Dictionary<string, PrimeAIQAStatus>();
 
