@@ -57,6 +57,23 @@ namespace IxlaRen.Tests
             Assert.Equal(2, created.Count);
             created = new List<Highlight>();
             Assert.Empty(new AutoTranslationHandler_Impl(CreateRuleData(), true, "ger").ScanWordBoundaries(SegmentBuilder.CreateFromString("Ship 20 kg"), ref created));
+
+            // A custom list and a pair group whose values are separate items.
+            AutoTranslationData items = new AutoTranslationData();
+            ListContainer units = new ListContainer { Name = "#unit#" };
+            units.Add("kg");
+            units.Add("lb");
+            items.RegexExtensionNames.Add(units, units.Name);
+            ListContainer days = new ListContainer { Name = "#day#" }, tage = new ListContainer { Name = "#day#" };
+            days.Add("Monday");
+            days.Add("Tuesday");
+            tage.Add("Montag");
+            tage.Add("Dienstag");
+            items.TranslationSource.Add(days, days.Name);
+            items.TranslationDest.Add(tage, tage.Name);
+            AddEntry(items.AutoTranslateList, @"(\d+) (#unit#)", "$1$2");
+            AddEntry(items.AutoTranslateList, @"on (#day#)", "am $1");
+            Assert.Equal("5kg, 7lb am Dienstag", new AutoTranslationHandler(items, true, "ger").LookupForPreview("5 kg, 7 lb on Tuesday"));
         }
 
         [Fact]

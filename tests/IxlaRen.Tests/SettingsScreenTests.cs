@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Data;
 using System.Drawing;
 using System.Globalization;
 using System.IO;
@@ -11,6 +12,10 @@ using System.Windows.Forms;
 using IxlaRen.AutoTranslators;
 using IxlaRen.UI;
 using Xunit;
+
+// Tests here point the process's settings folder at their own and reset the saved-expressions
+// cache, so no other test may load expressions meanwhile.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace IxlaRen.Tests
 {
@@ -249,6 +254,51 @@ namespace IxlaRen.Tests
                 conversions.MetricConverterList = new ArrayList();
                 Get<Button>(conversions, "btnDel").PerformClick();
                 Assert.Empty(conversions.MetricConverterList);
+            }
+        }
+
+        [Fact]
+        public void PairGroupsLoadedWithEmptyDestinationsAreShown()
+        {
+            AutoTranslationData loaded = new AutoTranslationResourceHandler().LoadDataContent(new StringReader("<autoTrans><translationPairs>"
+                + "<translationPair><name>#d#</name><pairs><pair source=\"Sunday\" destination=\"\"/></pairs></translationPair>"
+                + "<translationPair><name>#e#</name><pairs><pair source=\"Monday\" destination=\"\"/><pair source=\"Tuesday\" destination=\"\"/></pairs></translationPair>"
+                + "</translationPairs><conversions/></autoTrans>"));
+            AutoTranslationControl page = new AutoTranslationControl { Dock = DockStyle.Fill };
+            page.AutoTranslationHandler = new AutoTranslationHandler(loaded, true, "ger");
+            page.Init();
+
+            using (Form form = new Form { ClientSize = new Size(720, 560) })
+            {
+                form.Controls.Add(page);
+                form.Show();
+                Get<TabControl>(page, "tabControl").SelectedIndex = 2;
+                Application.DoEvents();
+                ATSettingsControlEx pairs = Get<ATSettingsControlEx>(page, "lang2Control");
+                ListBox groups = Get<ListBox>(pairs, "lstMain");
+                groups.SelectedIndex = groups.Items.IndexOf("#e#");
+                Assert.Equal(new object[] { "Monday", "", "Tuesday", "" }, Get<DataTable>(pairs, "dataTable1").Rows.Cast<DataRow>().SelectMany(row => row.ItemArray));
+                groups.SelectedIndex = groups.Items.IndexOf("#d#");
+                Assert.Equal(new object[] { "Sunday", "" }, Get<DataTable>(pairs, "dataTable1").Rows.Cast<DataRow>().SelectMany(row => row.ItemArray));
+            }
+        }
+
+        [Fact]
+        public void AnUnreadableExpressionsFileIsReportedOnEveryLoad()
+        {
+            string configFolder = Path.Combine(Path.GetTempPath(), "ixlaren-ui-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.Combine(configFolder, ATSettingsControl.gGCTFolderName));
+            File.WriteAllText(Path.Combine(configFolder, ATSettingsControl.gGCTFolderName, ATSettingsControl.gMyRegularExpressionsFileName),
+                "<DocumentElement><CommonExps><ExpName>Year</ExpName><ExpValue>\\d{4}</ExpValue></CommonExps><CommonExps><ExpName>Da");
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", configFolder);
+            typeof(MyRegularExpressions).GetField("_myregularexpressions", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            List<string> messages = new List<string>();
+
+            using (Timer timer = WatchDialogs(messages))
+            {
+                MyRegularExpressions.Load();
+                Assert.Equal(0, MyRegularExpressions.Load().Count);
+                Assert.Equal(2, messages.Count);
             }
         }
 

@@ -937,12 +937,14 @@ namespace IxlaRen.AutoTranslators
 					Rules.Add(regExpr.RealExpression, OneRuleSet.List[j].ToString());
 				}
 			}
+			// StrDict.Add appends to an existing key as it is, so the items of one custom list or
+			// pair group are joined with the '|' that GetValueArrayByIndex splits on.
 			for (int k = 0; k < autoTranslationData.RegexExtensionNames.Names.Count; k++)
 			{
 				ListContainer OneRuleSet2 = (ListContainer)autoTranslationData.RegexExtensionNames.List[k];
 				for (int l = 0; l < OneRuleSet2.List.Count; l++)
 				{
-					CustomLists.Add(autoTranslationData.RegexExtensionNames.Names[k].ToString(), OneRuleSet2.List[l].ToString());
+					CustomLists.Add(autoTranslationData.RegexExtensionNames.Names[k].ToString(), (l > 0 ? "|" : "") + OneRuleSet2.List[l].ToString());
 				}
 			}
 			for (int m = 0; m < autoTranslationData.TranslationSource.Names.Count; m++)
@@ -950,7 +952,7 @@ namespace IxlaRen.AutoTranslators
 				ListContainer OneRuleSet3 = (ListContainer)autoTranslationData.TranslationSource.List[m];
 				for (int n = 0; n < OneRuleSet3.List.Count; n++)
 				{
-					TranslationPairSources.Add(autoTranslationData.TranslationSource.Names[m].ToString(), OneRuleSet3.List[n].ToString());
+					TranslationPairSources.Add(autoTranslationData.TranslationSource.Names[m].ToString(), (n > 0 ? "|" : "") + OneRuleSet3.List[n].ToString());
 				}
 			}
 			for (int num = 0; num < autoTranslationData.TranslationDest.Names.Count; num++)
@@ -958,7 +960,7 @@ namespace IxlaRen.AutoTranslators
 				ListContainer OneRuleSet4 = (ListContainer)autoTranslationData.TranslationDest.List[num];
 				for (int num2 = 0; num2 < OneRuleSet4.List.Count; num2++)
 				{
-					TranslationPairTargets.Add(autoTranslationData.TranslationDest.Names[num].ToString(), OneRuleSet4.List[num2].ToString());
+					TranslationPairTargets.Add(autoTranslationData.TranslationDest.Names[num].ToString(), (num2 > 0 ? "|" : "") + OneRuleSet4.List[num2].ToString());
 				}
 			}
 			// Source values are sorted by length, with their targets moved alongside, so index i

@@ -112,8 +112,8 @@ namespace IxlaRen.AutoTranslators
                     result.WriteEndElement();
                     WriteNewLineWithSpace(result, 3);
                     result.WriteStartElement("pairs");
-                    // Only the source count is checked. A destination container with no entry,
-                    // as a single pair with an empty destination loads, reads as one empty piece.
+                    // Only the source count is checked. A destination container with no entry
+                    // reads as one empty piece.
                     if (lcSource.List.Count > 0)
                     {
                         string[] sources = ((string)lcSource.List[0]).Split(new char[] { '|' });
@@ -484,7 +484,8 @@ namespace IxlaRen.AutoTranslators
             while (!(reader.Name.Equals("translationPair") && reader.NodeType == XmlNodeType.EndElement));
 
             // Both containers get an entry under the same name, even when one joined string is
-            // empty.
+            // empty. A destination is kept whenever there are sources, so a single pair with an
+            // empty destination keeps it as "".
             if (!name.Equals(string.Empty))
             {
                 ListContainer lcNestedSource = new ListContainer();
@@ -497,7 +498,7 @@ namespace IxlaRen.AutoTranslators
                 source.Names.Add(name);
 
                 ListContainer lcNestedDest = new ListContainer();
-                if (!dests.Equals(string.Empty))
+                if (!srcs.Equals(string.Empty) || !dests.Equals(string.Empty))
                 {
                     lcNestedDest.Add(dests);
                 }

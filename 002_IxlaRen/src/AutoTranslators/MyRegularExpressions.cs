@@ -18,7 +18,7 @@ namespace IxlaRen.AutoTranslators
         #region MyRegex Members
 
         /// <summary>
-        /// Process-wide cache, set only once a file has been found.
+        /// Process-wide cache, set only once a file has been read.
         /// </summary>
         private static CommonExpsDataTable _myregularexpressions = null;
 
@@ -28,9 +28,9 @@ namespace IxlaRen.AutoTranslators
 
         /// <summary>
         /// Creates the folder if needed. A missing file yields a fresh empty table on each call,
-        /// and nothing is cached. A read error is shown as Save shows its errors. The table is cached
-        /// before ReadXml, so after a failed read later calls return that same, possibly partly
-        /// filled, table.
+        /// and nothing is cached. A read error is shown as Save shows its errors and yields a fresh
+        /// empty table; the table is cached only once it has been read, so a later call reads the
+        /// file again.
         /// </summary>
         public static CommonExpsDataTable Load()
         {
@@ -52,10 +52,10 @@ namespace IxlaRen.AutoTranslators
             {
                 if (File.Exists(appDataFolder))
                 {
-                    _myregularexpressions = new CommonExpsDataTable();
-                    _myregularexpressions.ReadXml(appDataFolder);
+                    CommonExpsDataTable table = new CommonExpsDataTable();
+                    table.ReadXml(appDataFolder);
 
-                    return _myregularexpressions;
+                    return _myregularexpressions = table;
                 }
             }
             catch (Exception ex)

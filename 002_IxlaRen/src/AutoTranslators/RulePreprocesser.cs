@@ -280,10 +280,10 @@ namespace IxlaRen.AutoTranslators
 
                     else
                     {
-                        //finding not escaped pipes
-                        for (int k = 1; k < concatenatedString.Length - 1; k++)
+                        //finding not escaped pipes, at either end too, so "a|" gives "a" and ""
+                        for (int k = 0; k < concatenatedString.Length; k++)
                         {
-                            if (concatenatedString[k] == '|' && concatenatedString[k-1] != '\\')
+                            if (concatenatedString[k] == '|' && (k == 0 || concatenatedString[k-1] != '\\'))
                                 pipePositions.Add(k);
                         }
 
