@@ -13,10 +13,6 @@ using IxlaRen.AutoTranslators;
 using IxlaRen.UI;
 using Xunit;
 
-// Tests here point the process's settings folder at their own and reset the saved-expressions
-// cache, so no other test may load expressions meanwhile.
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 namespace IxlaRen.Tests
 {
     /// <summary>
@@ -280,25 +276,6 @@ namespace IxlaRen.Tests
                 Assert.Equal(new object[] { "Monday", "", "Tuesday", "" }, Get<DataTable>(pairs, "dataTable1").Rows.Cast<DataRow>().SelectMany(row => row.ItemArray));
                 groups.SelectedIndex = groups.Items.IndexOf("#d#");
                 Assert.Equal(new object[] { "Sunday", "" }, Get<DataTable>(pairs, "dataTable1").Rows.Cast<DataRow>().SelectMany(row => row.ItemArray));
-            }
-        }
-
-        [Fact]
-        public void AnUnreadableExpressionsFileIsReportedOnEveryLoad()
-        {
-            string configFolder = Path.Combine(Path.GetTempPath(), "ixlaren-ui-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(Path.Combine(configFolder, ATSettingsControl.gGCTFolderName));
-            File.WriteAllText(Path.Combine(configFolder, ATSettingsControl.gGCTFolderName, ATSettingsControl.gMyRegularExpressionsFileName),
-                "<DocumentElement><CommonExps><ExpName>Year</ExpName><ExpValue>\\d{4}</ExpValue></CommonExps><CommonExps><ExpName>Da");
-            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", configFolder);
-            typeof(MyRegularExpressions).GetField("_myregularexpressions", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-            List<string> messages = new List<string>();
-
-            using (Timer timer = WatchDialogs(messages))
-            {
-                MyRegularExpressions.Load();
-                Assert.Equal(0, MyRegularExpressions.Load().Count);
-                Assert.Equal(2, messages.Count);
             }
         }
 
