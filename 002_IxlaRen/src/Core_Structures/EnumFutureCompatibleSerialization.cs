@@ -122,38 +122,31 @@ namespace IxlaRen.Core_Structures
 
 			if (type == typeof(byte))
 			{
-				byte num8 = (byte)v;
-				return (TEnum)Enum.Parse(typeof(TEnum), num8.ToString());
+				return (TEnum)Enum.Parse(typeof(TEnum), ((byte)v).ToString());
 			}
 			if (type == typeof(sbyte))
 			{
-				sbyte num9 = (sbyte)v;
-				return (TEnum)Enum.Parse(typeof(TEnum), num9.ToString());
+				return (TEnum)Enum.Parse(typeof(TEnum), ((sbyte)v).ToString());
 			}
 			if (type == typeof(short))
 			{
-				short num10 = (short)v;
-				return (TEnum)Enum.Parse(typeof(TEnum), num10.ToString());
+				return (TEnum)Enum.Parse(typeof(TEnum), ((short)v).ToString());
 			}
 			if (type == typeof(ushort))
 			{
-				ushort num11 = (ushort)v;
-				return (TEnum)Enum.Parse(typeof(TEnum), num11.ToString());
+				return (TEnum)Enum.Parse(typeof(TEnum), ((ushort)v).ToString());
 			}
 			if (type == typeof(int))
 			{
-				int num12 = (int)v;
-				return (TEnum)Enum.Parse(typeof(TEnum), num12.ToString());
+				return (TEnum)Enum.Parse(typeof(TEnum), ((int)v).ToString());
 			}
 			if (type == typeof(uint))
 			{
-				uint num13 = (uint)v;
-				return (TEnum)Enum.Parse(typeof(TEnum), num13.ToString());
+				return (TEnum)Enum.Parse(typeof(TEnum), ((uint)v).ToString());
 			}
 			if (type == typeof(long))
 			{
-				long num14 = (long)v;
-				return (TEnum)Enum.Parse(typeof(TEnum), num14.ToString());
+				return (TEnum)Enum.Parse(typeof(TEnum), ((long)v).ToString());
 			}
 			else
 				return (TEnum)Enum.Parse(typeof(TEnum), v.ToString());
