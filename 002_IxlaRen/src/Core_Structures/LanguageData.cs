@@ -173,7 +173,7 @@ namespace IxlaRen.Core_Structures {
             try {
                 LanguageData.langCodeItems =
                     (InnerLanguageDataItem[])new XmlSerializer(typeof(InnerLanguageDataItem[])).Deserialize(
-                        (TextReader)new StringReader(Properties.Resources.GALDENIA_LanguageAllData));
+                        new StringReader(Properties.Resources.GALDENIA_LanguageAllData));
                 if (langCodeItems == null)
                     throw new ApplicationException("Language data file not found.");
 
@@ -227,25 +227,25 @@ namespace IxlaRen.Core_Structures {
         public static bool IsRTL(string langcode) {
             // Contains here is case-sensitive, unlike the dictionary lookups and
             // IsValidTargetLang, so "ARA" and "ara" can give different answers.
-            return ((IEnumerable<string>)LanguageData.RTLLanguages).Contains<string>(langcode);
+            return LanguageData.RTLLanguages.Contains<string>(langcode);
         }
         public static bool IsCCJK(Language l) {
             return LanguageData.IsCCJK(l.LangCode);
         }
         public static bool IsCCJK(string langcode) {
-            return ((IEnumerable<string>)LanguageData.CCJKLanguages).Contains<string>(langcode);
+            return LanguageData.CCJKLanguages.Contains<string>(langcode);
         }
         public static bool IsOnlyTarget(Language l) {
             return LanguageData.IsOnlyTarget(l.LangCode);
         }
         public static bool IsOnlyTarget(string langcode) {
-            return ((IEnumerable<string>)LanguageData.OnlyTargetLanguages).Contains<string>(langcode);
+            return LanguageData.OnlyTargetLanguages.Contains<string>(langcode);
         }
         public static bool IsValidTargetLang(string langCode) {
             // This is a linear scan ignoring case. The first call also builds and sorts the shared
             // language list.
-            foreach (string strB in LanguageData.TargetLanguages) {
-                if (String.Equals(langCode, strB, StringComparison.InvariantCultureIgnoreCase))
+            foreach (string targetLang in LanguageData.TargetLanguages) {
+                if (String.Equals(langCode, targetLang, StringComparison.InvariantCultureIgnoreCase))
                     return true;
             }
             return false;
@@ -264,8 +264,8 @@ namespace IxlaRen.Core_Structures {
             return list;
         }
         public static bool IsValidSourceLang(string langCode) {
-            foreach (string strB in LanguageData.SourceLanguages) {
-                if (String.Equals(langCode, strB, StringComparison.InvariantCultureIgnoreCase))
+            foreach (string sourceLang in LanguageData.SourceLanguages) {
+                if (String.Equals(langCode, sourceLang, StringComparison.InvariantCultureIgnoreCase))
                     return true;
             }
             return false;
@@ -625,7 +625,7 @@ namespace IxlaRen.Core_Structures {
             // fresh placeholder is returned and the resource is read again on every later call.
             InnerLanguageDataItem item =
                 (InnerLanguageDataItem)new XmlSerializer(typeof(InnerLanguageDataItem)).Deserialize(
-                        (TextReader)new StringReader(Properties.Resources.GALDENIA_DefaultLanguage));
+                        new StringReader(Properties.Resources.GALDENIA_DefaultLanguage));
             if(item == null) {
                 return new LanguageAllDataItem("ddd", "dd",
                     "dd", "dd", false, false, false,
@@ -645,7 +645,7 @@ namespace IxlaRen.Core_Structures {
             
             InnerLanguageDataItem item =
                 (InnerLanguageDataItem)new XmlSerializer(typeof(InnerLanguageDataItem)).Deserialize(
-                        (TextReader)new StringReader(Properties.Resources.GALDENIA_DefaultZhsLanguage));
+                        new StringReader(Properties.Resources.GALDENIA_DefaultZhsLanguage));
             if (item == null) {
                 return new LanguageAllDataItem("ddd", "dd",
                     "dd", "dd", false, false, false,
