@@ -428,7 +428,7 @@ namespace IxlaRen.Core_Structures
             uint val = 0;
 
             for (int i = 0; i < n; ++i)
-                val += (uint)((uint)read() << (8 * i));
+                val += (uint)read() << (8 * i);
 
             return val;
         }
@@ -539,15 +539,15 @@ namespace IxlaRen.Core_Structures
             {
                 if((precisionControlInfo & 0x1) > 0)
                 {
-                    allBits[arrPos] = (int)ReadInt();
+                    allBits[arrPos] = ReadInt();
                 }
                 else if ((precisionControlInfo & 0x2) > 0)
                 {
-                    allBits[arrPos] = (-1) * (int)ReadCompactNumber();
+                    allBits[arrPos] = (-1) * ReadCompactNumber();
                 }
                 else
                 {
-                    allBits[arrPos] = (int)ReadCompactNumber();
+                    allBits[arrPos] = ReadCompactNumber();
                 }
                 precisionControlInfo >>= 2;
             }
