@@ -85,7 +85,7 @@ namespace IxlaRen.Core_Structures
 		{
 			// Reading allows 0 so callers can test HasSkipBytes. 28 stays reserved.
 			if (num < 0
-				|| num >= 28 // Flag 28 is reserved for extended flags.
+				|| num >= hasFlagExtensionFlag // Flag 28 is reserved for extended flags.
 			)
 				throw new ArgumentException("Value must be a positive integer smaller than 28.");
 
