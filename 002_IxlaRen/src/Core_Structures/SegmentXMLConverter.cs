@@ -143,11 +143,11 @@ namespace IxlaRen.Core_Structures
                 return null;
             }
 
-            var lastIndex = tagStack.Pop();
+            var openTag = tagStack.Pop();
 
             for (int i = lastPos; i < iTags.Count; i++)
             {
-                if (iTags[i].Name == lastIndex.Name && iTags[i].TagType == InlineTagTypes.Close)
+                if (iTags[i].Name == openTag.Name && iTags[i].TagType == InlineTagTypes.Close)
                 {
                     lastTagPosition = i + 1;
                     return iTags[i];
@@ -257,7 +257,7 @@ namespace IxlaRen.Core_Structures
                     var tagName = tagContentTokens[0];
                     // 1 for a normal tag and 2 for a self-closing one ending in '/'. This is how
                     // many trailing chars are cut from the attribute token.
-                    int unmaskedTag = tagContents[tagContents.Length - 1] != '/' ? 1 : 2;
+                    int trailingCharCount = tagContents[tagContents.Length - 1] != '/' ? 1 : 2;
                     switch (tagName)
                     {
                         case BoldTagName:
@@ -286,7 +286,7 @@ namespace IxlaRen.Core_Structures
                                 if (tagAttributes.StartsWith(tagIdAttributeStart))
                                 {
                                     // Is inline tag
-                                    var tagIndex = int.Parse(tagAttributes.Substring(tagIdAttributeStart.Length, tagContentTokens[1].Length - (tagIdAttributeStart.Length + unmaskedTag)));
+                                    var tagIndex = int.Parse(tagAttributes.Substring(tagIdAttributeStart.Length, tagContentTokens[1].Length - (tagIdAttributeStart.Length + trailingCharCount)));
 
                                     sb.AppendInlineTag(tags[tagIndex]);
 
@@ -295,7 +295,7 @@ namespace IxlaRen.Core_Structures
 
                                     // Self-closing tags need no partner, so only opening tags wait
                                     // on the stack.
-                                    if (unmaskedTag == 1)
+                                    if (trailingCharCount == 1)
                                     {
                                         tagStack.Push(tags[tagIndex]);
                                     }
@@ -323,7 +323,7 @@ namespace IxlaRen.Core_Structures
                             {
                                 var specCharTagAttributeValue = specCharTagAttribute.Substring(
                                     specCharTagAttributeValueStart.Length,
-                                    tagContentTokens[1].Length - (specCharTagAttributeValueStart.Length + unmaskedTag));
+                                    tagContentTokens[1].Length - (specCharTagAttributeValueStart.Length + trailingCharCount));
                                 var specChar = SpecCharMapping.SingleOrDefault(m => m.Item2 == specCharTagAttributeValue);
                                 if (specChar == null)
                                 {
