@@ -50,8 +50,8 @@ namespace IxlaRen
         /// A marker carrying U+FFFD is an inline tag, and a marker carrying U+FFFC is a structural
         /// tag. The same characters without the marker bit are ordinary text.
         /// </summary>
-        public bool IsInlineTag => IsMarker && CharValue == '\uFFFD';
-        public bool IsStructuralTag => IsMarker && CharValue == '\uFFFC';
+        public bool IsInlineTag => IsMarker && CharValue == CHR_InlineTag;
+        public bool IsStructuralTag => IsMarker && CharValue == CHR_StructTag;
 
         public FormattedChar(char value, byte flagByte)
         {
