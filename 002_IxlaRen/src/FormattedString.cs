@@ -250,14 +250,14 @@ namespace IxlaRen
             //OPTIMIZED - micro-optimizations were necessary according to our measurements
             fixed (byte* s1sb = s1.stateBytes, s2sb = s2.stateBytes)
             {
-                byte* s1p = s1sb, toc = s2sb;
+                byte* s1p = s1sb, s2p = s2sb;
                 for (int i = 0; i != s1.stateBytes.Length; ++i)
                 {
-                    if (*s1p != *toc)
+                    if (*s1p != *s2p)
                         return false;
 
                     ++s1p;
-                    ++toc;
+                    ++s2p;
                 }
             }
 
