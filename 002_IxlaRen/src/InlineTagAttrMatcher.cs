@@ -40,12 +40,6 @@ namespace IxlaRen
         /// </summary>
         public static List<InlineTagAttrItem> CreateInlineTagAttrItemList(string s)
         {
-            const char CharEscapeSign = InlineTagAttrMatcher.CharEscapeSign;
-            const char CharDqAttrStr = InlineTagAttrMatcher.CharDqAttrStr;
-            const char CharSqAttrStr = InlineTagAttrMatcher.CharSqAttrStr;
-            const char CharTagDelim = InlineTagAttrMatcher.CharTagDelim;
-            const char CharAttrDelim = InlineTagAttrMatcher.CharAttrDelim;
-
             if (s == "") { return new List<InlineTagAttrItem>(); }
             if (s == null) { return null; }
             List<InlineTagAttrItem> itaiList = new List<InlineTagAttrItem>();
@@ -107,12 +101,12 @@ namespace IxlaRen
                                 // match.
                                 if (lastSingleQPos >= 0)
                                 {
-                                    bool flag = true;
+                                    bool onlyWhitespaceAfterQuote = true;
                                     for (int i = lastSingleQPos + 1; i < pos; i++)
                                     {
-                                        if (!Char.IsWhiteSpace(s[i])) { flag = false; break; }
+                                        if (!Char.IsWhiteSpace(s[i])) { onlyWhitespaceAfterQuote = false; break; }
                                     }
-                                    if (flag) { itai.allowAttrSubstringMatch = false; }
+                                    if (onlyWhitespaceAfterQuote) { itai.allowAttrSubstringMatch = false; }
                                     lastSingleQPos = -1;
                                 }
                                 itaiList.Add(itai);
@@ -131,12 +125,12 @@ namespace IxlaRen
             // Same whole-value check for the last rule, running to the end of the string.
             if (lastSingleQPos >= 0)
             {
-                bool flag = true;
+                bool onlyWhitespaceAfterQuote = true;
                 for (int i = lastSingleQPos + 1; i < s.Length; i++)
                 {
-                    if (!Char.IsWhiteSpace(s[i])) { flag = false; break; }
+                    if (!Char.IsWhiteSpace(s[i])) { onlyWhitespaceAfterQuote = false; break; }
                 }
-                if (flag) { itai.allowAttrSubstringMatch = false; }
+                if (onlyWhitespaceAfterQuote) { itai.allowAttrSubstringMatch = false; }
             }
             // The last rule has no trailing comma and is finished here. A trailing comma leaves an
             // all-empty rule, so the result is null.
