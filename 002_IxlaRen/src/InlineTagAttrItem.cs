@@ -89,27 +89,27 @@ namespace IxlaRen
         {
             if (this.TagName != "" && !String.Equals(it.Name, this.TagName, StringComparison.InvariantCultureIgnoreCase)) { return false; }
             if (this.AttrName == "" && this.AttrValue == "") { return true; }
-            bool flag = false;
+            bool matched = false;
             foreach (AttrValPair attrib in it.Attributes)
             {
                 if (this.AttrName == "" || String.Equals(attrib.Name, this.AttrName, StringComparison.InvariantCultureIgnoreCase))
                 {
-                    if (this.AttrValue == "") { flag = true; break; }
+                    if (this.AttrValue == "") { matched = true; break; }
                     // allow substring match
                     if (this.allowAttrSubstringMatch)
                     {
                         // Separate-row translatable attributes never match a value.
                         if (attrib.IsSeparateRowTranslatable || (attrib.ValueString.ToLower().IndexOf(this.AttrValue.ToLower()) < 0)) { continue; }
-                        flag = true; break;
+                        matched = true; break;
                     }
                     else
                     {
                         if (!attrib.IsSeparateRowTranslatable && String.Equals(attrib.ValueString, this.AttrValue, StringComparison.InvariantCultureIgnoreCase))
-                        { flag = true; break; }
+                        { matched = true; break; }
                     }
                 }
             }
-            if (!flag) { return false; }
+            if (!matched) { return false; }
             return true;
         }
 
