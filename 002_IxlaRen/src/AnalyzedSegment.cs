@@ -94,7 +94,6 @@ namespace IxlaRen
 		public AnalyzedSegmentElement[] GetWordsAsElements()
 		{
 			Word[] orderedWords = words.OrderBy(w => w.Start).ToArray();
-			Tag[] orderedTags = tags.OrderBy(t => t.Pos).ToArray();
 
 			AnalyzedSegmentElement[] elements = new AnalyzedSegmentElement[orderedWords.Length];
 
@@ -809,8 +808,8 @@ namespace IxlaRen
 		/// </summary>
 		void findWords(int start, int length, List<Word> wdList, out int wdPosFirst, out int wdPosLast)
 		{
-			bool f1 = false;
-			bool f2 = false;
+			bool foundFirst = false;
+			bool foundLast = false;
 
 			wdPosFirst = wdPosLast = -1;
 
@@ -819,19 +818,19 @@ namespace IxlaRen
 				if (wdList[k].Start == start)
 				{
 					wdPosFirst = k;
-					f1 = true;
+					foundFirst = true;
 				}
 
 				if (wdList[k].Start + wdList[k].Length == start + length)
 				{
 					wdPosLast = k;
-					f2 = true;
+					foundLast = true;
 				}
 
-				if (((!f1 && wdList[k].Start > start) && !f1) || (!f2 && wdList[k].Start + wdList[k].Length > start + length))
+				if (((!foundFirst && wdList[k].Start > start) && !foundFirst) || (!foundLast && wdList[k].Start + wdList[k].Length > start + length))
 					break;
 			}
-			if (!f1 || !f2)
+			if (!foundFirst || !foundLast)
 				wdPosFirst = wdPosLast = -1;
 		}
 
