@@ -452,10 +452,9 @@ namespace IxlaRen
 
             SegmentBuilder segBuilder = new SegmentBuilder();
 
-            var replacementString = replacement;
-            for (int i = 0; i < replacementString.Length; i++)
+            for (int i = 0; i < replacement.Length; i++)
             {
-                char c = replacementString[i];
+                char c = replacement[i];
                 // A format flag is applied to the whole replacement if fdata reports it for the
                 // whole range or for its first word.
                 segBuilder.AppendChar(c, fdata.isAllBold || fdata.isFirstWordAllBold,
