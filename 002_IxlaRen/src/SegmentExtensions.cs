@@ -475,20 +475,20 @@ namespace IxlaRen
 			}
 			else
 			{
-				AnalyzedSegment wordizebutwithmaratags = AnalyzedSegment.BuildWords(s);
+				AnalyzedSegment analyzedSegment = AnalyzedSegment.BuildWords(s);
 				
-				List<AnalyzedSegment.Word> words = new List<AnalyzedSegment.Word>(wordizebutwithmaratags.Words);
+				List<AnalyzedSegment.Word> words = new List<AnalyzedSegment.Word>(analyzedSegment.Words);
 				// Each tag at or before a word's start moves that word's start one position to the
 				// right, so word starts also count tag positions.
-				foreach (var t in wordizebutwithmaratags.Tags)
+				foreach (var t in analyzedSegment.Tags)
 				{
-					for (var i1 = 0; i1 < words.Count; ++i1)
+					for (var i = 0; i < words.Count; ++i)
 					{
-						if (words[i1].Start >= t.Pos)
+						if (words[i].Start >= t.Pos)
 						{
-							var w = words[i1];
+							var w = words[i];
 							w.Start = w.Start + 1;
-							words[i1] = w;
+							words[i] = w;
 						}
 					}
 				}
@@ -579,16 +579,16 @@ namespace IxlaRen
             if (addRange == null && removeRange == null)
                 return null;
 
-            SegmentBuilder.ChangeTrackInfo addClft = null;
-            SegmentBuilder.ChangeTrackInfo removeClft = null;
+            SegmentBuilder.ChangeTrackInfo addInfo = null;
+            SegmentBuilder.ChangeTrackInfo removeInfo = null;
             if (addRange != null)
-                addClft = new SegmentBuilder.ChangeTrackInfo(addRange.Author, addRange.TimeStamp, false, null);
+                addInfo = new SegmentBuilder.ChangeTrackInfo(addRange.Author, addRange.TimeStamp, false, null);
             if (removeRange != null)
-                removeClft = new SegmentBuilder.ChangeTrackInfo(removeRange.Author, removeRange.TimeStamp, true, null);
+                removeInfo = new SegmentBuilder.ChangeTrackInfo(removeRange.Author, removeRange.TimeStamp, true, null);
 
             // A deletion alone returns the deletion info. Otherwise a combined info is built, with
             // a null deletion part when there is none.
-            return addClft == null ? removeClft : new SegmentBuilder.ChangeTrackInfo(addClft, removeClft);
+            return addInfo == null ? removeInfo : new SegmentBuilder.ChangeTrackInfo(addInfo, removeInfo);
         }
 
         /// <summary>
