@@ -43,7 +43,7 @@ namespace IxlaRen.Tests
         }
 
         [Fact]
-        public void I6_RulesListsAndPairsGiveTargetText()
+        public void RulesListsAndPairsGiveTargetText()
         {
             AutoTranslationHandler handler = new AutoTranslationHandler(CreateRuleData(), true, "ger");
 
@@ -77,7 +77,7 @@ namespace IxlaRen.Tests
         }
 
         [Fact]
-        public void I6_DateRuleGivesTargetForm()
+        public void DateRuleGivesTargetForm()
         {
             AutoTranslationData data = new AutoTranslationData();
             DefaultDateTimePatterns targetPatterns = new DefaultDateTimePatterns(German) { LongDatePattern = "d. MMMM yyyy" };
@@ -110,7 +110,7 @@ namespace IxlaRen.Tests
         }
 
         [Fact]
-        public void I7_UnitsAreConvertedInTargetNumberFormat()
+        public void UnitsAreConvertedInTargetNumberFormat()
         {
             AutoTranslationData data = new AutoTranslationData();
             data.CreateDefaultData(new LanguagePair("eng", "ger"));
@@ -133,7 +133,7 @@ namespace IxlaRen.Tests
         }
 
         [Fact]
-        public void I8_AutoTranslationSettingsSaveAndLoadBack()
+        public void AutoTranslationSettingsSaveAndLoadBack()
         {
             AutoTranslationData data = CreateRuleData();
             AddEntry(data.TranslationSource, "#greeting#", "Hi|Hello");

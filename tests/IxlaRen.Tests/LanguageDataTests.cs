@@ -7,7 +7,7 @@ namespace IxlaRen.Tests
     public class LanguageDataTests
     {
         [Fact]
-        public void I5_LanguageListsNamesCodesFlagsAndNumberSettings()
+        public void LanguageListsNamesCodesFlagsAndNumberSettings()
         {
             Assert.Equal("German (Switzerland)", new Language("ger-CH").DisplayName);
             Assert.Contains(Language.Languages, l => l.LangCode == "zho-TW");

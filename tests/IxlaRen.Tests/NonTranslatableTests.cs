@@ -17,7 +17,7 @@ namespace IxlaRen.Tests
         }
 
         [Fact]
-        public void I9_ListedWordsAreFoundInASegment()
+        public void ListedWordsAreFoundInASegment()
         {
             NonTranslatableData data = new NonTranslatableData { new NonTranslatableDataItem("IxlaRen"), new NonTranslatableDataItem("New York City") };
             List<Highlight> highlights = new List<Highlight>();
@@ -56,7 +56,7 @@ namespace IxlaRen.Tests
         }
 
         [Fact]
-        public void I8_ListSavesLoadsAndTakesIncrementalChanges()
+        public void ListSavesLoadsAndTakesIncrementalChanges()
         {
             NonTranslatableResourceHandler resources = new NonTranslatableResourceHandler();
             NonTranslatableData data = (NonTranslatableData)resources.CreateEmptyResourceObject();

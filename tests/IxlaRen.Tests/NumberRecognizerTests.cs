@@ -8,7 +8,7 @@ namespace IxlaRen.Tests
     public class NumberRecognizerTests
     {
         [Fact]
-        public void I10_EnglishNumberComesOutInGermanFormat()
+        public void EnglishNumberComesOutInGermanFormat()
         {
             NumberRecognizer recognizer = new NumberRecognizer(new ImmersiveNumberSettings("eng"), new ImmersiveNumberSettings("ger"));
 

@@ -30,7 +30,7 @@ namespace IxlaRen.Tests
         }
 
         [Fact]
-        public void I1_BuildEditAndReadTexts()
+        public void BuildEditAndReadTexts()
         {
             Segment segment = BuildTaggedSegment(true);
 
@@ -54,7 +54,7 @@ namespace IxlaRen.Tests
         }
 
         [Fact]
-        public async System.Threading.Tasks.Task I1_TagsCountsFindTrimAndEquality()
+        public async System.Threading.Tasks.Task TagsCountsFindTrimAndEquality()
         {
             SegmentBuilder builder = new SegmentBuilder();
             builder.AppendString("Save", FormattedChar.FMT_BIT_BOLD);
@@ -89,7 +89,7 @@ namespace IxlaRen.Tests
         }
 
         [Fact]
-        public void I2_CompactBytesAndBinaryFormatterRoundTrip()
+        public void CompactBytesAndBinaryFormatterRoundTrip()
         {
             Segment segment = BuildTaggedSegment(true);
 
@@ -130,7 +130,7 @@ namespace IxlaRen.Tests
         }
 
         [Fact]
-        public void I2_StreamBufferReadsPipeLikeAndEndedStreams()
+        public void StreamBufferReadsPipeLikeAndEndedStreams()
         {
             Segment segment = BuildTaggedSegment(true);
             byte[] bytes = ByteBuffer.CompactSaveAndGetBytes(segment);
@@ -169,7 +169,7 @@ namespace IxlaRen.Tests
         private enum SignedFlags { None = 0, Low = 1, Top = int.MinValue }
 
         [Fact]
-        public void I3_XmlAndHtmlRoundTrip()
+        public void XmlAndHtmlRoundTrip()
         {
             Segment segment = BuildTaggedSegment(false);
 
@@ -194,7 +194,7 @@ namespace IxlaRen.Tests
         }
 
         [Fact]
-        public void I4_WordsTagsCharTypesAndHashes()
+        public void WordsTagsCharTypesAndHashes()
         {
             AnalyzedSegment analyzed = AnalyzedSegment.BuildWords(BuildTaggedSegment(false));
 
@@ -208,7 +208,7 @@ namespace IxlaRen.Tests
         }
 
         [Fact]
-        public void I4_OneDigitDayDatesAndFullWidthParentheses()
+        public void OneDigitDayDatesAndFullWidthParentheses()
         {
             AnalyzedSegment analyzed = AnalyzedSegment.BuildWordsForTM(SegmentBuilder.CreateFromString("5/12/2025 5-12-2025 5.12.2025"));
 
