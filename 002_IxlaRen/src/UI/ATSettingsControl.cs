@@ -57,7 +57,7 @@ namespace IxlaRen.UI
                     mainList = value;
                     foreach (object o in value.Names)
                     {
-                        lstMain.Items.Add(o as object);
+                        lstMain.Items.Add(o);
                     }
                     if (lstMain.Items.Count > 0)
                         lstMain.SelectedIndex = 0;
@@ -363,7 +363,7 @@ namespace IxlaRen.UI
 			RegExpressionsEditor dlg = 
 				new RegExpressionsEditor(this._myregularexpressions);
 
-			dlg.ShowDialog(this as IWin32Window);
+			dlg.ShowDialog(this);
 			// The editor's table replaces the current one whatever button closed the dialog, and
 			// the menu is rebuilt from it.
 			this._myregularexpressions = dlg.MyRegularExpressions;
@@ -875,7 +875,7 @@ namespace IxlaRen.UI
 		private void btnImport_Click(object sender, EventArgs e)
 		{
             if (this.ImportRequested != null)
-                this.ImportRequested(this as object);
+                this.ImportRequested(this);
 
 		} // btyimp
 
@@ -886,7 +886,7 @@ namespace IxlaRen.UI
         bool signalListChanged(bool mainList)
         {
             // With no subscriber, every change counts as accepted.
-            return (this.ListChanged == null) ? true : this.ListChanged(this as object, mainList, this.controlNumber);
+            return (this.ListChanged == null) ? true : this.ListChanged(this, mainList, this.controlNumber);
 
         } // fn
 
@@ -1011,7 +1011,7 @@ namespace IxlaRen.UI
                 this.lstChild.Items.Clear();
                 foreach (object o in tmpListCon.List)
                 {
-                    this.lstChild.Items.Add(o as object);
+                    this.lstChild.Items.Add(o);
                 }
 
                 this.lstChild.SelectedIndex = 0;
@@ -1059,11 +1059,11 @@ namespace IxlaRen.UI
                     newContainer.Name = this.txtMain.Text;
                     // The model is changed before listeners are asked. If they veto, the entry is
                     // taken out again and the list box is never touched.
-                    this.mainList.Add((Object)newContainer, newContainer.Name);
+                    this.mainList.Add(newContainer, newContainer.Name);
                     
                     if (this.signalListChanged(true) == true)
                     {
-                        this.lstMain.Items.Add(this.txtMain.Text as object);
+                        this.lstMain.Items.Add(this.txtMain.Text);
                         // Selecting the new item raises SelectedIndexChanged, which refreshes the
                         // child list and text box through changeMainList.
                         for (int i = 0; i < this.lstMain.Items.Count; i++)
@@ -1117,9 +1117,9 @@ namespace IxlaRen.UI
             {
                 if ((this.maxChildElement != 0 && tmpList.List.Count < this.maxChildElement) || this.maxChildElement == 0)
                 {
-                    tmpList.Add((Object)this.txtChild.Text);
+                    tmpList.Add(this.txtChild.Text);
                     this.mainList.List[index] = tmpList;
-                    this.lstChild.Items.Add(this.txtChild.Text as object);
+                    this.lstChild.Items.Add(this.txtChild.Text);
                     for (int i = 0; i < this.lstChild.Items.Count; i++)
                         if (this.lstChild.Items[i].ToString() == this.txtChild.Text)
                             this.lstChild.SelectedIndex = i;
@@ -1166,8 +1166,8 @@ namespace IxlaRen.UI
                 // A rename is a remove plus an append, so the renamed entry moves to the end of
                 // both the model and the list box. An unchanged name counts as existing and gets
                 // the same-item message.
-                this.mainList.Add((Object)tmpContainer, tmpContainer.Name);
-                this.lstMain.Items.Add(this.txtMain.Text as object);
+                this.mainList.Add(tmpContainer, tmpContainer.Name);
+                this.lstMain.Items.Add(this.txtMain.Text);
                 for (int i = 0; i < this.lstMain.Items.Count; i++)
                     if (this.lstMain.Items[i].ToString() == this.txtMain.Text)
                         this.lstMain.SelectedIndex = i;
@@ -1205,10 +1205,10 @@ namespace IxlaRen.UI
 
                 tmpList.List.RemoveAt(lstChildIndex);
                 // As with renames, the edited replacement moves to the end of its list.
-                tmpList.List.Add((Object)this.txtChild.Text);
+                tmpList.List.Add(this.txtChild.Text);
                 this.mainList.List[index] = tmpList;
                 this.lstChild.Items.RemoveAt(this.lstChild.SelectedIndex);
-                this.lstChild.Items.Add(this.txtChild.Text as object);
+                this.lstChild.Items.Add(this.txtChild.Text);
                 for (int i = 0; i < this.lstChild.Items.Count; i++)
                     if (this.lstChild.Items[i].ToString() == this.txtChild.Text)
                         this.lstChild.SelectedIndex = i;
@@ -1308,7 +1308,7 @@ namespace IxlaRen.UI
         private void btnPreview_Click(object sender, EventArgs e)
         {
             if (PreviewRequested != null)
-		        PreviewRequested(this as object);
+		        PreviewRequested(this);
 				
         } // fn btnPreview_Click
 
