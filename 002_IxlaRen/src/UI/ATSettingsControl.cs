@@ -507,19 +507,19 @@ namespace IxlaRen.UI
             this.btnPreview.Top = this.lstChild.Top - this.btnPreview.Height - 5;
 
             // Anchors are set only after the positions, so later resizes keep these distances.
-            this.panelLeft.Anchor = ((AnchorStyles)(((AnchorStyles.Top | AnchorStyles.Bottom)| AnchorStyles.Left)));
-            this.panelRight.Anchor = ((AnchorStyles)(((AnchorStyles.Top | AnchorStyles.Bottom)| AnchorStyles.Right)));
-            this.btnPreview.Anchor = ((AnchorStyles)(((AnchorStyles.Top | AnchorStyles.Right))));
-            this.lstMain.Anchor = ((AnchorStyles)((((AnchorStyles.Top | AnchorStyles.Bottom)| AnchorStyles.Left)| AnchorStyles.Right)));
-            this.lstChild.Anchor = ((AnchorStyles)((((AnchorStyles.Top | AnchorStyles.Bottom)| AnchorStyles.Left)| AnchorStyles.Right)));
-            this.txtMain.Anchor = ((AnchorStyles)((((AnchorStyles.Bottom | AnchorStyles.Left)| AnchorStyles.Right))));
-            this.txtChild.Anchor = ((AnchorStyles)((((AnchorStyles.Bottom | AnchorStyles.Left) | AnchorStyles.Right))));
-            this.btnMainAdd.Anchor = ((AnchorStyles)(((AnchorStyles.Bottom | AnchorStyles.Left))));
-            this.btnMainDel.Anchor = ((AnchorStyles)(((AnchorStyles.Bottom | AnchorStyles.Left))));
-            this.btnMainChange.Anchor = ((AnchorStyles)(((AnchorStyles.Bottom | AnchorStyles.Left))));
-            this.btnChildAdd.Anchor = ((AnchorStyles)(((AnchorStyles.Bottom | AnchorStyles.Left))));
-            this.btnChildDel.Anchor  = ((AnchorStyles)(((AnchorStyles.Bottom | AnchorStyles.Left))));
-            this.btnChildChange.Anchor = ((AnchorStyles)(((AnchorStyles.Bottom | AnchorStyles.Left))));
+            this.panelLeft.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left;
+            this.panelRight.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Right;
+            this.btnPreview.Anchor = AnchorStyles.Top | AnchorStyles.Right;
+            this.lstMain.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
+            this.lstChild.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
+            this.txtMain.Anchor = AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
+            this.txtChild.Anchor = AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
+            this.btnMainAdd.Anchor = AnchorStyles.Bottom | AnchorStyles.Left;
+            this.btnMainDel.Anchor = AnchorStyles.Bottom | AnchorStyles.Left;
+            this.btnMainChange.Anchor = AnchorStyles.Bottom | AnchorStyles.Left;
+            this.btnChildAdd.Anchor = AnchorStyles.Bottom | AnchorStyles.Left;
+            this.btnChildDel.Anchor  = AnchorStyles.Bottom | AnchorStyles.Left;
+            this.btnChildChange.Anchor = AnchorStyles.Bottom | AnchorStyles.Left;
             // Set last so OnResize does not adjust widths before this layout exists. OnLoad also
             // skips the call when a host has already made it.
             this.anchorsReady = true;
