@@ -637,7 +637,7 @@ namespace IxlaRen.UI
                     // and "2,54" parse alike either way. Input holding both, such as "1,000.5",
                     // then has two separators, fails to parse, and the FormatException is shown
                     // below.
-                    decimalSeparator = System.Globalization.CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator.ToString();
+                    decimalSeparator = System.Globalization.CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator;
                     scale = txtScale.Text;
                     offset = txtOffset.Text;
                     scale = scale.Replace(".", decimalSeparator);
@@ -692,7 +692,7 @@ namespace IxlaRen.UI
                     //check the fields for compatibility, and add them...
                     src = txtSource.Text;
                     dest = txtDest.Text;
-                    decimalSeparator = System.Globalization.CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator.ToString();
+                    decimalSeparator = System.Globalization.CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator;
                     scale = txtScale.Text;
                     offset = txtOffset.Text;
                     scale = scale.Replace(".", decimalSeparator);
