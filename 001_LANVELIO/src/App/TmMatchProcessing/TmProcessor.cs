@@ -316,8 +316,8 @@ namespace App.TmMatchProcessing
             {
                 return;
             }
-            string xmlTarget = DiffEngine.JLyo2WT9IM(this, sourcePlain, targetPlain, string.Empty, DiffEngine.Instance);
-            StateHolder038.JLyo2WT9IM(this, segmentId, xmlTarget, tmDir, StateHolder038.Instance);
+            string xmlTarget = BuildTargetText(sourcePlain, targetPlain, string.Empty);
+            AddTranslationUnit(segmentId, xmlTarget, tmDir);
         }
 
         /// <summary>
@@ -326,7 +326,7 @@ namespace App.TmMatchProcessing
         /// </summary>
         private void UpdateTranslationUnit(TranslationUnit tu, string newTarget, string savedSrcPlain, string savedTgtPlain, ITranslationMemoryLanguageDirection tmDir)
         {
-            string xml = DiffEngine.JLyo2WT9IM(this, savedSrcPlain, savedTgtPlain, newTarget, DiffEngine.Instance);
+            string xml = BuildTargetText(savedSrcPlain, savedTgtPlain, newTarget);
             // Clearing first leaves the target holding only the new XML rather than the old
             // content followed by the new.
             tu.TargetSegment.Clear();
@@ -355,8 +355,8 @@ namespace App.TmMatchProcessing
             // below are applied.
             PseudoTargetStringNode c = new PseudoTargetStringNode();
 
-            PrinterDriver.JLyo2WT9IM(c, aiTranslation, PrinterDriver.Instance);
-            SingletonHolder035.JLyo2WT9IM(c, sysRev, SingletonHolder035.Instance035);
+            c.AITranslation = aiTranslation;
+            c.SystemRevision = sysRev;
 
             nodes.Add(c);
 
@@ -401,70 +401,6 @@ namespace App.TmMatchProcessing
             FileBasedTranslationMemory tm = new FileBasedTranslationMemory(path, desc, sourceCode, targetCode, FuzzyIndexes.SourceWordBased | FuzzyIndexes.TargetWordBased, Sdl.LanguagePlatform.Core.Tokenization.BuiltinRecognizers.RecognizeAll);
             tm.Save();
             return tm;
-        }
-    }
-
-    /// <summary>
-    /// Stands for TmProcessor.BuildTargetText, the target a TM unit gets.
-    /// </summary>
-    internal static class DiffEngine
-    {
-        public static string Instance(TmProcessor processor, string sourcePlain, string targetPlain, string newTarget)
-        {
-            return processor.BuildTargetText(sourcePlain, targetPlain, newTarget);
-        }
-
-        public static string JLyo2WT9IM(TmProcessor processor, string sourcePlain, string targetPlain, string newTarget, Func<TmProcessor, string, string, string, string> member)
-        {
-            return member(processor, sourcePlain, targetPlain, newTarget);
-        }
-    }
-
-    /// <summary>
-    /// Stands for TmProcessor.AddTranslationUnit.
-    /// </summary>
-    internal static class StateHolder038
-    {
-        public static void Instance(TmProcessor processor, string source, string target, ITranslationMemoryLanguageDirection tmDir)
-        {
-            processor.AddTranslationUnit(source, target, tmDir);
-        }
-
-        public static void JLyo2WT9IM(TmProcessor processor, string source, string target, ITranslationMemoryLanguageDirection tmDir, Action<TmProcessor, string, string, ITranslationMemoryLanguageDirection> member)
-        {
-            member(processor, source, target, tmDir);
-        }
-    }
-
-    /// <summary>
-    /// Stands for setting PseudoTargetStringNode.AITranslation.
-    /// </summary>
-    internal static class PrinterDriver
-    {
-        public static void Instance(PseudoTargetStringNode node, string aiTranslation)
-        {
-            node.AITranslation = aiTranslation;
-        }
-
-        public static void JLyo2WT9IM(PseudoTargetStringNode node, string aiTranslation, Action<PseudoTargetStringNode, string> member)
-        {
-            member(node, aiTranslation);
-        }
-    }
-
-    /// <summary>
-    /// Stands for setting PseudoTargetStringNode.SystemRevision.
-    /// </summary>
-    internal static class SingletonHolder035
-    {
-        public static void Instance035(PseudoTargetStringNode node, string systemRevision)
-        {
-            node.SystemRevision = systemRevision;
-        }
-
-        public static void JLyo2WT9IM(PseudoTargetStringNode node, string systemRevision, Action<PseudoTargetStringNode, string> member)
-        {
-            member(node, systemRevision);
         }
     }
 }
