@@ -75,14 +75,14 @@ namespace PrimeTranslateUi
 		/// </summary>
 		private async Task StartupAsync()
 		{
-			SingletonHolder084.Invoke(this, SingletonHolder084.Instance084);
+			LoadCurrentProject();
 			await LoadQaDataAsync();
 			EditorController editor = Sdl.Desktop.IntegrationApi.ApplicationHost<Sdl.TranslationStudioAutomation.IntegrationApi.Internal.SdlTradosStudioApplication>.Application.GetController<EditorController>();
 			editor.ActiveDocumentChanged += OnActiveDocumentChanged;
 			editor.Closed += OnDocumentClosed;
 			if (editor.ActiveDocument != null)
 			{
-				StateHolder125.Invoke(this, editor.ActiveDocument, StateHolder125.Instance);
+				SubscribeDocumentEvents(editor.ActiveDocument);
 				ShowRevisions(editor.ActiveDocument);
 			}
 			_isInitialized = true;
@@ -194,54 +194,6 @@ namespace PrimeTranslateUi
 				}
 				ShowSegment(document, pair);
 			}
-		}
-	}
-
-	/// <summary>
-	/// Stands for PrimeTranslateControl.ShowEditorPageAsync, started when the pane loads.
-	/// </summary>
-	internal static class SingletonHolder167
-	{
-		public static void Instance(PrimeTranslateControl control)
-		{
-			_ = control.ShowEditorPageAsync();
-		}
-
-		public static void Invoke(PrimeTranslateControl control, Action<PrimeTranslateControl> member)
-		{
-			member(control);
-		}
-	}
-
-	/// <summary>
-	/// Stands for PrimeTranslateControl.LoadCurrentProject.
-	/// </summary>
-	internal static class SingletonHolder084
-	{
-		public static void Instance084(PrimeTranslateControl control)
-		{
-			control.LoadCurrentProject();
-		}
-
-		public static void Invoke(PrimeTranslateControl control, Action<PrimeTranslateControl> member)
-		{
-			member(control);
-		}
-	}
-
-	/// <summary>
-	/// Stands for PrimeTranslateControl.SubscribeDocumentEvents.
-	/// </summary>
-	internal static class StateHolder125
-	{
-		public static void Instance(PrimeTranslateControl control, IStudioDocument document)
-		{
-			control.SubscribeDocumentEvents(document);
-		}
-
-		public static void Invoke(PrimeTranslateControl control, IStudioDocument document, Action<PrimeTranslateControl, IStudioDocument> member)
-		{
-			member(control, document);
 		}
 	}
 }

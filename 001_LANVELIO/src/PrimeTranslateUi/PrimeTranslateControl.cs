@@ -60,7 +60,7 @@ namespace PrimeTranslateUi
 		protected override void OnLoad(EventArgs a)
 		{
 			base.OnLoad(a);
-			SingletonHolder167.Invoke(this, SingletonHolder167.Instance);
+			_ = ShowEditorPageAsync();
 			// Startup runs on the thread pool so its awaits never need to resume on the UI thread,
 			// which stays blocked here until startup completes.
 			Task.Run(async () => { await StartupAsync(); }).GetAwaiter().GetResult();
@@ -140,13 +140,13 @@ namespace PrimeTranslateUi
 
 		private void OnActiveDocumentChanged(object a, DocumentEventArgs c)
 		{
-			SingletonHolder084.Invoke(this, SingletonHolder084.Instance084);
+			LoadCurrentProject();
 			// A null document means none is active, so only the first step runs.
 			if (c.Document == null)
 			{
 				return;
 			}
-			StateHolder125.Invoke(this, c.Document, StateHolder125.Instance);
+			SubscribeDocumentEvents(c.Document);
 			ShowRevisions(c.Document);
 		}
 
@@ -183,7 +183,7 @@ namespace PrimeTranslateUi
 				// A null segment yields an empty string, never null.
 				return string.Empty;
 			}
-			return (SingletonHolder152.Invoke(new PlainTextExtractor(a), SingletonHolder152.Instance));
+			return new PlainTextExtractor(a).Text();
 		}
 
 		private ICommentMarker FindCommentMarker(ISegment a)
