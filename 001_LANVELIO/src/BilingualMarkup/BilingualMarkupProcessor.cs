@@ -78,7 +78,7 @@ namespace BilingualMarkup
             {
                 return string.Empty;
             }
-            return SingletonHolder152.Instance(new PlainTextExtractor(paragraph));
+            return new PlainTextExtractor(paragraph).Text();
         }
 
         private void InsertText(string text, ISegment targetSegment, ISegment sourceSegment, bool option)

@@ -32,20 +32,4 @@ namespace LANVELIO.AI.PrimeTranslate
             return visitor.Text;
         }
     }
-
-    /// <summary>
-    /// Stands for PlainTextExtractor.Text(), called directly or handed over as the member to call.
-    /// </summary>
-    internal static class SingletonHolder152
-    {
-        public static string Instance(PlainTextExtractor extractor)
-        {
-            return extractor.Text();
-        }
-
-        public static string Invoke(PlainTextExtractor extractor, Func<PlainTextExtractor, string> member)
-        {
-            return member(extractor);
-        }
-    }
 }
