@@ -205,7 +205,7 @@ namespace PrimeTranslatePlugin
             {
                 // Path.GetExtension keeps the leading dot and the comparison ignores case, so
                 // "terms.CSV" matches ".csv". A path with no extension never matches.
-                return new string[] { ".txt", ".csv", ".tsv" }.Contains<string>(Path.GetExtension(p), (IEqualityComparer<string>)StringComparer.OrdinalIgnoreCase);
+                return new string[] { ".txt", ".csv", ".tsv" }.Contains<string>(Path.GetExtension(p), StringComparer.OrdinalIgnoreCase);
             }
         }
 
@@ -305,7 +305,7 @@ namespace PrimeTranslatePlugin
                     Name = fileName,
                     ProjectId = string.Empty,
                     Id = 0,
-                    IsSelected = this.sourceFileNames.Contains<string>(fileName, (IEqualityComparer<string>)StringComparer.Ordinal)
+                    IsSelected = this.sourceFileNames.Contains<string>(fileName, StringComparer.Ordinal)
                 };
             }
         }

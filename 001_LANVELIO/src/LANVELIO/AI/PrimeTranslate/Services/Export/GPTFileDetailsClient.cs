@@ -130,7 +130,7 @@ namespace LANVELIO.AI.PrimeTranslate.Services.Export
     public void InitData4UploadingIntermediateFile()
     {
       using (FileStream fileStream = new FileStream(this.IntermediateFilePath, FileMode.Open, FileAccess.Read))
-        this.FileHashcode = BitConverter.ToString(MD5.Create().ComputeHash((Stream) fileStream)).Replace("-", "");
+        this.FileHashcode = BitConverter.ToString(MD5.Create().ComputeHash(fileStream)).Replace("-", "");
       this.TotalParts2Upload = FileChunks.FileChunker.CountFileParts(this.IntermediateFilePath, GptFileExport.GptFileExporter.PartSize);
       this.UploadedPartsStat = new bool[this.TotalParts2Upload];
     }
@@ -144,7 +144,7 @@ namespace LANVELIO.AI.PrimeTranslate.Services.Export
       using (FileStream fileStream = new FileStream(this.SourceFilePath, FileMode.Open, FileAccess.Read))
       {
         MD5 md5 = MD5.Create();
-        byte[] hash = md5.ComputeHash((Stream) fileStream);
+        byte[] hash = md5.ComputeHash(fileStream);
         this.FileHashcode = BitConverter.ToString(hash).Replace("-", "");
       }
     }
