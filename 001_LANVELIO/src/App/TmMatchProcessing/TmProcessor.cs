@@ -28,11 +28,11 @@ namespace App.TmMatchProcessing
 
         private readonly Diagnostics.ILogger logger;
 
-        private Dictionary<string, int> primaryCounts;
+        private Dictionary<string, int> tmMatchCounts;
 
-        private Dictionary<string, int> secondaryCounts;
+        private Dictionary<string, int> pseudoTmMatchCounts;
 
-        private Dictionary<string, int> tertiaryCounts;
+        private Dictionary<string, int> writtenUnitCounts;
 
         private CultureCode sourceCulture;
 
@@ -94,7 +94,7 @@ namespace App.TmMatchProcessing
                     ProcessSegment(pair, sourceCulture, targetCulture, providers, tmDir, tbDir, qaData, GetPlainText(pair.Source));
                 }
             }
-            logger?.LogInfo("TM matches: " + string.Join(", ", primaryCounts.Select(c => c.Key + " " + c.Value)) + "; pseudo-TM matches: " + secondaryCounts.Values.Sum() + "; TM units written: " + tertiaryCounts.Values.Sum() + ".");
+            logger?.LogInfo("TM matches: " + string.Join(", ", tmMatchCounts.Select(c => c.Key + " " + c.Value)) + "; pseudo-TM matches: " + pseudoTmMatchCounts.Values.Sum() + "; TM units written: " + writtenUnitCounts.Values.Sum() + ".");
             return Task.CompletedTask;
         }
 
@@ -148,30 +148,30 @@ namespace App.TmMatchProcessing
             qaData.MatchesFromExistingTms = new List<TMMatchItem>();
             qaData.MatchesFromPseudotm = new List<TMMatchItem>();
             qaData.UsedTMPaths = targetTranslationProviders.Select(td => td.TranslationProvider.Uri.LocalPath).Concat(new[] { tmPath }).ToList();
-            primaryCounts = new Dictionary<string, int>();
-            secondaryCounts = new Dictionary<string, int>();
-            tertiaryCounts = new Dictionary<string, int>();
+            tmMatchCounts = new Dictionary<string, int>();
+            pseudoTmMatchCounts = new Dictionary<string, int>();
+            writtenUnitCounts = new Dictionary<string, int>();
             logger?.LogInfo("TM pass " + sourceLang + " > " + targetLang + " over " + targetTranslationProviders.Count + " TMs and the pseudo-TM " + tmPath + ".");
         }
 
         /// <summary>
         /// A match that only repeats the segment's own translation at 100 percent is left out.
         /// </summary>
-        private void ProcessSegment(ISegmentPair segmentId, CultureCode sourceLang, CultureCode targetLang, IList<ITranslationProviderLanguageDirection> targetTranslationProviders, ITranslationMemoryLanguageDirection tmDir, ITranslationMemoryLanguageDirection tbDir, QAData qaData, string sourceText)
+        private void ProcessSegment(ISegmentPair pair, CultureCode sourceLang, CultureCode targetLang, IList<ITranslationProviderLanguageDirection> targetTranslationProviders, ITranslationMemoryLanguageDirection tmDir, ITranslationMemoryLanguageDirection tbDir, QAData qaData, string sourceText)
         {
             if (string.IsNullOrWhiteSpace(sourceText))
             {
                 return;
             }
-            string targetText = GetPlainText(segmentId.Target);
+            string targetText = GetPlainText(pair.Target);
             string sourcePlain = sourceText.Replace("\n", " ").Replace("\r", " ");
             string sourceXml = System.Security.SecurityElement.Escape(sourcePlain);
-            int.TryParse(segmentId.Properties.Id.Id, out int id);
+            int.TryParse(pair.Properties.Id.Id, out int id);
             TMMatchItem best = targetTranslationProviders.Select(td => FindBestMatch(td, sourceText, sourcePlain, sourceXml, false))
                 .Where(m => m != null && !(m.MatchRate == 100 && m.MatchedTargetText == targetText))
                 .OrderByDescending(m => m.MatchRate).FirstOrDefault();
             TMMatchItem pseudo = FindBestMatch(tbDir, sourceText, sourcePlain, sourceXml, true);
-            foreach (var (match, list, counts) in new[] { (best, qaData.MatchesFromExistingTms, primaryCounts), (pseudo, qaData.MatchesFromPseudotm, secondaryCounts) })
+            foreach (var (match, list, counts) in new[] { (best, qaData.MatchesFromExistingTms, tmMatchCounts), (pseudo, qaData.MatchesFromPseudotm, pseudoTmMatchCounts) })
             {
                 if (match == null || (match.MatchRate == 100 && match.MatchedTargetText == targetText))
                 {
@@ -186,7 +186,7 @@ namespace App.TmMatchProcessing
             {
                 return;
             }
-            if (segmentId.Properties.ConfirmationLevel >= Sdl.Core.Globalization.ConfirmationLevel.Translated)
+            if (pair.Properties.ConfirmationLevel >= Sdl.Core.Globalization.ConfirmationLevel.Translated)
             {
                 UpdateTranslationMemory(sourceText, targetText, tmDir);
             }
@@ -194,7 +194,7 @@ namespace App.TmMatchProcessing
             string history = recorded == null ? null : ToSingleLinePlainText(recorded.TargetSegment);
             if (GetLatestPseudoTranslation(history) != targetText)
             {
-                UpdateTranslationMemory(sourceText, BuildPseudoTargetJson(targetText, segmentId.Properties.ConcurrencyToken, history), tbDir);
+                UpdateTranslationMemory(sourceText, BuildPseudoTargetJson(targetText, pair.Properties.ConcurrencyToken, history), tbDir);
             }
         }
 
@@ -217,8 +217,8 @@ namespace App.TmMatchProcessing
                 return;
             }
             string name = tmDir.TranslationProvider.Name;
-            tertiaryCounts = tertiaryCounts ?? new Dictionary<string, int>();
-            tertiaryCounts[name] = (tertiaryCounts.TryGetValue(name, out int n) ? n : 0) + 1;
+            writtenUnitCounts = writtenUnitCounts ?? new Dictionary<string, int>();
+            writtenUnitCounts[name] = (writtenUnitCounts.TryGetValue(name, out int n) ? n : 0) + 1;
         }
 
         /// <summary>
@@ -310,14 +310,14 @@ namespace App.TmMatchProcessing
         /// Silently does nothing when no memory direction is available, so callers need not check
         /// for one first.
         /// </summary>
-        private void AddToTranslationMemory(string segmentId, string sourcePlain, string targetPlain, ITranslationMemoryLanguageDirection tmDir)
+        private void AddToTranslationMemory(string source, string sourcePlain, string targetPlain, ITranslationMemoryLanguageDirection tmDir)
         {
             if (tmDir == null)
             {
                 return;
             }
             string xmlTarget = BuildTargetText(sourcePlain, targetPlain, string.Empty);
-            AddTranslationUnit(segmentId, xmlTarget, tmDir);
+            AddTranslationUnit(source, xmlTarget, tmDir);
         }
 
         /// <summary>
