@@ -249,49 +249,49 @@ namespace PrimeTranslatePlugin
         /// A changed status or translation of a TM match: reviewed matches go into the TMs, then
         /// the QA data is saved.
         /// </summary>
-        public async Task ApplySegmentStatusChangeAsync(TranslationBridge.TMSegmentStatusChangePayload tswp)
+        public async Task ApplySegmentStatusChangeAsync(TranslationBridge.TMSegmentStatusChangePayload payload)
         {
-            foreach (TMMatchItem item in this.MatchesOf(await this.EnsureQaDataAsync(), tswp.SdlXliffFilePath, tswp.SegID))
+            foreach (TMMatchItem item in this.MatchesOf(await this.EnsureQaDataAsync(), payload.SdlXliffFilePath, payload.SegID))
             {
-                item.CurrentStatus = tswp.CurrentStatus;
+                item.CurrentStatus = payload.CurrentStatus;
             }
             await this.qaDataNotifier.NotifyQaDataChanged(this.qaData);
             await this.qaDataStore.SaveQaDataAsync(this.qaData);
         }
 
-        public async Task ApplySegmentTranslationChangeAsync(TranslationBridge.TMSegmentTranslationChangePayload tswp)
+        public async Task ApplySegmentTranslationChangeAsync(TranslationBridge.TMSegmentTranslationChangePayload payload)
         {
-            foreach (TMMatchItem item in this.MatchesOf(await this.EnsureQaDataAsync(), tswp.SdlXliffFilePath, tswp.SegID))
+            foreach (TMMatchItem item in this.MatchesOf(await this.EnsureQaDataAsync(), payload.SdlXliffFilePath, payload.SegID))
             {
-                item.Translation = tswp.Translation;
+                item.Translation = payload.Translation;
             }
             await this.qaDataNotifier.NotifyQaDataChanged(this.qaData);
             await this.qaDataStore.SaveQaDataAsync(this.qaData);
         }
 
-        public async Task ApplyTermStatusChangeAsync(TranslationBridge.TermStatusChangePayload tswp)
+        public async Task ApplyTermStatusChangeAsync(TranslationBridge.TermStatusChangePayload payload)
         {
-            foreach (ExtractedTerm term in this.TermsOf(await this.EnsureQaDataAsync(), tswp.Term))
+            foreach (ExtractedTerm term in this.TermsOf(await this.EnsureQaDataAsync(), payload.Term))
             {
-                term.CurrentStatus = tswp.CurrentStatus;
+                term.CurrentStatus = payload.CurrentStatus;
             }
             await this.qaDataStore.SaveQaDataAsync(this.qaData);
         }
 
-        public async Task ApplyTermTranslationChangeAsync(TranslationBridge.TermTranslationChangePayload tswp)
+        public async Task ApplyTermTranslationChangeAsync(TranslationBridge.TermTranslationChangePayload payload)
         {
-            foreach (ExtractedTerm term in this.TermsOf(await this.EnsureQaDataAsync(), tswp.Term))
+            foreach (ExtractedTerm term in this.TermsOf(await this.EnsureQaDataAsync(), payload.Term))
             {
-                term.Translation = tswp.Translation;
+                term.Translation = payload.Translation;
             }
             await this.qaDataStore.SaveQaDataAsync(this.qaData);
         }
 
-        public async Task ApplyTranslationNormsAsync(TranslationNorms norms, AIConfig ap)
+        public async Task ApplyTranslationNormsAsync(TranslationNorms norms, AIConfig config)
         {
             QAData data = await this.EnsureQaDataAsync();
             data.Norms = norms;
-            data.AIConfiguration = ap;
+            data.AIConfiguration = config;
             await this.qaDataStore.SaveQaDataAsync(data);
         }
 
