@@ -153,7 +153,7 @@ namespace PrimeTranslate.Workflow
             try
             {
                 // Scan project content to build segment info with file paths for proper writeback
-                var scannedInfo = ScanScannedSegmentInfo(qaData);
+                var scannedInfo = ScanAllSegmentInfo(qaData);
 
                 if (scannedInfo.Count == 0) return;
 
@@ -189,7 +189,7 @@ namespace PrimeTranslate.Workflow
         /// <summary>
         /// Scans project content to extract SegmentId, FilePath, source, and target per segment.
         /// </summary>
-        private List<SegmentInfo> ScanScannedSegmentInfo(QAData qaData)
+        private List<SegmentInfo> ScanAllSegmentInfo(QAData qaData)
         {
             // Unlike ScanSegmentInfo, this covers every target language, never checks cancellation
             // and keeps segments whose source and target are both blank.
