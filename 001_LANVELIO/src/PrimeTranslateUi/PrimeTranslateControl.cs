@@ -57,97 +57,97 @@ namespace PrimeTranslateUi
 
 		private WebView2 _webView;
 
-		protected override void OnLoad(EventArgs a)
+		protected override void OnLoad(EventArgs e)
 		{
-			base.OnLoad(a);
+			base.OnLoad(e);
 			_ = ShowEditorPageAsync();
 			// Startup runs on the thread pool so its awaits never need to resume on the UI thread,
 			// which stays blocked here until startup completes.
 			Task.Run(async () => { await StartupAsync(); }).GetAwaiter().GetResult();
 		}
 
-		internal static string GetViewUri(string a)
+		internal static string GetViewUri(string page)
 		{
 			// Builds a file URI, e.g. "a b.html" in the assembly folder becomes
 			// ".../Web/Views/a%20b.html".
-			return new Uri(Path.Combine(Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location), "Web", "Views", a)).AbsoluteUri;
+			return new Uri(Path.Combine(Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location), "Web", "Views", page)).AbsoluteUri;
 		}
 
 		internal void LoadCurrentProject()
 		{
-			ProjectsController a = null;
+			ProjectsController controller = null;
 			try
 			{
-				a = Sdl.Desktop.IntegrationApi.ApplicationHost<Sdl.TranslationStudioAutomation.IntegrationApi.Internal.SdlTradosStudioApplication>.Application.GetController<ProjectsController>();
+				controller = Sdl.Desktop.IntegrationApi.ApplicationHost<Sdl.TranslationStudioAutomation.IntegrationApi.Internal.SdlTradosStudioApplication>.Application.GetController<ProjectsController>();
 			}
 			catch
 			{
 			}
 			// Without a controller or open project, the previously stored project is kept.
-			if (a == null || a.CurrentProject == null)
+			if (controller == null || controller.CurrentProject == null)
 			{
 				return;
 			}
-			this._currentProject = a.CurrentProject;
+			this._currentProject = controller.CurrentProject;
 		}
 
-		private void OnDocumentClosed(object a, DocumentEventArgs c)
+		private void OnDocumentClosed(object sender, DocumentEventArgs e)
 		{
 			try
 			{
 				// Removal matches by method and instance, so a fresh delegate detaches the one
 				// added in SubscribeDocumentEvents.
-				c.Document.ActiveSegmentContentIsReady -= new EventHandler(OnActiveSegmentContentReady);
+				e.Document.ActiveSegmentContentIsReady -= new EventHandler(OnActiveSegmentContentReady);
 			}
 			catch
 			{
 			}
 			try
 			{
-				c.Document.SegmentsConfirmationLevelChanged -= new EventHandler(OnSegmentsConfirmationLevelChanged);
+				e.Document.SegmentsConfirmationLevelChanged -= new EventHandler(OnSegmentsConfirmationLevelChanged);
 			}
 			catch
 			{
 			}
 		}
 
-		private void OnDocumentEvent(object a, DocumentEventArgs c)
+		private void OnDocumentEvent(object sender, DocumentEventArgs e)
 		{
 		}
 
-		internal void SubscribeDocumentEvents(IStudioDocument a)
+		internal void SubscribeDocumentEvents(IStudioDocument document)
 		{
 			try
 			{
 				// Detaching first keeps a document that becomes active again from getting the
 				// handler twice. A new delegate for the same method and instance compares equal,
 				// so this removes the earlier one.
-				a.ActiveSegmentContentIsReady -= new EventHandler(OnActiveSegmentContentReady);
+				document.ActiveSegmentContentIsReady -= new EventHandler(OnActiveSegmentContentReady);
 			}
 			catch (Exception)
 			{
 			}
-			a.ActiveSegmentContentIsReady += new EventHandler(OnActiveSegmentContentReady);
+			document.ActiveSegmentContentIsReady += new EventHandler(OnActiveSegmentContentReady);
 			try
 			{
-				a.SegmentsConfirmationLevelChanged -= new EventHandler(OnSegmentsConfirmationLevelChanged);
+				document.SegmentsConfirmationLevelChanged -= new EventHandler(OnSegmentsConfirmationLevelChanged);
 			}
 			catch (Exception)
 			{
 			}
-			a.SegmentsConfirmationLevelChanged += new EventHandler(OnSegmentsConfirmationLevelChanged);
+			document.SegmentsConfirmationLevelChanged += new EventHandler(OnSegmentsConfirmationLevelChanged);
 		}
 
-		private void OnActiveDocumentChanged(object a, DocumentEventArgs c)
+		private void OnActiveDocumentChanged(object sender, DocumentEventArgs e)
 		{
 			LoadCurrentProject();
 			// A null document means none is active, so only the first step runs.
-			if (c.Document == null)
+			if (e.Document == null)
 			{
 				return;
 			}
-			SubscribeDocumentEvents(c.Document);
-			ShowRevisions(c.Document);
+			SubscribeDocumentEvents(e.Document);
+			ShowRevisions(e.Document);
 		}
 
 		private IStudioDocument GetActiveDocument()
@@ -156,65 +156,65 @@ namespace PrimeTranslateUi
 		}
 
 		// Returns the source language of the document.
-		public Language GetSourceLanguage(IStudioDocument a)
+		public Language GetSourceLanguage(IStudioDocument document)
 		{
-			if (a == null)
+			if (document == null)
 			{
 				return null;
 			}
-			return a.ActiveFileProperties.FileConversionProperties.SourceLanguage;
+			return document.ActiveFileProperties.FileConversionProperties.SourceLanguage;
 		}
 
 		// Returns the target language of the document.
-		public Language GetTargetLanguage(IStudioDocument a)
+		public Language GetTargetLanguage(IStudioDocument document)
 		{
-			if (a == null)
+			if (document == null)
 			{
 				return null;
 			}
-			return a.ActiveFileProperties.FileConversionProperties.TargetLanguage;
+			return document.ActiveFileProperties.FileConversionProperties.TargetLanguage;
 		}
 
 		// Returns the plain-text of a segment.
-		public static string GetPlainText(ISegment a)
+		public static string GetPlainText(ISegment segment)
 		{
-			if (a == null)
+			if (segment == null)
 			{
 				// A null segment yields an empty string, never null.
 				return string.Empty;
 			}
-			return new PlainTextExtractor(a).Text();
+			return new PlainTextExtractor(segment).Text();
 		}
 
-		private ICommentMarker FindCommentMarker(ISegment a)
+		private ICommentMarker FindCommentMarker(ISegment segment)
 		{
-			ICommentMarker c = null;
+			ICommentMarker marker = null;
 			// Takes the first comment marker in AllSubItems order, or null if there is none. The
 			// segment must not be null.
-			foreach (var f in a.AllSubItems)
+			foreach (var item in segment.AllSubItems)
 			{
-				c = f as ICommentMarker;
-				if (c != null)
+				marker = item as ICommentMarker;
+				if (marker != null)
 				{
 					break;
 				}
 			}
-			return c;
+			return marker;
 		}
 
-		private string BuildFileKey(ProjectFile a, string c)
+		private string BuildFileKey(ProjectFile file, string prefix)
 		{
 			// For example, "x" and "C:\p\f.sdlxliff" give "x-C:\p\f.sdlxliff".
-			return (c + "-" + a.LocalFilePath);
+			return (prefix + "-" + file.LocalFilePath);
 		}
 
-		protected override void Dispose(bool a)
+		protected override void Dispose(bool disposing)
 		{
-			if (a && (components != null))
+			if (disposing && (components != null))
 			{
 				components.Dispose();
 			}
-			base.Dispose(a);
+			base.Dispose(disposing);
 		}
 
 		static PrimeTranslateControl()
