@@ -8,11 +8,11 @@ namespace BilingualExport
 {
     class ExportProcessor
     {
-        private readonly R3EarcJoYrC1HxkegBp.TranslationLogger _logger;
+        private readonly TranslationLogging.TranslationLogger _logger;
         /// <summary>
         /// A null logger fails at construction instead of at the first log call.
         /// </summary>
-        public ExportProcessor(R3EarcJoYrC1HxkegBp.TranslationLogger logger)
+        public ExportProcessor(TranslationLogging.TranslationLogger logger)
             : base() => _logger = logger ?? throw new ArgumentNullException(nameof(logger));
 
         public async Task<string> ExportToStringAsync(
@@ -21,7 +21,7 @@ namespace BilingualExport
             BilingualExportOptions options)
         {
             // The same job as BilingualExporter.ExportBilingualAsync: the composition root's exporter does it.
-            _logger.Log(R3EarcJoYrC1HxkegBp.LogLevel.Debug, "Export " + inputFile + " to " + outputFile);
+            _logger.Log(TranslationLogging.LogLevel.Debug, "Export " + inputFile + " to " + outputFile);
             return await Composition.AppState.ReportWriter().ExportBilingualAsync(inputFile, outputFile, options);
         }
     }

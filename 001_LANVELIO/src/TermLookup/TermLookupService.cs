@@ -9,7 +9,7 @@ using Sdl.Core.PluginFramework;
 using Sdl.ProjectAutomation.Core;
 using Sdl.Terminology.TerminologyProvider.Core;
 
-using R3EarcJoYrC1HxkegBp;
+using TranslationLogging;
 
 using LANVELIO.AI.PrimeTranslate.Services;
 using LANVELIO.AI.PrimeTranslate.Services.Terms;

@@ -1,7 +1,7 @@
 using System;
 using Composition;
 
-namespace R3EarcJoYrC1HxkegBp
+namespace TranslationLogging
 {
     internal enum LogLevel
     {
