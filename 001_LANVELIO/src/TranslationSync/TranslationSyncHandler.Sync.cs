@@ -124,20 +124,4 @@ namespace TranslationSync
             return revisionTrackings.Where(r => r.SegmentID == segmentId && string.Equals(r.SdlXliffFilePath, file, StringComparison.OrdinalIgnoreCase));
         }
     }
-
-    /// <summary>
-    /// Stands for IProjectTaskQueue.GetQaData().
-    /// </summary>
-    internal static class SharedInstanceHolder11
-    {
-        public static LANVELIO.AI.PrimeTranslate.Models.QAData Instance(PluginContracts.IProjectTaskQueue taskQueue)
-        {
-            return taskQueue.GetQaData();
-        }
-
-        public static LANVELIO.AI.PrimeTranslate.Models.QAData Invoke(PluginContracts.IProjectTaskQueue taskQueue, Func<PluginContracts.IProjectTaskQueue, LANVELIO.AI.PrimeTranslate.Models.QAData> member)
-        {
-            return member(taskQueue);
-        }
-    }
 }

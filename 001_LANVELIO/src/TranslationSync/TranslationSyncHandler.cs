@@ -25,7 +25,7 @@ namespace TranslationSync
         public QAData ResolveQAData()
         {
             // Returns null when no task queue is set, so callers must handle a missing QA result.
-            return (taskQueue != null) ? SharedInstanceHolder11.Invoke(taskQueue, SharedInstanceHolder11.Instance) : null;
+            return (taskQueue != null) ? taskQueue.GetQaData() : null;
         }
 
         public TranslationSyncHandler(IProjectEventSource projectEvents, IProjectTaskQueue taskQueue, ILogger logger, IProofreadingWorkflow workflow)
