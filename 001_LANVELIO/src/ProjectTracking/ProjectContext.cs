@@ -110,7 +110,7 @@ namespace ProjectTracking
 			if ((object)project != null)
 			{
 				this.projectPath = project.FilePath;
-				this.projectId = HandlerChain.Invoke(project, HandlerChain.Instance);
+				this.projectId = project.GetProjectInfo().Id.ToString();
 			}
 		}
 	}
