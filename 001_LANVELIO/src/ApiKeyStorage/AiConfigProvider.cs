@@ -43,7 +43,7 @@ namespace ApiKeyStorage
     public static void SaveServiceUrl(string serviceUrl)
     {
       RegistryKey registryKey = Registry.CurrentUser.CreateSubKey(RegistryKeyPath);
-      registryKey.SetValue(ServiceUrlValueName, (object) serviceUrl);
+      registryKey.SetValue(ServiceUrlValueName, serviceUrl);
       registryKey.Close();
     }
 
@@ -80,7 +80,7 @@ namespace ApiKeyStorage
     public static void SaveApiKey(string apiKey)
     {
       RegistryKey registryKey = Registry.CurrentUser.CreateSubKey(RegistryKeyPath);
-      registryKey.SetValue(RegistryValueName, (object) apiKey);
+      registryKey.SetValue(RegistryValueName, apiKey);
       registryKey.Close();
     }
 

@@ -86,7 +86,7 @@ namespace ProjectTools
 
         private string GetDefaultProjectFolder()
         {
-            var documentsFolder = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal).ToString();
+            var documentsFolder = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal);
             // This resolves to Documents\LANVELIO AI\Projects\<project name> under the user's
             // profile.
             return documentsFolder + System.IO.Path.DirectorySeparatorChar.ToString() + "LANVELIO AI\\Projects\\" + this.GetProjectName();

@@ -26,8 +26,8 @@ namespace ProjectTracking
 		{
 			// The controller may be null; every later use is null-checked, so without it no
 			// project and null identifiers are reported.
-			this.projectsController = ((Sdl.Desktop.IntegrationApi.AbstractApplication)Sdl.Desktop.IntegrationApi.ApplicationHost<Sdl.TranslationStudioAutomation.IntegrationApi.Internal.SdlTradosStudioApplication>.Application).GetController<Sdl.TranslationStudioAutomation.IntegrationApi.ProjectsController>();
-			if ((object)this.projectsController != null)
+			this.projectsController = Sdl.Desktop.IntegrationApi.ApplicationHost<Sdl.TranslationStudioAutomation.IntegrationApi.Internal.SdlTradosStudioApplication>.Application.GetController<Sdl.TranslationStudioAutomation.IntegrationApi.ProjectsController>();
+			if (this.projectsController != null)
 			{
 				this.projectsController.CurrentProjectChanged += new System.EventHandler(this.OnCurrentProjectChanged);
 				// Fill the cache at start so the first change compares against the project already
@@ -64,7 +64,7 @@ namespace ProjectTracking
 				// Lock-free add: retry until no other thread swapped the delegate between the read
 				// and the exchange, so concurrent subscriptions are not lost.
 				expected = current;
-				System.EventHandler<Events.PairEventArgs> combined = (System.EventHandler<Events.PairEventArgs>)(object)System.Delegate.Combine((System.Delegate)expected, (System.Delegate)handler);
+				System.EventHandler<Events.PairEventArgs> combined = (System.EventHandler<Events.PairEventArgs>)System.Delegate.Combine(expected, handler);
 				current = System.Threading.Interlocked.CompareExchange<System.EventHandler<Events.PairEventArgs>>(ref this.projectChanged, combined, expected);
 			}
 			while ((object)current != (object)expected);
@@ -80,7 +80,7 @@ namespace ProjectTracking
 				// Same retry as adding; removing a handler that is not subscribed leaves the list
 				// unchanged.
 				expected = current;
-				System.EventHandler<Events.PairEventArgs> remaining = (System.EventHandler<Events.PairEventArgs>)(object)System.Delegate.Remove((System.Delegate)expected, (System.Delegate)handler);
+				System.EventHandler<Events.PairEventArgs> remaining = (System.EventHandler<Events.PairEventArgs>)System.Delegate.Remove(expected, handler);
 				current = System.Threading.Interlocked.CompareExchange<System.EventHandler<Events.PairEventArgs>>(ref this.projectChanged, remaining, expected);
 			}
 			while ((object)current != (object)expected);
@@ -107,7 +107,7 @@ namespace ProjectTracking
 			this.projectPath = null;
 			this.projectId = null;
 			Sdl.ProjectAutomation.FileBased.FileBasedProject project = this.projectsController?.CurrentProject;
-			if ((object)project != null)
+			if (project != null)
 			{
 				this.projectPath = project.FilePath;
 				this.projectId = project.GetProjectInfo().Id.ToString();
