@@ -128,8 +128,7 @@ namespace RevisionProcessing
             {
                 // FinishAsync runs on the thread pool and is waited on synchronously because this
                 // override cannot be async; GetResult rethrows the original exception.
-                Task task = Task.Run(FinishAsync);
-                task.GetAwaiter().GetResult();
+                Task.Run(FinishAsync).GetAwaiter().GetResult();
             }
             base.FileComplete();
         }

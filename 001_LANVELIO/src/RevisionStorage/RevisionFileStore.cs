@@ -18,7 +18,7 @@ namespace RevisionStorage
         {
             // Appends to the full path and keeps any existing extension, so doc.sdlxliff becomes
             // doc.sdlxliff.revt.
-            return path += ".revt";
+            return path + ".revt";
         }
 
         /// <summary>

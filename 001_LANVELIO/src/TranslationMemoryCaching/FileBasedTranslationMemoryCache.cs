@@ -100,8 +100,7 @@ namespace TranslationMemoryCaching
 						FileBasedTranslationMemory fileBasedTranslationMemory = new FileBasedTranslationMemory(path, "Secondary TM for AI PrimeTranslate plugin", sourceCulture, targetCulture, this.GetFuzzyIndexes(), this.GetRecognizers());
 						fileBasedTranslationMemory.Save();
 					}
-					FileBasedTranslationMemory fileBasedTranslationMemory1 = new FileBasedTranslationMemory(path);
-					FileBasedTranslationMemoryCache.translationMemories.Add(path, fileBasedTranslationMemory1);
+					FileBasedTranslationMemoryCache.translationMemories.Add(path, new FileBasedTranslationMemory(path));
 					return;
 				}
 				catch when (num < 2)
