@@ -119,7 +119,7 @@ namespace Translation.Workflow
                 this.currentFileId = file.Id.ToString();
                 this.currentProgress = (double)i / targetFiles.Count;
                 var processor = new TranslationBatching.BatchTranslationProcessor(qaData, file.LocalFilePath, payload, glossaryUsed, sourceLanguage.CultureInfo, targetLanguage.CultureInfo, TranslateBatchAsync);
-                var converter = Sdl.FileTypeSupport.Framework.Core.Utilities.IntegrationApi.DefaultFileTypeManager.CreateInstance(true).GetConverterToDefaultBilingual(file.LocalFilePath, file.LocalFilePath, FilesQHelpers.OnMessage);
+                var converter = Sdl.FileTypeSupport.Framework.Core.Utilities.IntegrationApi.DefaultFileTypeManager.CreateInstance(true).GetConverterToDefaultBilingual(file.LocalFilePath, file.LocalFilePath, FileTypeMessages.OnMessage);
                 converter.AddBilingualProcessor(processor);
                 await Task.Run(() => converter.Parse());
                 await translationHandler.ReportProgress(string.Format(PluginResources.str_fmt_filecompleted, file.Name), new TranslationDtos.TranslationBridge.ProgressInfoDto { Progress01 = (double)(i + 1) / targetFiles.Count, Indeterminate = false });
@@ -147,7 +147,7 @@ namespace Translation.Workflow
                 }
 
 #pragma warning disable CS0618 // Type or member is obsolete
-                    foreach (var msg in FilesQHelpers.Messages)
+                    foreach (var msg in FileTypeMessages.Messages)
                     {
                         ErrorLogger.LogMessage("******++++++ Translation Task Event Handler: " +
                                                $" Code: {msg.Code}, Name: {msg.Name}, Description: {msg.Description}, Source: {msg.Source}, ErrorLevel: {msg.ErrorLevel}, Line: {msg.LineNumberInFile}, File: {msg.FileName}");
@@ -270,7 +270,7 @@ namespace Translation.Workflow
         {
             try
             {
-                SupHelpers.BuildTranslationXml(qaData);
+                TranslationXmlBuilder.BuildTranslationXml(qaData);
             }
             catch (Exception ex)
             {
@@ -293,7 +293,7 @@ namespace Translation.Workflow
 
             try
             {
-                SupHelpers.BuildTranslationXml(qaData);
+                TranslationXmlBuilder.BuildTranslationXml(qaData);
 
                 var strxml = qaData.xmlTranslText;
 

@@ -79,7 +79,7 @@ namespace Translation.Workflow
     /// <summary>
     /// The notes the file-type converter gave about the files of the current run.
     /// </summary>
-    internal static class FilesQHelpers
+    internal static class FileTypeMessages
     {
         internal class FileMessage
         {
@@ -103,7 +103,7 @@ namespace Translation.Workflow
     /// <summary>
     /// The QA data's TM pairs as translation XML.
     /// </summary>
-    internal static class SupHelpers
+    internal static class TranslationXmlBuilder
     {
         public static void BuildTranslationXml(QAData qaData)
         {
