@@ -16,7 +16,7 @@ namespace TranslationBatching
         
         private string CurrentFileName { get; set; }
         
-        private int _maxBatchSize;
+        private int _maxBatchCharacters;
         
         private readonly LANVELIO.AI.PrimeTranslate.Models.QAData _qaData;
         private readonly Dictionary<string, string> _metadata;
@@ -66,7 +66,7 @@ namespace TranslationBatching
             _allSegments = new List<ISegmentPair>();
             // A batch closes at the worker's segment count or at the configured characters per request.
             _batchSize = global::Translation.Workflow.QaTranslationWorker.MaxBatchSize;
-            _maxBatchSize = qaData?.AIConfiguration?.MaxCharsPerRequest ?? 50000;
+            _maxBatchCharacters = qaData?.AIConfiguration?.MaxCharsPerRequest ?? 50000;
         }
 
         private int _batchNo;
@@ -90,7 +90,7 @@ namespace TranslationBatching
                         continue;
                     }
                     int characters = pair.Source.ToString().Length;
-                    if (_allSegments.Count > 0 && _pendingCharacters + characters > _maxBatchSize)
+                    if (_allSegments.Count > 0 && _pendingCharacters + characters > _maxBatchCharacters)
                     {
                         SendBatch(false);
                     }
