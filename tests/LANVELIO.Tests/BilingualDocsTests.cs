@@ -20,7 +20,7 @@ using static LANVELIO.Tests.TestSupport;
 namespace LANVELIO.Tests
 {
     /// <summary>
-    /// L8: bilingual documents of the sample project's files, made here (fast mode) or by the AI
+    /// Bilingual documents of the sample project's files, made here (fast mode) or by the AI
     /// service stand-in from an upload in parts; the project converter.
     /// </summary>
     public class BilingualDocsTests
@@ -39,7 +39,7 @@ namespace LANVELIO.Tests
         }
 
         [Fact]
-        public async Task L8_FastModeWritesEachSourceNextToItsTargetInTheChosenLayout()
+        public async Task FastModeWritesEachSourceNextToItsTargetInTheChosenLayout()
         {
             FileBasedProject project = OpenSampleCopy();
             WebPanelControl panel = CreatePanel();
@@ -64,7 +64,7 @@ namespace LANVELIO.Tests
         }
 
         [Fact]
-        public async Task L8_TheServiceMakesTheDocumentFromAnUploadInParts()
+        public async Task TheServiceMakesTheDocumentFromAnUploadInParts()
         {
             int partSize = GptFileExporter.PartSize;
             GptFileExporter.PartSize = 16;
@@ -101,7 +101,7 @@ namespace LANVELIO.Tests
         }
 
         [Fact]
-        public async Task L8_WithoutAKeyTheServiceJobStopsWithTheActivationMessage()
+        public async Task WithoutAKeyTheServiceJobStopsWithTheActivationMessage()
         {
             using (new TestSettings())
             {
@@ -115,7 +115,7 @@ namespace LANVELIO.Tests
         }
 
         [Fact]
-        public void L8_FileChunkerPartsReassembleToTheFileAndAChangedPartIsFound()
+        public void FileChunkerPartsReassembleToTheFileAndAChangedPartIsFound()
         {
             string path = WriteFile(Path.Combine(Path.GetTempPath(), "lanvelio-tests", Guid.NewGuid().ToString("N")), "upload.txt", "0123456789abcdefghijklmnopqrstuvwxyzABCD");
             int count = FileChunker.CountFileParts(path, 16);
@@ -130,7 +130,7 @@ namespace LANVELIO.Tests
         }
 
         [Fact]
-        public async Task L8_ConverterConvertsTheFirstBilingualFileAndRestoresTheBackups()
+        public async Task ConverterConvertsTheFirstBilingualFileAndRestoresTheBackups()
         {
             using (new TestSettings())
             {

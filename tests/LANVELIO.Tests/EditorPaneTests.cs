@@ -26,12 +26,12 @@ using static LANVELIO.Tests.TestSupport;
 namespace LANVELIO.Tests
 {
     /// <summary>
-    /// L9: the editor pane as Studio creates it, driven by the stand-in's editor controller.
+    /// The editor pane as Studio creates it, driven by the stand-in's editor controller.
     /// </summary>
     public class EditorPaneTests
     {
         [Fact]
-        public void L9_EditorPaneFollowsTheActiveDocumentAndMarksAConfirmedSegmentReviewed() => OnPaneThread(FollowActiveDocument);
+        public void EditorPaneFollowsTheActiveDocumentAndMarksAConfirmedSegmentReviewed() => OnPaneThread(FollowActiveDocument);
 
         /// <summary>
         /// A page message through the bridge, waited for on the pane's thread without its context.

@@ -33,7 +33,7 @@ using static LANVELIO.Tests.TestSupport;
 namespace LANVELIO.Tests
 {
     /// <summary>
-    /// L5: proofreading through the bridge over a copy of the sample project, with the AI service
+    /// Proofreading through the bridge over a copy of the sample project, with the AI service
     /// stand-in; the revision markup rules and the error paths.
     /// </summary>
     public class ProofreadingTests : IDisposable
@@ -82,7 +82,7 @@ namespace LANVELIO.Tests
         private static ISegmentPair Pair(string path, string id) => BilingualDocument.Load(path).SegmentPairs.Single(p => p.Properties.Id.Id == id);
 
         [Fact]
-        public async Task L5_ProofreadingThroughTheBridgeTracksRevisionsAppliesAcceptedOnesAndFiltersTheEditor()
+        public async Task ProofreadingThroughTheBridgeTracksRevisionsAppliesAcceptedOnesAndFiltersTheEditor()
         {
             FileBasedProject project = OpenSampleCopy();
             string welcome = PathOf(project, "Welcome.txt.sdlxliff"), settings = PathOf(project, "Settings.txt.sdlxliff");
@@ -137,7 +137,7 @@ namespace LANVELIO.Tests
         }
 
         [Fact]
-        public async Task L5_PauseHoldsTheRunUntilResumeAndRevisionsKeptBesideTheFilesAreReadBackAfterAReset()
+        public async Task PauseHoldsTheRunUntilResumeAndRevisionsKeptBesideTheFilesAreReadBackAfterAReset()
         {
             FileBasedProject project = OpenSampleCopy();
             WebPanelControl panel = CreatePanel();

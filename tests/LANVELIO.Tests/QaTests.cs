@@ -33,7 +33,7 @@ using static LANVELIO.Tests.TestSupport;
 namespace LANVELIO.Tests
 {
     /// <summary>
-    /// L6: the QA pass and the page's term changes through the bridge, over a copy of the sample project,
+    /// The QA pass and the page's term changes through the bridge, over a copy of the sample project,
     /// with the AI service stand-in; then the termbase lookup's rules and the confirmed-segment review.
     /// </summary>
     public class QaTests
@@ -49,7 +49,7 @@ namespace LANVELIO.Tests
         }
 
         [Fact]
-        public async Task L6_QaPassFlagsMissingTermsFindsTmMatchesAndTermbaseTermsSavesQaDataAndSyncsTermChanges()
+        public async Task QaPassFlagsMissingTermsFindsTmMatchesAndTermbaseTermsSavesQaDataAndSyncsTermChanges()
         {
             using (new TestSettings())
             using (StartAiService(true))
@@ -104,7 +104,7 @@ namespace LANVELIO.Tests
         }
 
         [Fact]
-        public async Task L6_QaPassWithoutKeyStopsWithTheActivationMessage()
+        public async Task QaPassWithoutKeyStopsWithTheActivationMessage()
         {
             using (new TestSettings())
             {

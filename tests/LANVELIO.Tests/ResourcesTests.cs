@@ -24,7 +24,7 @@ using static LANVELIO.Tests.TestSupport;
 namespace LANVELIO.Tests
 {
     /// <summary>
-    /// L7: the user's glossary, expert, few-shot and modification files picked through the page, in
+    /// The user's glossary, expert, few-shot and modification files picked through the page, in
     /// the QA data and, in a later session too, in the next translation request; the expert
     /// dictionary; the resource export.
     /// </summary>
@@ -49,7 +49,7 @@ namespace LANVELIO.Tests
         }
 
         [Fact]
-        public async Task L7_PickedFilesGoIntoTheQaDataTheNextTranslationAndTheExport()
+        public async Task PickedFilesGoIntoTheQaDataTheNextTranslationAndTheExport()
         {
             string folder = Path.Combine(Path.GetTempPath(), "lanvelio-tests", Guid.NewGuid().ToString("N"));
             string glossary = WriteFile(folder, "glossary.tsv", "PrimeTranslate\tPrimeÜbersetzer\nno translation\n");
@@ -105,7 +105,7 @@ namespace LANVELIO.Tests
         }
 
         [Fact]
-        public async Task L7_AGlossaryPickedAgainReplacesItsTermsAndOnlyTextFilesAreTaken()
+        public async Task AGlossaryPickedAgainReplacesItsTermsAndOnlyTextFilesAreTaken()
         {
             string folder = Path.Combine(Path.GetTempPath(), "lanvelio-tests", Guid.NewGuid().ToString("N"));
             string glossary = WriteFile(folder, "terms.csv", "alpha,Alpha-DE\nbeta,Beta-DE\n");
@@ -131,7 +131,7 @@ namespace LANVELIO.Tests
         }
 
         [Fact]
-        public async Task L7_ExpertDictionarySavesAndLoadsBackEqual()
+        public async Task ExpertDictionarySavesAndLoadsBackEqual()
         {
             Composition.AppState.EnsureInitialized();
             Localization.IExpertDictionaryStore store = Composition.AppState.Logger();

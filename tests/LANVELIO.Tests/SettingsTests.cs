@@ -10,13 +10,13 @@ using static LANVELIO.Tests.TestSupport;
 namespace LANVELIO.Tests
 {
     /// <summary>
-    /// L3: the API key kept per user, the licence asked when none is (the stand-in refuses), the
+    /// The API key kept per user, the licence asked when none is (the stand-in refuses), the
     /// service address from a setting.
     /// </summary>
     public class SettingsTests
     {
         [Fact]
-        public async Task L3_KeyIsStoredPerUserTheLicenceRefusesWithoutOneAndTheServiceUrlComesFromTheSetting()
+        public async Task KeyIsStoredPerUserTheLicenceRefusesWithoutOneAndTheServiceUrlComesFromTheSetting()
         {
             using (new TestSettings())
             {

@@ -22,7 +22,7 @@ using static LANVELIO.Tests.TestSupport;
 namespace LANVELIO.Tests
 {
     /// <summary>
-    /// L1 and L2: the plug-in started as Studio starts it, over the sample project of the host example.
+    /// The plug-in started as Studio starts it, over the sample project of the host example.
     /// </summary>
     public class StartTests
     {
@@ -35,7 +35,7 @@ namespace LANVELIO.Tests
         }
 
         [Fact]
-        public void L1_ViewPartsStartThroughTheCompositionRootLogAndFollowTheCurrentProject()
+        public void ViewPartsStartThroughTheCompositionRootLogAndFollowTheCurrentProject()
         {
             var first = Projects.Open(CopySampleProject());
             List<AbstractViewPartController> parts = CreateViewParts();
@@ -59,7 +59,7 @@ namespace LANVELIO.Tests
         }
 
         [Fact]
-        public async Task L2_FilesListMessageReturnsTheProjectFilesNewestFirst()
+        public async Task FilesListMessageReturnsTheProjectFilesNewestFirst()
         {
             var project = Projects.Open(CopySampleProject());
             var files = project.GetSourceLanguageFiles().Select(f => f.LocalFilePath).ToList();

@@ -31,7 +31,7 @@ using static LANVELIO.Tests.TestSupport;
 namespace LANVELIO.Tests
 {
     /// <summary>
-    /// L4: the page's translation start through the bridge, over a copy of the sample project, with the
+    /// The page's translation start through the bridge, over a copy of the sample project, with the
     /// AI service stand-in.
     /// </summary>
     public class TranslationTests
@@ -51,7 +51,7 @@ namespace LANVELIO.Tests
         private static List<string> TagIds(ISegment segment) => segment.AllSubItems.Select(i => i is ITagPair pair ? "g" + pair.StartTagProperties.TagId : i is IPlaceholderTag tag ? "x" + tag.Properties.TagId : null).Where(id => id != null).ToList();
 
         [Fact]
-        public async Task L4_TranslationStartTranslatesTheChosenFilesWithTagsProgressGlossaryAndSecondaryTm()
+        public async Task TranslationStartTranslatesTheChosenFilesWithTagsProgressGlossaryAndSecondaryTm()
         {
             using (new TestSettings())
             using (var service = StartAiService(false))
@@ -92,7 +92,7 @@ namespace LANVELIO.Tests
         }
 
         [Fact]
-        public async Task L4_BatchBoundaryAndLastBatchAtFileCompleteTranslateEverySegment()
+        public async Task BatchBoundaryAndLastBatchAtFileCompleteTranslateEverySegment()
         {
             int previous = QaTranslationWorker.MaxBatchSize;
             QaTranslationWorker.MaxBatchSize = 3;
@@ -129,7 +129,7 @@ namespace LANVELIO.Tests
         }
 
         [Fact]
-        public async Task L4_ReviewedSegmentsAreLeftAsTheyAreWhereTheOptionsSaySo()
+        public async Task ReviewedSegmentsAreLeftAsTheyAreWhereTheOptionsSaySo()
         {
             QaTranslationWorker.UserSettings.Options.IgnoreReviewed = true;
             try
@@ -155,14 +155,14 @@ namespace LANVELIO.Tests
         }
 
         [Fact]
-        public void L4_TagCheckTellsATargetThatRepeatsTheSourceFromATranslation()
+        public void TagCheckTellsATargetThatRepeatsTheSourceFromATranslation()
         {
             const string source = "Open the <tg1-1>Settings</tg1-1> window.";
             Assert.NotEqual(Parsing.TagParser.RestoreTags(source, string.Empty, source), Parsing.TagParser.RestoreTags(source, string.Empty, "Öffnen Sie das Fenster <tg1-1>Einstellungen</tg1-1>."));
         }
 
         [Fact]
-        public async Task L4_ServiceErrorReachesThePageAsAnErrorMessage()
+        public async Task ServiceErrorReachesThePageAsAnErrorMessage()
         {
             using (new TestSettings())
             using (var service = StartAiService(false))

@@ -16,7 +16,7 @@ namespace LANVELIO.Tests
         private static readonly string ViewsFolder = Path.Combine(Path.GetDirectoryName(new Uri(typeof(TranslationBridge).Assembly.CodeBase).LocalPath), "Web", "Views");
 
         [Fact]
-        public void L10_EachPurposeHasItsPageAndEveryMessageThePagesPostIsABridgeRoute()
+        public void EachPurposeHasItsPageAndEveryMessageThePagesPostIsABridgeRoute()
         {
             Assert.True(File.Exists(Path.Combine(ViewsFolder, WebPanelControl.StartPage)));
             foreach (string[] page in new[] { new[] { "translate.html", "str_name_translatepage" }, new[] { "proofread.html", "str_name_proofreadpage" },
