@@ -119,7 +119,7 @@ namespace LANVELIO.Tests
             Assert.Equal("Klicken Sie <ins>jetzt </ins>auf <tg2-1><del>save</del><ins>Speichern</ins></tg2-1>, um Ihre Änderungen zu behalten.", keptRevision.RevisionTrackings);
 
             var document = new StudioDocument(project, project.GetTargetLanguageFiles().Single(f => f.Name == "Welcome.txt.sdlxliff"));
-            var editorRevisions = await AppState.HotkeyManager().GetRevisionsForEditorAsync(null, new CultureInfo("en-US"), new CultureInfo("de-DE"), document.ItemFactory, document.ItemFactory.PropertiesFactory, document.SegmentPairs.ToList());
+            var editorRevisions = await AppState.ProofreadingWorker().GetRevisionsForEditorAsync(null, new CultureInfo("en-US"), new CultureInfo("de-DE"), document.ItemFactory, document.ItemFactory.PropertiesFactory, document.SegmentPairs.ToList());
             Assert.Equal(new[] { "1", "2" }, editorRevisions.Select(r => r.SegID));
             Assert.Equal("Willkommen bei PrimeTranslate.", editorRevisions[0].NewTargetSegment.ToString());
             // The editor pane lists the open document's revisions and filters the editor to them.
@@ -156,7 +156,7 @@ namespace LANVELIO.Tests
             Assert.Empty(((TranslationSync.TranslationSyncHandler)AppState.Proofreading).RevisionTrackings);
             // As in a new session: nothing was completed, and the editor and the page read the revisions kept beside the files.
             var document = new StudioDocument(project, project.GetTargetLanguageFiles().Single(f => f.Name == "Welcome.txt.sdlxliff"));
-            Assert.Equal(new[] { "1", "2" }, (await AppState.HotkeyManager().GetRevisionsForEditorAsync(null, new CultureInfo("en-US"), new CultureInfo("de-DE"), document.ItemFactory, document.ItemFactory.PropertiesFactory, document.SegmentPairs.ToList())).Select(r => r.SegID));
+            Assert.Equal(new[] { "1", "2" }, (await AppState.ProofreadingWorker().GetRevisionsForEditorAsync(null, new CultureInfo("en-US"), new CultureInfo("de-DE"), document.ItemFactory, document.ItemFactory.PropertiesFactory, document.SegmentPairs.ToList())).Select(r => r.SegID));
             JArray revisions = (JArray)(await SendAsync(panel, "getRevisions")).Single(m => (string)m["type"] == "revisions")["payload"]["revisions"];
             Assert.Equal(new[] { "Settings.txt.sdlxliff#1", "Welcome.txt.sdlxliff#1", "Welcome.txt.sdlxliff#2" }, revisions.Select(r => (string)r["SdlXliffFileName"] + "#" + (string)r["SegmentID"]).OrderBy(k => k));
         }

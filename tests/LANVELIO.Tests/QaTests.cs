@@ -150,8 +150,8 @@ namespace LANVELIO.Tests
             ISegmentPair pair = BilingualDocument.Load(welcome).SegmentPairs.Single(p => p.Properties.Id.Id == "2");
             var qaData = new QAData { MatchesFromExistingTms = new List<TMMatchItem> { new TMMatchItem { PlainText2Translate = pair.Source.ToString(), SegID = 2, MatchRate = 80 } } };
 
-            AppState.ProxySettings().MarkSegmentReviewed(qaData, pair, project);
-            AppState.ProxySettings().MarkSegmentReviewed(qaData, pair, project);
+            AppState.SegmentReviewer().MarkSegmentReviewed(qaData, pair, project);
+            AppState.SegmentReviewer().MarkSegmentReviewed(qaData, pair, project);
 
             var units = new FileBasedTranslationMemory(ProjectPaths2.GetUserConfirmedTmPath(project, "en2de")).GetTranslationUnits();
             Assert.Equal(pair.Target.ToString(), units.Single(u => u.SourceSegment.ToPlain() == pair.Source.ToString()).TargetSegment.ToPlain());

@@ -134,7 +134,7 @@ namespace LANVELIO.Tests
         public async Task ExpertDictionarySavesAndLoadsBackEqual()
         {
             Composition.AppState.EnsureInitialized();
-            Localization.IExpertDictionaryStore store = Composition.AppState.Logger();
+            Localization.IExpertDictionaryStore store = Composition.AppState.ExpertDictionaryStore();
             string path = Path.Combine(Path.GetTempPath(), "lanvelio-tests", Guid.NewGuid().ToString("N"), "expert.json");
             var dictionary = new Dictionary<string, string> { ["file"] = "Datei", ["Änderungen"] = "changes", ["quote \"x\""] = "Zitat" };
 

@@ -26,19 +26,19 @@ namespace Composition
         private static AIConfigProviders.IAIConfigProvider serviceConfig;
         private static Messaging.IProjectEventSource clientOptions;
         private static QaDataStorage.IQaDataStore cacheStore;
-        private static ExpertDictionaryStorage.IExpertDictionaryStore logger;
-        private static SegmentReview.ISegmentReviewer proxySettings;
-        private static QaDataNotifications.IQaDataNotifier themeProvider;
-        private static TranslationDispatch.ITranslationDispatcher languageDetector;
-        private static TermChangeSync.ITermChangeSync textFormatter;
-        private static TranslationWorkflow.ITranslationWorkflow updateChecker;
-        private static ProofreadingWorkflow.IProofreadingWorkflow hotkeyManager;
+        private static ExpertDictionaryStorage.IExpertDictionaryStore expertDictionaryStore;
+        private static SegmentReview.ISegmentReviewer segmentReviewer;
+        private static QaDataNotifications.IQaDataNotifier qaDataNotifier;
+        private static TranslationDispatch.ITranslationDispatcher translationDispatcher;
+        private static TermChangeSync.ITermChangeSync termSync;
+        private static TranslationWorkflow.ITranslationWorkflow translationWorker;
+        private static ProofreadingWorkflow.IProofreadingWorkflow proofreadingWorker;
         private static BilingualExport2.IBilingualExporter reportWriter;
-        private static GptTaskExecution.ITranslationClient taskQueue;
+        private static GptTaskExecution.ITranslationClient translationClient;
         /// <summary>
         /// Getter names follow the field names, not the interface types they return. For example,
-        /// ActiveTranslator returns Logging.ILogger and Logger returns
-        /// ExpertDictionaryStorage.IExpertDictionaryStore, so match by type when wiring or reading.
+        /// ActiveTranslator returns Logging.ILogger and ClientOptions returns
+        /// Messaging.IProjectEventSource, so match by type when wiring or reading.
         /// </summary>
         [SpecialName]
         public static Logging.ILogger ActiveTranslator()
@@ -85,74 +85,74 @@ namespace Composition
             AppState.cacheStore = a;
         }
         [SpecialName]
-        public static ExpertDictionaryStorage.IExpertDictionaryStore Logger()
+        public static ExpertDictionaryStorage.IExpertDictionaryStore ExpertDictionaryStore()
         {
-            return AppState.logger;
+            return AppState.expertDictionaryStore;
         }
         [SpecialName]
-        private static void SetLogger(ExpertDictionaryStorage.IExpertDictionaryStore a)
+        private static void SetExpertDictionaryStore(ExpertDictionaryStorage.IExpertDictionaryStore a)
         {
-            AppState.logger = a;
+            AppState.expertDictionaryStore = a;
         }
         [SpecialName]
-        public static SegmentReview.ISegmentReviewer ProxySettings()
+        public static SegmentReview.ISegmentReviewer SegmentReviewer()
         {
-            return AppState.proxySettings;
+            return AppState.segmentReviewer;
         }
         [SpecialName]
-        private static void SetProxySettings(SegmentReview.ISegmentReviewer a)
+        private static void SetSegmentReviewer(SegmentReview.ISegmentReviewer a)
         {
-            AppState.proxySettings = a;
+            AppState.segmentReviewer = a;
         }
         [SpecialName]
-        public static QaDataNotifications.IQaDataNotifier ThemeProvider()
+        public static QaDataNotifications.IQaDataNotifier QaDataNotifier()
         {
-            return AppState.themeProvider;
+            return AppState.qaDataNotifier;
         }
         [SpecialName]
-        private static void SetThemeProvider(QaDataNotifications.IQaDataNotifier a)
+        private static void SetQaDataNotifier(QaDataNotifications.IQaDataNotifier a)
         {
-            AppState.themeProvider = a;
+            AppState.qaDataNotifier = a;
         }
         [SpecialName]
-        public static TranslationDispatch.ITranslationDispatcher LanguageDetector()
+        public static TranslationDispatch.ITranslationDispatcher TranslationDispatcher()
         {
-            return AppState.languageDetector;
+            return AppState.translationDispatcher;
         }
         [SpecialName]
-        private static void SetLanguageDetector(TranslationDispatch.ITranslationDispatcher a)
+        private static void SetTranslationDispatcher(TranslationDispatch.ITranslationDispatcher a)
         {
-            AppState.languageDetector = a;
+            AppState.translationDispatcher = a;
         }
         [SpecialName]
-        public static TermChangeSync.ITermChangeSync TextFormatter()
+        public static TermChangeSync.ITermChangeSync TermSync()
         {
-            return AppState.textFormatter;
+            return AppState.termSync;
         }
         [SpecialName]
-        private static void SetTextFormatter(TermChangeSync.ITermChangeSync a)
+        private static void SetTermSync(TermChangeSync.ITermChangeSync a)
         {
-            AppState.textFormatter = a;
+            AppState.termSync = a;
         }
         [SpecialName]
-        public static TranslationWorkflow.ITranslationWorkflow UpdateChecker()
+        public static TranslationWorkflow.ITranslationWorkflow TranslationWorker()
         {
-            return AppState.updateChecker;
+            return AppState.translationWorker;
         }
         [SpecialName]
-        private static void SetUpdateChecker(TranslationWorkflow.ITranslationWorkflow a)
+        private static void SetTranslationWorker(TranslationWorkflow.ITranslationWorkflow a)
         {
-            AppState.updateChecker = a;
+            AppState.translationWorker = a;
         }
         [SpecialName]
-        public static ProofreadingWorkflow.IProofreadingWorkflow HotkeyManager()
+        public static ProofreadingWorkflow.IProofreadingWorkflow ProofreadingWorker()
         {
-            return AppState.hotkeyManager;
+            return AppState.proofreadingWorker;
         }
         [SpecialName]
-        private static void SetHotkeyManager(ProofreadingWorkflow.IProofreadingWorkflow a)
+        private static void SetProofreadingWorker(ProofreadingWorkflow.IProofreadingWorkflow a)
         {
-            AppState.hotkeyManager = a;
+            AppState.proofreadingWorker = a;
         }
         [SpecialName]
         public static BilingualExport2.IBilingualExporter ReportWriter()
@@ -165,14 +165,14 @@ namespace Composition
             AppState.reportWriter = a;
         }
         [SpecialName]
-        public static GptTaskExecution.ITranslationClient TaskQueue()
+        public static GptTaskExecution.ITranslationClient TranslationClient()
         {
-            return AppState.taskQueue;
+            return AppState.translationClient;
         }
         [SpecialName]
-        private static void SetTaskQueue(GptTaskExecution.ITranslationClient a)
+        private static void SetTranslationClient(GptTaskExecution.ITranslationClient a)
         {
-            AppState.taskQueue = a;
+            AppState.translationClient = a;
         }
         /// <summary>
         /// Calling this makes the static constructor run at a point the caller chooses. NoInlining

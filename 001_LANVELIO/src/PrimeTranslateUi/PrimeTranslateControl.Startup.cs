@@ -117,7 +117,7 @@ namespace PrimeTranslateUi
 		{
 			_itemFactory = document.ItemFactory;
 			_propertiesFactory = _itemFactory.PropertiesFactory;
-			List<RevisionTrackingService.RevisionTrackingInfo4EditorView> revisions = Task.Run(() => AppState.HotkeyManager().GetRevisionsForEditorAsync(_qaData, GetSourceLanguage(document).CultureInfo, GetTargetLanguage(document).CultureInfo, _itemFactory, _propertiesFactory, document.SegmentPairs.ToList())).GetAwaiter().GetResult();
+			List<RevisionTrackingService.RevisionTrackingInfo4EditorView> revisions = Task.Run(() => AppState.ProofreadingWorker().GetRevisionsForEditorAsync(_qaData, GetSourceLanguage(document).CultureInfo, GetTargetLanguage(document).CultureInfo, _itemFactory, _propertiesFactory, document.SegmentPairs.ToList())).GetAwaiter().GetResult();
 			document.SetActiveFilter(revisions.Count > 0 ? new SegmentIdDisplayFilter(revisions.Select(r => r.SegID).ToList()) : null);
 			_revisionsText = string.Concat(revisions.Select(r => "Revision #" + r.SegID + " [" + r.CurrentStatus + "]: " + r.RevisionTrackings + Environment.NewLine));
 			ShowSegment(document, document.ActiveSegmentPair);
@@ -186,7 +186,7 @@ namespace PrimeTranslateUi
 			if (pair != null && pair.Properties.ConfirmationLevel >= ConfirmationLevel.Translated)
 			{
 				QAData qaData = Task.Run(LoadQaDataAsync).GetAwaiter().GetResult();
-				AppState.ProxySettings()?.MarkSegmentReviewed(qaData, pair, _currentProject);
+				AppState.SegmentReviewer()?.MarkSegmentReviewed(qaData, pair, _currentProject);
 				if (qaData != null)
 				{
 					Task.Run(() => AppState.CacheStore().SaveQaDataAsync(qaData)).GetAwaiter().GetResult();
