@@ -33,7 +33,7 @@ using static LANVELIO.Tests.TestSupport;
 namespace LANVELIO.Tests
 {
     /// <summary>
-    /// L6: the QA pass and the page's term changes through the bridge, over a copy of the sample project,
+    /// The QA pass and the page's term changes through the bridge, over a copy of the sample project,
     /// with the AI service stand-in; then the termbase lookup's rules and the confirmed-segment review.
     /// </summary>
     public class QaTests
@@ -49,7 +49,7 @@ namespace LANVELIO.Tests
         }
 
         [Fact]
-        public async Task L6_QaPassFlagsMissingTermsFindsTmMatchesAndTermbaseTermsSavesQaDataAndSyncsTermChanges()
+        public async Task QaPassFlagsMissingTermsFindsTmMatchesAndTermbaseTermsSavesQaDataAndSyncsTermChanges()
         {
             using (new TestSettings())
             using (StartAiService(true))
@@ -104,7 +104,7 @@ namespace LANVELIO.Tests
         }
 
         [Fact]
-        public async Task L6_QaPassWithoutKeyStopsWithTheActivationMessage()
+        public async Task QaPassWithoutKeyStopsWithTheActivationMessage()
         {
             using (new TestSettings())
             {
@@ -150,8 +150,8 @@ namespace LANVELIO.Tests
             ISegmentPair pair = BilingualDocument.Load(welcome).SegmentPairs.Single(p => p.Properties.Id.Id == "2");
             var qaData = new QAData { MatchesFromExistingTms = new List<TMMatchItem> { new TMMatchItem { PlainText2Translate = pair.Source.ToString(), SegID = 2, MatchRate = 80 } } };
 
-            AppState.ProxySettings().MarkSegmentReviewed(qaData, pair, project);
-            AppState.ProxySettings().MarkSegmentReviewed(qaData, pair, project);
+            AppState.SegmentReviewer().MarkSegmentReviewed(qaData, pair, project);
+            AppState.SegmentReviewer().MarkSegmentReviewed(qaData, pair, project);
 
             var units = new FileBasedTranslationMemory(ProjectPaths2.GetUserConfirmedTmPath(project, "en2de")).GetTranslationUnits();
             Assert.Equal(pair.Target.ToString(), units.Single(u => u.SourceSegment.ToPlain() == pair.Source.ToString()).TargetSegment.ToPlain());
