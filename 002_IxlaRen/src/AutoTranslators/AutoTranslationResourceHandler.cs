@@ -42,7 +42,7 @@ namespace IxlaRen.AutoTranslators
             // The target method must take exactly one TextReader. A result that is not an
             // AutoTranslationData comes back as null, and exceptions thrown by the target arrive
             // wrapped in TargetInvocationException.
-            return (_implement_obj.GetType().GetMethod(NamesToSetAtRunTime.g81_AutoTransResHandler_mtd_load, new Type[] { paramType }).Invoke(_implement_obj, new object[] { (TextReader)stream }) as AutoTranslationData);
+            return (_implement_obj.GetType().GetMethod(NamesToSetAtRunTime.g81_AutoTransResHandler_mtd_load, new Type[] { paramType }).Invoke(_implement_obj, new object[] { stream }) as AutoTranslationData);
         }
 
         public void SaveDataContent(TextWriter stream, Object data)
@@ -53,7 +53,7 @@ namespace IxlaRen.AutoTranslators
             Type paramType1 = typeof(TextWriter);
             Type paramType2 = typeof(Object);
 
-            _implement_obj.GetType().GetMethod(NamesToSetAtRunTime.g82_AutoTransResHandler_mtd_save, new Type[] { paramType1, paramType2 }).Invoke(_implement_obj, new object[] { (TextWriter)stream, (Object)data });
+            _implement_obj.GetType().GetMethod(NamesToSetAtRunTime.g82_AutoTransResHandler_mtd_save, new Type[] { paramType1, paramType2 }).Invoke(_implement_obj, new object[] { stream, data });
         }
     }
 }

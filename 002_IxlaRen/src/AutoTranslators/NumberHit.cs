@@ -144,7 +144,7 @@ namespace IxlaRen.AutoTranslators
 
         public ITextPairProvider GetCreatorObject()
         {
-            return (ITextPairProvider)this;
+            return this;
         }
 
         void IPositionTransformableHit.CorrectPositionRelatedData(CharRange range, Segment text1)

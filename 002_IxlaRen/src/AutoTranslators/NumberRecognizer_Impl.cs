@@ -331,7 +331,7 @@ namespace IxlaRen.AutoTranslators
             //Also update other start positions to adapt changed length
             foreach (NumberHit hit in hits)
             {
-                CharRange finalRegionInChangeTrackedRange = lookupSegment.FinalRange2ChangeTrackedRange(IntRange.CreateFromStartLength(((IPositionTransformableHit)hit).StartPosInSegment.Value, ((IPositionTransformableHit)hit).LengthInSegment));
+                CharRange finalRegionInChangeTrackedRange = lookupSegment.FinalRange2ChangeTrackedRange(IntRange.CreateFromStartLength(hit.StartPosInSegment.Value, hit.LengthInSegment));
 
                 Segment changedHitSegment = lookupSegment.Subsegment(finalRegionInChangeTrackedRange);
 
