@@ -49,7 +49,7 @@ namespace IxlaRen.AutoTranslators
                 if (_implement_obj == null) { return AutoTransRegExprTypes.Unknown; }
                 // Unboxing cast: the property must return a non-null value of this enum type, or
                 // the cast throws.
-                return (AutoTransRegExprTypes)_implement_obj.GetType().GetProperty(NamesToSetAtRunTime.g60_AutoTransData_prop_dtpatt).GetValue(_implement_obj);                
+                return (AutoTransRegExprTypes)_implement_obj.GetType().GetProperty(NamesToSetAtRunTime.g60_AutoTransData_prop_regextype).GetValue(_implement_obj);                
             }
         }
 

@@ -12,7 +12,7 @@ namespace IxlaRen.AutoTranslators
         public const string g57_AutoTransData_Clsname = "IxlaRen.AutoTranslators.AutoTranslationData_Impl";
         public const string g58_AutoTransData_prop_atlist = "AutoTranslateList";
         public const string g59_AutoTransData_prop_dtpatt = "Current_DateTime_Patterns";
-        public const string g60_AutoTransData_prop_dtpatt = "Current_RegExpression_Type";
+        public const string g60_AutoTransData_prop_regextype = "Current_RegExpression_Type";
         public const string g61_AutoTransData_prop_srcci = "Current_Source_Culture";
         public const string g62_AutoTransData_prop_tgtci = "Current_Target_Culture";
         public const string g63_AutoTransData_prop_data = "Data";
