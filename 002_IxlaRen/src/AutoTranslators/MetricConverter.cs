@@ -123,11 +123,11 @@ namespace IxlaRen.AutoTranslators
 				double value = System.Convert.ToDouble((M.Groups[3].Value.Replace(",", Thread.CurrentThread.CurrentCulture.NumberFormat.NumberDecimalSeparator).Replace(".", Thread.CurrentThread.CurrentCulture.NumberFormat.NumberDecimalSeparator)).Normalize(NormalizationForm.FormKC)) * scale + offset;
 				if (targetInversion)
 				{
-					return dest + Value.RS_AUTOTRANSLATE_CATCHER_PRE + "$2" + Value.RS_AUTOTRANSLATE_CATCHER_POST + value.ToString(numberFormat, destCultureInfo);
+					return dest + CatcherMarks.RS_AUTOTRANSLATE_CATCHER_PRE + "$2" + CatcherMarks.RS_AUTOTRANSLATE_CATCHER_POST + value.ToString(numberFormat, destCultureInfo);
 				}
 				else
 				{
-					return value.ToString(numberFormat, destCultureInfo) + Value.RS_AUTOTRANSLATE_CATCHER_PRE + "$2" + Value.RS_AUTOTRANSLATE_CATCHER_POST + dest;
+					return value.ToString(numberFormat, destCultureInfo) + CatcherMarks.RS_AUTOTRANSLATE_CATCHER_PRE + "$2" + CatcherMarks.RS_AUTOTRANSLATE_CATCHER_POST + dest;
 				}
 			}
 			else //source measure unit is after value
@@ -136,11 +136,11 @@ namespace IxlaRen.AutoTranslators
 
 				if (targetInversion)
 				{
-					return dest + Value.RS_AUTOTRANSLATE_CATCHER_PRE + "$5" + Value.RS_AUTOTRANSLATE_CATCHER_POST + value.ToString(numberFormat, destCultureInfo);
+					return dest + CatcherMarks.RS_AUTOTRANSLATE_CATCHER_PRE + "$5" + CatcherMarks.RS_AUTOTRANSLATE_CATCHER_POST + value.ToString(numberFormat, destCultureInfo);
 				}
 				else
 				{
-					return value.ToString(numberFormat, destCultureInfo) + Value.RS_AUTOTRANSLATE_CATCHER_PRE + "$5" + Value.RS_AUTOTRANSLATE_CATCHER_POST + dest;
+					return value.ToString(numberFormat, destCultureInfo) + CatcherMarks.RS_AUTOTRANSLATE_CATCHER_PRE + "$5" + CatcherMarks.RS_AUTOTRANSLATE_CATCHER_POST + dest;
 				}
 			}
 		}
