@@ -606,7 +606,7 @@ namespace IxlaRen.AutoTranslators
 					// The converter's regex is rerun on the match alone to build the proposal. Any
 					// U+E000 character is then removed from it.
 					candidate.S2 = mConverter.getRegex().Replace(match.ToString(), mConverter.getReplacePattern(match, targetLangCode));
-					candidate.S2 = candidate.S2.Replace("\uE000", "");
+					candidate.S2 = candidate.S2.Replace(CatcherMarks.RS_AUTOTRANSLATE_CATCHER_PRE, "");
 					hits.Add(candidate);
 				}
 			}
