@@ -304,8 +304,7 @@ namespace IxlaRen.AutoTranslators
 			{
 			case AutoTransRegExprTypes.DatePatterns:
 			{
-				AutoTranslatableHit[] array4 = array;
-				foreach (AutoTranslatableHit autoTranslatableHit in array4)
+				foreach (AutoTranslatableHit autoTranslatableHit in array)
 				{
 					// Date replacements are reformatted to the long date pattern only when longer
 					// than 8 characters. Time replacements are always reformatted to the long time
@@ -319,10 +318,9 @@ namespace IxlaRen.AutoTranslators
 			}
 			case AutoTransRegExprTypes.TimePatterns:
 			{
-				AutoTranslatableHit[] array5 = array;
-				foreach (AutoTranslatableHit autoTranslatableHit2 in array5)
+				foreach (AutoTranslatableHit autoTranslatableHit in array)
 				{
-					autoTranslatableHit2.StandardizeDateTimeString(AutoTranslationData.Current_Target_Culture, AutoTranslationData.Current_DateTime_Patterns.LongTimePattern);
+					autoTranslatableHit.StandardizeDateTimeString(AutoTranslationData.Current_Target_Culture, AutoTranslationData.Current_DateTime_Patterns.LongTimePattern);
 				}
 				break;
 			}
@@ -370,8 +368,7 @@ namespace IxlaRen.AutoTranslators
 					{
 						continue;
 					}
-					string s = hitText;
-					foreach (char c in s)
+					foreach (char c in hitText)
 					{
 						if (!char.IsDigit(c))
 						{
@@ -469,9 +466,8 @@ namespace IxlaRen.AutoTranslators
 				length2 = 0;
 				for (k = xOffset; k < fString.Length; k++)
 				{
-					FormattedChar formattedChar = fString[k];
-					FormattedChar c = formattedChar;
-					if (formattedChar.CharValue != '-' && (c.CharValue == ' ' || c.IsMarker || char.IsPunctuation(c.CharValue)))
+					FormattedChar c = fString[k];
+					if (c.CharValue != '-' && (c.CharValue == ' ' || c.IsMarker || char.IsPunctuation(c.CharValue)))
 					{
 						break;
 					}
@@ -484,9 +480,8 @@ namespace IxlaRen.AutoTranslators
 				int start3 = k;
 				while (k < fString.Length)
 				{
-					FormattedChar formattedChar2 = fString[k];
-					FormattedChar c2 = formattedChar2;
-					if (formattedChar2.CharValue != ' ' && !c2.IsMarker && !char.IsPunctuation(c2.CharValue))
+					FormattedChar c = fString[k];
+					if (c.CharValue != ' ' && !c.IsMarker && !char.IsPunctuation(c.CharValue))
 					{
 						break;
 					}
@@ -816,7 +811,6 @@ namespace IxlaRen.AutoTranslators
 			ArrayList myCombo = new ArrayList();
 			for (int i = 0; i <= ArrayToCombine.Length - 1; i++)
 			{
-				new ArrayList();
 				if (Places > 1)
 				{
 					foreach (List<CombinationItem> item in GenerateCombinations(Places - 1, RefArray, ToCombine))
