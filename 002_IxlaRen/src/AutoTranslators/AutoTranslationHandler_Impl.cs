@@ -623,10 +623,10 @@ namespace IxlaRen.AutoTranslators
 				// Variables are written #name#. The lookbehind skips "(?#", so inline regex
 				// comments are not taken for variables. Group 1 keeps the hashes, matching the
 				// #name# form that list keys are validated to.
-				MatchCollection mtches2 = Regex.Matches(rule, "((?<!\\(\\?)#(.*?)#)");
+				MatchCollection mtches = Regex.Matches(rule, "((?<!\\(\\?)#(.*?)#)");
 				ArrayList varMatchesSrcValues;
 				ArrayList varMatchesTargValues;
-				foreach (Match mtch in mtches2)
+				foreach (Match mtch in mtches)
 				{
 					// The count of unescaped opening parentheses before the variable, with
 					// lookarounds and comments excluded, is the group number used as $n in the
@@ -636,21 +636,21 @@ namespace IxlaRen.AutoTranslators
 					string groupName = string.Empty;
 					if (allParensInFront.Count > 0)
 					{
-						int parensStartIndex5 = allParensInFront[allParensInFront.Count - 1].Index;
-						string parensStart = rule.Substring(parensStartIndex5, rule.Length - parensStartIndex5);
+						int parensStartIndex = allParensInFront[allParensInFront.Count - 1].Index;
+						string parensStart = rule.Substring(parensStartIndex, rule.Length - parensStartIndex);
 						// If the nearest such parenthesis is "(?<name>", the variable's value goes
 						// into ${name}. Example: "(?<color>#colors#)" yields "color".
 						// "(?<color>(#colors#))" has a plain "(" nearest, so it uses $2 instead.
 						if (parensStart.Length > 3 && parensStart[1] == '?' && parensStart[2] == '<')
 						{
-							StringBuilder sb4 = new StringBuilder();
-							int iter2 = 3;
-							for (char prevChar2 = parensStart[iter2]; iter2 < parensStart.Length && parensStart[iter2] != '>'; iter2++)
+							StringBuilder sb = new StringBuilder();
+							int iter = 3;
+							for (char prevChar = parensStart[iter]; iter < parensStart.Length && parensStart[iter] != '>'; iter++)
 							{
-								prevChar2 = parensStart[iter2];
-								sb4.Append(prevChar2);
+								prevChar = parensStart[iter];
+								sb.Append(prevChar);
 							}
-							groupName = sb4.ToString();
+							groupName = sb.ToString();
 						}
 					}
 					// A '!' directly before the variable marks it negative.
@@ -949,12 +949,12 @@ namespace IxlaRen.AutoTranslators
 					TranslationPairSources.Add(autoTranslationData.TranslationSource.Names[m].ToString(), (n > 0 ? "|" : "") + OneRuleSet3.List[n].ToString());
 				}
 			}
-			for (int num = 0; num < autoTranslationData.TranslationDest.Names.Count; num++)
+			for (int i = 0; i < autoTranslationData.TranslationDest.Names.Count; i++)
 			{
-				ListContainer OneRuleSet4 = (ListContainer)autoTranslationData.TranslationDest.List[num];
-				for (int num2 = 0; num2 < OneRuleSet4.List.Count; num2++)
+				ListContainer OneRuleSet4 = (ListContainer)autoTranslationData.TranslationDest.List[i];
+				for (int j = 0; j < OneRuleSet4.List.Count; j++)
 				{
-					TranslationPairTargets.Add(autoTranslationData.TranslationDest.Names[num].ToString(), (num2 > 0 ? "|" : "") + OneRuleSet4.List[num2].ToString());
+					TranslationPairTargets.Add(autoTranslationData.TranslationDest.Names[i].ToString(), (j > 0 ? "|" : "") + OneRuleSet4.List[j].ToString());
 				}
 			}
 			// Source values are sorted by length, with their targets moved alongside, so index i
