@@ -92,18 +92,18 @@ namespace IxlaRen.AutoTranslators
         private List<IntRange> findMatchRanges(string text, string pattern)
         {
             List<IntRange> list = new List<IntRange>();
-            for (int num = text.IndexOf(pattern); num != -1; num = text.IndexOf(pattern, num + pattern.Length))
+            for (int pos = text.IndexOf(pattern); pos != -1; pos = text.IndexOf(pattern, pos + pattern.Length))
             {
                 // The preceding character defaults to a space. A match at position 0, or any match
                 // in a non-spacing language, therefore passes the left word-boundary check.
                 char c = ' ';
-                if (num > 0 && !isNonSpacingLanguage)
+                if (pos > 0 && !isNonSpacingLanguage)
                 {
-                    c = text[num - 1];
+                    c = text[pos - 1];
                 }
-                if (!char.IsLetterOrDigit(c) && !isSuffixOverLimit(text, pattern.Length, num))
+                if (!char.IsLetterOrDigit(c) && !isSuffixOverLimit(text, pattern.Length, pos))
                 {
-                    list.Add(IntRange.CreateFromStartLength(num, pattern.Length));
+                    list.Add(IntRange.CreateFromStartLength(pos, pattern.Length));
                 }
             }
             return list;
@@ -123,12 +123,12 @@ namespace IxlaRen.AutoTranslators
             {
                 return false;
             }
-            int num = 5;
+            int limit = 5;
             if (patternLength > 5)
             {
-                num = patternLength / 2;
+                limit = patternLength / 2;
             }
-            for (int i = 0; i <= num; i++)
+            for (int i = 0; i <= limit; i++)
             {
                 if (pos + patternLength + i >= text.Length || !char.IsLetterOrDigit(text[pos + patternLength + i]))
                 {
