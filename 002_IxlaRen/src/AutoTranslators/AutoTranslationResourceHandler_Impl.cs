@@ -142,14 +142,14 @@ namespace IxlaRen.AutoTranslators
                     // separators are removed and the culture's decimal separator becomes ','. For
                     // example, 1.5 under en-US is written as "1,5", and ReadConversions maps ','
                     // back to the current culture's separator.
-                    string comma = CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator;
-                    string dot = CultureInfo.CurrentCulture.NumberFormat.NumberGroupSeparator;
+                    string decimalSeparator = CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator;
+                    string groupSeparator = CultureInfo.CurrentCulture.NumberFormat.NumberGroupSeparator;
                     WriteNewLineWithSpace(result, 2);
                     result.WriteStartElement("conversion");
                     result.WriteAttributeString("source", mc.Source);
                     result.WriteAttributeString("destination", mc.Dest);
-                    result.WriteAttributeString("scale", mc.Scale.ToString().Replace(dot, "").Replace(comma, ","));
-                    result.WriteAttributeString("offset", mc.Offset.ToString().Replace(dot, "").Replace(comma, ","));
+                    result.WriteAttributeString("scale", mc.Scale.ToString().Replace(groupSeparator, "").Replace(decimalSeparator, ","));
+                    result.WriteAttributeString("offset", mc.Offset.ToString().Replace(groupSeparator, "").Replace(decimalSeparator, ","));
                     // bool.ToString gives "True" or "False", which bool.TryParse accepts on load.
                     result.WriteAttributeString("sourceUnitBeforeValue", mc.SourceInversion.ToString());
                     result.WriteAttributeString("destinationUnitBeforeValue", mc.TargetInversion.ToString());
