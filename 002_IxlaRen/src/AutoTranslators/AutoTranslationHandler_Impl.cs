@@ -304,8 +304,7 @@ namespace IxlaRen.AutoTranslators
 			{
 			case AutoTransRegExprTypes.DatePatterns:
 			{
-				AutoTranslatableHit[] array4 = array;
-				foreach (AutoTranslatableHit autoTranslatableHit in array4)
+				foreach (AutoTranslatableHit autoTranslatableHit in array)
 				{
 					// Date replacements are reformatted to the long date pattern only when longer
 					// than 8 characters. Time replacements are always reformatted to the long time
@@ -319,10 +318,9 @@ namespace IxlaRen.AutoTranslators
 			}
 			case AutoTransRegExprTypes.TimePatterns:
 			{
-				AutoTranslatableHit[] array5 = array;
-				foreach (AutoTranslatableHit autoTranslatableHit2 in array5)
+				foreach (AutoTranslatableHit autoTranslatableHit in array)
 				{
-					autoTranslatableHit2.StandardizeDateTimeString(AutoTranslationData.Current_Target_Culture, AutoTranslationData.Current_DateTime_Patterns.LongTimePattern);
+					autoTranslatableHit.StandardizeDateTimeString(AutoTranslationData.Current_Target_Culture, AutoTranslationData.Current_DateTime_Patterns.LongTimePattern);
 				}
 				break;
 			}
@@ -370,8 +368,7 @@ namespace IxlaRen.AutoTranslators
 					{
 						continue;
 					}
-					string s = hitText;
-					foreach (char c in s)
+					foreach (char c in hitText)
 					{
 						if (!char.IsDigit(c))
 						{
@@ -469,9 +466,8 @@ namespace IxlaRen.AutoTranslators
 				length2 = 0;
 				for (k = xOffset; k < fString.Length; k++)
 				{
-					FormattedChar formattedChar = fString[k];
-					FormattedChar c = formattedChar;
-					if (formattedChar.CharValue != '-' && (c.CharValue == ' ' || c.IsMarker || char.IsPunctuation(c.CharValue)))
+					FormattedChar c = fString[k];
+					if (c.CharValue != '-' && (c.CharValue == ' ' || c.IsMarker || char.IsPunctuation(c.CharValue)))
 					{
 						break;
 					}
@@ -484,9 +480,8 @@ namespace IxlaRen.AutoTranslators
 				int start3 = k;
 				while (k < fString.Length)
 				{
-					FormattedChar formattedChar2 = fString[k];
-					FormattedChar c2 = formattedChar2;
-					if (formattedChar2.CharValue != ' ' && !c2.IsMarker && !char.IsPunctuation(c2.CharValue))
+					FormattedChar c = fString[k];
+					if (c.CharValue != ' ' && !c.IsMarker && !char.IsPunctuation(c.CharValue))
 					{
 						break;
 					}
@@ -606,7 +601,7 @@ namespace IxlaRen.AutoTranslators
 					// The converter's regex is rerun on the match alone to build the proposal. Any
 					// U+E000 character is then removed from it.
 					candidate.S2 = mConverter.getRegex().Replace(match.ToString(), mConverter.getReplacePattern(match, targetLangCode));
-					candidate.S2 = candidate.S2.Replace("\uE000", "");
+					candidate.S2 = candidate.S2.Replace(CatcherMarks.RS_AUTOTRANSLATE_CATCHER_PRE, "");
 					hits.Add(candidate);
 				}
 			}
@@ -628,10 +623,10 @@ namespace IxlaRen.AutoTranslators
 				// Variables are written #name#. The lookbehind skips "(?#", so inline regex
 				// comments are not taken for variables. Group 1 keeps the hashes, matching the
 				// #name# form that list keys are validated to.
-				MatchCollection mtches2 = Regex.Matches(rule, "((?<!\\(\\?)#(.*?)#)");
+				MatchCollection mtches = Regex.Matches(rule, "((?<!\\(\\?)#(.*?)#)");
 				ArrayList varMatchesSrcValues;
 				ArrayList varMatchesTargValues;
-				foreach (Match mtch in mtches2)
+				foreach (Match mtch in mtches)
 				{
 					// The count of unescaped opening parentheses before the variable, with
 					// lookarounds and comments excluded, is the group number used as $n in the
@@ -641,21 +636,21 @@ namespace IxlaRen.AutoTranslators
 					string groupName = string.Empty;
 					if (allParensInFront.Count > 0)
 					{
-						int parensStartIndex5 = allParensInFront[allParensInFront.Count - 1].Index;
-						string parensStart = rule.Substring(parensStartIndex5, rule.Length - parensStartIndex5);
+						int parensStartIndex = allParensInFront[allParensInFront.Count - 1].Index;
+						string parensStart = rule.Substring(parensStartIndex, rule.Length - parensStartIndex);
 						// If the nearest such parenthesis is "(?<name>", the variable's value goes
 						// into ${name}. Example: "(?<color>#colors#)" yields "color".
 						// "(?<color>(#colors#))" has a plain "(" nearest, so it uses $2 instead.
 						if (parensStart.Length > 3 && parensStart[1] == '?' && parensStart[2] == '<')
 						{
-							StringBuilder sb4 = new StringBuilder();
-							int iter2 = 3;
-							for (char prevChar2 = parensStart[iter2]; iter2 < parensStart.Length && parensStart[iter2] != '>'; iter2++)
+							StringBuilder sb = new StringBuilder();
+							int iter = 3;
+							for (char prevChar = parensStart[iter]; iter < parensStart.Length && parensStart[iter] != '>'; iter++)
 							{
-								prevChar2 = parensStart[iter2];
-								sb4.Append(prevChar2);
+								prevChar = parensStart[iter];
+								sb.Append(prevChar);
 							}
-							groupName = sb4.ToString();
+							groupName = sb.ToString();
 						}
 					}
 					// A '!' directly before the variable marks it negative.
@@ -816,7 +811,6 @@ namespace IxlaRen.AutoTranslators
 			ArrayList myCombo = new ArrayList();
 			for (int i = 0; i <= ArrayToCombine.Length - 1; i++)
 			{
-				new ArrayList();
 				if (Places > 1)
 				{
 					foreach (List<CombinationItem> item in GenerateCombinations(Places - 1, RefArray, ToCombine))
@@ -955,12 +949,12 @@ namespace IxlaRen.AutoTranslators
 					TranslationPairSources.Add(autoTranslationData.TranslationSource.Names[m].ToString(), (n > 0 ? "|" : "") + OneRuleSet3.List[n].ToString());
 				}
 			}
-			for (int num = 0; num < autoTranslationData.TranslationDest.Names.Count; num++)
+			for (int i = 0; i < autoTranslationData.TranslationDest.Names.Count; i++)
 			{
-				ListContainer OneRuleSet4 = (ListContainer)autoTranslationData.TranslationDest.List[num];
-				for (int num2 = 0; num2 < OneRuleSet4.List.Count; num2++)
+				ListContainer OneRuleSet4 = (ListContainer)autoTranslationData.TranslationDest.List[i];
+				for (int j = 0; j < OneRuleSet4.List.Count; j++)
 				{
-					TranslationPairTargets.Add(autoTranslationData.TranslationDest.Names[num].ToString(), (num2 > 0 ? "|" : "") + OneRuleSet4.List[num2].ToString());
+					TranslationPairTargets.Add(autoTranslationData.TranslationDest.Names[i].ToString(), (j > 0 ? "|" : "") + OneRuleSet4.List[j].ToString());
 				}
 			}
 			// Source values are sorted by length, with their targets moved alongside, so index i
