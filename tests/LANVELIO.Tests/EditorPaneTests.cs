@@ -51,7 +51,7 @@ namespace LANVELIO.Tests
 
             var settings = (StudioDocument)editor.Open(project, project.GetTargetLanguageFiles().Single(f => f.Name == "Settings.txt.sdlxliff"));
             // QA data written since the pane loaded it is read again; the terms the segment's source holds are shown.
-            AppState.CacheStore().SaveQaDataAsync(new QAData { AIExtractedTerms = new List<ExtractedTerm> { new ExtractedTerm { Term = "save", Translation = "speichern" }, new ExtractedTerm { Term = "open", Translation = "öffnen" } } }).GetAwaiter().GetResult();
+            AppState.QaDataStore().SaveQaDataAsync(new QAData { AIExtractedTerms = new List<ExtractedTerm> { new ExtractedTerm { Term = "save", Translation = "speichern" }, new ExtractedTerm { Term = "open", Translation = "öffnen" } } }).GetAwaiter().GetResult();
             settings.SetActiveSegmentPair("3");
             Assert.Contains("en-US: Save the file before you close the window.", shown.Text);
             Assert.Contains("Term: save -> speichern [UnTranslated]", shown.Text);
@@ -67,7 +67,7 @@ namespace LANVELIO.Tests
             JToken shownOnPage = ToBridge("getQaData", null).Single(m => (string)m["type"] == "qaData")["payload"]["qaData"];
             Assert.Equal((int)ItemStatus.Reviewed, (int)shownOnPage["MatchesFromExistingTms"].Single(m => (int)m["SegID"] == 2)["CurrentStatus"]);
 
-            QAData saved = AppState.CacheStore().LoadQaDataAsync().GetAwaiter().GetResult();
+            QAData saved = AppState.QaDataStore().LoadQaDataAsync().GetAwaiter().GetResult();
             TMMatchItem reviewed = saved.MatchesFromExistingTms.Single(m => m.SegID == 2);
             Assert.Equal(ItemStatus.Reviewed, reviewed.CurrentStatus);
             Assert.Equal("Klicken Sie auf Speichern.", reviewed.Translation);

@@ -86,7 +86,7 @@ namespace LANVELIO.Tests
                 Assert.Equal("Einstellungen", qaData.UserTermsFromMultiTerm.Single(t => t.Term == "Settings").Translation);
                 Assert.Equal(TermOrigin.MultiTerm, qaData.UserTermsFromMultiTerm.Single(t => t.Term == "language").Origin);
 
-                QAData loaded = await new QaClient(AppState.ClientOptions()).LoadQaDataAsync();
+                QAData loaded = await new QaClient(AppState.ProjectEvents()).LoadQaDataAsync();
                 Assert.Equal(JsonConvert.SerializeObject(AppState.ProjectTasks.GetQaData()), JsonConvert.SerializeObject(loaded));
                 Assert.True(File.Exists(ProjectPaths2.GetQaDataPath(project)));
 
@@ -98,7 +98,7 @@ namespace LANVELIO.Tests
                 });
 
                 Assert.Equal("Öffnen Sie das Fenster Optionen.", BilingualDocument.Load(settings).SegmentPairs.First().Target.ToString());
-                QAData changed = await new QaClient(AppState.ClientOptions()).LoadQaDataAsync();
+                QAData changed = await new QaClient(AppState.ProjectEvents()).LoadQaDataAsync();
                 Assert.Equal("Optionen", changed.UserTermsFromMultiTerm.Single(t => t.Term == "Settings").Translation);
             }
         }

@@ -48,14 +48,14 @@ namespace LANVELIO.Tests
 
             var changes = new List<PairEventArgs>();
             EventHandler<PairEventArgs> handler = (sender, e) => changes.Add(e);
-            AppState.ClientOptions().AddProjectChangedHandler(handler);
+            AppState.ProjectEvents().AddProjectChangedHandler(handler);
             var second = Projects.Open(CopySampleProject());
-            AppState.ClientOptions().RemoveProjectChangedHandler(handler);
+            AppState.ProjectEvents().RemoveProjectChangedHandler(handler);
 
             PairEventArgs change = Assert.Single(changes);
             Assert.Equal(first.GetProjectInfo().Id.ToString(), change.Key);
             Assert.Equal(second.GetProjectInfo().Id.ToString(), change.Value);
-            Assert.Equal(change.Value, AppState.ClientOptions().GetProjectId());
+            Assert.Equal(change.Value, AppState.ProjectEvents().GetProjectId());
         }
 
         [Fact]

@@ -22,7 +22,7 @@ namespace BilingualExport
         {
             // The same job as BilingualExporter.ExportBilingualAsync: the composition root's exporter does it.
             _logger.Log(TranslationLogging.LogLevel.Debug, "Export " + inputFile + " to " + outputFile);
-            return await Composition.AppState.ReportWriter().ExportBilingualAsync(inputFile, outputFile, options);
+            return await Composition.AppState.BilingualExporter().ExportBilingualAsync(inputFile, outputFile, options);
         }
     }
 }

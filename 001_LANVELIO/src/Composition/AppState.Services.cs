@@ -32,19 +32,19 @@ namespace Composition
                     return;
                 }
                 FileLogger logger = new FileLogger();
-                AppState.SetActiveTranslator(logger);
+                AppState.SetLogger(logger);
                 ProjectContext projectContext = new ProjectContext();
-                AppState.SetClientOptions(projectContext);
+                AppState.SetProjectEvents(projectContext);
                 AppState.SetExpertDictionaryStore(new GlossaryTranslation.GlossaryClient(projectContext));
                 AppState.SetServiceConfig(new ApiKeyStorage.AiConfigProvider(logger));
                 PrimeTranslate.Client.PrimeAITranslateClient serviceClient = new PrimeTranslate.Client.PrimeAITranslateClient();
                 AppState.SetTranslationClient(serviceClient);
-                AppState.SetCacheStore(new QualityAssurance.QaClient(projectContext));
+                AppState.SetQaDataStore(new QualityAssurance.QaClient(projectContext));
                 AppState.SetSegmentReviewer(new App.TmMatchProcessing.TmProcessor(projectContext, logger));
                 AppState.SetQaDataNotifier(new App.QaProcessing.QaProcessor(projectContext, logger));
                 AppState.SetTranslationDispatcher(new PrimeTranslate.Workflow.QaTermExtractor(projectContext, serviceClient, logger));
                 AppState.SetTranslationWorker(new Translation.Workflow.QaTranslationWorker(AppState.TranslationClient(), projectContext, logger, AppState.ExpertDictionaryStore()));
-                PrimeAiTranslator taskQueue = new PrimeAiTranslator(AppState.CacheStore(), AppState.ExpertDictionaryStore(), projectContext, AppState.SegmentReviewer(), AppState.QaDataNotifier(), AppState.TranslationDispatcher(), logger);
+                PrimeAiTranslator taskQueue = new PrimeAiTranslator(AppState.QaDataStore(), AppState.ExpertDictionaryStore(), projectContext, AppState.SegmentReviewer(), AppState.QaDataNotifier(), AppState.TranslationDispatcher(), logger);
                 AppState.ProjectTasks = taskQueue;
                 ProjectTranslationHandler translationHandler = new ProjectTranslationHandler(taskQueue, AppState.TranslationWorker());
                 AppState.TranslationHost = translationHandler;
@@ -52,8 +52,8 @@ namespace Composition
                 AppState.SetProofreadingWorker(new RevisionTracking.RevisionTrackingService(AppState.TranslationClient(), projectContext, logger));
                 TranslationSyncHandler proofreading = new TranslationSyncHandler(projectContext, taskQueue, logger, AppState.ProofreadingWorker());
                 AppState.Proofreading = proofreading;
-                AppState.SetReportWriter(new BilingualExport.BilingualExporter(logger));
-                BilingualDocs.BilingualDocExporter bilingualDocs = new BilingualDocs.BilingualDocExporter(projectContext, AppState.ReportWriter(), logger);
+                AppState.SetBilingualExporter(new BilingualExport.BilingualExporter(logger));
+                BilingualDocs.BilingualDocExporter bilingualDocs = new BilingualDocs.BilingualDocExporter(projectContext, AppState.BilingualExporter(), logger);
                 AppState.BilingualDocExport = bilingualDocs;
                 AppState.Bridge = new TranslationBridge(AppState.TranslationHost, AppState.Proofreading, AppState.ProjectTasks, AppState.BilingualDocExport, AppState.TermSync(), AppState.ServiceConfig(), logger);
                 translationHandler.SetMessageRouter(AppState.Bridge);

@@ -22,10 +22,10 @@ namespace Composition
     {
         private static readonly object SyncRoot;
         private static bool isInitialized;
-        private static Logging.ILogger activeTranslator;
+        private static Logging.ILogger logger;
         private static AIConfigProviders.IAIConfigProvider serviceConfig;
-        private static Messaging.IProjectEventSource clientOptions;
-        private static QaDataStorage.IQaDataStore cacheStore;
+        private static Messaging.IProjectEventSource projectEvents;
+        private static QaDataStorage.IQaDataStore qaDataStore;
         private static ExpertDictionaryStorage.IExpertDictionaryStore expertDictionaryStore;
         private static SegmentReview.ISegmentReviewer segmentReviewer;
         private static QaDataNotifications.IQaDataNotifier qaDataNotifier;
@@ -33,26 +33,25 @@ namespace Composition
         private static TermChangeSync.ITermChangeSync termSync;
         private static TranslationWorkflow.ITranslationWorkflow translationWorker;
         private static ProofreadingWorkflow.IProofreadingWorkflow proofreadingWorker;
-        private static BilingualExport2.IBilingualExporter reportWriter;
+        private static BilingualExport2.IBilingualExporter bilingualExporter;
         private static GptTaskExecution.ITranslationClient translationClient;
         /// <summary>
-        /// Getter names follow the field names, not the interface types they return. For example,
-        /// ActiveTranslator returns Logging.ILogger and ClientOptions returns
-        /// Messaging.IProjectEventSource, so match by type when wiring or reading.
+        /// Each getter is named for the service it returns: for example, Logger returns
+        /// Logging.ILogger and ProjectEvents returns Messaging.IProjectEventSource.
         /// </summary>
         [SpecialName]
-        public static Logging.ILogger ActiveTranslator()
+        public static Logging.ILogger Logger()
         {
-            return AppState.activeTranslator;
+            return AppState.logger;
         }
         /// <summary>
         /// Setters are private, so only code inside AppState can assign a service. No lock is taken
         /// around these reads or writes.
         /// </summary>
         [SpecialName]
-        private static void SetActiveTranslator(Logging.ILogger a)
+        private static void SetLogger(Logging.ILogger a)
         {
-            AppState.activeTranslator = a;
+            AppState.logger = a;
         }
         [SpecialName]
         public static AIConfigProviders.IAIConfigProvider ServiceConfig()
@@ -65,24 +64,24 @@ namespace Composition
             AppState.serviceConfig = a;
         }
         [SpecialName]
-        public static Messaging.IProjectEventSource ClientOptions()
+        public static Messaging.IProjectEventSource ProjectEvents()
         {
-            return AppState.clientOptions;
+            return AppState.projectEvents;
         }
         [SpecialName]
-        private static void SetClientOptions(Messaging.IProjectEventSource a)
+        private static void SetProjectEvents(Messaging.IProjectEventSource a)
         {
-            AppState.clientOptions = a;
+            AppState.projectEvents = a;
         }
         [SpecialName]
-        public static QaDataStorage.IQaDataStore CacheStore()
+        public static QaDataStorage.IQaDataStore QaDataStore()
         {
-            return AppState.cacheStore;
+            return AppState.qaDataStore;
         }
         [SpecialName]
-        private static void SetCacheStore(QaDataStorage.IQaDataStore a)
+        private static void SetQaDataStore(QaDataStorage.IQaDataStore a)
         {
-            AppState.cacheStore = a;
+            AppState.qaDataStore = a;
         }
         [SpecialName]
         public static ExpertDictionaryStorage.IExpertDictionaryStore ExpertDictionaryStore()
@@ -155,14 +154,14 @@ namespace Composition
             AppState.proofreadingWorker = a;
         }
         [SpecialName]
-        public static BilingualExport2.IBilingualExporter ReportWriter()
+        public static BilingualExport2.IBilingualExporter BilingualExporter()
         {
-            return AppState.reportWriter;
+            return AppState.bilingualExporter;
         }
         [SpecialName]
-        private static void SetReportWriter(BilingualExport2.IBilingualExporter a)
+        private static void SetBilingualExporter(BilingualExport2.IBilingualExporter a)
         {
-            AppState.reportWriter = a;
+            AppState.bilingualExporter = a;
         }
         [SpecialName]
         public static GptTaskExecution.ITranslationClient TranslationClient()

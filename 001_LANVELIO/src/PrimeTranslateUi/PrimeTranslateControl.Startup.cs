@@ -66,7 +66,7 @@ namespace PrimeTranslateUi
 			}
 			catch (Exception ex) when (ex is DllNotFoundException || ex is WebView2RuntimeNotFoundException)
 			{
-				AppState.ActiveTranslator()?.LogWarning("WebView2 runtime not available, the editor page is not shown: " + ex.Message);
+				AppState.Logger()?.LogWarning("WebView2 runtime not available, the editor page is not shown: " + ex.Message);
 			}
 		}
 
@@ -94,7 +94,7 @@ namespace PrimeTranslateUi
 		/// </summary>
 		private async Task<QAData> LoadQaDataAsync()
 		{
-			ProjectModel.IQaDataStore store = AppState.CacheStore();
+			ProjectModel.IQaDataStore store = AppState.QaDataStore();
 			if (store == null || _currentProject == null)
 			{
 				return _qaData;
@@ -189,7 +189,7 @@ namespace PrimeTranslateUi
 				AppState.SegmentReviewer()?.MarkSegmentReviewed(qaData, pair, _currentProject);
 				if (qaData != null)
 				{
-					Task.Run(() => AppState.CacheStore().SaveQaDataAsync(qaData)).GetAwaiter().GetResult();
+					Task.Run(() => AppState.QaDataStore().SaveQaDataAsync(qaData)).GetAwaiter().GetResult();
 					_qaDataLoadedAt = DateTime.Now;
 				}
 				ShowSegment(document, pair);

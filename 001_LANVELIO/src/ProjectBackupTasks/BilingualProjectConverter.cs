@@ -109,7 +109,7 @@ namespace ProjectBackupTasks
             BilingualExportOptions options = string.IsNullOrWhiteSpace(parameter) ? new BilingualExportOptions() : JsonConvert.DeserializeObject<BilingualExportOptions>(parameter);
             Composition.AppState.EnsureInitialized();
             string bilingualPath = GetBilingualPath(projectFile.LocalFilePath);
-            await Composition.AppState.ReportWriter().ExportBilingualAsync(projectFile.LocalFilePath, bilingualPath, options).ConfigureAwait(false);
+            await Composition.AppState.BilingualExporter().ExportBilingualAsync(projectFile.LocalFilePath, bilingualPath, options).ConfigureAwait(false);
             translationBridge?.ReportProgress(string.Format(PluginResources.str_fmt_filecompleted, Path.GetFileName(bilingualPath)), new TranslationBridge.ProgressInfoDto { Progress01 = 1, Indeterminate = false });
             return bilingualPath;
         }

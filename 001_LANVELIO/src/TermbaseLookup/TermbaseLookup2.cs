@@ -59,7 +59,7 @@ internal class TermbaseLookup2
     public TermbaseLookup2(IProject project)
     {
         this.project = project;
-        logger = Composition.AppState.ActiveTranslator();
+        logger = Composition.AppState.Logger();
         seenTerms = new HashSet<string>();
         termNames = new List<string>();
     }

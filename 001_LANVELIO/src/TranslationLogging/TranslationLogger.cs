@@ -18,7 +18,7 @@ namespace TranslationLogging
     {
         public void Log(LogLevel level, string message)
         {
-            Diagnostics.ILogger logger = AppState.ActiveTranslator();
+            Diagnostics.ILogger logger = AppState.Logger();
             if (level == LogLevel.Error)
             {
                 logger?.Error(message);
@@ -35,7 +35,7 @@ namespace TranslationLogging
 
         public void LogExtendedInformation(Exception ex, string message)
         {
-            AppState.ActiveTranslator()?.Error(message, ex);
+            AppState.Logger()?.Error(message, ex);
         }
     }
 }

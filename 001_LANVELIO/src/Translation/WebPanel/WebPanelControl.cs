@@ -66,7 +66,7 @@ namespace Translation.WebPanel
             }
             catch (Exception ex) when (ex is DllNotFoundException || ex is WebView2RuntimeNotFoundException)
             {
-                AppState.ActiveTranslator()?.LogWarning("WebView2 runtime not available, the Files-view page is not shown: " + ex.Message);
+                AppState.Logger()?.LogWarning("WebView2 runtime not available, the Files-view page is not shown: " + ex.Message);
                 this._statusLabel.Text = PluginResources.LANVELIO_AI_PrimeTranslate_FilesView + " (WebView2 runtime not available)";
             }
         }

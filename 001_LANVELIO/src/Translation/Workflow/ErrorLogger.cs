@@ -9,7 +9,7 @@ namespace Translation.Workflow
     {
         public static void LogMessage(string message)
         {
-            AppState.ActiveTranslator()?.LogInfo(message);
+            AppState.Logger()?.LogInfo(message);
         }
     }
 }

@@ -10,7 +10,7 @@ namespace CYRALOR.JUICE.Logr
     {
         public static void LogEx(string message, Exception ex)
         {
-            AppState.ActiveTranslator()?.Error(message, ex);
+            AppState.Logger()?.Error(message, ex);
         }
     }
 }

@@ -44,8 +44,8 @@ namespace LANVELIO.AI.PrimeTranslate.Integration
 			// The logger and project source are taken from their Current instances when the
 			// workspace creates this controller.
 			Composition.AppState.EnsureInitialized();
-			this._logger = Composition.AppState.ActiveTranslator();
-			this._projectContext = Composition.AppState.ClientOptions();
+			this._logger = Composition.AppState.Logger();
+			this._projectContext = Composition.AppState.ProjectEvents();
 			this._logger.LogInfo("LANVELIO AI PrimeTranslate plugin initialized.");
 		}
 		/// <summary>
