@@ -871,31 +871,31 @@ namespace IxlaRen.AutoTranslators
 				ruleIndex++;
 			}
 			ruleIndex = 0;
-			foreach (Regex regexPattern2 in regexPatternsCL)
+			foreach (Regex customListPattern in regexPatternsCL)
 			{
-				MatchCollection mtches2 = regexPattern2.Matches(input.FinalView.PlainText);
-				foreach (Match mtch2 in mtches2)
+				MatchCollection customListMatches = customListPattern.Matches(input.FinalView.PlainText);
+				foreach (Match customListMatch in customListMatches)
 				{
-					IntRange range2 = SegmentExtensions.FinalPlainTextRange2FinalRange(input, IntRange.CreateFromStartLength(mtch2.Index, mtch2.Length));
-					AutoTranslatableHit candidate2 = new AutoTranslatableHit(mtch2.ToString(), "", (CharIndex)range2.Start, mtch2.Length);
-					candidate2.S2 = regexPattern2.Replace(mtch2.ToString(), Regex.Unescape((string)regexReplacePatternsCL[ruleIndex]));
-					initialHits.Add(candidate2);
+					IntRange customListRange = SegmentExtensions.FinalPlainTextRange2FinalRange(input, IntRange.CreateFromStartLength(customListMatch.Index, customListMatch.Length));
+					AutoTranslatableHit customListHit = new AutoTranslatableHit(customListMatch.ToString(), "", (CharIndex)customListRange.Start, customListMatch.Length);
+					customListHit.S2 = customListPattern.Replace(customListMatch.ToString(), Regex.Unescape((string)regexReplacePatternsCL[ruleIndex]));
+					initialHits.Add(customListHit);
 				}
 				ruleIndex++;
 			}
 			ruleIndex = 0;
-			foreach (Regex regexPattern3 in regexPatternsTP)
+			foreach (Regex pairPattern in regexPatternsTP)
 			{
-				string lastSearchString2 = input.FinalView.PlainText;
-				MatchCollection mtches3 = regexPattern3.Matches(lastSearchString2);
-				foreach (Match mtch3 in mtches3)
+				string pairSearchString = input.FinalView.PlainText;
+				MatchCollection pairMatches = pairPattern.Matches(pairSearchString);
+				foreach (Match pairMatch in pairMatches)
 				{
-					IntRange range3 = SegmentExtensions.FinalPlainTextRange2FinalRange(input, IntRange.CreateFromStartLength(mtch3.Index, mtch3.Length));
+					IntRange pairRange = SegmentExtensions.FinalPlainTextRange2FinalRange(input, IntRange.CreateFromStartLength(pairMatch.Index, pairMatch.Length));
 					// For term-pair rules, the replacement runs on the matched text alone, so
 					// context the pattern inspects outside the match is not seen at this step.
 					// Unescape is applied to the result here.
-					AutoTranslatableHit candidate3 = new AutoTranslatableHit(mtch3.ToString(), Regex.Unescape(regexPattern3.Replace(mtch3.ToString(), (string)regexReplacePatternsTP[ruleIndex])), (CharIndex)range3.Start, range3.Length);
-					initialHits.Add(candidate3);
+					AutoTranslatableHit pairHit = new AutoTranslatableHit(pairMatch.ToString(), Regex.Unescape(pairPattern.Replace(pairMatch.ToString(), (string)regexReplacePatternsTP[ruleIndex])), (CharIndex)pairRange.Start, pairRange.Length);
+					initialHits.Add(pairHit);
 					string placeholder = "";
 					int ptIndex = 0;
 					string placeholderChar = ((char)ptIndex).ToString();
@@ -904,12 +904,12 @@ namespace IxlaRen.AutoTranslators
 						ptIndex++;
 						placeholderChar = ((char)ptIndex).ToString();
 					}
-					for (int i = 0; i < mtch3.Length; i++)
+					for (int i = 0; i < pairMatch.Length; i++)
 					{
 						placeholder += placeholderChar;
 					}
-					lastSearchString2 = lastSearchString2.Remove(mtch3.Index, mtch3.Length);
-					lastSearchString2 = lastSearchString2.Insert(mtch3.Index, placeholder);
+					pairSearchString = pairSearchString.Remove(pairMatch.Index, pairMatch.Length);
+					pairSearchString = pairSearchString.Insert(pairMatch.Index, placeholder);
 				}
 				ruleIndex++;
 			}
