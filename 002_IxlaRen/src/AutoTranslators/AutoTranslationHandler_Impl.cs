@@ -924,37 +924,37 @@ namespace IxlaRen.AutoTranslators
 			CustomLists = new StrDict();
 			for (int i = 0; i < autoTranslationData.AutoTranslateList.Names.Count; i++)
 			{
-				ListContainer OneRuleSet = (ListContainer)autoTranslationData.AutoTranslateList.List[i];
-				for (int j = 0; j < OneRuleSet.List.Count; j++)
+				ListContainer ruleSet = (ListContainer)autoTranslationData.AutoTranslateList.List[i];
+				for (int j = 0; j < ruleSet.List.Count; j++)
 				{
 					RegularExprNamedEntityMapper regExpr = new RegularExprNamedEntityMapper(autoTranslationData.AutoTranslateList.Names[i].ToString());
-					Rules.Add(regExpr.RealExpression, OneRuleSet.List[j].ToString());
+					Rules.Add(regExpr.RealExpression, ruleSet.List[j].ToString());
 				}
 			}
 			// StrDict.Add appends to an existing key as it is, so the items of one custom list or
 			// pair group are joined with the '|' that GetValueArrayByIndex splits on.
-			for (int k = 0; k < autoTranslationData.RegexExtensionNames.Names.Count; k++)
+			for (int i = 0; i < autoTranslationData.RegexExtensionNames.Names.Count; i++)
 			{
-				ListContainer OneRuleSet2 = (ListContainer)autoTranslationData.RegexExtensionNames.List[k];
-				for (int l = 0; l < OneRuleSet2.List.Count; l++)
+				ListContainer customList = (ListContainer)autoTranslationData.RegexExtensionNames.List[i];
+				for (int j = 0; j < customList.List.Count; j++)
 				{
-					CustomLists.Add(autoTranslationData.RegexExtensionNames.Names[k].ToString(), (l > 0 ? "|" : "") + OneRuleSet2.List[l].ToString());
+					CustomLists.Add(autoTranslationData.RegexExtensionNames.Names[i].ToString(), (j > 0 ? "|" : "") + customList.List[j].ToString());
 				}
 			}
-			for (int m = 0; m < autoTranslationData.TranslationSource.Names.Count; m++)
+			for (int i = 0; i < autoTranslationData.TranslationSource.Names.Count; i++)
 			{
-				ListContainer OneRuleSet3 = (ListContainer)autoTranslationData.TranslationSource.List[m];
-				for (int n = 0; n < OneRuleSet3.List.Count; n++)
+				ListContainer sourceList = (ListContainer)autoTranslationData.TranslationSource.List[i];
+				for (int j = 0; j < sourceList.List.Count; j++)
 				{
-					TranslationPairSources.Add(autoTranslationData.TranslationSource.Names[m].ToString(), (n > 0 ? "|" : "") + OneRuleSet3.List[n].ToString());
+					TranslationPairSources.Add(autoTranslationData.TranslationSource.Names[i].ToString(), (j > 0 ? "|" : "") + sourceList.List[j].ToString());
 				}
 			}
 			for (int i = 0; i < autoTranslationData.TranslationDest.Names.Count; i++)
 			{
-				ListContainer OneRuleSet4 = (ListContainer)autoTranslationData.TranslationDest.List[i];
-				for (int j = 0; j < OneRuleSet4.List.Count; j++)
+				ListContainer targetList = (ListContainer)autoTranslationData.TranslationDest.List[i];
+				for (int j = 0; j < targetList.List.Count; j++)
 				{
-					TranslationPairTargets.Add(autoTranslationData.TranslationDest.Names[i].ToString(), (j > 0 ? "|" : "") + OneRuleSet4.List[j].ToString());
+					TranslationPairTargets.Add(autoTranslationData.TranslationDest.Names[i].ToString(), (j > 0 ? "|" : "") + targetList.List[j].ToString());
 				}
 			}
 			// Source values are sorted by length, with their targets moved alongside, so index i
