@@ -383,16 +383,16 @@ namespace IxlaRen.AutoTranslators
 				{
 					continue;
 				}
-				bool flag = true;
+				bool startsOutsideKept = true;
 				for (int m = 0; m < list.Count; m++)
 				{
 					if (hit.StartPosInSegment >= list[m].StartPosInSegment && hit.StartPosInSegment < list[m].StartPosInSegment + list[m].LengthInSegment)
 					{
-						flag = false;
+						startsOutsideKept = false;
 						break;
 					}
 				}
-				if (flag)
+				if (startsOutsideKept)
 				{
 					list.Add(hit);
 				}
