@@ -456,14 +456,14 @@ namespace IxlaRen.AutoTranslators
 			{
 				return null;
 			}
-			int start2 = -1;
-			int length2 = 0;
+			int wordStart = -1;
+			int wordLength = 0;
 			FormattedString fString = srcSegment.FinalText;
 			int k;
 			for (int xOffset = 0; xOffset < fString.Length; xOffset = k)
 			{
-				start2 = xOffset;
-				length2 = 0;
+				wordStart = xOffset;
+				wordLength = 0;
 				for (k = xOffset; k < fString.Length; k++)
 				{
 					FormattedChar c = fString[k];
@@ -472,12 +472,12 @@ namespace IxlaRen.AutoTranslators
 						break;
 					}
 				}
-				length2 = k - xOffset;
+				wordLength = k - xOffset;
 				while (k < fString.Length && fString[k].CharValue == ' ')
 				{
 					k++;
 				}
-				int start3 = k;
+				int separatorStart = k;
 				while (k < fString.Length)
 				{
 					FormattedChar c = fString[k];
