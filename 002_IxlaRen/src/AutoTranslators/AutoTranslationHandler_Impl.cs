@@ -825,9 +825,9 @@ namespace IxlaRen.AutoTranslators
 					}
 					continue;
 				}
-				List<CombinationItem> temp2 = new List<CombinationItem>();
-				temp2.Add(new CombinationItem(CurrentArray[i], ArrayToCombine[i]));
-				myCombo.Add(temp2);
+				List<CombinationItem> singleItemCombo = new List<CombinationItem>();
+				singleItemCombo.Add(new CombinationItem(CurrentArray[i], ArrayToCombine[i]));
+				myCombo.Add(singleItemCombo);
 			}
 			return myCombo;
 		}
