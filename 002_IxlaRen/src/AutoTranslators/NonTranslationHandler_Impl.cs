@@ -67,16 +67,16 @@ namespace IxlaRen.AutoTranslators
             for (int i = array.Count - 1; i >= 0; i--)
             {
                 nonTranslatableHit = array[i];
-                bool flag = true;
+                bool overlapsNone = true;
                 for (int j = 0; j < list.Count; j++)
                 {
                     if (nonTranslatableHit.StartPosInSegment + nonTranslatableHit.LengthInSegment > list[j].StartPosInSegment && nonTranslatableHit.StartPosInSegment < list[j].StartPosInSegment + list[j].LengthInSegment)
                     {
-                        flag = false;
+                        overlapsNone = false;
                         break;
                     }
                 }
-                if (flag)
+                if (overlapsNone)
                 {
                     list.Add(nonTranslatableHit);
                 }
