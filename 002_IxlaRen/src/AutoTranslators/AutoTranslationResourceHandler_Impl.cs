@@ -536,14 +536,14 @@ namespace IxlaRen.AutoTranslators
                         string offset = offsetAttribute != null ? offsetAttribute.Replace(",", userDecimalSeparator) : null;
                         string correct_unit_format_source = reader.GetAttribute("sourceUnitBeforeValue");
                         string correct_unit_format_target = reader.GetAttribute("destinationUnitBeforeValue");
-                        double out1;
-                        double out2;
-                        bool out3;
-                        bool out4;
+                        double scaleValue;
+                        double offsetValue;
+                        bool sourceUnitBeforeValue;
+                        bool targetUnitBeforeValue;
                         if (src != null && dest != null && scale != null && offset != null && correct_unit_format_source != null && correct_unit_format_target != null &&
-                            double.TryParse(scale, out out1) && double.TryParse(offset, out out2) && bool.TryParse(correct_unit_format_source, out out3) && bool.TryParse(correct_unit_format_target, out out4))
+                            double.TryParse(scale, out scaleValue) && double.TryParse(offset, out offsetValue) && bool.TryParse(correct_unit_format_source, out sourceUnitBeforeValue) && bool.TryParse(correct_unit_format_target, out targetUnitBeforeValue))
                         {
-                            MetricConverter mc = new MetricConverter(src, dest, out1, out2, out3, out4);
+                            MetricConverter mc = new MetricConverter(src, dest, scaleValue, offsetValue, sourceUnitBeforeValue, targetUnitBeforeValue);
                             atd.MetricsConverterList.Add(mc);
                         }                        
                     }
