@@ -163,8 +163,8 @@ namespace IxlaRen.AutoTranslators
         {
             try
             {
-                System.Type _type0 = System.Type.GetType(NamesToSetAtRunTime.g57_AutoTransData_Clsname);
-                this._implement_obj = Activator.CreateInstance(_type0);
+                System.Type implType = System.Type.GetType(NamesToSetAtRunTime.g57_AutoTransData_Clsname);
+                this._implement_obj = Activator.CreateInstance(implType);
             }
             catch (Exception)
             { }
@@ -172,10 +172,10 @@ namespace IxlaRen.AutoTranslators
         public void CreateDefaultData(LanguagePair languagePair)
         {
             if (_implement_obj == null) { return; }
-            System.Type type0 = typeof(LanguagePair); System.Type[] types1 = new Type[] { type0 };
+            System.Type type0 = typeof(LanguagePair); System.Type[] paramTypes = new Type[] { type0 };
             // The type array selects the overload taking one LanguagePair. Exceptions thrown
             // inside the invoked method arrive wrapped in TargetInvocationException.
-            _implement_obj.GetType().GetMethod(NamesToSetAtRunTime.g69_AutoTransData_mtd_creatdefdata, types1).Invoke(_implement_obj, new object[] { languagePair });
+            _implement_obj.GetType().GetMethod(NamesToSetAtRunTime.g69_AutoTransData_mtd_creatdefdata, paramTypes).Invoke(_implement_obj, new object[] { languagePair });
         }
         public void CreateTestData()
         {
@@ -189,16 +189,16 @@ namespace IxlaRen.AutoTranslators
             System.Type type0 = typeof(CultureInfo); System.Type type1 = typeof(CultureInfo); System.Type type2 = typeof(DefaultDateTimePatterns); System.Type type3 = typeof(bool);
             // The order must match the target signature: source culture, target culture, patterns,
             // then the date flag before the time flag.
-            System.Type[] types4 = new Type[] { type0, type1, type2, type3, type3 };
-            _implement_obj.GetType().GetMethod(NamesToSetAtRunTime.g71_AutoTransData_mtd_loaddefdata, types4).Invoke(_implement_obj, new object[] { cisrc, citgt, UserSpecifiedDefaultTargetPatterns, loadDatePatterns, loadTimePatterns });
+            System.Type[] paramTypes = new Type[] { type0, type1, type2, type3, type3 };
+            _implement_obj.GetType().GetMethod(NamesToSetAtRunTime.g71_AutoTransData_mtd_loaddefdata, paramTypes).Invoke(_implement_obj, new object[] { cisrc, citgt, UserSpecifiedDefaultTargetPatterns, loadDatePatterns, loadTimePatterns });
         }
         public void LoadDefaultMetricConversionData(CultureInfo cisrc, CultureInfo citgt)
         {
             if (_implement_obj == null) { return; }
             System.Type type0 = typeof(CultureInfo); System.Type type1 = typeof(CultureInfo);
             // Source culture first, then target, matching the argument order below.
-            System.Type[] types4 = new Type[] { type0, type1 };
-            _implement_obj.GetType().GetMethod(NamesToSetAtRunTime.g72_AutoTransData_mtd_loaddefmtrcdata, types4).Invoke(_implement_obj, new object[] { cisrc, citgt });
+            System.Type[] paramTypes = new Type[] { type0, type1 };
+            _implement_obj.GetType().GetMethod(NamesToSetAtRunTime.g72_AutoTransData_mtd_loaddefmtrcdata, paramTypes).Invoke(_implement_obj, new object[] { cisrc, citgt });
         }
     }
 }
