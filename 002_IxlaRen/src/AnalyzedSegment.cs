@@ -652,8 +652,8 @@ namespace IxlaRen
 						else if (reSimple4.Match(stringW).Length != 0)
 						{
 							// Four-digit numbers from 1800 to 2100 get 517 instead of 516.
-							int num = int.Parse(normalizeDigitsToLatin(stringW));
-							if (num < 1800 || num > 2100)
+							int year = int.Parse(normalizeDigitsToLatin(stringW));
+							if (year < 1800 || year > 2100)
 								entityWordInfos[i] = 516;
 							else
 								entityWordInfos[i] = 517;
