@@ -801,10 +801,10 @@ namespace IxlaRen
         {
             get
             {
-                string a = "";
+                string text = "";
                 foreach (var pair in elements)
-                    a += pair.CharValue;
-                return a;
+                    text += pair.CharValue;
+                return text;
             }
         }
 
