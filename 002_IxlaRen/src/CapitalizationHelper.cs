@@ -129,33 +129,33 @@ namespace IxlaRen
         }
 
         /// <summary>
-        /// Casing is culture-invariant. A null or empty t is returned unchanged.
+        /// Casing is culture-invariant. A null or empty text is returned unchanged.
         /// </summary>
-        public static string Format(string t, Capitalization f)
+        public static string Format(string text, Capitalization capitalization)
         {
-            if (String.IsNullOrEmpty(t))
-                return t;
+            if (String.IsNullOrEmpty(text))
+                return text;
 
-            switch (f)
+            switch (capitalization)
             {
                 case Capitalization.ALLCAPS:
-                    return t.ToUpperInvariant();
+                    return text.ToUpperInvariant();
 
                 case Capitalization.smallcaps:
-                    return t.ToLowerInvariant();
+                    return text.ToLowerInvariant();
 
                 case Capitalization.First_cap:
                     // Example: "hELLO wORLD" becomes "Hello world".
-                    return t[0].ToString().ToUpperInvariant() + t.Substring(1).ToLowerInvariant();
+                    return text[0].ToString().ToUpperInvariant() + text.Substring(1).ToLowerInvariant();
 
                 //Ignore diverse cases segments for the follow methods as to not mess-up with the segment translation
                 case Capitalization.All_First_Cap:
-                    return t;
+                    return text;
 
                 case Capitalization.MiXEdCapS:
-                    return t;
+                    return text;
             }
-            return t;
+            return text;
         }
     }
 }
