@@ -231,7 +231,7 @@ namespace IxlaRen
             int outpos = 0;
             int myPos = 0;
             int tagPos = 0;
-            int tagPos2 = 0;
+            int finalTagPos = 0;
             int deletedTagPos = 0;
             // Deletion starts are tracked-text positions. Final characters are copied until the
             // output reaches a start, then that range's deleted characters are read from the
@@ -241,7 +241,7 @@ namespace IxlaRen
                 while (outpos < ctje.Start.Value)
                 {
                     FormattedChar fc = this.FinalText[myPos++];
-                    this.copyChar(sb, flags, fc, this.FinalITags, ref trackedITags, ref outpos, ref tagPos, ref tagPos2);
+                    this.copyChar(sb, flags, fc, this.FinalITags, ref trackedITags, ref outpos, ref tagPos, ref finalTagPos);
                 }
                 for (int i = 0; i < ctje.Length; i++)
                 {
@@ -255,7 +255,7 @@ namespace IxlaRen
             while (myPos < this.FinalText.Length)
             {
                 FormattedChar fc = this.FinalText[myPos++];
-                this.copyChar(sb, flags, fc, this.FinalITags, ref trackedITags, ref outpos, ref tagPos, ref tagPos2);
+                this.copyChar(sb, flags, fc, this.FinalITags, ref trackedITags, ref outpos, ref tagPos, ref finalTagPos);
             }
 
             trackedText = new FormattedString(sb.ToString(), flags);
