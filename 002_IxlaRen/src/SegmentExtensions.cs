@@ -184,8 +184,8 @@ namespace IxlaRen
 		{
 			// This takes two steps. Plain text to final positions adds the markers, then final to
 			// change-tracked adds the deleted characters.
-			IntRange res1 = seg.FinalPlainTextRange2FinalRange(range);
-			return seg.FinalRange2ChangeTrackedRange(res1);
+			IntRange finalRange = seg.FinalPlainTextRange2FinalRange(range);
+			return seg.FinalRange2ChangeTrackedRange(finalRange);
 		}
 
         /// <summary>

@@ -596,8 +596,8 @@ namespace IxlaRen.AutoTranslators
 				{
 					// Match positions refer to the plain text and are mapped into final-view
 					// positions before the hit is built.
-					IntRange range1 = SegmentExtensions.FinalPlainTextRange2FinalRange(input, IntRange.CreateFromStartLength(match.Index, match.Length));
-					AutoTranslatableHit candidate = new AutoTranslatableHit(match.ToString(), "", (CharIndex)range1.Start, range1.Length);
+					IntRange range = SegmentExtensions.FinalPlainTextRange2FinalRange(input, IntRange.CreateFromStartLength(match.Index, match.Length));
+					AutoTranslatableHit candidate = new AutoTranslatableHit(match.ToString(), "", (CharIndex)range.Start, range.Length);
 					// The converter's regex is rerun on the match alone to build the proposal. Any
 					// U+E000 character is then removed from it.
 					candidate.S2 = mConverter.getRegex().Replace(match.ToString(), mConverter.getReplacePattern(match, targetLangCode));
