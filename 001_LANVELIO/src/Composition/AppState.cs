@@ -49,9 +49,9 @@ namespace Composition
         /// around these reads or writes.
         /// </summary>
         [SpecialName]
-        private static void SetLogger(Logging.ILogger a)
+        private static void SetLogger(Logging.ILogger logger)
         {
-            AppState.logger = a;
+            AppState.logger = logger;
         }
         [SpecialName]
         public static AIConfigProviders.IAIConfigProvider ServiceConfig()
@@ -59,9 +59,9 @@ namespace Composition
             return AppState.serviceConfig;
         }
         [SpecialName]
-        private static void SetServiceConfig(AIConfigProviders.IAIConfigProvider a)
+        private static void SetServiceConfig(AIConfigProviders.IAIConfigProvider serviceConfig)
         {
-            AppState.serviceConfig = a;
+            AppState.serviceConfig = serviceConfig;
         }
         [SpecialName]
         public static Messaging.IProjectEventSource ProjectEvents()
@@ -69,9 +69,9 @@ namespace Composition
             return AppState.projectEvents;
         }
         [SpecialName]
-        private static void SetProjectEvents(Messaging.IProjectEventSource a)
+        private static void SetProjectEvents(Messaging.IProjectEventSource projectEvents)
         {
-            AppState.projectEvents = a;
+            AppState.projectEvents = projectEvents;
         }
         [SpecialName]
         public static QaDataStorage.IQaDataStore QaDataStore()
@@ -79,9 +79,9 @@ namespace Composition
             return AppState.qaDataStore;
         }
         [SpecialName]
-        private static void SetQaDataStore(QaDataStorage.IQaDataStore a)
+        private static void SetQaDataStore(QaDataStorage.IQaDataStore qaDataStore)
         {
-            AppState.qaDataStore = a;
+            AppState.qaDataStore = qaDataStore;
         }
         [SpecialName]
         public static ExpertDictionaryStorage.IExpertDictionaryStore ExpertDictionaryStore()
@@ -89,9 +89,9 @@ namespace Composition
             return AppState.expertDictionaryStore;
         }
         [SpecialName]
-        private static void SetExpertDictionaryStore(ExpertDictionaryStorage.IExpertDictionaryStore a)
+        private static void SetExpertDictionaryStore(ExpertDictionaryStorage.IExpertDictionaryStore expertDictionaryStore)
         {
-            AppState.expertDictionaryStore = a;
+            AppState.expertDictionaryStore = expertDictionaryStore;
         }
         [SpecialName]
         public static SegmentReview.ISegmentReviewer SegmentReviewer()
@@ -99,9 +99,9 @@ namespace Composition
             return AppState.segmentReviewer;
         }
         [SpecialName]
-        private static void SetSegmentReviewer(SegmentReview.ISegmentReviewer a)
+        private static void SetSegmentReviewer(SegmentReview.ISegmentReviewer segmentReviewer)
         {
-            AppState.segmentReviewer = a;
+            AppState.segmentReviewer = segmentReviewer;
         }
         [SpecialName]
         public static QaDataNotifications.IQaDataNotifier QaDataNotifier()
@@ -109,9 +109,9 @@ namespace Composition
             return AppState.qaDataNotifier;
         }
         [SpecialName]
-        private static void SetQaDataNotifier(QaDataNotifications.IQaDataNotifier a)
+        private static void SetQaDataNotifier(QaDataNotifications.IQaDataNotifier qaDataNotifier)
         {
-            AppState.qaDataNotifier = a;
+            AppState.qaDataNotifier = qaDataNotifier;
         }
         [SpecialName]
         public static TranslationDispatch.ITranslationDispatcher TranslationDispatcher()
@@ -119,9 +119,9 @@ namespace Composition
             return AppState.translationDispatcher;
         }
         [SpecialName]
-        private static void SetTranslationDispatcher(TranslationDispatch.ITranslationDispatcher a)
+        private static void SetTranslationDispatcher(TranslationDispatch.ITranslationDispatcher translationDispatcher)
         {
-            AppState.translationDispatcher = a;
+            AppState.translationDispatcher = translationDispatcher;
         }
         [SpecialName]
         public static TermChangeSync.ITermChangeSync TermSync()
@@ -129,9 +129,9 @@ namespace Composition
             return AppState.termSync;
         }
         [SpecialName]
-        private static void SetTermSync(TermChangeSync.ITermChangeSync a)
+        private static void SetTermSync(TermChangeSync.ITermChangeSync termSync)
         {
-            AppState.termSync = a;
+            AppState.termSync = termSync;
         }
         [SpecialName]
         public static TranslationWorkflow.ITranslationWorkflow TranslationWorker()
@@ -139,9 +139,9 @@ namespace Composition
             return AppState.translationWorker;
         }
         [SpecialName]
-        private static void SetTranslationWorker(TranslationWorkflow.ITranslationWorkflow a)
+        private static void SetTranslationWorker(TranslationWorkflow.ITranslationWorkflow translationWorker)
         {
-            AppState.translationWorker = a;
+            AppState.translationWorker = translationWorker;
         }
         [SpecialName]
         public static ProofreadingWorkflow.IProofreadingWorkflow ProofreadingWorker()
@@ -149,9 +149,9 @@ namespace Composition
             return AppState.proofreadingWorker;
         }
         [SpecialName]
-        private static void SetProofreadingWorker(ProofreadingWorkflow.IProofreadingWorkflow a)
+        private static void SetProofreadingWorker(ProofreadingWorkflow.IProofreadingWorkflow proofreadingWorker)
         {
-            AppState.proofreadingWorker = a;
+            AppState.proofreadingWorker = proofreadingWorker;
         }
         [SpecialName]
         public static BilingualExport2.IBilingualExporter BilingualExporter()
@@ -159,9 +159,9 @@ namespace Composition
             return AppState.bilingualExporter;
         }
         [SpecialName]
-        private static void SetBilingualExporter(BilingualExport2.IBilingualExporter a)
+        private static void SetBilingualExporter(BilingualExport2.IBilingualExporter bilingualExporter)
         {
-            AppState.bilingualExporter = a;
+            AppState.bilingualExporter = bilingualExporter;
         }
         [SpecialName]
         public static GptTaskExecution.ITranslationClient TranslationClient()
@@ -169,9 +169,9 @@ namespace Composition
             return AppState.translationClient;
         }
         [SpecialName]
-        private static void SetTranslationClient(GptTaskExecution.ITranslationClient a)
+        private static void SetTranslationClient(GptTaskExecution.ITranslationClient translationClient)
         {
-            AppState.translationClient = a;
+            AppState.translationClient = translationClient;
         }
         /// <summary>
         /// Calling this makes the static constructor run at a point the caller chooses. NoInlining
