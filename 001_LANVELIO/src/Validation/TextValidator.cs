@@ -11,40 +11,40 @@ namespace Validation
     internal class TextValidator
     {
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static bool IsValid(string a)
+        public static bool IsValid(string text)
         {
             // The checks short-circuit in this order. Empty or symbol-only text returns true.
-            return TextValidator.HasNoLettersOrDigits(a) || TextValidator.IsCodeLike(a) || TextValidator.IsLongUppercase(a) || TextValidator.IsEmailIpOrUrl(a);
+            return TextValidator.HasNoLettersOrDigits(text) || TextValidator.IsCodeLike(text) || TextValidator.IsLongUppercase(text) || TextValidator.IsEmailIpOrUrl(text);
         }
-        private static bool HasNoLettersOrDigits(string a)
+        private static bool HasNoLettersOrDigits(string text)
         {
             string pattern = "[\\p{L}\\p{N}]";
-            return !Regex.IsMatch(a, pattern);
+            return !Regex.IsMatch(text, pattern);
         }
-        internal static bool IsCodeLike(string a)
+        internal static bool IsCodeLike(string text)
         {
             // Only ASCII letters, digits, '.', ',' and '-' are allowed, and the text needs at
             // least one digit or punctuation mark. "ABC" is false, while "A-1" and "12" are true.
             string pattern = "^[0-9a-zA-Z.,-]+$";
-            if (Regex.IsMatch(a, pattern))
+            if (Regex.IsMatch(text, pattern))
             {
-                bool hasDigit = Regex.IsMatch(a, "[0-9]");
-                bool hasPunctuation = Regex.IsMatch(a, "[.,-]");
+                bool hasDigit = Regex.IsMatch(text, "[0-9]");
+                bool hasPunctuation = Regex.IsMatch(text, "[.,-]");
                 return hasDigit || hasPunctuation;
             }
             return false;
         }
-        internal static bool IsLongUppercase(string a)
+        internal static bool IsLongUppercase(string text)
         {
             // The text needs at least 11 characters, all ASCII uppercase. Any space or digit makes
             // it false.
-            return a.Length > 10 && Regex.IsMatch(a, "^[A-Z]+$");
+            return text.Length > 10 && Regex.IsMatch(text, "^[A-Z]+$");
         }
-        internal static bool IsEmailIpOrUrl(string a)
+        internal static bool IsEmailIpOrUrl(string text)
         {
-            return Regex.IsMatch(a, "^[\\w-\\.]+@([\\w-]+\\.)+[\\w-]{2,4}$") 
-                || Regex.IsMatch(a, "^(\\d{1,3}\\.){3}\\d{1,3}$") 
-                || Regex.IsMatch(a, "^(https?://|ftp://|www\\.)[^\\s/$.?#].[^\\s]*$", RegexOptions.IgnoreCase);
+            return Regex.IsMatch(text, "^[\\w-\\.]+@([\\w-]+\\.)+[\\w-]{2,4}$") 
+                || Regex.IsMatch(text, "^(\\d{1,3}\\.){3}\\d{1,3}$") 
+                || Regex.IsMatch(text, "^(https?://|ftp://|www\\.)[^\\s/$.?#].[^\\s]*$", RegexOptions.IgnoreCase);
         }
     }
 }
