@@ -49,20 +49,20 @@ namespace RevisionTracking
 
 		public static readonly Regex TagRegex;
 
-		private bool IsSegmentEmpty(ISegment a)
+		private bool IsSegmentEmpty(ISegment segment)
 		{
 			// A null segment counts as empty, and so does one whose direct items include no text
 			// with non-whitespace content, such as a segment holding only tags.
-			if (a != null && a.Any((IAbstractMarkupData item) => item is IText text && !string.IsNullOrWhiteSpace(text.Properties.Text)))
+			if (segment != null && segment.Any((IAbstractMarkupData item) => item is IText text && !string.IsNullOrWhiteSpace(text.Properties.Text)))
 			{
 				return false;
 			}
 			return true;
 		}
 
-		private string GetQaContext(QAData a)
+		private string GetQaContext(QAData qaData)
 		{
-			return new ProjectSetup().PrepareProject(a, sourceLanguage.CultureInfo, targetLanguage.CultureInfo);
+			return new ProjectSetup().PrepareProject(qaData, sourceLanguage.CultureInfo, targetLanguage.CultureInfo);
 		}
 
 		static RevisionTrackingService()
