@@ -178,19 +178,19 @@ namespace PrimeTranslatePlugin
         {
             public List<string> glossaryEntries;
 
-            internal bool ContainsGlossaryTerm(string f)
+            internal bool ContainsGlossaryTerm(string term)
             {
                 // List.Contains uses default string equality, which is case-sensitive. It throws
                 // if glossaryEntries was never assigned.
-                return this.glossaryEntries.Contains(f);
+                return this.glossaryEntries.Contains(term);
             }
 
             /// <summary>
             /// Performs the same check as ContainsGlossaryTerm.
             /// </summary>
-            internal bool ContainsGlossaryEntry(string f)
+            internal bool ContainsGlossaryEntry(string entry)
             {
-                return this.glossaryEntries.Contains(f);
+                return this.glossaryEntries.Contains(entry);
             }
         }
 
@@ -201,11 +201,11 @@ namespace PrimeTranslatePlugin
             /// </summary>
             public static readonly FileFilterHelpers Default = new FileFilterHelpers();
 
-            internal bool IsSupportedFileType(string p)
+            internal bool IsSupportedFileType(string path)
             {
                 // Path.GetExtension keeps the leading dot and the comparison ignores case, so
                 // "terms.CSV" matches ".csv". A path with no extension never matches.
-                return new string[] { ".txt", ".csv", ".tsv" }.Contains<string>(Path.GetExtension(p), StringComparer.OrdinalIgnoreCase);
+                return new string[] { ".txt", ".csv", ".tsv" }.Contains<string>(Path.GetExtension(path), StringComparer.OrdinalIgnoreCase);
             }
         }
 
@@ -266,11 +266,11 @@ namespace PrimeTranslatePlugin
         {
             public string expectedFileName;
 
-            internal bool MatchesFileName(string ef)
+            internal bool MatchesFileName(string fileName)
             {
                 // Exact, case-sensitive comparison. A null expectedFileName matches only a null
                 // argument.
-                return ef == this.expectedFileName;
+                return fileName == this.expectedFileName;
             }
         }
 
@@ -278,16 +278,16 @@ namespace PrimeTranslatePlugin
         {
             public List<string> knownGlossaryFiles;
 
-            internal bool ContainsGlossaryFile(string f)
+            internal bool ContainsGlossaryFile(string file)
             {
                 // Default case-sensitive equality, which throws if knownGlossaryFiles is null.
                 // ContainsKnownGlossaryFile below performs the same check.
-                return this.knownGlossaryFiles.Contains(f);
+                return this.knownGlossaryFiles.Contains(file);
             }
 
-            internal bool ContainsKnownGlossaryFile(string f)
+            internal bool ContainsKnownGlossaryFile(string file)
             {
-                return this.knownGlossaryFiles.Contains(f);
+                return this.knownGlossaryFiles.Contains(file);
             }
         }
 
@@ -314,10 +314,10 @@ namespace PrimeTranslatePlugin
         {
             public List<string> ignoredFileNames;
 
-            internal bool IsIgnoredFile(string f)
+            internal bool IsIgnoredFile(string fileName)
             {
                 // Case-sensitive exact match, which throws if ignoredFileNames is null.
-                return this.ignoredFileNames.Contains(f);
+                return this.ignoredFileNames.Contains(fileName);
             }
         }
 
@@ -325,10 +325,10 @@ namespace PrimeTranslatePlugin
         {
             public List<string> reservedFileNames;
 
-            internal bool IsReservedFile(string f)
+            internal bool IsReservedFile(string fileName)
             {
                 // Case-sensitive exact match, which throws if reservedFileNames is null.
-                return this.reservedFileNames.Contains(f);
+                return this.reservedFileNames.Contains(fileName);
             }
         }
 
