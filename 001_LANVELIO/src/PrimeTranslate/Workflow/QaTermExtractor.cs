@@ -73,11 +73,11 @@ namespace PrimeTranslate.Workflow
         /// Project-aware: first extracts terminology from the target language using AI.
         /// </summary>
         public async Task DispatchTranslationAsync(QAData qaData, bool bilingual,
-            string domains, PrimeAiTranslator qactrlr)
+            string domains, PrimeAiTranslator translator)
         {
             try
             {
-                _translator = qactrlr;
+                _translator = translator;
 
                 // Step 1: Scan project content to build segment info
                 var segmentPairs = ScanSegmentInfo(qaData);
@@ -409,7 +409,7 @@ namespace PrimeTranslate.Workflow
 
                 if (bilingual)
                 {
-                    combinedContent = FormatBilingualPairs_Rpm(segmentPairs);
+                    combinedContent = FormatBilingualPairs(segmentPairs);
                 }
                 else
                 {
@@ -430,7 +430,7 @@ namespace PrimeTranslate.Workflow
                     foreach (var batch in batches)
                     {
                         var batchContent = bilingual
-                            ? FormatBilingualPairs_Rpm(batch)
+                            ? FormatBilingualPairs(batch)
                             : string.Join("\n---\n", batch.Select(s => s.TargetText));
 
                         var batchTerms = await _translationClient?.ExtractTermsWithAIAsync(
@@ -472,7 +472,7 @@ namespace PrimeTranslate.Workflow
             }
         }
 
-        private string FormatBilingualPairs_Rpm(List<SegmentInfo> segmentPairs)
+        private string FormatBilingualPairs(List<SegmentInfo> segmentPairs)
         {
             var sb = new StringBuilder();
             for (int i = 0; i < segmentPairs.Count; i++)
