@@ -55,15 +55,15 @@ namespace App.TmMatchProcessing
         /// confirmed segments are kept in the user-confirmed TM and every translated segment in
         /// the pseudo-TM.
         /// </summary>
-        public Task ReviewSegmentsAsync(QAData qaData, PrimeTranslatePlugin.PrimeAiTranslator qactrlr)
+        public Task ReviewSegmentsAsync(QAData qaData, PrimeTranslatePlugin.PrimeAiTranslator translator)
         {
-            translator = qactrlr;
+            this.translator = translator;
             IProject project = qaData.Project ?? projectContextService.GetProject();
             string targetCode = qaData.TargetLanguageFiles?.Keys.FirstOrDefault() ?? project.GetProjectInfo().TargetLanguages[0].IsoAbbreviation;
             SetLanguages(project, targetCode);
             ITranslationMemoryLanguageDirection tmDir = FindProjectTranslationMemory(project);
             string pseudoTmPath = ProjectPaths2.GetPseudoTmPath(project);
-            ITranslationMemoryLanguageDirection tbDir = OpenOrCreateTranslationMemory(pseudoTmPath, sourceCulture, targetCulture, "Pseudo TM of the project's translations").LanguageDirection;
+            ITranslationMemoryLanguageDirection pseudoTmDir = OpenOrCreateTranslationMemory(pseudoTmPath, sourceCulture, targetCulture, "Pseudo TM of the project's translations").LanguageDirection;
             List<ITranslationProviderLanguageDirection> providers = new List<ITranslationProviderLanguageDirection>();
             foreach (string path in project.GetTranslationMemoryFilePaths().Where(File.Exists))
             {
@@ -74,7 +74,7 @@ namespace App.TmMatchProcessing
                 }
             }
             providers.Add(tmDir);
-            InitializeSession(pseudoTmPath, sourceCulture, targetCulture, providers, tmDir, tbDir, qaData);
+            InitializeSession(pseudoTmPath, sourceCulture, targetCulture, providers, tmDir, pseudoTmDir, qaData);
             qaData.ProjectTMPaths = project.GetTranslationMemoryFilePaths().ToList();
             foreach (ProjectFile file in qaData.TargetLanguageFiles?[targetCode] ?? project.GetTargetLanguageFiles(new Language(targetCode)))
             {
@@ -91,7 +91,7 @@ namespace App.TmMatchProcessing
                 ProjectFileConversion.ProjectFileHelper.ParseBilingualSegments(file.LocalFilePath, pairs);
                 foreach (ISegmentPair pair in pairs)
                 {
-                    ProcessSegment(pair, sourceCulture, targetCulture, providers, tmDir, tbDir, qaData, GetPlainText(pair.Source));
+                    ProcessSegment(pair, sourceCulture, targetCulture, providers, tmDir, pseudoTmDir, qaData, GetPlainText(pair.Source));
                 }
             }
             logger?.LogInfo("TM matches: " + string.Join(", ", tmMatchCounts.Select(c => c.Key + " " + c.Value)) + "; pseudo-TM matches: " + pseudoTmMatchCounts.Values.Sum() + "; TM units written: " + writtenUnitCounts.Values.Sum() + ".");
@@ -143,7 +143,7 @@ namespace App.TmMatchProcessing
             }
         }
 
-        private void InitializeSession(string tmPath, CultureCode sourceLang, CultureCode targetLang, IList<ITranslationProviderLanguageDirection> targetTranslationProviders, ITranslationMemoryLanguageDirection tmDir, ITranslationMemoryLanguageDirection tbDir, QAData qaData)
+        private void InitializeSession(string tmPath, CultureCode sourceLang, CultureCode targetLang, IList<ITranslationProviderLanguageDirection> targetTranslationProviders, ITranslationMemoryLanguageDirection tmDir, ITranslationMemoryLanguageDirection pseudoTmDir, QAData qaData)
         {
             qaData.MatchesFromExistingTms = new List<TMMatchItem>();
             qaData.MatchesFromPseudotm = new List<TMMatchItem>();
@@ -157,7 +157,7 @@ namespace App.TmMatchProcessing
         /// <summary>
         /// A match that only repeats the segment's own translation at 100 percent is left out.
         /// </summary>
-        private void ProcessSegment(ISegmentPair pair, CultureCode sourceLang, CultureCode targetLang, IList<ITranslationProviderLanguageDirection> targetTranslationProviders, ITranslationMemoryLanguageDirection tmDir, ITranslationMemoryLanguageDirection tbDir, QAData qaData, string sourceText)
+        private void ProcessSegment(ISegmentPair pair, CultureCode sourceLang, CultureCode targetLang, IList<ITranslationProviderLanguageDirection> targetTranslationProviders, ITranslationMemoryLanguageDirection tmDir, ITranslationMemoryLanguageDirection pseudoTmDir, QAData qaData, string sourceText)
         {
             if (string.IsNullOrWhiteSpace(sourceText))
             {
@@ -170,7 +170,7 @@ namespace App.TmMatchProcessing
             TMMatchItem best = targetTranslationProviders.Select(td => FindBestMatch(td, sourceText, sourcePlain, sourceXml, false))
                 .Where(m => m != null && !(m.MatchRate == 100 && m.MatchedTargetText == targetText))
                 .OrderByDescending(m => m.MatchRate).FirstOrDefault();
-            TMMatchItem pseudo = FindBestMatch(tbDir, sourceText, sourcePlain, sourceXml, true);
+            TMMatchItem pseudo = FindBestMatch(pseudoTmDir, sourceText, sourcePlain, sourceXml, true);
             foreach (var (match, list, counts) in new[] { (best, qaData.MatchesFromExistingTms, tmMatchCounts), (pseudo, qaData.MatchesFromPseudotm, pseudoTmMatchCounts) })
             {
                 if (match == null || (match.MatchRate == 100 && match.MatchedTargetText == targetText))
@@ -190,11 +190,11 @@ namespace App.TmMatchProcessing
             {
                 UpdateTranslationMemory(sourceText, targetText, tmDir);
             }
-            TranslationUnit recorded = tbDir.GetTranslationUnits().FirstOrDefault(u => ToSingleLinePlainText(u.SourceSegment) == sourceText);
+            TranslationUnit recorded = pseudoTmDir.GetTranslationUnits().FirstOrDefault(u => ToSingleLinePlainText(u.SourceSegment) == sourceText);
             string history = recorded == null ? null : ToSingleLinePlainText(recorded.TargetSegment);
             if (GetLatestPseudoTranslation(history) != targetText)
             {
-                UpdateTranslationMemory(sourceText, BuildPseudoTargetJson(targetText, pair.Properties.ConcurrencyToken, history), tbDir);
+                UpdateTranslationMemory(sourceText, BuildPseudoTargetJson(targetText, pair.Properties.ConcurrencyToken, history), pseudoTmDir);
             }
         }
 
@@ -275,18 +275,18 @@ namespace App.TmMatchProcessing
         }
 
         /// <summary>
-        /// The best match of one TM for the segment's plain source; in the pseudo-TM (isTB) the
+        /// The best match of one TM for the segment's plain source; in the pseudo-TM (isPseudoTm) the
         /// unit's target is a pseudo-target, whose newest translation is the match.
         /// </summary>
-        private TMMatchItem FindBestMatch(ITranslationProviderLanguageDirection td, string sourceText, string sourcePlain, string sourceXml, bool isTB)
+        private TMMatchItem FindBestMatch(ITranslationProviderLanguageDirection direction, string sourceText, string sourcePlain, string sourceXml, bool isPseudoTm)
         {
-            SearchResult best = td.SearchText(new SearchSettings { MaxResults = 1 }, sourcePlain).BestMatch;
+            SearchResult best = direction.SearchText(new SearchSettings { MaxResults = 1 }, sourcePlain).BestMatch;
             if (best == null)
             {
                 return null;
             }
             string target = ToSingleLinePlainText(best.TranslationUnit.TargetSegment);
-            if (isTB)
+            if (isPseudoTm)
             {
                 target = GetLatestPseudoTranslation(target);
             }
@@ -301,7 +301,7 @@ namespace App.TmMatchProcessing
                 MatchedTargetText = target,
                 Translation = target,
                 MatchRate = best.MatchPercent,
-                TMName = td.TranslationProvider.Name,
+                TMName = direction.TranslationProvider.Name,
                 CurrentStatus = ItemStatus.TranslatedUnreviewed
             };
         }
@@ -353,12 +353,12 @@ namespace App.TmMatchProcessing
             }
             // The constructor gives each new node its default revision marker before the values
             // below are applied.
-            PseudoTargetStringNode c = new PseudoTargetStringNode();
+            PseudoTargetStringNode node = new PseudoTargetStringNode();
 
-            c.AITranslation = aiTranslation;
-            c.SystemRevision = sysRev;
+            node.AITranslation = aiTranslation;
+            node.SystemRevision = sysRev;
 
-            nodes.Add(c);
+            nodes.Add(node);
 
             return JsonConvert.SerializeObject(nodes);
         }
