@@ -70,22 +70,22 @@ namespace App.QaProcessing
         /// Each TM given gets the match's source with its translation: a new unit, or the unit with
         /// that source takes the translation.
         /// </summary>
-        private void ApplyMatch(ITranslationMemoryLanguageDirection tmDir, ITranslationMemoryLanguageDirection tbDir, TMMatchItem source)
+        private void ApplyMatch(ITranslationMemoryLanguageDirection confirmedTmDir, ITranslationMemoryLanguageDirection projectTmDir, TMMatchItem match)
         {
-            foreach (ITranslationMemoryLanguageDirection direction in new[] { tmDir, tbDir }.Where(d => d != null))
+            foreach (ITranslationMemoryLanguageDirection direction in new[] { confirmedTmDir, projectTmDir }.Where(d => d != null))
             {
-                TranslationUnit unit = direction.GetTranslationUnits().FirstOrDefault(u => u.SourceSegment.ToPlain() == source.PlainText2Translate);
+                TranslationUnit unit = direction.GetTranslationUnits().FirstOrDefault(u => u.SourceSegment.ToPlain() == match.PlainText2Translate);
                 if (unit == null)
                 {
                     unit = new TranslationUnit(new Segment(direction.SourceLanguage), new Segment(direction.TargetLanguage));
-                    unit.SourceSegment.Add(source.PlainText2Translate);
-                    unit.TargetSegment.Add(source.Translation);
+                    unit.SourceSegment.Add(match.PlainText2Translate);
+                    unit.TargetSegment.Add(match.Translation);
                     direction.AddTranslationUnit(unit);
                 }
-                else if (unit.TargetSegment.ToPlain() != source.Translation)
+                else if (unit.TargetSegment.ToPlain() != match.Translation)
                 {
                     unit.TargetSegment.Clear();
-                    unit.TargetSegment.Add(source.Translation);
+                    unit.TargetSegment.Add(match.Translation);
                     direction.UpdateTranslationUnit(unit);
                 }
             }
