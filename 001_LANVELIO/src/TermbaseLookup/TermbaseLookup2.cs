@@ -107,11 +107,11 @@ internal class TermbaseLookup2
     /// </summary>
     private string GetSpanText(string text, List<TokenSpan> spans, int startIndex, int count)
     {
-        TokenSpan tokenSpan = spans[startIndex];
-        TokenSpan tokenSpan2 = spans[startIndex + count - 1];
-        int start = tokenSpan.StartIndex;
-        int num = tokenSpan2.StartIndex + tokenSpan2.Length - start;
-        return text.Substring(start, num);
+        TokenSpan firstSpan = spans[startIndex];
+        TokenSpan lastSpan = spans[startIndex + count - 1];
+        int start = firstSpan.StartIndex;
+        int length = lastSpan.StartIndex + lastSpan.Length - start;
+        return text.Substring(start, length);
     }
 
     /// <summary>

@@ -78,7 +78,7 @@ namespace TranslationMemoryCaching
 		}
 
 		/// <summary>
-		/// Makes up to three attempts (num 0, 1, 2). After a failed attempt but the last, the file is
+		/// Makes up to three attempts (attempt 0, 1, 2). After a failed attempt but the last, the file is
 		/// deleted so the next attempt recreates it from scratch. If every attempt fails, the last
 		/// attempt's exception is thrown.
 		/// </summary>
@@ -88,8 +88,8 @@ namespace TranslationMemoryCaching
 			{
 				FileBasedTranslationMemoryCache.translationMemories = new Dictionary<string, FileBasedTranslationMemory>();
 			}
-			int num = 0;
-			while (num <= 2)
+			int attempt = 0;
+			while (attempt <= 2)
 			{
 				try
 				{
@@ -103,7 +103,7 @@ namespace TranslationMemoryCaching
 					FileBasedTranslationMemoryCache.translationMemories.Add(path, new FileBasedTranslationMemory(path));
 					return;
 				}
-				catch when (num < 2)
+				catch when (attempt < 2)
 				{
 				}
 				try
@@ -124,7 +124,7 @@ namespace TranslationMemoryCaching
 				}
 				finally
 				{
-					num++;
+					attempt++;
 				}
 			}
 		}

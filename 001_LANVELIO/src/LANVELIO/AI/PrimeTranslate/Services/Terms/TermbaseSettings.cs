@@ -154,15 +154,15 @@ namespace LANVELIO.AI.PrimeTranslate.Services.Terms
             return new Uri(RemoveTermbaseName(uri.OriginalString));
         }
 
-        private static string RemoveTermbaseName(string origninalUri)
+        private static string RemoveTermbaseName(string originalUri)
         {
-            int num = origninalUri.LastIndexOf(TerminologyProviderPathSeparator, StringComparison.Ordinal);
-            if (num < 0)
+            int separatorIndex = originalUri.LastIndexOf(TerminologyProviderPathSeparator, StringComparison.Ordinal);
+            if (separatorIndex < 0)
             {
-                return origninalUri;
+                return originalUri;
             }
 
-            return origninalUri.Substring(0, num);
+            return originalUri.Substring(0, separatorIndex);
         }
 
         public static Uri RemoveTerminologyProviderUriScheme(Uri uri)
