@@ -12,7 +12,7 @@ namespace Configuration
     /// </summary>
     internal interface ISegmentReviewer
     {
-        Task ReviewSegmentsAsync(QAData qaData, PrimeAiTranslator iResourcesTarget);
-        void MarkSegmentReviewed(QAData qaData, ISegmentPair spTarget, IProject iProject);
+        Task ReviewSegmentsAsync(QAData qaData, PrimeAiTranslator translator);
+        void MarkSegmentReviewed(QAData qaData, ISegmentPair segmentPair, IProject project);
     }
 }

@@ -6,11 +6,11 @@ namespace Infrastructure
 {
     internal interface ITranslationDispatcher
     {
-         Task DispatchTranslationAsync(QAData qaData, bool doWeToSetFont, string targetFont, PrimeAiTranslator iResourcesTarget);
+         Task DispatchTranslationAsync(QAData qaData, bool bilingual, string domains, PrimeAiTranslator translator);
 
          /// <summary>
-         /// needConfirmation defaults to true, so callers that omit it pass true.
+         /// autosave defaults to true, so callers that omit it pass true.
          /// </summary>
-         Task DispatchQaDataAsync(QAData qaData, bool needConfirmation = true);
+         Task DispatchQaDataAsync(QAData qaData, bool autosave = true);
     }
 }
