@@ -14,15 +14,15 @@ namespace TranslationWorkflow
 {
     internal interface ITranslationWorkflow
     {
-        Task StartTranslationAsync(QAData qaData, TranslationBridge.TranslationStartPayload payload, ProjectTranslationHandler evtArgsTTprogress);
+        Task StartTranslationAsync(QAData qaData, TranslationBridge.TranslationStartPayload payload, ProjectTranslationHandler translationHandler);
         /// <summary>
         /// The languages here are Sdl.Core.Globalization.Language, not CultureInfo as in
         /// LoadEditorRevisionsAsync.
         /// </summary>
-        Task ApplyLanguagePairAsync(QAData qaData, PrimeAiTranslator iResourcesTarget, Language langACultureInfo, Language langBCultureInfo, Dictionary<string, string> dictFileId2DoneFlag);
+        Task ApplyLanguagePairAsync(QAData qaData, PrimeAiTranslator translator, Language sourceLanguage, Language targetLanguage, Dictionary<string, string> glossaryUsed);
         /// <summary>
         /// Takes the same arguments as IProofreadingWorkflow.GetRevisionsForEditorAsync.
         /// </summary>
-        Task<List<RevisionTrackingService.RevisionTrackingInfo4EditorView>> LoadEditorRevisionsAsync(QAData qaData, CultureInfo idCtSrc, CultureInfo idCtTgt, IDocumentItemFactory idif, IPropertiesFactory ipf, List<ISegmentPair> tus);
+        Task<List<RevisionTrackingService.RevisionTrackingInfo4EditorView>> LoadEditorRevisionsAsync(QAData qaData, CultureInfo sourceCulture, CultureInfo targetCulture, IDocumentItemFactory itemFactory, IPropertiesFactory propertiesFactory, List<ISegmentPair> segmentPairs);
     }
 }

@@ -65,17 +65,17 @@ namespace Translation.Workflow
 
         #region Main Translation Flow
 
-        public async Task StartTranslationAsync(QAData qaData, TranslationDtos.TranslationBridge.TranslationStartPayload payload, TranslationPlugin.ProjectTranslationHandler controller)
+        public async Task StartTranslationAsync(QAData qaData, TranslationDtos.TranslationBridge.TranslationStartPayload payload, TranslationPlugin.ProjectTranslationHandler translationHandler)
         {
             // Stored before the loop so that later prompt building uses this payload's language
             // names.
             this.currentPayload = payload;
-            this.translationHandler = controller;
+            this.translationHandler = translationHandler;
 
-            var ProjectList = ValidationHelper.GetProjects(payload);
+            var projects = ValidationHelper.GetProjects(payload);
             int fileCount = 0;
             
-            foreach (var kvp in ProjectList)
+            foreach (var kvp in projects)
             {
                 var project = kvp.Item1;
                 var projectFilePath = kvp.Item2;
@@ -89,7 +89,7 @@ namespace Translation.Workflow
                 fileCount += await TranslateFilesAsync(project, qaData, payload, glossaryUsed);
                 await SaveGlossaryAsync(project, projectFilePath, qaData, glossaryUsed);
             }
-            await controller.ReportProgress(string.Format(PluginResources.str_fmt_allfilescompleted, fileCount), new TranslationDtos.TranslationBridge.ProgressInfoDto { Progress01 = 1.0, Indeterminate = false });
+            await translationHandler.ReportProgress(string.Format(PluginResources.str_fmt_allfilescompleted, fileCount), new TranslationDtos.TranslationBridge.ProgressInfoDto { Progress01 = 1.0, Indeterminate = false });
 
         }
 
@@ -137,7 +137,7 @@ namespace Translation.Workflow
         public async Task SaveGlossaryAsync(FileBasedProject project, string projectFilePath, QAData qaData, Dictionary<string, string> glossaryUsed)
         {
             // Every step below runs once for each source-language file.
-            foreach (var pfile in project.GetSourceLanguageFiles())
+            foreach (var sourceFile in project.GetSourceLanguageFiles())
             {
                 // When a segment cap is set, prepared pairs are cleared so that each file starts
                 // from an empty list.
@@ -164,20 +164,20 @@ namespace Translation.Workflow
                 if (qaData.isgeneratepdfsnosegmentcap)
                 {
                     ErrorLogger.LogMessage("Enter CreatePdfOfFilesRegardlessSegmentCap");
-                    PdfConversionService.CreatePdf(project, qaData, pfile.FilePath, false);
+                    PdfConversionService.CreatePdf(project, qaData, sourceFile.FilePath, false);
                 }
 
                 if (qaData.isgeneratepdfsnotsegmentcap)
                 {
                     ErrorLogger.LogMessage("EnInter CreatePdfOfFilesConsideringSegmentCap");
-                    PdfConversionService.CreatePdf(project, qaData, pfile.FilePath, true);
+                    PdfConversionService.CreatePdf(project, qaData, sourceFile.FilePath, true);
                 }
 
                 if (qaData.iscopyterms)
                 {
                     ErrorLogger.LogMessage("Enter ExtractUpdatedTermsAndSaveToExcel");
                     // Extract and save updated terms
-                    TerminologyProcessorHelper.GetUpdatedTermsFromFile(pfile.FilePath, qaData.strVendor);
+                    TerminologyProcessorHelper.GetUpdatedTermsFromFile(sourceFile.FilePath, qaData.strVendor);
 
                 }
             }
@@ -196,9 +196,9 @@ namespace Translation.Workflow
         /// norms; each result goes into its target segment with the source's tags, and the pair
         /// into the secondary TM.
         /// </summary>
-        private async Task TranslateBatchAsync(QAData qaData, BatchProgressInfo batchinfo, IDocumentItemFactory itmfactory, IPropertiesFactory ipropfactory, List<ISegmentPair> batchSegmentPairs, Dictionary<string, string> glossaryUsed)
+        private async Task TranslateBatchAsync(QAData qaData, BatchProgressInfo batchInfo, IDocumentItemFactory itemFactory, IPropertiesFactory propertiesFactory, List<ISegmentPair> batchSegmentPairs, Dictionary<string, string> glossaryUsed)
         {
-            await translationHandler.ReportProgress(string.Format(PluginResources.str_fmt_translatingbatch, batchinfo.BatchNo, batchinfo.FileName), new TranslationDtos.TranslationBridge.ProgressInfoDto { Progress01 = currentProgress, Indeterminate = false });
+            await translationHandler.ReportProgress(string.Format(PluginResources.str_fmt_translatingbatch, batchInfo.BatchNo, batchInfo.FileName), new TranslationDtos.TranslationBridge.ProgressInfoDto { Progress01 = currentProgress, Indeterminate = false });
             var sources = batchSegmentPairs.Select(p => new SegmentTagging2.SegmentTagger(new SegmentConversion.SegmentConverter(p.Source, sourceLanguage.CultureInfo).GetSegment()).GetPlainText()).ToList();
             AIConfig config = qaData.AIConfiguration ?? UserSettings.AIConfiguration;
             var taskInfo = new PrimeAITranslatorGPTTaskInfo
@@ -230,7 +230,7 @@ namespace Translation.Workflow
                 {
                     ErrorLogger.LogMessage("Tag check of segment " + pair.Properties.Id.Id + ": " + tagCheck);
                 }
-                RevisionProcessing.RevisionContentProcessor.WriteTarget(pair.Target, response.Translation[i], targetLanguage.CultureInfo, itmfactory, pair.Source);
+                RevisionProcessing.RevisionContentProcessor.WriteTarget(pair.Target, response.Translation[i], targetLanguage.CultureInfo, itemFactory, pair.Source);
                 pair.Properties.ConfirmationLevel = ConfirmationLevel.Draft;
                 pair.Properties.TranslationOrigin = new TranslationOrigin { OriginType = "nmt", MatchPercent = 0 };
                 var sourceSegment = new Sdl.LanguagePlatform.Core.Segment(sourceLanguage.CultureInfo);
@@ -287,9 +287,9 @@ namespace Translation.Workflow
         #endregion
 
         #region Query TM
-        public async Task<List<RevisionTracking.RevisionTrackingService.RevisionTrackingInfo4EditorView>> LoadEditorRevisionsAsync(QAData qaData, CultureInfo cisrc, CultureInfo targetCulture, IDocumentItemFactory itmfactory, IPropertiesFactory ipropfactory, List<ISegmentPair> batchSegmentPairs)
+        public async Task<List<RevisionTracking.RevisionTrackingService.RevisionTrackingInfo4EditorView>> LoadEditorRevisionsAsync(QAData qaData, CultureInfo sourceCulture, CultureInfo targetCulture, IDocumentItemFactory itemFactory, IPropertiesFactory propertiesFactory, List<ISegmentPair> batchSegmentPairs)
         {
-            var SourceRevInfo = new List<RevisionTracking.RevisionTrackingService.RevisionTrackingInfo4EditorView>();
+            var revisions = new List<RevisionTracking.RevisionTrackingService.RevisionTrackingInfo4EditorView>();
 
             try
             {
@@ -304,7 +304,7 @@ namespace Translation.Workflow
                 MessageBox.Show("Error found in the Process flow");
             }
 
-            return SourceRevInfo;
+            return revisions;
         }
         #endregion
     /// <summary>
@@ -322,9 +322,9 @@ namespace Translation.Workflow
         /// <summary>
         /// Stores the translator and the language pair for later calls on this instance.
         /// </summary>
-        public async Task ApplyLanguagePairAsync(QAData qaData, PrimeTranslatePlugin.PrimeAiTranslator controller3, Language srcLang, Language tgtLang, Dictionary<string, string> glossaryUsed)
+        public async Task ApplyLanguagePairAsync(QAData qaData, PrimeTranslatePlugin.PrimeAiTranslator translator, Language srcLang, Language tgtLang, Dictionary<string, string> glossaryUsed)
         {
-            this.translator = controller3;
+            this.translator = translator;
             this.sourceLanguage = srcLang;
             this.targetLanguage = tgtLang;
         }
