@@ -42,11 +42,11 @@ namespace RevisionTracking
 
 		private static readonly Regex RevisionMarkupRegex = new Regex("<(" + InsertMarkup + "|" + DeleteMarkup + ")>(.*?)</\\1>", RegexOptions.Singleline);
 
-		public async Task ProofreadAsync(QAData qaData, TranslationBridge.ProofreadingStartPayload payload, TranslationBridge iProject, TranslationSyncHandler selectedView)
+		public async Task ProofreadAsync(QAData qaData, TranslationBridge.ProofreadingStartPayload payload, TranslationBridge bridge, TranslationSyncHandler syncHandler)
 		{
-			syncHandler = selectedView;
+			this.syncHandler = syncHandler;
 			startPayload = payload;
-			bridge = iProject;
+			this.bridge = bridge;
 			IProject project = projectEventSource.GetProject() ?? throw new InvalidOperationException(PluginResources.str_error_selectfiles);
 			sourceLanguage = project.GetProjectInfo().SourceLanguage;
 			List<string> files = (payload.Files ?? new List<TranslationBridge.FileDto>()).Where(f => f.Selected && File.Exists(f.Path)).Select(f => f.Path).Take(payload.IsSingleFile ? 1 : int.MaxValue).ToList();
@@ -149,23 +149,23 @@ namespace RevisionTracking
 		/// Keeps each file's revisions beside it and writes its accepted revisions into it; with
 		/// tracking on, also keeps them per project and target culture.
 		/// </summary>
-		public async Task SaveRevisionTrackingAsync(Dictionary<string, List<RevisionTrackingInfo>> dict, TranslationBridge proj, TranslationSyncHandler view, bool enableRevTrack)
+		public async Task SaveRevisionTrackingAsync(Dictionary<string, List<RevisionTrackingInfo>> revisionsByFile, TranslationBridge bridge, TranslationSyncHandler syncHandler, bool enableRevTrack)
 		{
 			IProject project = projectEventSource.GetProject();
-			foreach (KeyValuePair<string, List<RevisionTrackingInfo>> entry in dict.Where(e => e.Key.Length > 0))
+			foreach (KeyValuePair<string, List<RevisionTrackingInfo>> entry in revisionsByFile.Where(e => e.Key.Length > 0))
 			{
-				proj?.ReportProgress(string.Format(PluginResources.str_fmt_applyrevisions2file, Path.GetFileName(entry.Key)), new TranslationBridge.ProgressInfoDto { Indeterminate = true });
+				bridge?.ReportProgress(string.Format(PluginResources.str_fmt_applyrevisions2file, Path.GetFileName(entry.Key)), new TranslationBridge.ProgressInfoDto { Indeterminate = true });
 				RevisionFileStore.Save(entry.Key, entry.Value);
-				await view.ApplyRevisionsAsync(entry.Value, entry.Key);
+				await syncHandler.ApplyRevisionsAsync(entry.Value, entry.Key);
 			}
 			if (!enableRevTrack || project == null)
 			{
 				return;
 			}
-			foreach (var byCulture in dict.Where(e => e.Key.Length > 0).GroupBy(e => GetFileLanguage(project, e.Key).CultureInfo))
+			foreach (var byCulture in revisionsByFile.Where(e => e.Key.Length > 0).GroupBy(e => GetFileLanguage(project, e.Key).CultureInfo))
 			{
 				string path = ProjectPaths2.GetModTrackingsPath(project, null, byCulture.Key);
-				List<RevisionTrackingInfo> kept = RevisionFileStore.Read(path).Where(r => !dict.ContainsKey(r.SdlXliffFilePath ?? string.Empty)).ToList();
+				List<RevisionTrackingInfo> kept = RevisionFileStore.Read(path).Where(r => !revisionsByFile.ContainsKey(r.SdlXliffFilePath ?? string.Empty)).ToList();
 				RevisionFileStore.Write(path, kept.Concat(byCulture.SelectMany(e => e.Value)).ToList());
 			}
 		}
@@ -188,23 +188,23 @@ namespace RevisionTracking
 		/// for the project and target culture, and those kept beside files that have none of these;
 		/// each with its revised target as a segment.
 		/// </summary>
-		public Task<List<RevisionTrackingInfo4EditorView>> GetRevisionsForEditorAsync(QAData qaData, CultureInfo idCtSrc, CultureInfo idCtTgt, IDocumentItemFactory idif, IPropertiesFactory ipf, List<ISegmentPair> tus)
+		public Task<List<RevisionTrackingInfo4EditorView>> GetRevisionsForEditorAsync(QAData qaData, CultureInfo sourceCulture, CultureInfo targetCulture, IDocumentItemFactory itemFactory, IPropertiesFactory propertiesFactory, List<ISegmentPair> segmentPairs)
 		{
 			IProject project = projectEventSource.GetProject();
 			List<RevisionTrackingInfo> revisions = syncHandler?.RevisionTrackings.Count > 0 || project == null
 				? syncHandler?.RevisionTrackings ?? new List<RevisionTrackingInfo>()
-				: RevisionFileStore.Read(ProjectPaths2.GetModTrackingsPath(project, null, idCtTgt));
+				: RevisionFileStore.Read(ProjectPaths2.GetModTrackingsPath(project, null, targetCulture));
 			var index = new RevisionIndex(revisions.Concat(LoadKeptRevisions(project, revisions)).ToList(), false);
 			var result = new List<RevisionTrackingInfo4EditorView>();
-			foreach (ISegmentPair pair in tus)
+			foreach (ISegmentPair pair in segmentPairs)
 			{
-				RevisionTrackingInfo revision = index.FindRevision(RevisionIndex.GetKey(pair.Properties.Id.Id, ProofreadingContentProcessor.GetPlainText(pair.Source, idCtSrc)));
+				RevisionTrackingInfo revision = index.FindRevision(RevisionIndex.GetKey(pair.Properties.Id.Id, ProofreadingContentProcessor.GetPlainText(pair.Source, sourceCulture)));
 				if (revision == null)
 				{
 					continue;
 				}
 				var newTarget = (ISegment)pair.Target.Clone();
-				RevisionContentProcessor.WriteTarget(newTarget, revision.RevisedSegment ?? string.Empty, idCtTgt, idif);
+				RevisionContentProcessor.WriteTarget(newTarget, revision.RevisedSegment ?? string.Empty, targetCulture, itemFactory);
 				result.Add(new RevisionTrackingInfo4EditorView
 				{
 					CurrentStatus = revision.CurrentStatus,
