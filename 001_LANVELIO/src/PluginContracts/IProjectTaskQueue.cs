@@ -46,10 +46,10 @@ namespace PluginContracts
         /// There is one change handler per payload type: segment status, segment translation, term
         /// status and term translation.
         /// </summary>
-        Task ApplySegmentStatusChangeAsync(TranslationBridge.TMSegmentStatusChangePayload tswp);
-        Task ApplySegmentTranslationChangeAsync(TranslationBridge.TMSegmentTranslationChangePayload tswp);
-        Task ApplyTermStatusChangeAsync(TranslationBridge.TermStatusChangePayload tswp);
-        Task ApplyTermTranslationChangeAsync(TranslationBridge.TermTranslationChangePayload tswp);
+        Task ApplySegmentStatusChangeAsync(TranslationBridge.TMSegmentStatusChangePayload payload);
+        Task ApplySegmentTranslationChangeAsync(TranslationBridge.TMSegmentTranslationChangePayload payload);
+        Task ApplyTermStatusChangeAsync(TranslationBridge.TermStatusChangePayload payload);
+        Task ApplyTermTranslationChangeAsync(TranslationBridge.TermTranslationChangePayload payload);
 
         Task ProcessNextAsync();
         Task ProcessAllAsync();
@@ -72,6 +72,6 @@ namespace PluginContracts
         /// <summary>
         /// Norms are applied together with the AIConfig passed alongside them.
         /// </summary>
-        Task ApplyTranslationNormsAsync(TranslationNorms norms, AIConfig ap);
+        Task ApplyTranslationNormsAsync(TranslationNorms norms, AIConfig config);
     }
 }
