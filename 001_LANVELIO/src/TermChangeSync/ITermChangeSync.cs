@@ -8,8 +8,8 @@ namespace TermChangeSync
     internal interface ITermChangeSync
     {
         /// <summary>
-        /// Takes the term changes as a sequence, plus the file list and the project they apply to.
+        /// Takes the term changes as a sequence, plus the file list and the bridge they report to.
         /// </summary>
-        Task SyncTermChangesAsync(IEnumerable<TermChangeItem> cache, IList<TranslationBridge.TranslatableFileDto> filesInfoList, TranslationBridge currentProject);
+        Task SyncTermChangesAsync(IEnumerable<TermChangeItem> changes, IList<TranslationBridge.TranslatableFileDto> files, TranslationBridge bridge);
     }
 }

@@ -141,7 +141,7 @@ namespace TranslationPlugin
         public async Task ApplyTermChanges(
      IEnumerable<TermChangeItem> changes,
      IList<TranslationBridge.TranslatableFileDto> files,
-     TranslationBridge msgrouter)
+     TranslationBridge bridge)
         {
             // The changed term translations go into the targets of the given files, or of all the
             // project's target files when none is given.
@@ -149,10 +149,10 @@ namespace TranslationPlugin
             if (paths.Count == 0)
                 paths = (_taskQueue?.GetProject()?.GetTargetLanguageFiles() ?? new ProjectFile[0]).Select(f => f.LocalFilePath).ToList();
             int changed = paths.Where(File.Exists).Sum(path => TermChanges.TermChangeHelper.ApplyToFile(path, changes));
-            msgrouter?.ReportProgress(changed + " segments changed.", new TranslationBridge.ProgressInfoDto { Progress01 = 1 });
+            bridge?.ReportProgress(changed + " segments changed.", new TranslationBridge.ProgressInfoDto { Progress01 = 1 });
             await Task.CompletedTask.ConfigureAwait(true);
         }
-        public Task SyncTermChangesAsync(IEnumerable<TermChangeItem> cache, IList<TranslationBridge.TranslatableFileDto> filesInfoList, TranslationBridge currentProject) => ApplyTermChanges(cache, filesInfoList, currentProject);
+        public Task SyncTermChangesAsync(IEnumerable<TermChangeItem> changes, IList<TranslationBridge.TranslatableFileDto> files, TranslationBridge bridge) => ApplyTermChanges(changes, files, bridge);
         private static string GetProjectDirectory(IProject proj)
         {
             // Only file-based projects have a folder, and a path with no parent also yields an
