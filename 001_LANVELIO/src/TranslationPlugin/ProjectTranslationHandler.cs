@@ -100,26 +100,26 @@ namespace TranslationPlugin
         {
             var proj = _taskQueue?.GetProject();
 
-            var manager = proj?.GetSourceLanguageFiles();
-            if (manager != null)
+            var sourceFiles = proj?.GetSourceLanguageFiles();
+            if (sourceFiles != null)
             {
-                var ids = manager.Select(p => p.Id).ToList();
+                var ids = sourceFiles.Select(p => p.Id).ToList();
                 if (ids is { Count: > 0 })
                 {
                     var files = new List<TranslationBridge.TranslatableFileDto>();
                     foreach (var id in ids)
                     {
-                        var f = Array.Find(manager, p => p.Id == id);
+                        var file = Array.Find(sourceFiles, p => p.Id == id);
                         // Null entries and blank local paths are skipped, so an id can yield no
                         // row and the result may be shorter than the id list.
-                        if (f == null) continue;
-                        if (string.IsNullOrWhiteSpace(f.LocalFilePath)) continue;
+                        if (file == null) continue;
+                        if (string.IsNullOrWhiteSpace(file.LocalFilePath)) continue;
 
-                        var fi = new FileInfo(f.LocalFilePath);
+                        var fi = new FileInfo(file.LocalFilePath);
                         files.Add(new TranslationBridge.TranslatableFileDto
                         {
-                            FullPath = f.LocalFilePath,
-                            DisplayName = Path.GetFileName(f.LocalFilePath),
+                            FullPath = file.LocalFilePath,
+                            DisplayName = Path.GetFileName(file.LocalFilePath),
                             LastWriteUtc = fi.Exists ? fi.LastWriteTimeUtc : DateTime.MinValue
                         });
                     }
@@ -135,7 +135,7 @@ namespace TranslationPlugin
                 }
             }
 
-            // No project, no file manager or no ids all give an empty list, never null.
+            // No project, no source files or no ids all give an empty list, never null.
             return Array.Empty<TranslationBridge.TranslatableFileDto>();
         }
         public async Task ApplyTermChanges(
