@@ -37,23 +37,23 @@ namespace ProjectBackupTasks
             string sdlxliffPath = null;
             using (IEnumerator<string> enumerator = files.GetEnumerator())
             {
-                string sf;
+                string file;
                 while (true)
                 {
                     if (!enumerator.MoveNext())
                     {
                         return;
                     }
-                    sf = enumerator.Current;
+                    file = enumerator.Current;
                     // The extension check ignores case, so "a.SDLXLIFF" is converted too.
-                    if (!sf.EndsWith(".sdlxliff", StringComparison.OrdinalIgnoreCase))
+                    if (!file.EndsWith(".sdlxliff", StringComparison.OrdinalIgnoreCase))
                     {
                         continue;
                     }
                     // Authorisation is checked again before every conversion attempt, not once per
                     // run.
                     await EnsureAuthorizedAsync().ConfigureAwait(continueOnCapturedContext: false);
-                    sdlxliffPath = await ConvertSdlxliffAsync(sf).ConfigureAwait(false);
+                    sdlxliffPath = await ConvertSdlxliffAsync(file).ConfigureAwait(false);
                     if (sdlxliffPath != null)
                     {
                         break;
