@@ -21,8 +21,8 @@ namespace Logging2
         Task ResumeSyncAsync();
         Task CompleteSyncAsync();
         /// <summary>
-        /// The whole list of revisions applies to the one file named by fileId.
+        /// The whole list of revisions applies to the one file named by sdlxliffPath.
         /// </summary>
-        Task ApplyRevisionsAsync(List<RevisionTrackingService.RevisionTrackingInfo> revisions, string fileId);
+        Task ApplyRevisionsAsync(List<RevisionTrackingService.RevisionTrackingInfo> revisions, string sdlxliffPath);
     }
 }
