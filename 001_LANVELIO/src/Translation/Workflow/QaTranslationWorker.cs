@@ -75,10 +75,10 @@ namespace Translation.Workflow
             var projects = ValidationHelper.GetProjects(payload);
             int fileCount = 0;
             
-            foreach (var kvp in projects)
+            foreach (var entry in projects)
             {
-                var project = kvp.Item1;
-                var projectFilePath = kvp.Item2;
+                var project = entry.Item1;
+                var projectFilePath = entry.Item2;
 
                 // Custom terms are set up for each project before any of its outputs are
                 // generated.
