@@ -80,7 +80,7 @@ namespace RevisionTracking
 		/// Sends the batch's non-empty targets to the service and keeps a revision for each target
 		/// it changed. Waits first while the page has paused the sync.
 		/// </summary>
-		private async Task ProofreadBatchAsync(QAData qaData, BatchProgressInfo info, string fileId, IDocumentItemFactory itemFactory, IPropertiesFactory propertiesFactory, List<ISegmentPair> pairs, List<string> texts)
+		private async Task ProofreadBatchAsync(QAData qaData, BatchProgressInfo info, string filePath, IDocumentItemFactory itemFactory, IPropertiesFactory propertiesFactory, List<ISegmentPair> pairs, List<string> texts)
 		{
 			while (syncHandler.IsSyncPaused)
 			{
@@ -129,8 +129,8 @@ namespace RevisionTracking
 					SourceSegment = ProofreadingContentProcessor.GetPlainText(pairs[i].Source, sourceLanguage.CultureInfo),
 					RevisedSegment = revised,
 					RevisionTrackings = BuildRevisionMarkup(GetRevisionNodes(texts[i], revised)),
-					SdlXliffFilePath = fileId,
-					SdlXliffFileName = Path.GetFileName(fileId),
+					SdlXliffFilePath = filePath,
+					SdlXliffFileName = Path.GetFileName(filePath),
 					CurrentStatus = ItemStatus.TranslatedUnreviewed,
 					IndexInArray = syncHandler.RevisionTrackings.Count,
 					IndexInArrayPerFile = fileRevisions.Count,
@@ -140,8 +140,8 @@ namespace RevisionTracking
 				fileRevisions.Add(revision);
 				currentRevisions.Add(revision);
 				syncHandler.RevisionTrackings.Add(revision);
-				fileStatistics[fileId].ModifiedSegmentCount++;
-				fileStatistics[fileId].SegmentIds.Add(revision.SegmentID);
+				fileStatistics[filePath].ModifiedSegmentCount++;
+				fileStatistics[filePath].SegmentIds.Add(revision.SegmentID);
 			}
 		}
 
