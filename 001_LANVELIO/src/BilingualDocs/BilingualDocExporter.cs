@@ -107,13 +107,13 @@ namespace BilingualDocs
 		/// in fast mode here from the file's segments, otherwise by the service, to which the
 		/// file's source and target text goes up in parts. Returns the documents' paths.
 		/// </summary>
-		public async Task<string> ExportToFileAsync(IList<string> fileIds, BilingualExportOptions bilingualOptions, WebView2 detectedBrowser)
+		public async Task<string> ExportToFileAsync(IList<string> filePaths, BilingualExportOptions bilingualOptions, WebView2 webView)
 		{
-			if (fileIds == null || fileIds.Count == 0)
+			if (filePaths == null || filePaths.Count == 0)
 			{
 				throw new InvalidOperationException(PluginResources.str_error_selectfiles);
 			}
-			this._webView = detectedBrowser;
+			this._webView = webView;
 			this._currentOptions = bilingualOptions ?? new BilingualExportOptions();
 			if (!this._currentOptions.EnableFastMode)
 			{
@@ -123,9 +123,9 @@ namespace BilingualDocs
 			FileBasedProject project = (FileBasedProject)this._projectEvents.GetProject();
 			string folder = this.EnsureBilingualDocsFolder(project);
 			BilingualDocExporter.ExportCounter = 0;
-			BilingualDocExporter.ExportTotal = fileIds.Count;
+			BilingualDocExporter.ExportTotal = filePaths.Count;
 			var documents = new List<string>();
-			foreach (string path in fileIds)
+			foreach (string path in filePaths)
 			{
 				if (this.IsPendingJob(path))
 				{

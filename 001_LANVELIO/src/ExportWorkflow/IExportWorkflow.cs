@@ -13,7 +13,7 @@ namespace ExportWorkflow
         /// WebView2 is a Windows Forms control, so any use of it must stay on the thread that
         /// created it.
         /// </summary>
-        Task<string> ExportToFileAsync(IList<string> fileIds, BilingualExportOptions bilingualOptions, WebView2 detectedBrowser);
+        Task<string> ExportToFileAsync(IList<string> filePaths, BilingualExportOptions bilingualOptions, WebView2 webView);
         Task<IList<TranslationBridge.TranslatableFileDto>> GetTranslatableFilesAsync();
     }
 }
