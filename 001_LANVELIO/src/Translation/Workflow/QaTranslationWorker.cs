@@ -311,7 +311,7 @@ namespace Translation.Workflow
     /// A segment counts as empty when it is null or none of its items is a text item with
     /// non-whitespace content, so a segment holding only tags or placeholders is empty.
     /// </summary>
-    private bool IsSegmentEmpty(ISegment source) => source == null || !source.Any(item => item is IText text && !string.IsNullOrWhiteSpace(text.Properties.Text));
+    private bool IsSegmentEmpty(ISegment segment) => segment == null || !segment.Any(item => item is IText text && !string.IsNullOrWhiteSpace(text.Properties.Text));
 
 
 
