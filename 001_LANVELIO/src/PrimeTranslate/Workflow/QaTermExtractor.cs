@@ -212,16 +212,16 @@ namespace PrimeTranslate.Workflow
                         {
                             var content = contentReader.GetContent(CalculationOptions.DefaultCalculationOptions);
 
-                            foreach (var ctx in content)
+                            foreach (var item in content)
                             {
                                 var contentProperties = content.ContentProperties;
                                 var contentPropertyId = contentProperties.PropertyId;
 
                                 // Tags are skipped before the segment test.
-                                if (ctx is Tag)
+                                if (item is Tag)
                                     continue;
 
-                                if (ctx is ITranslatableSegment segment)
+                                if (item is ITranslatableSegment segment)
                                 {
                                     // When the native handler is not ISegmentPairProperties,
                                     // SourceText falls back to an empty string.
@@ -344,14 +344,14 @@ namespace PrimeTranslate.Workflow
                         while (contentReader.HasMoreContent)
                         {
                             var content = contentReader.GetContent(CalculationOptions.DefaultCalculationOptions);
-                            foreach (var ctx in content)
+                            foreach (var item in content)
                             {
                                 var contentProperties = content.ContentProperties;
                                 var contentPropertyId = contentProperties.PropertyId;
 
-                                if (ctx is Tag) continue;
+                                if (item is Tag) continue;
 
-                                if (ctx is ITranslatableSegment segment)
+                                if (item is ITranslatableSegment segment)
                                 {
                                     var sourceSegment = ((bilingualContentHandler.GetSourceSegmentReference(segment, contentPropertyId)
                                         as INativeBilingualContentHandlerAccessor)
