@@ -100,26 +100,26 @@ namespace TranslationPlugin
         {
             var proj = _taskQueue?.GetProject();
 
-            var manager = proj?.GetSourceLanguageFiles();
-            if (manager != null)
+            var sourceFiles = proj?.GetSourceLanguageFiles();
+            if (sourceFiles != null)
             {
-                var ids = manager.Select(p => p.Id).ToList();
+                var ids = sourceFiles.Select(p => p.Id).ToList();
                 if (ids is { Count: > 0 })
                 {
                     var files = new List<TranslationBridge.TranslatableFileDto>();
                     foreach (var id in ids)
                     {
-                        var f = Array.Find(manager, p => p.Id == id);
+                        var file = Array.Find(sourceFiles, p => p.Id == id);
                         // Null entries and blank local paths are skipped, so an id can yield no
                         // row and the result may be shorter than the id list.
-                        if (f == null) continue;
-                        if (string.IsNullOrWhiteSpace(f.LocalFilePath)) continue;
+                        if (file == null) continue;
+                        if (string.IsNullOrWhiteSpace(file.LocalFilePath)) continue;
 
-                        var fi = new FileInfo(f.LocalFilePath);
+                        var fi = new FileInfo(file.LocalFilePath);
                         files.Add(new TranslationBridge.TranslatableFileDto
                         {
-                            FullPath = f.LocalFilePath,
-                            DisplayName = Path.GetFileName(f.LocalFilePath),
+                            FullPath = file.LocalFilePath,
+                            DisplayName = Path.GetFileName(file.LocalFilePath),
                             LastWriteUtc = fi.Exists ? fi.LastWriteTimeUtc : DateTime.MinValue
                         });
                     }
@@ -135,13 +135,13 @@ namespace TranslationPlugin
                 }
             }
 
-            // No project, no file manager or no ids all give an empty list, never null.
+            // No project, no source files or no ids all give an empty list, never null.
             return Array.Empty<TranslationBridge.TranslatableFileDto>();
         }
         public async Task ApplyTermChanges(
      IEnumerable<TermChangeItem> changes,
      IList<TranslationBridge.TranslatableFileDto> files,
-     TranslationBridge msgrouter)
+     TranslationBridge bridge)
         {
             // The changed term translations go into the targets of the given files, or of all the
             // project's target files when none is given.
@@ -149,10 +149,10 @@ namespace TranslationPlugin
             if (paths.Count == 0)
                 paths = (_taskQueue?.GetProject()?.GetTargetLanguageFiles() ?? new ProjectFile[0]).Select(f => f.LocalFilePath).ToList();
             int changed = paths.Where(File.Exists).Sum(path => TermChanges.TermChangeHelper.ApplyToFile(path, changes));
-            msgrouter?.ReportProgress(changed + " segments changed.", new TranslationBridge.ProgressInfoDto { Progress01 = 1 });
+            bridge?.ReportProgress(changed + " segments changed.", new TranslationBridge.ProgressInfoDto { Progress01 = 1 });
             await Task.CompletedTask.ConfigureAwait(true);
         }
-        public Task SyncTermChangesAsync(IEnumerable<TermChangeItem> cache, IList<TranslationBridge.TranslatableFileDto> filesInfoList, TranslationBridge currentProject) => ApplyTermChanges(cache, filesInfoList, currentProject);
+        public Task SyncTermChangesAsync(IEnumerable<TermChangeItem> changes, IList<TranslationBridge.TranslatableFileDto> files, TranslationBridge bridge) => ApplyTermChanges(changes, files, bridge);
         private static string GetProjectDirectory(IProject proj)
         {
             // Only file-based projects have a folder, and a path with no parent also yields an

@@ -73,11 +73,11 @@ namespace PrimeTranslate.Workflow
         /// Project-aware: first extracts terminology from the target language using AI.
         /// </summary>
         public async Task DispatchTranslationAsync(QAData qaData, bool bilingual,
-            string domains, PrimeAiTranslator qactrlr)
+            string domains, PrimeAiTranslator translator)
         {
             try
             {
-                _translator = qactrlr;
+                _translator = translator;
 
                 // Step 1: Scan project content to build segment info
                 var segmentPairs = ScanSegmentInfo(qaData);
@@ -212,16 +212,16 @@ namespace PrimeTranslate.Workflow
                         {
                             var content = contentReader.GetContent(CalculationOptions.DefaultCalculationOptions);
 
-                            foreach (var ctx in content)
+                            foreach (var item in content)
                             {
                                 var contentProperties = content.ContentProperties;
                                 var contentPropertyId = contentProperties.PropertyId;
 
                                 // Tags are skipped before the segment test.
-                                if (ctx is Tag)
+                                if (item is Tag)
                                     continue;
 
-                                if (ctx is ITranslatableSegment segment)
+                                if (item is ITranslatableSegment segment)
                                 {
                                     // When the native handler is not ISegmentPairProperties,
                                     // SourceText falls back to an empty string.
@@ -344,14 +344,14 @@ namespace PrimeTranslate.Workflow
                         while (contentReader.HasMoreContent)
                         {
                             var content = contentReader.GetContent(CalculationOptions.DefaultCalculationOptions);
-                            foreach (var ctx in content)
+                            foreach (var item in content)
                             {
                                 var contentProperties = content.ContentProperties;
                                 var contentPropertyId = contentProperties.PropertyId;
 
-                                if (ctx is Tag) continue;
+                                if (item is Tag) continue;
 
-                                if (ctx is ITranslatableSegment segment)
+                                if (item is ITranslatableSegment segment)
                                 {
                                     var sourceSegment = ((bilingualContentHandler.GetSourceSegmentReference(segment, contentPropertyId)
                                         as INativeBilingualContentHandlerAccessor)
@@ -409,7 +409,7 @@ namespace PrimeTranslate.Workflow
 
                 if (bilingual)
                 {
-                    combinedContent = FormatBilingualPairs_Rpm(segmentPairs);
+                    combinedContent = FormatBilingualPairs(segmentPairs);
                 }
                 else
                 {
@@ -430,7 +430,7 @@ namespace PrimeTranslate.Workflow
                     foreach (var batch in batches)
                     {
                         var batchContent = bilingual
-                            ? FormatBilingualPairs_Rpm(batch)
+                            ? FormatBilingualPairs(batch)
                             : string.Join("\n---\n", batch.Select(s => s.TargetText));
 
                         var batchTerms = await _translationClient?.ExtractTermsWithAIAsync(
@@ -472,7 +472,7 @@ namespace PrimeTranslate.Workflow
             }
         }
 
-        private string FormatBilingualPairs_Rpm(List<SegmentInfo> segmentPairs)
+        private string FormatBilingualPairs(List<SegmentInfo> segmentPairs)
         {
             var sb = new StringBuilder();
             for (int i = 0; i < segmentPairs.Count; i++)
