@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using LANVELIO.AI.PrimeTranslate.Integration;
 using Sdl.FileTypeSupport.Framework.BilingualApi;
